@@ -1,0 +1,2919 @@
+using System;
+using System.Text;
+using CodeStage.AntiCheat.ObscuredTypes;
+using TNet;
+using UnityEngine;
+
+public static class MyPlayer
+{
+	public static MyPlayer.VoidDelegate onSync;
+
+	public static MyPlayer.VoidDelegate onStatsChanged;
+
+	public static MyPlayer.VoidDelegate onSkillsChanged;
+
+	public static GameShip myShip;
+
+	public static GameShip controlledShip;
+
+	public static GameUnit target;
+
+	public static MyPlayer.OnResourceChanged onResourceChanged;
+
+	public static bool saveNeeded = false;
+
+	public static bool syncNeeded = false;
+
+	public static DataNode vault = new DataNode("Version", GameConfig.version);
+
+	private static System.Collections.Generic.Dictionary<int, float> mRep = new System.Collections.Generic.Dictionary<int, float>();
+
+	private static bool mCanRespawn = false;
+
+	private static float mNextRespawnCheck = 0f;
+
+	internal static ObscuredInt mDummyXP = 0;
+
+	internal static ObscuredInt mDummyGold = 0;
+
+	public static int carryOverFollowers = 0;
+
+	public static int carryOverKillPoints = 0;
+
+	private static float mNextChoice = 0f;
+
+	private static Quest[] mCachedQuests = null;
+
+	private static int mQuestFrame = -1;
+
+
+	public static GameShip ship
+	{
+		get
+		{
+			if (MyPlayer.myShip && MyPlayer.myShip.isActive)
+			{
+				return MyPlayer.myShip;
+			}
+			if (MyPlayer.controlledShip && MyPlayer.controlledShip.isActive)
+			{
+				return MyPlayer.controlledShip;
+			}
+			return null;
+		}
+	}
+
+	public static int id
+	{
+		get
+		{
+			return TNManager.playerID;
+		}
+	}
+
+	public static int cargoSlots
+	{
+		get
+		{
+			return (!(GamePlayer.me != null)) ? 0 : GamePlayer.me.cargoSlots;
+		}
+	}
+
+	public static DataNode data
+	{
+		get
+		{
+			return TNManager.playerDataNode;
+		}
+	}
+
+	public static DataNode inventory
+	{
+		get
+		{
+			return TNManager.playerDataNode.GetChild("Inventory", true);
+		}
+	}
+
+	public static DataNode equipment
+	{
+		get
+		{
+			return TNManager.playerDataNode.GetChild("Equipment", true);
+		}
+	}
+
+	/// <summary>
+	/// Returns the node for the current world seed, creating it when missing. The first time there
+	/// is no "Worlds" node, any top-level "World &lt;seed&gt;" children are moved under a new
+	/// "Worlds" node first.
+	/// </summary>
+	public static DataNode worldData
+	{
+		get
+		{
+			DataNode dataNode = MyPlayer.data;
+			DataNode dataNode2 = dataNode.GetChild("Worlds");
+			if (dataNode2 != null)
+			{
+				return dataNode2.GetChild(GameWorld.seed.ToString(), true);
+			}
+			dataNode2 = dataNode.AddChild("Worlds");
+			int i = 0;
+			// i only advances when nothing was removed, because RemoveAt shifts the next child
+			// into slot i.
+			while (i < dataNode.children.size)
+			{
+				DataNode dataNode3 = dataNode.children[i];
+				if (dataNode3.name.StartsWith("World "))
+				{
+					dataNode.children.RemoveAt(i);
+					dataNode2.children.Add(dataNode3);
+					// Strips the 6-character "World " prefix so the key matches
+					// GameWorld.seed.ToString(), e.g. "World 42" becomes "42".
+					dataNode3.name = dataNode3.name.Substring(6);
+				}
+				else
+				{
+					i++;
+				}
+			}
+			return dataNode2.GetChild(GameWorld.seed.ToString(), true);
+		}
+	}
+
+	public static int level
+	{
+		get
+		{
+			return GameTools.TalentPointsToLevel(MyPlayer.talentPoints);
+		}
+	}
+
+	public static bool isAnonymous
+	{
+		get
+		{
+			return MyPlayer.Get<bool>("anon");
+		}
+		set
+		{
+			MyPlayer.Set("anon", value);
+		}
+	}
+
+	public static int averageItemLevel
+	{
+		get
+		{
+			int num = 0;
+			int num2 = 0;
+			DataNode dataNode = MyPlayer.equipment;
+			if (dataNode != null)
+			{
+				for (int i = 0; i < dataNode.children.size; i++)
+				{
+					PlayerItem playerItem = dataNode.children[i].Get<PlayerItem>();
+					if (playerItem != null)
+					{
+						int num3 = playerItem.level;
+						if (num3 != -1)
+						{
+							num += num3;
+							num2++;
+						}
+					}
+				}
+			}
+			// Items with level -1 are left out of the average. Integer division rounds down, and
+			// an empty set gives 0.
+			return (num2 != 0) ? (num / num2) : 0;
+		}
+	}
+
+	public static int desiredChallengeLevel
+	{
+		get
+		{
+			int num = MyPlayer.level;
+			// The target is min(average item level + 1, player level, maximum). E.g. items
+			// averaging 7 at level 12 give 8.
+			num = Mathf.Min(MyPlayer.averageItemLevel + 1, MyPlayer.level);
+			return Mathf.Min(num, GameConfig.maximumChallengeLevel);
+		}
+	}
+
+	public static int factionID
+	{
+		get
+		{
+			return MyPlayer.activeFaction;
+		}
+		set
+		{
+			MyPlayer.activeFaction = value;
+			MyPlayer.savedFaction = value;
+		}
+	}
+
+	public static int savedFaction
+	{
+		get
+		{
+			return MyPlayer.worldData.GetChild<int>("faction", -1);
+		}
+		set
+		{
+			if (MyPlayer.savedFaction != value)
+			{
+				DataNode dataNode = MyPlayer.worldData;
+				// -1 means no faction and removes the entry instead of storing it.
+				if (value == -1)
+				{
+					dataNode.RemoveChild("faction");
+				}
+				else
+				{
+					dataNode.SetChild("faction", value);
+					MyPlayer.saveNeeded = true;
+				}
+			}
+		}
+	}
+
+	public static int activeFaction
+	{
+		get
+		{
+			GameShip ship = MyPlayer.ship;
+			if (ship != null)
+			{
+				return ship.factionID;
+			}
+			if (GamePlayer.me != null)
+			{
+				return GamePlayer.me.factionID;
+			}
+			return MyPlayer.savedFaction;
+		}
+		set
+		{
+			GameShip ship = MyPlayer.ship;
+			if (ship != null)
+			{
+				ship.ChangeFaction(value);
+			}
+		}
+	}
+
+	public static bool isObserver
+	{
+		get
+		{
+			return MyPlayer.Get<bool>("observer");
+		}
+		set
+		{
+			if (MyPlayer.isObserver != value)
+			{
+				UIGameChat.AddMisc(Localization.Get((!value) ? "Observer off" : "Observer on"), Color.white);
+				MyPlayer.Set("observer", value);
+				MyPlayer.Sync();
+				GameFOW.Refresh();
+			}
+		}
+	}
+
+	public static int recordedKills
+	{
+		get
+		{
+			return Steam.GetInt("kills", 0);
+		}
+	}
+
+	public static int recordedQuests
+	{
+		get
+		{
+			return Steam.GetInt("quests", 0);
+		}
+	}
+
+	public static int recordedTrades
+	{
+		get
+		{
+			return Steam.GetInt("trades", 0);
+		}
+	}
+
+	public static int recordedDeaths
+	{
+		get
+		{
+			return Steam.GetInt("deaths", 0);
+		}
+	}
+
+	public static int recordedContribution
+	{
+		get
+		{
+			return Steam.GetInt("part", 0);
+		}
+	}
+
+	public static bool HasItem(string itemName)
+	{
+		DataNode dataNode = MyPlayer.equipment;
+		for (int i = 0; i < dataNode.children.size; i++)
+		{
+			PlayerItem playerItem = dataNode.children[i].Get<PlayerItem>();
+			if (playerItem != null && playerItem.name == itemName)
+			{
+				return true;
+			}
+		}
+		dataNode = MyPlayer.inventory;
+		for (int j = 0; j < dataNode.children.size; j++)
+		{
+			PlayerItem playerItem2 = dataNode.children[j].Get<PlayerItem>();
+			if (playerItem2 != null && playerItem2.name == itemName)
+			{
+				return true;
+			}
+		}
+		dataNode = MyPlayer.vault;
+		for (int k = 0; k < dataNode.children.size; k++)
+		{
+			DataNode dataNode2 = dataNode.children[k];
+			if (!(dataNode2.name == "time"))
+			{
+				PlayerItem playerItem3 = dataNode2.Get<PlayerItem>();
+				if (playerItem3 != null && playerItem3.name == itemName)
+				{
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
+	public static bool HasItemInfo(string itemInfo)
+	{
+		DataNode dataNode = MyPlayer.equipment;
+		for (int i = 0; i < dataNode.children.size; i++)
+		{
+			PlayerItem playerItem = dataNode.children[i].Get<PlayerItem>();
+			if (playerItem != null && playerItem.info == itemInfo)
+			{
+				return true;
+			}
+		}
+		dataNode = MyPlayer.inventory;
+		for (int j = 0; j < dataNode.children.size; j++)
+		{
+			PlayerItem playerItem2 = dataNode.children[j].Get<PlayerItem>();
+			if (playerItem2 != null && playerItem2.info == itemInfo)
+			{
+				return true;
+			}
+		}
+		dataNode = MyPlayer.vault;
+		for (int k = 0; k < dataNode.children.size; k++)
+		{
+			DataNode dataNode2 = dataNode.children[k];
+			if (!(dataNode2.name == "time"))
+			{
+				PlayerItem playerItem3 = dataNode2.Get<PlayerItem>();
+				if (playerItem3 != null && playerItem3.info == itemInfo)
+				{
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
+	public static int regionID
+	{
+		get
+		{
+			return MyPlayer.worldData.GetChild<int>("zone", -1);
+		}
+		set
+		{
+			// Only -1 to 9999 are stored as a region; instance channels of 10000 and above are
+			// ignored. -1 clears the entry.
+			if (MyPlayer.regionID != value && value >= -1 && value < 10000)
+			{
+				DataNode dataNode = MyPlayer.worldData;
+				if (value == -1)
+				{
+					dataNode.RemoveChild("zone");
+				}
+				else
+				{
+					dataNode.SetChild("zone", value);
+				}
+				MyPlayer.saveNeeded = true;
+			}
+		}
+	}
+
+	public static float GetDiplomacyEffect()
+	{
+		if (MyPlayer.myShip != null)
+		{
+			int stat = MyPlayer.myShip.GetStat(GameTools.statDiplomacy, true);
+			return GameTools.GetPriceReduction(stat);
+		}
+		return 1f;
+	}
+
+	public static float GetPriceModifier(int faction)
+	{
+		if (MyPlayer.myShip != null)
+		{
+			float repPriceAdjustment = MyPlayer.GetRepPriceAdjustment(faction);
+			float diplomacyEffect = MyPlayer.GetDiplomacyEffect();
+			return repPriceAdjustment * diplomacyEffect;
+		}
+		return 1f;
+	}
+
+	public static void CacheRep()
+	{
+		DataNode worldData = MyPlayer.worldData;
+		for (int i = 0; i < GameConfig.factions.children.size; i++)
+		{
+			MyPlayer.mRep[i] = worldData.GetChild<float>("rep" + i, 0f);
+		}
+	}
+
+	public static int GetReputation(int factionID)
+	{
+		float num = 0f;
+		MyPlayer.mRep.TryGetValue(factionID, out num);
+		return Mathf.RoundToInt(num);
+	}
+
+	public static int GetReputationRank(int factionID)
+	{
+		int reputation = MyPlayer.GetReputation(factionID);
+		// Rank thresholds run from -2 (below -250) up to 6 (10000 and over). The band from -50 to
+		// 24 is neutral rank 0.
+		if (reputation >= 10000)
+		{
+			return 6;
+		}
+		if (reputation >= 2500)
+		{
+			return 5;
+		}
+		if (reputation >= 1000)
+		{
+			return 4;
+		}
+		if (reputation >= 250)
+		{
+			return 3;
+		}
+		if (reputation >= 100)
+		{
+			return 2;
+		}
+		if (reputation >= 25)
+		{
+			return 1;
+		}
+		if (reputation >= -50)
+		{
+			return 0;
+		}
+		if (reputation >= -250)
+		{
+			return -1;
+		}
+		return -2;
+	}
+
+	public static float GetReputationProgress(int factionID)
+	{
+		int reputation = MyPlayer.GetReputation(factionID);
+		if (reputation >= 10000)
+		{
+			return 1f;
+		}
+		if (reputation >= 2500)
+		{
+			// Progress is the fraction of the current band covered. E.g. 1750 lies in the
+			// 1000-2500 band: (1750-1000)/1500 = 0.5.
+			return (float)(reputation - 2500) / 7500f;
+		}
+		if (reputation >= 1000)
+		{
+			return (float)(reputation - 1000) / 1500f;
+		}
+		if (reputation >= 250)
+		{
+			return (float)(reputation - 250) / 750f;
+		}
+		if (reputation >= 100)
+		{
+			return (float)(reputation - 100) / 150f;
+		}
+		if (reputation >= 25)
+		{
+			return (float)(reputation - 25) / 75f;
+		}
+		if (reputation >= -50)
+		{
+			return (float)(reputation + 50) / 75f;
+		}
+		if (reputation >= -250)
+		{
+			return (float)(reputation + 250) / 200f;
+		}
+		return 0f;
+	}
+
+	public static float GetRepPriceAdjustment(int factionID)
+	{
+		// Rank maps to a price factor: rank -2 doubles prices, rank -1 adds 25%, and ranks 1-6
+		// give 1% to 7% off.
+		return MyPlayer.GetReputationRank(MyPlayer.GetReputation(factionID)) switch
+		{
+			-2 => 2f, 
+			-1 => 1.25f, 
+			0 => 1f, 
+			1 => 0.99f, 
+			2 => 0.98f, 
+			3 => 0.97f, 
+			4 => 0.96f, 
+			5 => 0.95f, 
+			6 => 0.93f, 
+			_ => 1f, 
+		};
+	}
+
+	public static int AdjustReputation(int factionID, float amount)
+	{
+		if (MyPlayer.myShip == null || factionID == -1)
+		{
+			return 0;
+		}
+		// Losses only apply in Normal, Combat and Heroic regions; elsewhere they are ignored.
+		if (amount < 0f && GameZone.regionType != GameZone.RegionType.Normal && GameZone.regionType != GameZone.RegionType.Combat && GameZone.regionType != GameZone.RegionType.Heroic)
+		{
+			return 0;
+		}
+		// The gain is scaled by the reward multiplier for the lower of player level and zone
+		// challenge, then divided by the diplomacy price factor.
+		amount *= GameConfig.GetRewardMultiplier(Mathf.Min(MyPlayer.level, GameZone.challengeLevel), true);
+		amount /= MyPlayer.GetDiplomacyEffect();
+		DataNode dataNode = MyPlayer.worldData.GetChild("rep" + factionID, true);
+		if (dataNode == null)
+		{
+			return 0;
+		}
+		float num = dataNode.Get<float>(0f);
+		float f = amount + num;
+		// Change is measured between rounded values, so fractional gains build up silently until
+		// they cross a whole number. E.g. 10.4 + 0.3 = 10.7 rounds to 11 against 10, so +1 is
+		// shown.
+		int num2 = Mathf.RoundToInt(f);
+		int num3 = num2 - Mathf.RoundToInt(num);
+		dataNode.value = f;
+		if (num3 > 0)
+		{
+			UIProTip.Show(28, null, 0);
+		}
+		if (num3 != 0)
+		{
+			MyPlayer.saveNeeded = true;
+			if (MyPlayer.myShip && MyPlayer.myShip.isActive)
+			{
+				if (num3 > 0)
+				{
+					MyPlayer.myShip.hudText.Add("[sup]+" + num3 + " " + Localization.Get("Fac" + factionID), GameConfig.GetFactionTextColor(factionID), 0f);
+				}
+				else if (num3 < 0)
+				{
+					MyPlayer.myShip.hudText.Add("[sup]" + num3 + " " + Localization.Get("Fac" + factionID), GameConfig.GetFactionTextColor(factionID), 0f);
+				}
+			}
+		}
+		// Gaining enough standing with another faction (its "rep", default 50, plus its "tp"
+		// talent requirement) unlocks that faction. Faction 0 is excluded.
+		if (factionID != 0 && amount > 0f && MyPlayer.activeFaction != factionID)
+		{
+			DataNode faction = GameConfig.GetFaction(factionID);
+			if (faction != null && f >= faction.GetChild<float>("rep", 50f) && MyPlayer.talentPoints >= faction.GetChild<int>("tp", 0))
+			{
+				MyPlayer.UnlockFaction(factionID, true);
+			}
+		}
+		// Refreshes the cached table, so the rank check below sees the new value.
+		MyPlayer.CacheRep();
+		int num4 = Mathf.RoundToInt(f);
+		if (MyPlayer.GetReputationRank(factionID) == 6)
+		{
+			Steam.UnlockAchievement("Admiral", true);
+			DataNode dataNode2 = MyPlayer.data.GetChild("Custom", true).GetChild("pennant", true);
+			// The pennant is only upgraded when it is unset or still "Triangle", so a custom
+			// pennant is left alone.
+			if (dataNode2.value == null || dataNode2.Get<string>("Triangle") == "Triangle")
+			{
+				dataNode2.value = "Double";
+				if (MyPlayer.myShip != null)
+				{
+					MyPlayer.myShip.pennantTex = "Double";
+				}
+				MyPlayer.saveNeeded = true;
+				MyPlayer.Sync();
+			}
+		}
+		return num4;
+	}
+
+	public static bool MeetsLevelRequirement()
+	{
+		return MyPlayer.MeetsLevelRequirement(GameZone.challengeLevel, 0);
+	}
+
+	public static bool MeetsLevelRequirement(int playerLevelBonus)
+	{
+		return MyPlayer.MeetsLevelRequirement(GameZone.challengeLevel, playerLevelBonus);
+	}
+
+	public static bool MeetsTalentRequirement(int requiredTalents)
+	{
+		if (requiredTalents > 0 && MyPlayer.talentPoints < requiredTalents)
+		{
+			UIStatusBar.Show(Localization.Format("Requires TP Action", new object[] { requiredTalents }));
+			return false;
+		}
+		return true;
+	}
+
+	public static bool MeetsLevelRequirement(int reqLevel, int playerLevelBonus)
+	{
+		int num = GameTools.LevelToTalentPoints(reqLevel - playerLevelBonus);
+		return MyPlayer.MeetsTalentRequirement(num);
+	}
+
+	public static int[] unlockedFactions
+	{
+		get
+		{
+			DataNode dataNode = MyPlayer.worldData.GetChild("Factions", true);
+			int[] array = dataNode.Get<int[]>();
+			if (array == null)
+			{
+				array = new int[] { MyPlayer.factionID };
+				dataNode.value = array;
+			}
+			return array;
+		}
+	}
+
+	public static void UnlockFaction(int factionID, bool notify = true)
+	{
+		DataNode dataNode = MyPlayer.worldData.GetChild("Factions", true);
+		int[] array = dataNode.Get<int[]>();
+		if (array == null)
+		{
+			array = new int[] { factionID };
+			dataNode.value = array;
+		}
+		else
+		{
+			for (int i = 0; i < array.Length; i++)
+			{
+				if (array[i] == factionID)
+				{
+					return;
+				}
+			}
+			Array.Resize<int>(ref array, array.Length + 1);
+			array[array.Length - 1] = factionID;
+			Array.Sort<int>(array);
+			dataNode.value = array;
+		}
+		if (notify)
+		{
+			UIStatusBar.Show(Localization.Format("Flag Reward", new object[]
+			{
+				NGUIText.EncodeColor(GameConfig.GetFactionName(factionID), GameConfig.GetFactionTextColor(factionID))
+			}));
+		}
+	}
+
+	public static bool isDocked
+	{
+		get
+		{
+			return MyPlayer.myShip != null && MyPlayer.myShip.dockedTown != null;
+		}
+	}
+
+	public static GameTown dockedTown
+	{
+		get
+		{
+			return (!(MyPlayer.myShip != null)) ? null : MyPlayer.myShip.dockedTown;
+		}
+	}
+
+	public static bool canEvaluateItems
+	{
+		get
+		{
+			return true;
+		}
+	}
+
+	public static bool hasNearbyRegionUnderControl
+	{
+		get
+		{
+			// The scan runs at most every 4 seconds; between scans the last result in mCanRespawn
+			// is returned.
+			if (MyPlayer.mNextRespawnCheck < Time.time)
+			{
+				MyPlayer.mCanRespawn = false;
+				MyPlayer.mNextRespawnCheck = Time.time + 4f;
+				ZoneData region = GameWorld.region;
+				// With no region or faction data, this reports false but leaves respawning
+				// allowed.
+				if (region == null || region.factions == null)
+				{
+					MyPlayer.mCanRespawn = true;
+					return false;
+				}
+				int num = MyPlayer.activeFaction;
+				// Faction 0 always qualifies. Otherwise the current region or one of its four
+				// orthogonal neighbours must have this faction present.
+				if (num == 0 || region.factions[num] != 0)
+				{
+					MyPlayer.mCanRespawn = true;
+					return true;
+				}
+				ZoneData zone = GameWorld.GetZone(region.x - 1, region.y);
+				if (zone != null && zone.factions[num] != 0)
+				{
+					MyPlayer.mCanRespawn = true;
+					return true;
+				}
+				zone = GameWorld.GetZone(region.x + 1, region.y);
+				if (zone != null && zone.factions[num] != 0)
+				{
+					MyPlayer.mCanRespawn = true;
+					return true;
+				}
+				zone = GameWorld.GetZone(region.x, region.y - 1);
+				if (zone != null && zone.factions[num] != 0)
+				{
+					MyPlayer.mCanRespawn = true;
+					return true;
+				}
+				zone = GameWorld.GetZone(region.x, region.y + 1);
+				if (zone != null && zone.factions[num] != 0)
+				{
+					MyPlayer.mCanRespawn = true;
+					return true;
+				}
+			}
+			return MyPlayer.mCanRespawn;
+		}
+	}
+
+	/// <summary>
+	/// Returns region.id for the current region when allowed. Otherwise it returns the index into
+	/// GameWorld.zones of the nearest zone holding the faction, or -1 if there is none.
+	/// </summary>
+	public static int FindClosestRespawnRegion()
+	{
+		ZoneData region = GameWorld.region;
+		if (region == null)
+		{
+			return TNManager.channelID;
+		}
+		int num = MyPlayer.activeFaction;
+		if (num == 0 || region.factions[num] != 0)
+		{
+			return region.id;
+		}
+		int num2 = int.MaxValue;
+		int result = -1;
+		ZoneData[] zones = GameWorld.zones;
+		int i = 0;
+		int num3 = zones.Length;
+		while (i < num3)
+		{
+			ZoneData zoneData = zones[i];
+			if (zoneData != region && zoneData.factions[num] != 0)
+			{
+				int num4 = zoneData.x - region.x;
+				int num5 = zoneData.y - region.y;
+				// Squared distance is enough for comparing, so no square root is needed.
+				int num6 = num4 * num4 + num5 * num5;
+				if (num6 < num2)
+				{
+					num2 = num6;
+					result = i;
+				}
+			}
+			i++;
+		}
+		return result;
+	}
+
+	public static bool hasTrueSight
+	{
+		get
+		{
+			return MyPlayer.myShip != null && MyPlayer.myShip.hasTrueSight;
+		}
+	}
+
+	public static GameTown respawnTown
+	{
+		get
+		{
+			string child = MyPlayer.worldData.GetChild<string>("town", null);
+			if (string.IsNullOrEmpty(child))
+			{
+				return null;
+			}
+			return GameTown.Find(child);
+		}
+		set
+		{
+			if (MyPlayer.respawnTown != value)
+			{
+				DataNode dataNode = MyPlayer.worldData;
+				dataNode.RemoveChild("pos");
+				dataNode.RemoveChild("angle");
+				if (value != null)
+				{
+					dataNode.SetChild("town", value.name);
+				}
+				else
+				{
+					dataNode.RemoveChild("town");
+				}
+				MyPlayer.Sync();
+			}
+		}
+	}
+
+	public static void ClearRespawnInfo()
+	{
+		DataNode dataNode = MyPlayer.worldData;
+		dataNode.RemoveChild("pos");
+		dataNode.RemoveChild("angle");
+		dataNode.RemoveChild("town");
+		dataNode.RemoveChild("side");
+		MyPlayer.syncNeeded = true;
+		MyPlayer.saveNeeded = true;
+	}
+
+	public static int flagCooldown
+	{
+		get
+		{
+			long child = MyPlayer.worldData.GetChild<long>("flagCD", 0L);
+			if (child == 0L)
+			{
+				return 0;
+			}
+			// Seconds left on the stored deadline, never negative. E.g. deadline 1000 with server
+			// time 940 000 ms gives 60.
+			return Mathf.Max(0, (int)(child - TNManager.serverTime / 1000L));
+		}
+	}
+
+	public static void ResetFlagCooldown(int bonus = 0)
+	{
+		// The deadline is in server seconds: 300 s normally, 3600 s when always at war, plus any
+		// bonus.
+		long num = TNManager.serverTime / 1000L + (long)((!GameConfig.alwaysAtWar) ? 300 : 3600) + (long)bonus;
+		MyPlayer.worldData.SetChild("flagCD", num);
+	}
+
+	public static int talentPoints
+	{
+		get
+		{
+			int num;
+			int num2;
+			int num3;
+			GameConfig.GetPointsFromXP(MyPlayer.xp, out num, out num2, out num3);
+			// Talent points are capped at 750; uncappedTalentPoints exposes the raw value.
+			return Mathf.Min(750, num);
+		}
+	}
+
+	internal static int uncappedTalentPoints
+	{
+		get
+		{
+			int num;
+			int num2;
+			int num3;
+			GameConfig.GetPointsFromXP(MyPlayer.xp, out num, out num2, out num3);
+			return num;
+		}
+	}
+
+	public static int xp
+	{
+		get
+		{
+			return MyPlayer.GetResource("xp");
+		}
+		set
+		{
+			// The obscured copy is written alongside the stored resource.
+			MyPlayer.mDummyXP = value;
+			MyPlayer.SetResource("xp", value);
+		}
+	}
+
+	public static int gp
+	{
+		get
+		{
+			return MyPlayer.GetResource("gold");
+		}
+		set
+		{
+			MyPlayer.mDummyGold = value;
+			MyPlayer.SetResource("gold", value);
+		}
+	}
+
+	/// <summary>
+	/// Takes XP away until `count` talent points are gone. It only works while more than 100 +
+	/// count points are held, so the player never drops to 100 points or below this way.
+	/// </summary>
+	public static bool SpendTalentPoints(int count = 1)
+	{
+		int xp = MyPlayer.xp;
+		int num;
+		int num2;
+		int num3;
+		GameConfig.GetPointsFromXP(xp, out num, out num2, out num3);
+		if (count > 0 && num > 100 + count)
+		{
+			// Each pass feeds the second output minus one back in, stepping down one point per
+			// pass.
+			for (int i = 0; i < count; i++)
+			{
+				GameConfig.GetPointsFromXP(num2 - 1, out num, out num2, out num3);
+			}
+			// XP is set one above the final second output, and the amount shown is how much XP was
+			// removed.
+			MyPlayer.xp = num2 + 1;
+			string msg = NGUIText.EncodeColor("-" + (xp - num2) + " (XP)", new Color(0.2f, 0.67f, 1f));
+			UIStatusBar.Show(msg);
+			return true;
+		}
+		return false;
+	}
+
+	public static string affinity
+	{
+		get
+		{
+			DataNode faction = GameConfig.GetFaction(MyPlayer.factionID);
+			return (faction == null) ? null : faction.GetChild<string>("affinity");
+		}
+	}
+
+	public static void AwardXP(float val, string type)
+	{
+		if (MyPlayer.affinity == type)
+		{
+			// Matching the faction's affinity gives +15% for Combat and +20% for other types.
+			val *= ((!(type == "Combat")) ? 1.2f : 1.15f);
+		}
+		MyPlayer.AwardXP(val);
+	}
+
+	public static void AwardXP(float val)
+	{
+		// Faction 0 earns no XP outside Normal regions.
+		if (GameZone.regionType != GameZone.RegionType.Normal && MyPlayer.factionID == 0)
+		{
+			return;
+		}
+		int num = Mathf.RoundToInt(val * GameConfig.GetFactionXpMultiplier(MyPlayer.factionID));
+		if (MyPlayer.myShip != null && MyPlayer.myShip.hudText != null)
+		{
+			MyPlayer.myShip.hudText.Add("+" + num + " (XP)", new Color(0.2f, 0.67f, 1f), 0f);
+		}
+		int num2 = MyPlayer.talentPoints;
+		// Once 750 talent points are reached, no more XP is stored, though the HUD gain above is
+		// still shown.
+		if (num2 > 749)
+		{
+			return;
+		}
+		int num3 = MyPlayer.xp;
+		MyPlayer.xp = num3 + num;
+		MyPlayer.saveNeeded = true;
+		int num4 = MyPlayer.talentPoints;
+		if (num2 < num4)
+		{
+			MyPlayer.syncNeeded = true;
+			NGUITools.PlaySound(GameAudio.instance.talentClick);
+			if (MyPlayer.myShip != null && MyPlayer.myShip.hudText != null)
+			{
+				MyPlayer.myShip.hudText.Add("+" + (num4 - num2) + " (TP)", new Color(0f, 0.75f, 0f), 0f);
+			}
+			UIProTip.Show(12, null, 0);
+			UIProTip.Show(27, null, 0);
+			if (num4 > 500)
+			{
+				UIProTip.Show(19, null, 0);
+			}
+			MyPlayer.LevelUpItems();
+			DataNode faction = GameConfig.factions;
+			int i = 1;
+			int num5 = faction.children.size;
+			// Index 0 is skipped. Any faction whose rep and tp requirements are both met is
+			// unlocked.
+			while (i < num5)
+			{
+				DataNode dataNode = faction.children[i];
+				if (dataNode.GetChild<int>("rep") > MyPlayer.GetReputation(i))
+				{
+					i++;
+				}
+				else if (dataNode.GetChild<int>("tp") > MyPlayer.talentPoints)
+				{
+					i++;
+				}
+				else
+				{
+					MyPlayer.UnlockFaction(i, true);
+					i++;
+				}
+			}
+		}
+		else if (GameConfig.random.value < 0.01f)
+		{
+			MyPlayer.LevelUpItems();
+		}
+	}
+
+	private static int CompareItemEntries(MyPlayer.ItemEntry a, MyPlayer.ItemEntry b)
+	{
+		return a.level.CompareTo(b.level);
+	}
+
+	/// <summary>
+	/// Raises the lowest-level item among Captain, Crew and Specialist, and only those below the
+	/// player's level. Items at level -1 are skipped.
+	/// </summary>
+	public static bool LevelUpItems()
+	{
+		List<MyPlayer.ItemEntry> list = new List<MyPlayer.ItemEntry>();
+		PlayerItem child = MyPlayer.equipment.GetChild<PlayerItem>("Captain");
+		int num = MyPlayer.level;
+		if (child != null && child.level != -1 && child.level < num)
+		{
+			MyPlayer.ItemEntry itemEntry = new MyPlayer.ItemEntry();
+			itemEntry.item = child;
+			itemEntry.level = child.level;
+			list.Add(itemEntry);
+		}
+		child = MyPlayer.equipment.GetChild<PlayerItem>("Crew");
+		if (child != null && child.level != -1 && child.level < num)
+		{
+			MyPlayer.ItemEntry itemEntry2 = new MyPlayer.ItemEntry();
+			itemEntry2.item = child;
+			itemEntry2.level = child.level;
+			list.Add(itemEntry2);
+		}
+		child = MyPlayer.equipment.GetChild<PlayerItem>("Specialist");
+		if (child != null && child.level != -1 && child.level < num)
+		{
+			MyPlayer.ItemEntry itemEntry3 = new MyPlayer.ItemEntry();
+			itemEntry3.item = child;
+			itemEntry3.level = child.level;
+			list.Add(itemEntry3);
+		}
+		if (list.size == 0)
+		{
+			return false;
+		}
+		// Sorts by ascending level so list[0] is the item that is furthest behind.
+		list.Sort(new List<MyPlayer.ItemEntry>.CompareFunc(MyPlayer.CompareItemEntries));
+		child = list[0].item;
+		int num2 = child.level;
+		// The step is capped at +2 and at the lower of the player level and the zone challenge
+		// level. E.g. item 3, player 10, zone 6 gives min(5, 6) = 5.
+		int num3 = Mathf.Min(num2 + 2, Mathf.Min(num, GameZone.challengeLevel));
+		if (num2 < num3)
+		{
+			child.MakeLevel(num3);
+			MyPlayer.syncNeeded = true;
+			MyPlayer.Sync();
+			return true;
+		}
+		return false;
+	}
+
+	public static float GetLuckMultiplier()
+	{
+		return (!(MyPlayer.myShip != null)) ? 1f : ((float)(1 + 0.01f * (float)MyPlayer.myShip.GetTalentStrength("Luck")));
+	}
+
+	public static int GetTalentPoints(string name)
+	{
+		DataNode dataNode = TNManager.playerDataNode.GetChild("Talents");
+		return (dataNode == null) ? 0 : dataNode.GetChild<int>(name, 0);
+	}
+
+	public static void SetTalentPoints(string name, int val)
+	{
+		TNManager.playerDataNode.GetChild("Talents", true).SetChild(name, val);
+	}
+
+	public static DataNode FindEmptyCargoSlot()
+	{
+		DataNode dataNode = MyPlayer.equipment;
+		int num = MyPlayer.cargoSlots;
+		for (int i = 0; i < num; i++)
+		{
+			DataNode dataNode2 = dataNode.GetChild("Cargo" + i, true);
+			if (dataNode2.value == null)
+			{
+				return dataNode2;
+			}
+		}
+		return null;
+	}
+
+	public static DataNode FindShipmentByResource(string resName)
+	{
+		DataNode dataNode = MyPlayer.equipment;
+		int num = MyPlayer.cargoSlots;
+		for (int i = 0; i < num; i++)
+		{
+			DataNode dataNode2 = dataNode.GetChild("Cargo" + i);
+			if (dataNode2 != null)
+			{
+				PlayerItem playerItem = dataNode2.Get<PlayerItem>();
+				if (playerItem != null)
+				{
+					if (playerItem.type == "Shipment")
+					{
+						if (playerItem.GetStat(resName, 0) > 0)
+						{
+							return dataNode2;
+						}
+					}
+				}
+			}
+		}
+		return null;
+	}
+
+	public static PlayerItem FindShipmentItem(string resName)
+	{
+		DataNode dataNode = MyPlayer.FindShipmentByResource(resName);
+		return (dataNode == null) ? null : dataNode.Get<PlayerItem>();
+	}
+
+	public static bool RemoveItem(PlayerItem item)
+	{
+		if (item == null)
+		{
+			return false;
+		}
+		DataNode dataNode = MyPlayer.equipment;
+		for (int i = 0; i < dataNode.children.size; i++)
+		{
+			DataNode dataNode2 = dataNode.children[i];
+			if (dataNode2.value == item)
+			{
+				dataNode.children.RemoveAt(i);
+				UIItemSlot.UpdateSlot(dataNode2.name);
+				MyPlayer.syncNeeded = true;
+				MyPlayer.saveNeeded = true;
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public static bool HasBoundKey(KeyCode key)
+	{
+		DataNode dataNode = TNManager.playerDataNode.GetChild("Keybindings", false);
+		if (dataNode == null || dataNode.children.size == 0)
+		{
+			return false;
+		}
+		string value = key.ToString();
+		for (int i = 0; i < dataNode.children.size; i++)
+		{
+			DataNode dataNode2 = dataNode.children[i];
+			if (dataNode2.Get<string>() == value)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public static bool GetOption(string name, bool defaultValue = false)
+	{
+		DataNode dataNode = TNManager.playerDataNode.GetChild("Options");
+		return dataNode != null && dataNode.GetChild<bool>(name, defaultValue);
+	}
+
+	public static void SetOption(string name, bool val)
+	{
+		DataNode dataNode = TNManager.playerDataNode.GetChild("Options", true);
+		dataNode.SetChild(name, val);
+		UIGameChat.AddCurrent(name + ": " + val, Color.yellow);
+		MyPlayer.syncNeeded = true;
+	}
+
+	public static int GetResource(string name)
+	{
+		DataNode dataNode = TNManager.playerDataNode;
+		DataNode first;
+		// When assembly mods are loaded, resources come from "Modded Resources" if present,
+		// falling back to the regular set.
+		if (GlobalManager.assemblyMods.size == 0)
+		{
+			first = dataNode.GetChild("Resources");
+		}
+		else
+		{
+			first = (dataNode.GetChild("Modded Resources") ?? dataNode.GetChild("Resources"));
+		}
+		DataNode dataNode2 = first;
+		if (dataNode2 == null)
+		{
+			return 0;
+		}
+		DataNode child = dataNode2.GetChild(name);
+		// XP once stored at the top level is moved into the resource node as an ObsInt on first
+		// read.
+		if (child == null)
+		{
+			if (name == "xp")
+			{
+				DataNode dataNode3 = dataNode.GetChild("xp");
+				if (dataNode3 == null)
+				{
+					return 0;
+				}
+				int num = dataNode3.Get<int>();
+				dataNode2.SetChild("xp", new ObsInt(num));
+				dataNode.RemoveChild("xp");
+				return num;
+			}
+			return 0;
+		}
+		else
+		{
+			return child.Get<int>();
+		}
+	}
+
+	public static void SetResource(string name, int val)
+	{
+		DataNode node = TNManager.playerDataNode;
+		DataNode dataNode;
+		if (GlobalManager.assemblyMods.size == 0)
+		{
+			dataNode = node.GetChild("Resources", true);
+		}
+		else
+		{
+			dataNode = node.GetChild("Modded Resources");
+			if (dataNode == null)
+			{
+				// On the first write while modded, the regular resources are cloned, so modded
+				// play starts from the current values and leaves "Resources" unchanged.
+				dataNode = node.GetChild("Resources", true).Clone();
+				dataNode.name = "Modded Resources";
+				node.children.Add(dataNode);
+			}
+		}
+		dataNode.SetChild(name, new ObsInt(val));
+		MyPlayer.syncNeeded = true;
+		MyPlayer.saveNeeded = true;
+	}
+
+	public static int ModifyResource(string name, int value, bool notify = true)
+	{
+		int resource = MyPlayer.GetResource(name);
+		int num = value + resource;
+		// A negative result is returned without being stored, so callers such as Buy can detect it
+		// and refuse.
+		if (num < 0)
+		{
+			return num;
+		}
+		MyPlayer.SetResource(name, num);
+		if (notify)
+		{
+			MyPlayer.ShowMessage((value >= 0) ? ("[66ff00]+" + value + " " + GameTools.GetResourceSymbol(name)) : ("[ff3300]" + value + " " + GameTools.GetResourceSymbol(name)), Color.white, 0f);
+			if (value > 0)
+			{
+				NGUITools.PlaySound(GameAudio.instance.gainResources, 0.5f);
+			}
+		}
+		if (MyPlayer.onResourceChanged != null)
+		{
+			MyPlayer.onResourceChanged(name, num);
+		}
+		return num;
+	}
+
+	public static void AddResources(NamedInt[] resources)
+	{
+		if (resources == null || resources.Length == 0)
+		{
+			return;
+		}
+		string text = string.Empty;
+		bool flag = false;
+		int i = 0;
+		int num = resources.Length;
+		while (i < num)
+		{
+			NamedInt namedInt = resources[i];
+			if (namedInt != null)
+			{
+				// Entries below 1 are skipped, so the colour choice below always takes the green
+				// "+" branch. xp and hp are routed to AwardXP and AdjustHP instead.
+				if (namedInt.value >= 1)
+				{
+					if (namedInt.name == "xp")
+					{
+						MyPlayer.AwardXP((float)namedInt.value);
+					}
+					else if (namedInt.name == "hp")
+					{
+						if (MyPlayer.myShip != null)
+						{
+							MyPlayer.myShip.AdjustHP((float)namedInt.value / MyPlayer.myShip.maxHealth, 0f, null, 1f);
+						}
+					}
+					else
+					{
+						int num2 = MyPlayer.GetResource(namedInt.name) + namedInt.value;
+						MyPlayer.SetResource(namedInt.name, num2);
+						if (flag)
+						{
+							text += "  ";
+						}
+						flag = true;
+						text = text + ((namedInt.value >= 0) ? ("[66ff00]+" + namedInt.value) : ("[ff3300]" + namedInt.value)) + " " + GameTools.GetResourceSymbol(namedInt.name);
+						if (MyPlayer.onResourceChanged != null)
+						{
+							MyPlayer.onResourceChanged(namedInt.name, num2);
+						}
+					}
+				}
+			}
+			i++;
+		}
+		if (text.Length > 0)
+		{
+			MyPlayer.ShowMessage(text, Color.white, 0f);
+		}
+		// The sound plays even when only xp or hp was granted.
+		NGUITools.PlaySound(GameAudio.instance.gainResources, 0.5f);
+	}
+
+	public static void AddResources(Resource[] resources)
+	{
+		if (resources == null || resources.Length == 0)
+		{
+			return;
+		}
+		string text = string.Empty;
+		bool flag = false;
+		int i = 0;
+		int num = resources.Length;
+		while (i < num)
+		{
+			Resource resource = resources[i];
+			int value = resource.value.revealed;
+			if (value >= 1)
+			{
+				if (resource.name == "xp")
+				{
+					MyPlayer.AwardXP((float)value);
+				}
+				else if (resource.name == "hp")
+				{
+					if (MyPlayer.myShip != null)
+					{
+						MyPlayer.myShip.AdjustHP((float)value / MyPlayer.myShip.maxHealth, 0f, null, 1f);
+					}
+				}
+				else
+				{
+					int num2 = MyPlayer.GetResource(resource.name) + value;
+					MyPlayer.SetResource(resource.name, num2);
+					if (flag)
+					{
+						text += "  ";
+					}
+					flag = true;
+					text = text + ((value >= 0) ? ("[66ff00]+" + value) : ("[ff3300]" + value)) + " " + GameTools.GetResourceSymbol(resource.name);
+					if (MyPlayer.onResourceChanged != null)
+					{
+						MyPlayer.onResourceChanged(resource.name, num2);
+					}
+				}
+			}
+			i++;
+		}
+		if (text.Length > 0)
+		{
+			MyPlayer.ShowMessage(text, Color.white, 0f);
+		}
+		NGUITools.PlaySound(GameAudio.instance.gainResources, 0.5f);
+	}
+
+	public static bool SubtractResources(NamedInt[] resources)
+	{
+		if (resources != null && resources.Length > 0)
+		{
+			// Every cost is checked before any is taken, so nothing is partly deducted.
+			if (!MyPlayer.HasRequiredResources(resources))
+			{
+				return false;
+			}
+			string text = string.Empty;
+			bool flag = false;
+			int i = 0;
+			int num = resources.Length;
+			while (i < num)
+			{
+				NamedInt namedInt = resources[i];
+				if (namedInt.value >= 1)
+				{
+					int num2 = MyPlayer.GetResource(namedInt.name) - namedInt.value;
+					MyPlayer.SetResource(namedInt.name, num2);
+					if (flag)
+					{
+						text += "  ";
+					}
+					flag = true;
+					// Since value is at least 1 here, the red "-" branch is the one shown.
+					text = text + ((namedInt.value <= 0) ? ("[66ff00]+" + -namedInt.value) : ("[ff3300]" + -namedInt.value)) + " " + GameTools.GetResourceSymbol(namedInt.name);
+					if (MyPlayer.onResourceChanged != null)
+					{
+						MyPlayer.onResourceChanged(namedInt.name, num2);
+					}
+				}
+				i++;
+			}
+			if (text.Length > 0)
+			{
+				MyPlayer.ShowMessage(text, Color.white, 0f);
+			}
+		}
+		return true;
+	}
+
+	public static bool HasResource(string resName, int amount = 1)
+	{
+		return MyPlayer.GetResource(resName) >= amount;
+	}
+
+	public static bool HasRequiredResources(NamedInt[] resources)
+	{
+		if (resources == null)
+		{
+			return true;
+		}
+		int i = 0;
+		int num = resources.Length;
+		while (i < num)
+		{
+			NamedInt namedInt = resources[i];
+			if (MyPlayer.GetResource(namedInt.name) < namedInt.value)
+			{
+				return false;
+			}
+			i++;
+		}
+		return true;
+	}
+
+	public static void ShowMessage(string msg, float duration = 3f)
+	{
+		MyPlayer.ShowMessage(msg, Color.white, duration);
+	}
+
+	public static void ShowMessage(string msg, Color c, float duration)
+	{
+		if (MyPlayer.myShip != null && MyPlayer.myShip.hudText != null && UIWindow.current == null)
+		{
+			MyPlayer.myShip.hudText.Add(msg, c, duration);
+		}
+		else
+		{
+			UIStatusBar.Show(msg, duration);
+		}
+	}
+
+	public static void ShowLocalized(string msg, float duration = 3f)
+	{
+		MyPlayer.ShowLocalized(msg, Color.white, duration);
+	}
+
+	public static void ShowLocalized(string msg, Color c, float duration)
+	{
+		if (MyPlayer.myShip != null && MyPlayer.myShip.hudText != null && UIWindow.current == null)
+		{
+			MyPlayer.myShip.hudText.AddLocalized(msg, c, duration);
+		}
+		else
+		{
+			UIStatusBar.ShowLocalized(msg, duration);
+		}
+	}
+
+	public static void CreatePrivateInstance(GameZone.RegionType type)
+	{
+		// New instances can only be made from a world region below 10000.
+		if (TNManager.channelID < 10000)
+		{
+			// Private instance channels start at 10001, above the world region range, and go up to
+			// 100010000.
+			int num = 10001 + GameConfig.random.Range(100000000);
+			MyPlayer.SetRegionProperties(num, type);
+			MyPlayer.carryOverKillPoints = 0;
+			MyPlayer.carryOverFollowers = 0;
+			GameZone.UpdateChannelInfo(true);
+			MyPlayer.target = null;
+			DataNode dataNode = MyPlayer.worldData;
+			dataNode.RemoveChild("pos");
+			dataNode.RemoveChild("angle");
+			dataNode.RemoveChild("town");
+			dataNode.RemoveChild("side");
+			MyPlayer.Sync();
+			MyPlayer.Save(true);
+			TNManager.SetTimeout(30);
+			TNManager.JoinChannel(num, "3. Procedural", false, 128, null);
+			UILoadingScreen.ShowLocalized("Loading", 0f);
+		}
+		else
+		{
+			NGUITools.PlaySound(GameAudio.instance.error);
+		}
+	}
+
+	public static void Duel(string targetPlayerName, bool invite = false)
+	{
+		if (MyPlayer.myShip == null || MyPlayer.myShip.isInCombat)
+		{
+			UIStatusBar.ShowLocalized("FT combat");
+			NGUITools.PlaySound(GameAudio.instance.error);
+		}
+		else if (TNManager.channelID < 10000)
+		{
+			// Without an invite, the channel comes from the target's name, so the same name gives
+			// the same channel in this process. Abs keeps the remainder positive.
+			int num = ((!invite) ? (10001 + Mathf.Abs(targetPlayerName.GetHashCode() % 10000000)) : UnityEngine.Random.Range(10001, 100000000));
+			if (invite)
+			{
+				UIGameChat.Invite(targetPlayerName, num, 18, GameZone.RegionType.Duel);
+			}
+			MyPlayer.TravelTo(num, GameZone.RegionType.Duel);
+		}
+		else
+		{
+			UIStatusBar.ShowLocalized("Not in instance");
+			NGUITools.PlaySound(GameAudio.instance.error);
+		}
+	}
+
+	public static void Observe(int id)
+	{
+		if (id == TNManager.channelID)
+		{
+			MyPlayer.Observe(true);
+			return;
+		}
+		if (MyPlayer.myShip == null || !MyPlayer.myShip.isInCombat)
+		{
+			if (id == TNManager.channelID)
+			{
+				MyPlayer.isObserver = true;
+				if (MyPlayer.myShip != null)
+				{
+					MyPlayer.myShip.DestroySelf();
+				}
+				if (MyPlayer.onSkillsChanged != null)
+				{
+					MyPlayer.onSkillsChanged();
+				}
+				if (UIObserver.instance != null)
+				{
+					UIObserver.instance.Refresh();
+				}
+			}
+			else
+			{
+				MyPlayer.isObserver = true;
+				MyPlayer.TravelTo(id, GameZone.RegionType.World);
+			}
+			return;
+		}
+		UIStatusBar.ShowLocalized("FT combat");
+		NGUITools.PlaySound(GameAudio.instance.error);
+	}
+
+	public static void Observe(bool val)
+	{
+		if (MyPlayer.isObserver != val)
+		{
+			if (val)
+			{
+				MyPlayer.isObserver = true;
+				if (MyPlayer.myShip)
+				{
+					MyPlayer.myShip.DestroySelf();
+					MyPlayer.myShip = null;
+				}
+				if (UIObserver.instance != null)
+				{
+					UIObserver.instance.Refresh();
+				}
+			}
+			else
+			{
+				int regionID = MyPlayer.regionID;
+				MyPlayer.isObserver = false;
+				if (regionID == TNManager.channelID)
+				{
+					if (UIObserver.instance != null)
+					{
+						UIObserver.instance.Refresh();
+					}
+				}
+				else
+				{
+					MyPlayer.TravelTo(regionID, GameZone.RegionType.World);
+				}
+			}
+		}
+	}
+
+	private static void SetRegionProperties(int regionID, GameZone.RegionType type)
+	{
+		GameZone.desiredRegionType = type;
+		// World regions use the desired challenge level, duels are fixed at 18, and other
+		// instances use at least level 1.
+		if (regionID < 10000)
+		{
+			GameZone.initialLevel = MyPlayer.desiredChallengeLevel;
+		}
+		else if (type == GameZone.RegionType.Duel)
+		{
+			GameZone.initialLevel = 18;
+		}
+		else
+		{
+			GameZone.initialLevel = Mathf.Max(1, MyPlayer.desiredChallengeLevel);
+		}
+	}
+
+	public static void TravelTo(int regionID, GameZone.RegionType type = GameZone.RegionType.World)
+	{
+		if (TNManager.channelID == regionID)
+		{
+			return;
+		}
+		// Only world regions 0-9999 are joined as persistent. Normal is turned into Combat outside
+		// that range.
+		bool flag = regionID >= 0 && regionID < 10000;
+		if (type == GameZone.RegionType.Normal && !flag)
+		{
+			type = GameZone.RegionType.Combat;
+		}
+		GameZone.UpdateChannelInfo(true);
+		MyPlayer.SetRegionProperties(regionID, type);
+		MyPlayer.carryOverKillPoints = 0;
+		MyPlayer.carryOverFollowers = 0;
+		MyPlayer.target = null;
+		// An observer does not record the destination as their own region.
+		if (!MyPlayer.isObserver)
+		{
+			MyPlayer.regionID = regionID;
+		}
+		DataNode dataNode = MyPlayer.worldData;
+		dataNode.RemoveChild("pos");
+		dataNode.RemoveChild("angle");
+		dataNode.RemoveChild("side");
+		// Sync and save are skipped while in channel 10000.
+		if (TNManager.channelID != 10000)
+		{
+			MyPlayer.Sync();
+			MyPlayer.Save(true);
+		}
+		TNManager.SetTimeout(30);
+		TNManager.JoinChannel(regionID, "3. Procedural", flag, 128, null);
+		UILoadingScreen.ShowLocalized("Loading", 0f);
+	}
+
+	public static void TravelTo(int regionID, Vector3 arrivingPosition, float arrivingAngle, int arrivingSide)
+	{
+		if (MyPlayer.myShip != null)
+		{
+			MyPlayer.carryOverKillPoints = MyPlayer.myShip.killCount;
+			// One follower per 3 kills, or the count of same-faction AI ships chasing the player
+			// if that is higher, capped at 2. E.g. 7 kills gives 2.
+			MyPlayer.carryOverFollowers = MyPlayer.carryOverKillPoints / 3 + 0;
+			int num = 0;
+			for (int i = 0; i < GameShip.list.size; i++)
+			{
+				GameShip gameShip = GameShip.list[i];
+				if (!(gameShip.player != null) && gameShip.factionID == MyPlayer.myShip.factionID)
+				{
+					AIShip component = gameShip.GetComponent<AIShip>();
+					if (component != null && component.currentTarget == MyPlayer.myShip)
+					{
+						num++;
+					}
+				}
+			}
+			MyPlayer.carryOverFollowers = Mathf.Max(num, MyPlayer.carryOverFollowers);
+			if (MyPlayer.carryOverFollowers > 2)
+			{
+				MyPlayer.carryOverFollowers = 2;
+			}
+		}
+		else
+		{
+			MyPlayer.carryOverKillPoints = 0;
+			MyPlayer.carryOverFollowers = 0;
+		}
+		MyPlayer.SetRegionProperties(regionID, GameZone.RegionType.World);
+		GameZone.UpdateChannelInfo(true);
+		MyPlayer.target = null;
+		MyPlayer.regionID = regionID;
+		DataNode dataNode = MyPlayer.worldData;
+		dataNode.RemoveChild("town");
+		// The arrival position, angle and side replace the town so the ship spawns where it
+		// crossed over.
+		dataNode.SetChild("pos", arrivingPosition);
+		dataNode.SetChild("angle", arrivingAngle);
+		dataNode.SetChild("side", arrivingSide);
+		MyPlayer.Sync();
+		MyPlayer.Save(true);
+		TNManager.SetTimeout(30);
+		TNManager.JoinChannel(regionID, "3. Procedural", true, 128, null);
+		UILoadingScreen.ShowLocalized("Loading", 0f);
+	}
+
+	public static void ClearRespawnPosition()
+	{
+		DataNode dataNode = MyPlayer.worldData;
+		dataNode.RemoveChild("pos");
+		dataNode.RemoveChild("angle");
+		dataNode.RemoveChild("town");
+		dataNode.RemoveChild("side");
+		MyPlayer.Sync();
+	}
+
+	public static bool canDiveForItems
+	{
+		get
+		{
+			if (MyPlayer.level < 4)
+			{
+				return false;
+			}
+			// "Salvage" holds the server second when diving is next allowed. Clearing it with
+			// false sets a random 600-900 s wait.
+			long num = MyPlayer.Get<long>("Salvage");
+			long num2 = TNManager.serverTime / 1000L;
+			return num < num2;
+		}
+		set
+		{
+			if (!value)
+			{
+				long num = TNManager.serverTime / 1000L;
+				MyPlayer.Set("Salvage", num + (long)UnityEngine.Random.Range(600, 900));
+			}
+			else
+			{
+				MyPlayer.Set("Salvage", 0);
+			}
+		}
+	}
+
+	public static bool Has(string key)
+	{
+		return MyPlayer.data.GetChild(key) != null;
+	}
+
+	public static T Get<T>(string key)
+	{
+		return MyPlayer.data.GetChild<T>(key);
+	}
+
+	public static T Get<T>(string key, T def)
+	{
+		return MyPlayer.data.GetChild<T>(key, def);
+	}
+
+	public static void Set(string key, object val)
+	{
+		MyPlayer.data.SetChild(key, val);
+		MyPlayer.syncNeeded = true;
+	}
+
+	public static void Delete(string key)
+	{
+		MyPlayer.data.RemoveChild(key);
+		MyPlayer.syncNeeded = true;
+	}
+
+	/// <summary>
+	/// A pending sync also marks the data for saving.
+	/// </summary>
+	public static void Sync()
+	{
+		if (MyPlayer.syncNeeded)
+		{
+			MyPlayer.saveNeeded = true;
+		}
+		MyPlayer.syncNeeded = false;
+		TNManager.SyncPlayerData();
+	}
+
+	public static void Save(bool encoded = true)
+	{
+		// The flag is cleared before saving, so changes made during the save mark it again.
+		MyPlayer.saveNeeded = false;
+		GlobalManager.Save(encoded);
+	}
+
+	public static GameConfig.Reaction GetReaction(GameUnit unit)
+	{
+		return GameConfig.GetReaction(MyPlayer.activeFaction, unit.factionID);
+	}
+
+	public static bool GiveAward(string targetPlayer, int quality)
+	{
+		// Quality is clamped to 12-15, needing 150, 225, 300 or 375 talent points.
+		quality = Mathf.Clamp(quality, 12, 15);
+		int num = quality - 12;
+		if (!MyPlayer.MeetsTalentRequirement(150 + num * 75))
+		{
+			return false;
+		}
+		if (targetPlayer == TNManager.playerName)
+		{
+			return false;
+		}
+		long num2 = MyPlayer.Get<long>("award" + quality, 0L);
+		long num3 = TNManager.serverTime / 1000L;
+		if (num2 < num3)
+		{
+			GamePlayer gamePlayer = GamePlayer.Find(targetPlayer);
+			if (gamePlayer != null && gamePlayer.isAFK)
+			{
+				return false;
+			}
+			if (gamePlayer == GamePlayer.me)
+			{
+				return false;
+			}
+			if (gamePlayer != null)
+			{
+				// The cooldown for a single target is 900/1800/3600/7200 s for quality
+				// 12/13/14/15, stored as a server-second deadline.
+				int num4 = 900;
+				if (quality == 15)
+				{
+					num4 = 7200;
+				}
+				else if (quality == 14)
+				{
+					num4 = 3600;
+				}
+				else if (quality == 13)
+				{
+					num4 = 1800;
+				}
+				MyPlayer.Set("award" + quality, num3 + num4);
+				PlayerItem playerItem = GameConfig.GenerateRandomItem(gamePlayer.level, false, quality, null);
+				gamePlayer.tno.Send("OnGive", gamePlayer.netPlayer, new object[]
+				{
+					playerItem,
+					(!MyPlayer.isAnonymous) ? GamePlayer.me.netPlayer.id : (-1)
+				});
+				return true;
+			}
+			UIGameChat.AddCurrent(Localization.Format("Player not found", new object[] { targetPlayer }), Color.yellow);
+		}
+		else
+		{
+			UIGameChat.AddCurrent(Localization.Format("Please wait", new object[] { num2 - num3 }), Color.yellow);
+		}
+		return false;
+	}
+
+	public static bool GiveAward(int quality)
+	{
+		quality = Mathf.Clamp(quality, 12, 15);
+		int num = quality - 12;
+		if (!MyPlayer.MeetsTalentRequirement(150 + num * 75))
+		{
+			return false;
+		}
+		long num2 = MyPlayer.Get<long>("award" + quality, 0L);
+		long num3 = TNManager.serverTime / 1000L;
+		if (num2 < num3)
+		{
+			bool flag = false;
+			for (int i = 0; i < GamePlayer.list.size; i++)
+			{
+				GamePlayer gamePlayer = GamePlayer.list[i];
+				// Self, null and AFK players are skipped, and observers only count when they still
+				// have a ship.
+				if (!(gamePlayer == GamePlayer.me) && !(gamePlayer == null) && !gamePlayer.isAFK)
+				{
+					if (!gamePlayer.isObserver || GameShip.Find(gamePlayer) != null)
+					{
+						flag = true;
+						PlayerItem playerItem = GameConfig.GenerateRandomItem(gamePlayer.level, false, quality, null);
+						gamePlayer.tno.Send("OnGive", gamePlayer.netPlayer, new object[]
+						{
+							playerItem,
+							(!MyPlayer.isAnonymous) ? GamePlayer.me.netPlayer.id : (-1)
+						});
+					}
+				}
+			}
+			if (flag)
+			{
+				// Awarding everyone costs a longer cooldown: 1800/3600/7200/18000 s. It is only
+				// set if someone received an item, and the method always returns false.
+				int num4 = 1800;
+				if (quality == 15)
+				{
+					num4 = 18000;
+				}
+				else if (quality == 14)
+				{
+					num4 = 7200;
+				}
+				else if (quality == 13)
+				{
+					num4 = 3600;
+				}
+				MyPlayer.Set("award" + quality, num3 + num4);
+			}
+		}
+		else
+		{
+			UIGameChat.AddCurrent(Localization.Format("Please wait", new object[] { num2 - num3 }), Color.yellow);
+		}
+		return false;
+	}
+
+	public static bool SummonShip(int size, int faction)
+	{
+		size = Mathf.Clamp(size, 0, 4);
+		if (size == 0 && !MyPlayer.MeetsTalentRequirement(150))
+		{
+			return false;
+		}
+		if (size == 1 && !MyPlayer.MeetsTalentRequirement(225))
+		{
+			return false;
+		}
+		if (size == 2 && !MyPlayer.MeetsTalentRequirement(300))
+		{
+			return false;
+		}
+		if (size == 3 && !MyPlayer.MeetsTalentRequirement(375))
+		{
+			return false;
+		}
+		if (size == 4 && !MyPlayer.MeetsTalentRequirement(450))
+		{
+			return false;
+		}
+		if (faction < 0 || faction >= GameConfig.factions.children.size)
+		{
+			return false;
+		}
+		long num = MyPlayer.Get<long>("summon" + size, 0L);
+		long num2 = TNManager.serverTime / 1000L;
+		if (num < num2)
+		{
+			Vector3 position;
+			float angle;
+			if (GameShip.GetRandomSpawnPosition(out position, out angle, true, false))
+			{
+				// The cooldown grows with size: 300 × (size + 1), e.g. size 4 waits 1500 s.
+				MyPlayer.Set("summon" + size, num2 + (long)(300 * (size + 1)));
+				// The summoned ship is at half the zone challenge level, capped at 5.
+				int num3 = Mathf.Min(GameZone.challengeLevel / 2, 5);
+				GameShip.CreateRandom(position, angle, faction, size, num3);
+			}
+		}
+		else
+		{
+			UIGameChat.AddCurrent(Localization.Format("Please wait", new object[] { num - num2 }), Color.yellow);
+		}
+		return false;
+	}
+
+	public static bool hasInventorySpace
+	{
+		get
+		{
+			return MyPlayer.countInventorySpace > 0;
+		}
+	}
+
+	public static int countInventorySpace
+	{
+		get
+		{
+			// The inventory has 25 slots, and each non-empty child uses one. The result is never
+			// below 0.
+			int num = 25;
+			DataNode dataNode = MyPlayer.inventory;
+			if (dataNode != null)
+			{
+				for (int i = 0; i < dataNode.children.size; i++)
+				{
+					if (dataNode.children[i].value != null)
+					{
+						num--;
+					}
+				}
+			}
+			return (num >= 0) ? num : 0;
+		}
+	}
+
+	public static bool CanPickup(PlayerItem item)
+	{
+		if (item == null)
+		{
+			return true;
+		}
+		if (item.type == "Shipment")
+		{
+			DataNode dataNode = MyPlayer.equipment;
+			int num = MyPlayer.cargoSlots;
+			for (int i = 0; i < num; i++)
+			{
+				string name = "Cargo" + i;
+				item = dataNode.GetChild<PlayerItem>(name);
+				if (item == null)
+				{
+					return true;
+				}
+			}
+		}
+		else
+		{
+			return MyPlayer.hasInventorySpace;
+		}
+		return false;
+	}
+
+	public static bool AddToVault(PlayerItem item)
+	{
+		if (item == null)
+		{
+			return false;
+		}
+		// The vault holds up to 120 numbered slots.
+		int num = 120;
+		DataNode dataNode = MyPlayer.vault;
+		if (dataNode != null)
+		{
+			for (int i = 0; i < num; i++)
+			{
+				string name = i.ToString();
+				DataNode dataNode2 = dataNode.GetChild(name, true);
+				if (dataNode2.Get<PlayerItem>() == null)
+				{
+					dataNode2.value = item;
+					UIItemSlot.UpdateSlot(name);
+					if (UITown.isVisible)
+					{
+						// The shown count leaves out one child, the "time" entry that the item
+						// searches above also skip.
+						UITown.instance.vaultCount.text = Mathf.Max(0, MyPlayer.vault.children.size - 1).ToString();
+					}
+					MyPlayer.saveNeeded = true;
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
+	public static bool AddItem(PlayerItem item, bool notify = true, bool ignoreDuplicates = false, bool sync = true)
+	{
+		if (item == null)
+		{
+			return false;
+		}
+		DataNode dataNode = MyPlayer.equipment;
+		if (item.type == "Shipment")
+		{
+			int num = MyPlayer.cargoSlots;
+			for (int i = 0; i < num; i++)
+			{
+				string name = "Cargo" + i;
+				DataNode dataNode2 = dataNode.GetChild(name, true);
+				if (!(dataNode2.Get<PlayerItem>() != null))
+				{
+					dataNode2.value = item;
+					UIItemSlot.UpdateSlot(name);
+					MyPlayer.saveNeeded = true;
+					if (notify)
+					{
+						MyPlayer.ShowMessage("+" + NGUIText.EncodeColor(item.name, item.color), Color.white, 0f);
+						NGUITools.PlaySound(GameAudio.instance.gainItem, 0.35f);
+					}
+					if (UITown.isVisible)
+					{
+						UITown.instance.vaultCount.text = Mathf.Max(0, MyPlayer.vault.children.size - 1).ToString();
+					}
+					if (sync && MyPlayer.onSync != null)
+					{
+						MyPlayer.onSync();
+					}
+					return true;
+				}
+			}
+			return false;
+		}
+		int num2 = 25;
+		DataNode dataNode3 = MyPlayer.inventory;
+		if (dataNode3 != null)
+		{
+			// With ignoreDuplicates, an item worth 0 gold that is already owned anywhere counts as
+			// added without taking a slot.
+			if (ignoreDuplicates && item.gold == 0 && MyPlayer.HasItem(item.name))
+			{
+				return true;
+			}
+			for (int j = 0; j < num2; j++)
+			{
+				string name2 = j.ToString();
+				DataNode dataNode4 = dataNode3.GetChild(name2, true);
+				if (!(dataNode4.Get<PlayerItem>() != null))
+				{
+					dataNode4.value = item;
+					UIItemSlot.UpdateSlot(name2);
+					MyPlayer.saveNeeded = true;
+					if (notify)
+					{
+						MyPlayer.ShowMessage("+" + item.name, Color.white, 0f);
+						NGUITools.PlaySound(GameAudio.instance.gainItem, 0.35f);
+						UIProTip.Show(32, null, 0);
+					}
+					if (UITown.isVisible)
+					{
+						UITown.instance.vaultCount.text = Mathf.Max(0, MyPlayer.vault.children.size - 1).ToString();
+					}
+					if (sync && MyPlayer.onSync != null)
+					{
+						MyPlayer.onSync();
+					}
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
+	public static PlayerItem GetEquippedItem(string type)
+	{
+		if (!string.IsNullOrEmpty(type))
+		{
+			DataNode dataNode = MyPlayer.equipment;
+			if (type == "Cargo" || type == "Shipment")
+			{
+				int num = MyPlayer.cargoSlots;
+				for (int i = 0; i < num; i++)
+				{
+					string name = "Cargo" + i;
+					DataNode dataNode2 = dataNode.GetChild(name, true);
+					PlayerItem playerItem = dataNode2.Get<PlayerItem>();
+					if (playerItem != null)
+					{
+						return playerItem;
+					}
+				}
+				return null;
+			}
+			DataNode dataNode3 = dataNode.GetChild(type, true);
+			return dataNode3.Get<PlayerItem>();
+		}
+		return null;
+	}
+
+	public static bool CanEquip(PlayerItem item)
+	{
+		// EquipItem returns the item itself when it cannot be placed. testRun leaves the data
+		// untouched.
+		return item != MyPlayer.EquipItem(item, null, false, true);
+	}
+
+	public static void EquipItems(List<PlayerItem> items, bool sync = true)
+	{
+		DataNode node = MyPlayer.equipment;
+		int i = 0;
+		int size = items.size;
+		while (i < size)
+		{
+			PlayerItem playerItem = MyPlayer.EquipItem(items[i], node, false, false);
+			if (playerItem != null)
+			{
+				MyPlayer.AddItem(playerItem, false, false, false);
+			}
+			i++;
+		}
+		Effect.CreatePlayerEffects();
+		if (MyPlayer.onSync != null)
+		{
+			MyPlayer.onSync();
+		}
+		MyPlayer.saveNeeded = true;
+		MyPlayer.syncNeeded = true;
+		if (sync)
+		{
+			MyPlayer.Sync();
+		}
+	}
+
+	public static PlayerItem CreateBundle()
+	{
+		DataNode dataNode = MyPlayer.equipment;
+		List<PlayerItem> list = new List<PlayerItem>();
+		System.Collections.Generic.List<NamedInt> list2 = new System.Collections.Generic.List<NamedInt>();
+		for (int i = 0; i < dataNode.children.size; i++)
+		{
+			DataNode dataNode2 = dataNode.children[i];
+			PlayerItem playerItem = dataNode2.Get<PlayerItem>();
+			if (playerItem != null)
+			{
+				if (!playerItem.canBeBundled)
+				{
+					continue;
+				}
+				playerItem.AddStats(list2, playerItem.level, -1);
+				list.Add(playerItem);
+				dataNode2.value = null;
+			}
+		}
+		if (list.size > 0 && list2.Count > 0)
+		{
+			string highestStat = MyPlayer.GetHighestStat(list2);
+			PlayerItem playerItem2 = new PlayerItem();
+			playerItem2.name = Localization.Format("X Bundle", new object[]
+			{
+				Localization.Get(highestStat)
+			});
+			playerItem2.quest = new DataNode("Quest", list);
+			StringBuilder stringBuilder = new StringBuilder();
+			for (int j = 0; j < list.size; j++)
+			{
+				if (j != 0)
+				{
+					stringBuilder.Append("\n- ");
+				}
+				else
+				{
+					stringBuilder.Append("- ");
+				}
+				stringBuilder.Append(list[j].name);
+			}
+			playerItem2.info = stringBuilder.ToString();
+			MyPlayer.syncNeeded = true;
+			MyPlayer.saveNeeded = true;
+			if (MyPlayer.onSync != null)
+			{
+				MyPlayer.onSync();
+			}
+			if (MyPlayer.onStatsChanged != null)
+			{
+				MyPlayer.onStatsChanged();
+			}
+			return playerItem2;
+		}
+		return null;
+	}
+
+	private static string GetHighestStat(System.Collections.Generic.List<NamedInt> stats)
+	{
+		if (stats != null)
+		{
+			int num = int.MinValue;
+			string result = null;
+			int i = 0;
+			int count = stats.Count;
+			while (i < count)
+			{
+				NamedInt namedInt = stats[i];
+				if (namedInt.name != "Level")
+				{
+					if (namedInt.value > num)
+					{
+						num = namedInt.value;
+						result = namedInt.name;
+					}
+				}
+				i++;
+			}
+			return result;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Returns the item it displaced (null if the slot was empty), or the item itself when it is
+	/// refused, already equipped, or no slot is free.
+	/// </summary>
+	public static PlayerItem EquipItem(PlayerItem item, DataNode eq = null, bool refreshEffects = true, bool testRun = false)
+	{
+		if (item == null)
+		{
+			return null;
+		}
+		if (!string.IsNullOrEmpty(item.type))
+		{
+			if (!item.meetsLevelRequirement)
+			{
+				return item;
+			}
+			if (eq == null)
+			{
+				eq = MyPlayer.equipment;
+			}
+			if (item.type == "Cargo" || item.type == "Shipment")
+			{
+				int num = MyPlayer.cargoSlots;
+				for (int i = 0; i < num; i++)
+				{
+					string name = "Cargo" + i;
+					DataNode dataNode = eq.GetChild(name, true);
+					PlayerItem playerItem = dataNode.Get<PlayerItem>();
+					if (playerItem == null)
+					{
+						if (!testRun)
+						{
+							dataNode.value = item;
+							UIItemSlot.UpdateSlot(name);
+							MyPlayer.saveNeeded = true;
+							MyPlayer.syncNeeded = true;
+							if (refreshEffects)
+							{
+								Effect.CreatePlayerEffects();
+							}
+						}
+						return playerItem;
+					}
+				}
+				return item;
+			}
+			if (item.type == "Paint")
+			{
+				Steam.UnlockAchievement("Customize", true);
+				for (int j = 0; j < 2; j++)
+				{
+					string name2 = "Paint" + j;
+					DataNode dataNode2 = eq.GetChild(name2, true);
+					PlayerItem playerItem2 = dataNode2.Get<PlayerItem>();
+					if (playerItem2 == null)
+					{
+						if (!testRun)
+						{
+							dataNode2.value = item;
+							UIItemSlot.UpdateSlot(name2);
+							MyPlayer.saveNeeded = true;
+							MyPlayer.syncNeeded = true;
+						}
+						return playerItem2;
+					}
+				}
+			}
+			else if (item.type == "Dye")
+			{
+				Steam.UnlockAchievement("Customize", true);
+				for (int k = 0; k < 2; k++)
+				{
+					string name3 = "Dye" + k;
+					DataNode dataNode3 = eq.GetChild(name3, true);
+					PlayerItem playerItem3 = dataNode3.Get<PlayerItem>();
+					if (playerItem3 == null)
+					{
+						if (!testRun)
+						{
+							dataNode3.value = item;
+							UIItemSlot.UpdateSlot(name3);
+							MyPlayer.saveNeeded = true;
+							MyPlayer.syncNeeded = true;
+						}
+						return playerItem3;
+					}
+				}
+			}
+			else
+			{
+				if (item.type == "Symbol")
+				{
+					Steam.UnlockAchievement("Customize", true);
+				}
+				DataNode dataNode4 = eq.GetChild(item.type, true);
+				PlayerItem playerItem4 = dataNode4.Get<PlayerItem>();
+				// Equipping an item that is already in its slot changes nothing.
+				if (playerItem4 == item)
+				{
+					return item;
+				}
+				if (!testRun)
+				{
+					dataNode4.value = item;
+					UIItemSlot.UpdateSlot(item.type);
+					MyPlayer.saveNeeded = true;
+					MyPlayer.syncNeeded = true;
+					if (refreshEffects)
+					{
+						Effect.CreatePlayerEffects();
+					}
+					MyPlayer.UnlockEquipmentAchievements(item);
+				}
+				return playerItem4;
+			}
+		}
+		return item;
+	}
+
+	public static int GetCounter(string name)
+	{
+		DataNode dataNode = TNManager.playerDataNode;
+		// "Counters" is kept as the first child so later lookups only check index 0.
+		if (dataNode.children.size == 0)
+		{
+			return 0;
+		}
+		DataNode dataNode2 = dataNode.children[0];
+		if (dataNode2.name != "Counters")
+		{
+			dataNode2 = dataNode.GetChild("Counters", true);
+			dataNode.children.Remove(dataNode2);
+			dataNode.children.Insert(0, dataNode2);
+		}
+		return dataNode2.GetChild<int>(name);
+	}
+
+	public static int IncrementCounter(string name)
+	{
+		DataNode dataNode = TNManager.playerDataNode.GetChild("Counters", true).GetChild(name, true);
+		int num = dataNode.Get<int>() + 1;
+		dataNode.value = num;
+		MyPlayer.saveNeeded = true;
+		return num;
+	}
+
+	public static void UnlockEquipmentAchievements(PlayerItem item)
+	{
+		GameShip gameShip = MyPlayer.myShip;
+		if (gameShip != null && item != null)
+		{
+			if (item.quality > 13)
+			{
+				Steam.UnlockAchievement("Gearing Up", true);
+			}
+			if (gameShip.GetStat(GameTools.statHull, true) > 999 || gameShip.GetStat(GameTools.statDamage, true) > 999 || gameShip.GetStat(GameTools.statDiplomacy, true) > 999)
+			{
+				Steam.UnlockAchievement("Triple Digits", true);
+			}
+			if (item.type == "Paint" || item.type == "Dye" || item.type == "Symbol")
+			{
+				Steam.UnlockAchievement("Customize", true);
+			}
+		}
+	}
+
+	public static bool IsUnlocked(string key)
+	{
+		DataNode dataNode = TNManager.playerDataNode.GetChild("Unlocks", true);
+		return dataNode.GetChild<bool>(key, false);
+	}
+
+	public static void Unlock(string key)
+	{
+		DataNode dataNode = TNManager.playerDataNode.GetChild("Unlocks", true);
+		DataNode dataNode2 = dataNode.GetChild(key, true);
+		if (dataNode2.Get<bool>(false))
+		{
+			return;
+		}
+		if (key == "Sloop of War" || key == "Schooner")
+		{
+			UIProTip.Hide(26, true);
+		}
+		dataNode2.value = true;
+		MyPlayer.saveNeeded = true;
+		int num = 0;
+		int num2 = 0;
+		List<DataNode> children = GameConfig.ships.children;
+		int i = 0;
+		int size = children.size;
+		while (i < size)
+		{
+			DataNode dataNode3 = dataNode.GetChild(children[i].name);
+			if (dataNode3 != null && dataNode3.Get<bool>(false))
+			{
+				num++;
+			}
+			else
+			{
+				num2++;
+			}
+			i++;
+		}
+		// Ship achievements need more than one unlocked ship and ignore the "Sloop" unlock. All
+		// Ships counts progress toward 11.
+		if (num > 1 && key != "Sloop")
+		{
+			Steam.UnlockAchievement("Ship Upgrade", false);
+			if (num2 == 0 || num > 10)
+			{
+				Steam.UnlockAchievement("All Ships", false);
+			}
+			else
+			{
+				Steam.ShowAchievementProgress("All Ships", num, 11, false);
+			}
+		}
+		if (key == "Zeppelin")
+		{
+			Steam.UnlockAchievement("Ship10", false);
+		}
+		Steam.SyncStatsAndAchievements();
+	}
+
+	public static void ResetShip()
+	{
+		if (!MyPlayer.ChooseShip(null))
+		{
+			return;
+		}
+		DataNode faction = GameConfig.GetFaction(MyPlayer.activeFaction);
+		if (faction == null)
+		{
+			return;
+		}
+		string affinity = MyPlayer.affinity;
+		// Starting resources come from the faction, with defaults raised by affinity: Trading 250
+		// gold, Combat 100 wood.
+		MyPlayer.ModifyResource("gold", faction.GetChild<int>("gold", (!(affinity == "Trading")) ? 100 : 250), false);
+		MyPlayer.ModifyResource("wood", faction.GetChild<int>("wood", (!(affinity == "Combat")) ? 50 : 100), false);
+		MyPlayer.ModifyResource("stone", faction.GetChild<int>("stone", 25), false);
+		MyPlayer.ModifyResource("powder", faction.GetChild<int>("powder", 15), false);
+		MyPlayer.Sync();
+	}
+
+	public static bool ChooseShip(string shipType)
+	{
+		// Choosing a ship is throttled to once per 5 seconds.
+		if (MyPlayer.mNextChoice > Time.time)
+		{
+			return false;
+		}
+		MyPlayer.mNextChoice = Time.time + 5f;
+		DataNode dataNode = GameConfig.ships;
+		if (dataNode == null || dataNode.children.size == 0)
+		{
+			Debug.LogError("Unable to load the ships!");
+			return false;
+		}
+		DataNode dataNode2 = (!string.IsNullOrEmpty(shipType)) ? dataNode.GetChild(shipType) : dataNode.children[0];
+		if (dataNode2 == null)
+		{
+			Debug.LogError("Unable to choose a ship '" + shipType + "'");
+			return false;
+		}
+		if (string.IsNullOrEmpty(shipType))
+		{
+			shipType = dataNode.children[0].name;
+		}
+		if (shipType == "Zeppelin")
+		{
+			Steam.UnlockAchievement("Ship10", true);
+		}
+		GamePlayer.me.SetShip(shipType);
+		GamePlayer.me.SafeRespawn();
+		MyPlayer.saveNeeded = true;
+		return true;
+	}
+
+	public static bool Buy(int price)
+	{
+		if (MyPlayer.ModifyResource("gold", -price, true) < 0)
+		{
+			string price2 = GameTools.FormatGold(price, false, true);
+			string text = GameTools.FormatGold(MyPlayer.gp, false, true);
+			UIStatusBar.Show(Localization.Format("Can't afford", new object[] { price2, text }), 3f);
+			NGUITools.PlaySound(GameAudio.instance.error);
+			return false;
+		}
+		return true;
+	}
+
+	public static bool CompleteQuest<T>(bool success = true) where T : Quest
+	{
+		GameUnit myShip = MyPlayer.myShip;
+		if (myShip == null)
+		{
+			return false;
+		}
+		Quest quest = myShip.GetComponent<T>();
+		if (quest != null)
+		{
+			if (MyPlayer.target == quest.targetUnit)
+			{
+				MyPlayer.target = null;
+			}
+			quest.Complete(success);
+			return true;
+		}
+		return false;
+	}
+
+	public static bool CompleteQuest<T>(string target, bool success = true) where T : Quest
+	{
+		GameUnit myShip = MyPlayer.myShip;
+		if (myShip == null)
+		{
+			return false;
+		}
+		bool result = false;
+		Quest[] components = myShip.GetComponents<T>();
+		int i = 0;
+		int num = components.Length;
+		while (i < num)
+		{
+			Quest quest = components[i];
+			if (quest.target == target)
+			{
+				if (MyPlayer.target == quest.targetUnit)
+				{
+					MyPlayer.target = null;
+				}
+				quest.Complete(success);
+				result = true;
+			}
+			i++;
+		}
+		return result;
+	}
+
+	public static bool CompleteBonus(Quest.Bonus bonus, bool success = true, Quest ignore = null)
+	{
+		GameUnit myShip = MyPlayer.myShip;
+		if (myShip == null)
+		{
+			return false;
+		}
+		bool result = false;
+		int frameCount = Time.frameCount;
+		// Quest components are fetched once per frame and reused by the calls made in that frame.
+		if (MyPlayer.mCachedQuests == null || MyPlayer.mQuestFrame != frameCount)
+		{
+			MyPlayer.mCachedQuests = myShip.GetComponents<Quest>();
+			MyPlayer.mQuestFrame = frameCount;
+		}
+		int i = 0;
+		int num = MyPlayer.mCachedQuests.Length;
+		while (i < num)
+		{
+			Quest quest = MyPlayer.mCachedQuests[i];
+			if (!(quest == ignore) && quest.CompleteBonus(bonus, success))
+			{
+				result = true;
+			}
+			i++;
+		}
+		return result;
+	}
+
+	public static bool CompleteBonus(Quest.Bonus bonus, string target, bool success = true, Quest ignore = null)
+	{
+		GameUnit myShip = MyPlayer.myShip;
+		if (myShip == null)
+		{
+			return false;
+		}
+		bool result = false;
+		int frameCount = Time.frameCount;
+		if (MyPlayer.mCachedQuests == null || MyPlayer.mQuestFrame != frameCount)
+		{
+			MyPlayer.mCachedQuests = myShip.GetComponents<Quest>();
+			MyPlayer.mQuestFrame = frameCount;
+		}
+		int i = 0;
+		int num = MyPlayer.mCachedQuests.Length;
+		while (i < num)
+		{
+			Quest quest = MyPlayer.mCachedQuests[i];
+			if (!(quest == ignore) && quest.target == target && quest.CompleteBonus(bonus, success))
+			{
+				result = true;
+			}
+			i++;
+		}
+		return result;
+	}
+
+	public static T GetQuest<T>() where T : Quest
+	{
+		GameUnit myShip = MyPlayer.myShip;
+		if (myShip == null)
+		{
+			return (T)((object)null);
+		}
+		T component = myShip.GetComponent<T>();
+		return (!(component != null) || !component.isValid) ? ((T)((object)null)) : component;
+	}
+
+	public static T GetQuest<T>(string target) where T : Quest
+	{
+		GameUnit myShip = MyPlayer.myShip;
+		if (myShip == null)
+		{
+			return (T)((object)null);
+		}
+		T[] components = myShip.GetComponents<T>();
+		int i = 0;
+		int num = components.Length;
+		while (i < num)
+		{
+			T result = components[i];
+			if (result != null)
+			{
+				if (result.isValid)
+				{
+					if (result.target == target)
+					{
+						return result;
+					}
+				}
+			}
+			i++;
+		}
+		return (T)((object)null);
+	}
+
+	public static Quest GetQuest(PlayerItem item)
+	{
+		GameUnit myShip = MyPlayer.myShip;
+		if (myShip == null)
+		{
+			return null;
+		}
+		Quest[] components = myShip.GetComponents<Quest>();
+		int i = 0;
+		int num = components.Length;
+		while (i < num)
+		{
+			Quest quest = components[i];
+			if (quest != null)
+			{
+				if (quest.item == item)
+				{
+					return quest;
+				}
+			}
+			i++;
+		}
+		return null;
+	}
+
+	public static bool CanFastTravelTo(int regionID)
+	{
+		if (MyPlayer.myShip != null && MyPlayer.myShip.isInCombat)
+		{
+			return false;
+		}
+		// Only world regions 0-10000 that are known zones are valid targets, and never during
+		// combat.
+		if (regionID < 0 || regionID > 10000)
+		{
+			return false;
+		}
+		ZoneData zone = GameWorld.GetZone(regionID, false);
+		if (zone == null)
+		{
+			return false;
+		}
+		int num = MyPlayer.savedFaction;
+		if (num == -1)
+		{
+			return false;
+		}
+		if (!MyPlayer.MeetsLevelRequirement(zone.challengeLevel, 0))
+		{
+			return false;
+		}
+		DataNode faction = GameConfig.GetFaction(num);
+		if (faction == null)
+		{
+			return false;
+		}
+		if (zone.factions[num] > 0)
+		{
+			return true;
+		}
+		if (GameConfig.alwaysAtWar)
+		{
+			return false;
+		}
+		int dominantPlayerFaction = zone.dominantPlayerFaction;
+		// With no dominant player faction, the player may only travel when the saved region is not
+		// a known zone.
+		if (dominantPlayerFaction == 0)
+		{
+			return GameWorld.GetZone(MyPlayer.regionID, false) == null;
+		}
+		return faction.GetChild<bool>("capAnywhere");
+	}
+
+	internal static void UpdateBoundItems()
+	{
+		// Bound items that still carry the previous stamp, or none, are moved to the new server
+		// time.
+		long num = MyPlayer.Get<long>("stamp");
+		long num2 = TNManager.serverTime;
+		MyPlayer.UpdateBoundItem(MyPlayer.vault, num, num2);
+		MyPlayer.UpdateBoundItem(MyPlayer.inventory, num, num2);
+		MyPlayer.UpdateBoundItem(MyPlayer.equipment, num, num2);
+		MyPlayer.Set("stamp", num2);
+	}
+
+	private static void UpdateBoundItem(DataNode node, long oldStamp, long newStamp)
+	{
+		int num = node.children.size;
+		// The loop walks backwards over the children.
+		while (num > 0)
+		{
+			num--;
+			DataNode dataNode = node.children[num];
+			if (dataNode.value != null)
+			{
+				if (dataNode.value is PlayerItem)
+				{
+					PlayerItem playerItem = dataNode.Get<PlayerItem>();
+					if (playerItem != null)
+					{
+						if (playerItem.Get<bool>("bound"))
+						{
+							if (playerItem.Get<long>("stamp", oldStamp) == oldStamp)
+							{
+								playerItem.Set("stamp", newStamp);
+							}
+						}
+					}
+				}
+			}
+		}
+	}
+
+	public delegate void OnResourceChanged(string name, int val);
+
+	private class ItemEntry
+	{
+		public PlayerItem item;
+
+		public int level;
+	}
+
+	public delegate void VoidDelegate();
+}
