@@ -172,6 +172,12 @@ public class AIShip : TNBehaviour
 	}
 
 	/// <summary>
+	/// Navigation priorities for NavigateTo: NoThreat outranks ordinary (0) orders.
+	/// </summary>
+
+	static public class Behavior { public const int NoThreat = 1; }
+
+	/// <summary>
 	/// Move the unit the specified location.
 	/// </summary>
 

@@ -41,7 +41,7 @@ public class BuffDef1 : Buff
 
 	void ApplyBuff (GameUnit target, float strength)
 	{
-		if (target && target is GameShip && target.isActive && GameConfig.GetReaction(target, mUnit) != GameFaction.Reaction.Hostile)
+		if (target && target is GameShip && target.isActive && GameConfig.GetReaction(target, mUnit) != GameConfig.Reaction.Hostile)
 		{
 			BuffHull buff = target.GetBuff<BuffHull>(true);
 			// A 3 s duration refreshed every second keeps the hull buff on for as long as units

@@ -40,7 +40,7 @@ public class BuffOff1 : Buff
 
 	void ApplyBuff (GameUnit target, float strength)
 	{
-		if (target && target is GameShip && target.isActive && GameConfig.GetReaction(target, mUnit) != GameFaction.Reaction.Hostile)
+		if (target && target is GameShip && target.isActive && GameConfig.GetReaction(target, mUnit) != GameConfig.Reaction.Hostile)
 		{
 			BuffDamage buff = target.GetBuff<BuffDamage>(true);
 			// A 3 s duration refreshed every second keeps the damage buff on while units stay in

@@ -70,7 +70,7 @@ public class GameBuilding : GameUnit
 
 		if (secondaryHealth < 1f)
 		{
-			if (GameConfig.GetReaction(this, unit) == Reaction.Enemy) return false;
+			if (GameConfig.GetReaction(this, unit) == GameConfig.Reaction.Hostile) return false;
 
 			if (secondaryHealth < 0.35f)
 			{
@@ -82,7 +82,7 @@ public class GameBuilding : GameUnit
 
 		if (health < 1f || secondaryHealth < 1f)
 		{
-			if (GameConfig.GetReaction(this, unit) == Reaction.Enemy) return false;
+			if (GameConfig.GetReaction(this, unit) == GameConfig.Reaction.Hostile) return false;
 
 			if (health < 0.5f)
 			{

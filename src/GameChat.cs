@@ -166,7 +166,7 @@ public class GameChat : TNBehaviour
 		}
 
 		if (onWho != null) onWho(name, faction, level, spec, channelID, ping, version, obs, afk,
-			(channelID > 10000) ? GameZone.RegionType.Solo : (GameZone.RegionType)0);
+			(channelID > 10000) ? GameZone.RegionType.Combat : (GameZone.RegionType)0);
 	}
 
 	[RFC]

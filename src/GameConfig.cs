@@ -1290,7 +1290,7 @@ public class GameConfig : TNBehaviour
 	{
 		if (rand == null) rand = random;
 		if (bias == Bias.None) bias = GetRandomBias(rand);
-		PlayerItem item = GenerateItemStub(quality, GameTools.itemHull, Prefix.Wood, rand);
+		PlayerItem item = GenerateItemStub(quality, GameTools.statHull, Prefix.Wood, rand);
 		float statMultiplier = GetItemStatMultiplier(level, item.quality, GetBaseItemStatSum("Hull"));
 
 		string[] names;
@@ -1336,7 +1336,7 @@ public class GameConfig : TNBehaviour
 	{
 		if (rand == null) rand = random;
 		if (bias == Bias.None) bias = GetRandomBias(rand);
-		PlayerItem item = GenerateItemStub(quality, GameTools.itemSails, Prefix.Cloth, rand);
+		PlayerItem item = GenerateItemStub(quality, GameTools.statSails, Prefix.Cloth, rand);
 		float statMultiplier = GetItemStatMultiplier(level, item.quality, GetBaseItemStatSum("Sails"));
 
 		string[] names;
@@ -1379,7 +1379,7 @@ public class GameConfig : TNBehaviour
 	{
 		if (rand == null) rand = random;
 		if (bias == Bias.None) bias = GetRandomBias(rand);
-		PlayerItem item = GenerateItemStub(quality, GameTools.itemCannons, Prefix.Metal, rand);
+		PlayerItem item = GenerateItemStub(quality, "Cannons", Prefix.Metal, rand);
 		float statMultiplier = GetItemStatMultiplier(level, item.quality, GetBaseItemStatSum("Cannons"));
 
 		float[] split;
@@ -1425,7 +1425,7 @@ public class GameConfig : TNBehaviour
 	{
 		if (rand == null) rand = random;
 		if (bias == Bias.None) bias = GetRandomBias(rand);
-		PlayerItem item = GenerateItemStub(quality, GameTools.itemAmmo, Prefix.Metal, rand);
+		PlayerItem item = GenerateItemStub(quality, "Ammo", Prefix.Metal, rand);
 		float statMultiplier = GetItemStatMultiplier(level, item.quality, GetBaseItemStatSum("Ammo"));
 
 		float[] split;
@@ -1472,7 +1472,7 @@ public class GameConfig : TNBehaviour
 	{
 		if (rand == null) rand = random;
 		if (bias == Bias.None) bias = GetRandomBias(rand);
-		PlayerItem item = GenerateItemStub(quality, GameTools.itemCrew, Prefix.Person, rand);
+		PlayerItem item = GenerateItemStub(quality, "Crew", Prefix.Person, rand);
 		float statMultiplier = GetItemStatMultiplier(level, item.quality, GetBaseItemStatSum("Crew"));
 
 		string[] names;
@@ -1545,7 +1545,7 @@ public class GameConfig : TNBehaviour
 	{
 		if (rand == null) rand = random;
 		if (bias == Bias.None) bias = GetRandomBias(rand);
-		PlayerItem item = GenerateUnnamedItemStub(quality, GameTools.itemCaptain, rand);
+		PlayerItem item = GenerateUnnamedItemStub(quality, "Captain", rand);
 		float statMultiplier = GetItemStatMultiplier(level, item.quality, GetBaseItemStatSum("Captain"));
 
 		float[] split;
@@ -1634,7 +1634,7 @@ public class GameConfig : TNBehaviour
 	static public PlayerItem GenerateRandomSpecialist (int level, int quality, RandomGenerator rand = null)
 	{
 		if (rand == null) rand = random;
-		var item = GenerateUnnamedItemStub(quality, GameTools.itemSpecialist, rand);
+		var item = GenerateUnnamedItemStub(quality, "Specialist", rand);
 		float statMultiplier = GetItemStatMultiplier(level, item.quality, GetBaseItemStatSum("Specialist"));
 
 		// Specialists are completely random at this point.

@@ -882,7 +882,7 @@ public class GamePlayer : TNBehaviour
 					GameZone.BeginContest();
 			}
 
-			if (GameZone.regionType != GameZone.RegionType.Newbie && !MyPlayer.isObserver)
+			if (GameZone.regionType != GameZone.RegionType.World && !MyPlayer.isObserver)
 				if (!TNServerInstance.isActive || TNServerInstance.playerCount > 1)
 					UIChat.Add(Localization.Get("Instance Help"), Color.yellow);
 
@@ -903,7 +903,7 @@ public class GamePlayer : TNBehaviour
 
 			int lvl = GameZone.challengeLevel;
 
-			if (GameZone.regionType == GameZone.RegionType.Newbie)
+			if (GameZone.regionType == GameZone.RegionType.World)
 			{
 				if (lvl == 0 && !MyPlayer.Get<bool>("tutorial0"))
 					StartCoroutine("FlipTown");
@@ -1775,7 +1775,7 @@ public class GamePlayer : TNBehaviour
 			}
 		}
 
-		if (GameZone.regionType == GameZone.RegionType.Newbie)
+		if (GameZone.regionType == GameZone.RegionType.World)
 		{
 			scripts.Add(typeof(BuffControlBonus), true);
 		}
@@ -1878,7 +1878,7 @@ public class GamePlayer : TNBehaviour
 					System.Type t = GlobalManager.GetType(script);
 
 					if (t == typeof(SkillBuildTown) && item.quest == null &&
-						GameZone.regionType == GameZone.RegionType.Newbie)
+						GameZone.regionType == GameZone.RegionType.World)
 						continue;
 
 					if (t != null && !scripts.Contains(t))
@@ -1980,7 +1980,7 @@ public class GamePlayer : TNBehaviour
 
 	public void AdjustReputation (int withFaction, int amount)
 	{
-		if (amount > 0f || GameZone.regionType == GameZone.RegionType.Newbie)
+		if (amount > 0f || GameZone.regionType == GameZone.RegionType.World)
 		{
 			if (tno.isMine)
 			{

@@ -537,7 +537,7 @@ public class GameShip : Ship
 
 				if (us.mAI != null)
 				{
-					if (us.mAI.followTarget == this && GameConfig.GetReaction(factionID, us.factionID) != GameConfig.Reaction.Enemy) return us;
+					if (us.mAI.followTarget == this && GameConfig.GetReaction(factionID, us.factionID) != GameConfig.Reaction.Hostile) return us;
 				}
 			}
 			return null;
@@ -917,6 +917,12 @@ public class GameShip : Ship
 	}
 
 	/// <summary>
+	/// Values of 'adversary': None means the ship is nobody's adversary.
+	/// </summary>
+
+	static public class AdversaryID { public const int None = 0; }
+
+	/// <summary>
 	/// Adversary tier of this ship.
 	/// </summary>
 
@@ -1255,7 +1261,7 @@ public class GameShip : Ship
 
 			if (fid == 0)
 			{
-				if (GameZone.challengeLevel < 1 || GameZone.isSafe || GameZone.regionType != GameZone.RegionType.Regular)
+				if (GameZone.challengeLevel < 1 || GameZone.isSafe || GameZone.regionType != GameZone.RegionType.World)
 				{
 					fid = GamePlayer.GetUnderdogFaction(null);
 					if (fid == 0) fid = 1;
@@ -1299,7 +1305,7 @@ public class GameShip : Ship
 			}
 
 			// If we just traveled to the very first region, start the tutorial quest
-			if (GameZone.regionType == GameZone.RegionType.Regular)
+			if (GameZone.regionType == GameZone.RegionType.World)
 			{
 				int tut1 = MyPlayer.Get<int>("tutorial1");
 				if (tut1 == 1)
@@ -1433,7 +1439,7 @@ public class GameShip : Ship
 		{
 			GameShip ship = list[i];
 
-			if (ship && GameConfig.GetReaction(factionID, ship.factionID) != GameConfig.Reaction.Enemy)
+			if (ship && GameConfig.GetReaction(factionID, ship.factionID) != GameConfig.Reaction.Hostile)
 			{
 				++follow;
 			}
@@ -1726,7 +1732,7 @@ public class GameShip : Ship
 				if (bossTier > 1)
 				{
 					// If the ship isn't already in dock, it needs to be in a nearby one.
-					if (dockedTown == null || GameConfig.GetReaction(dockedTown, this) == GameConfig.Reaction.Enemy)
+					if (dockedTown == null || GameConfig.GetReaction(dockedTown, this) == GameConfig.Reaction.Hostile)
 					{
 						// Only non-enemy towns can be used, and the ship has to be close to the dock
 						TNet.List<GameUnit> list = sightRangeList;
@@ -1739,7 +1745,7 @@ public class GameShip : Ship
 							GameTown town = unit as GameTown;
 
 							// Boss can't dock with those it considers its enemies
-							if (GameConfig.GetReaction(town, this) == GameConfig.Reaction.Enemy) continue;
+							if (GameConfig.GetReaction(town, this) == GameConfig.Reaction.Hostile) continue;
 
 							if (GameTools.GetFlatSqrDistance(position, town.dockPos) < 6f)
 							{
@@ -1773,7 +1779,7 @@ public class GameShip : Ship
 			{
 				if (!canRepairHull) return false;
 				if (player == null) return true;
-				if (dockedTown != null && GameConfig.GetReaction(dockedTown, this) != GameConfig.Reaction.Enemy) return true;
+				if (dockedTown != null && GameConfig.GetReaction(dockedTown, this) != GameConfig.Reaction.Hostile) return true;
 
 				// Our own hull can be repaired when we have enough wood. NPCs can always repair
 				if (MyPlayer.myShip == this)
@@ -1808,7 +1814,7 @@ public class GameShip : Ship
 			float repairRate = Mathf.Lerp(16f, 0.08f * max, 0.5f) / max;
 
 			// Repair at full speed if docked
-			if (dockedTown != null && GameConfig.GetReaction(this, dockedTown) != GameConfig.Reaction.Enemy)
+			if (dockedTown != null && GameConfig.GetReaction(this, dockedTown) != GameConfig.Reaction.Hostile)
 			{
 				AdjustHP(repairRate, 0.08f, null, 1f);
 				return;
@@ -2239,7 +2245,7 @@ public class GameShip : Ship
 			GameConfig.Reaction reaction = (proj.source != null) ? GameConfig.GetReaction(proj.source, this) : GameConfig.GetReaction(proj.factionID, factionID);
 
 			// Only projectiles from enemies can be accepted.
-			if (reaction == GameConfig.Reaction.Enemy)
+			if (reaction == GameConfig.Reaction.Hostile)
 			{
 				float max = maxSailHealth;
 

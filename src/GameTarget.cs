@@ -29,6 +29,7 @@ public class GameTarget : MonoBehaviour
 		/// </summary>
 		HostileUnit		= Hostile | Ship | Building,
 		FriendlyUnit	= Friendly | Ship | Building,
+		Unit			= Ship | Building,
 		CanBeTerrain	= 1 << 4,
 		All				= Hostile | Friendly | Ship | Building,
 	}
@@ -266,9 +267,9 @@ public class GameTarget : MonoBehaviour
 
 			if (canAttack)
 			{
-				if (GameConfig.GetReaction(player, unit) == FactionReaction.Unfriendly) continue;
+				if (GameConfig.GetReaction(player, unit) == GameConfig.Reaction.Hostile) continue;
 			}
-			else if (canHelp && GameConfig.GetReaction(player, unit) != FactionReaction.Unfriendly)
+			else if (canHelp && GameConfig.GetReaction(player, unit) != GameConfig.Reaction.Hostile)
 				continue;
 
 			float dist = GameTools.GetFlatSqrDistance(pos, unit.position);

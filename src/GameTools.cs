@@ -11,7 +11,7 @@ public static class GameTools
 	/// Plays a sound clip at the specified volume.
 	/// </summary>
 
-	static public AudioSource PlaySound (AudioClip clip, float volume, float pitch, Vector3 pos, bool loop, int priority = 128)
+	static public AudioSource PlaySound (AudioClip clip, float volume, float pitch, Vector3 pos, bool loop = false, int priority = 128)
 	{
 		if (clip == null) return null;
 

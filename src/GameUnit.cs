@@ -511,7 +511,7 @@ public abstract class GameUnit : TNBehaviour
 			if (this.HasBuff<BuffStealth>()) return false;
 
 			// Units flying the white flag in a contested zone are not shown
-			if (GameZone.isContested && GameZone.regionType == GameTown.Type.Friendly)
+			if (GameZone.isContested && GameZone.regionType == GameZone.RegionType.World)
 			{
 				if (HasBuff<BuffWhiteFlag>())
 					return false;
@@ -741,7 +741,7 @@ public abstract class GameUnit : TNBehaviour
 		GameConfig.DamageApplication da = GameConfig.damageApplication;
 		// The damage application mode decides who applies damage: the host, the source's owner (or
 		// the host when there is no source), or this unit's owner.
-		if (da == GameConfig.DamageApplication.None) return TNManager.isHosting;
+		if (da == GameConfig.DamageApplication.Host) return TNManager.isHosting;
 		if (da == GameConfig.DamageApplication.Source) return source != null ? source.isMine : TNManager.isHosting;
 		return isMine;
 	}
@@ -1307,7 +1307,7 @@ public abstract class GameUnit : TNBehaviour
 			float regionMult = GameConfig.GetRewardMultiplier(GameZone.challengeLevel, true);
 
 			// Share experience with everyone, divide it by the number on the team
-			if (GameConfig.sharedInstanceExperience && GameZone.regionType != GameTown.Type.Friendly)
+			if (GameConfig.sharedInstanceExperience && GameZone.regionType != GameZone.RegionType.World)
 			{
 				int players = 0;
 				for (int p = 0; p < GamePlayer.list.size; ++p)

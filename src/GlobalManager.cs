@@ -359,6 +359,32 @@ public class GlobalManager : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Add the mods subscribed to on the Steam Workshop that are not listed yet.
+	/// </summary>
+
+	public void ImportMods ()
+	{
+		// Mods are loaded only once, so later additions would never take effect.
+		if (!GameConfig.canUseMods || mModsLocked) return;
+		ulong[] items = Steam.GetSubscribedItems();
+		if (items == null) return;
+
+		foreach (ulong id in items)
+		{
+			string folder = Steam.GetItemPath(id);
+			if (string.IsNullOrEmpty(folder)) continue;
+
+			bool listed = false;
+			for (int i = 0; i < availableMods.size && !listed; ++i) listed = (availableMods[i].path == folder);
+			if (listed) continue;
+
+			// As with the Workshop downloads, folders without a readable info.txt are skipped.
+			DataNode node = DataNode.Read(folder + "/info.txt");
+			if (node != null) AddMod(node.GetChild<string>("title", id.ToString()), folder, node.Get<int>());
+		}
+	}
+
+	/// <summary>
 	/// Load all enabled mods.
 	/// </summary>
 

@@ -304,7 +304,7 @@ public class GunnerCrew : TNBehaviour
 	/// </summary>
 
 	public bool Fire (Cannon c, Vector3 pos, float damage, float deviation, float velocity, float crit,
-		bool playSound = true, bool resetCooldown = true, byte type = (byte)Projectile.Type.Normal, bool forceType = false)
+		bool playSound = true, bool resetCooldown = true, byte type = (byte)Projectile.Type.Regular, bool forceType = false)
 	{
 		// The cannon must be able to fire at the destination
 		if (!c.CanFireAt(pos)) return false;
@@ -336,9 +336,9 @@ public class GunnerCrew : TNBehaviour
 				if (!critical)
 				{
 					// Normal shots always use the plain type unless the caller forced a type.
-					type = (byte)Projectile.Type.Normal;
+					type = (byte)Projectile.Type.Regular;
 				}
-				else if (type == (byte)Projectile.Type.Normal || type == (byte)Projectile.Type.Critical)
+				else if (type == (byte)Projectile.Type.Regular || type == (byte)Projectile.Type.Critical)
 				{
 					if (mUnit.GetStat(GameTools.statCorrosive, true) > 0)
 					{

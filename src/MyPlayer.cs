@@ -565,7 +565,7 @@ public static class MyPlayer
 			return 0;
 		}
 		// Losses only apply in Normal, Combat and Heroic regions; elsewhere they are ignored.
-		if (amount < 0f && GameZone.regionType != GameZone.RegionType.Normal && GameZone.regionType != GameZone.RegionType.Combat && GameZone.regionType != GameZone.RegionType.Heroic)
+		if (amount < 0f && GameZone.regionType != GameZone.RegionType.World && GameZone.regionType != GameZone.RegionType.Combat && GameZone.regionType != GameZone.RegionType.Heroic)
 		{
 			return 0;
 		}
@@ -1007,7 +1007,7 @@ public static class MyPlayer
 	public static void AwardXP(float val)
 	{
 		// Faction 0 earns no XP outside Normal regions.
-		if (GameZone.regionType != GameZone.RegionType.Normal && MyPlayer.factionID == 0)
+		if (GameZone.regionType != GameZone.RegionType.World && MyPlayer.factionID == 0)
 		{
 			return;
 		}
@@ -1706,7 +1706,7 @@ public static class MyPlayer
 		// Only world regions 0-9999 are joined as persistent. Normal is turned into Combat outside
 		// that range.
 		bool flag = regionID >= 0 && regionID < 10000;
-		if (type == GameZone.RegionType.Normal && !flag)
+		if (type == GameZone.RegionType.World && !flag)
 		{
 			type = GameZone.RegionType.Combat;
 		}

@@ -106,7 +106,7 @@ public abstract class Quest : Attachable
 			{
 				if (targetUnit is GameTown) return Localization.Format("Reach X", target);
 				GameConfig.Reaction reaction = MyPlayer.GetReaction(targetUnit);
-				return (reaction == GameConfig.Reaction.Aggress) ? Localization.Format("Defeat X", target) : Localization.Format("Assist X", target);
+				return (reaction == GameConfig.Reaction.Hostile) ? Localization.Format("Defeat X", target) : Localization.Format("Assist X", target);
 			}
 
 			if (!string.IsNullOrEmpty(target)) return Localization.Format("Find X", target);
@@ -572,7 +572,7 @@ public abstract class Quest : Attachable
 							float xp = (GameConfig.xpFromQuesting / 25f) * dn.Get<float>();
 							res[i] = new NamedInt(dn.name, 0);
 
-							if (GameZone.regionType == GameZone.RegionType.Normal || !GameConfig.sharedInstanceExperience)
+							if (GameZone.regionType == GameZone.RegionType.World || !GameConfig.sharedInstanceExperience)
 							{
 								// Experience is not shared -- award the full amount
 								MyPlayer.AwardXP(xp, "Questing");

@@ -21,7 +21,7 @@ public class QuestCapture : Quest
 				{
 					Complete(false);
 				}
-				else if (GameConfig.GetReaction(unit, mUnit) != GameConfig.Reaction.Aggress)
+				else if (GameConfig.GetReaction(unit, mUnit) != GameConfig.Reaction.Hostile)
 				{
 					Complete(false);
 				}

@@ -37,7 +37,7 @@ public class QuestDefend : Quest
 		{
 			mDefend = GameTown.Find(source);
 
-			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == GameConfig.Reaction.Aggress)
+			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == GameConfig.Reaction.Hostile)
 			{
 				Complete(false);
 				return;

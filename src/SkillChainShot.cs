@@ -16,7 +16,7 @@ public class SkillChainShot : TargetableSkill
 	public override string skillIcon { get { return "Skill - Chain Shot"; } }
 	public override bool isUsable { get { return base.isUsable && mGuns.cannons.size != 0; } }
 	public override SkillType type { get { return SkillType.Combat; } }
-	public override GameTarget.Snapping snapping { get { return GameTarget.Snapping.Shot; } }
+	public override GameTarget.Snapping snapping { get { return GameTarget.Snapping.HostileUnit; } }
 
 	public override float cooldown
 	{
@@ -152,7 +152,7 @@ public class SkillChainShot : TargetableSkill
 		for (int i = 0; i < mGuns.cannons.size; ++i)
 		{
 			Cannon c = mGuns.cannons[i];
-			mGuns.Fire(c, pos, damage, deviation, vel, crit, false, false, (byte)DPS.DamageType.Normal, true);
+			mGuns.Fire(c, pos, damage, deviation, vel, crit, false, false, (byte)Projectile.Type.Regular, true);
 		}
 
 		// Sent once per volley rather than once per cannon, so all clients hear a single firing

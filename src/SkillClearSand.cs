@@ -18,7 +18,7 @@ public class SkillClearSand : TargetableSkill
 		{
 			if (reqRes == null)
 			{
-				if (GameZone.regionType == GameZone.RegionType.Peace)
+				if (GameZone.regionType == GameZone.RegionType.World)
 				{
 					// Peace
 					reqRes = new NamedInt[] { new NamedInt("wood", 5), new NamedInt("powder", 45) };
@@ -35,7 +35,7 @@ public class SkillClearSand : TargetableSkill
 
 	public override SkillType type { get { return SkillType.Peace; } }
 	public override string skillIcon { get { return "Skill - Explosive Barrel"; } }
-	public override GameTarget.Snapping snapping { get { return GameTarget.Snapping.Mortar; } }
+	public override GameTarget.Snapping snapping { get { return GameTarget.Snapping.Building; } }
 	
 	public override float baseCooldown
 	{
@@ -103,7 +103,7 @@ public class SkillClearSand : TargetableSkill
 		}
 
 		// Limit how much can be removed in peaceful zones
-		if (GameZone.regionType == GameZone.RegionType.Peace && !TNServerInstance.isActive && !TNManager.isAdmin
+		if (GameZone.regionType == GameZone.RegionType.World && !TNServerInstance.isActive && !TNManager.isAdmin
 			&& TreeInvalidator.list.size > Mathf.RoundToInt(ZoneCreator.sizeMultiplier * 30f))
 		{
 			target.color = Color.red;

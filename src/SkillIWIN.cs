@@ -54,7 +54,7 @@ public class SkillIWIN : GameSkill
 
 			// Affects only hostile, attackable units that have no player and are not quest units.
 			if (gu && gu.isActive && gu.canBeAttacked && !gu.isQuestUnit && gu.player == null &&
-				GameConfig.GetReaction(gu, mUnit) == GameReaction.Attack)
+				GameConfig.GetReaction(gu, mUnit) == GameConfig.Reaction.Hostile)
 			{
 				int boss = gu.GetStat("Boss");
 
@@ -71,7 +71,7 @@ public class SkillIWIN : GameSkill
 					for (int j = 0; j < list2.size; ++j)
 					{
 						GameUnit gu2 = list2[j];
-						if (GameConfig.GetReaction(gu2, gu) != GameReaction.Attack) continue;
+						if (GameConfig.GetReaction(gu2, gu) != GameConfig.Reaction.Hostile) continue;
 						// The big boss is credited as the source of the hit, not this ship.
 						if (gu2.GetStat("Boss") > 1) continue;
 

@@ -37,7 +37,7 @@ public class SkillImprove : TargetableSkill
 	}
 
 	public override string skillIcon { get { return "Skill - Build"; } }
-	public override GameTarget.Snapping snapping { get { return GameTarget.Snapping.Shoal; } }
+	public override GameTarget.Snapping snapping { get { return GameTarget.Snapping.Unit; } }
 	public override float baseCooldown { get { return 12f; } }
 	public override float minRange { get { return 1f; } }
 	public override float maxRange { get { return 8f; } }

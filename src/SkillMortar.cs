@@ -25,7 +25,7 @@ public class SkillMortar : TargetableSkill
 	}
 
 	public override string skillIcon { get { return "Skill - Mortar"; } }
-	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Offense : SkillType.Peace; } }
+	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Combat : SkillType.Peace; } }
 	/// <summary>
 	/// Only spec 1 players get the Off2 reduction: a talent strength of 40 lerps a 15s cooldown 40%
 	/// of the way to zero, giving 9s.

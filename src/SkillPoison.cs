@@ -22,7 +22,7 @@ public class SkillPoison : TargetableSkill
 	}
 
 	public override string skillIcon { get { return "Skill - Poison"; } }
-	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Offense : SkillType.Peace; } }
+	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Combat : SkillType.Peace; } }
 	public override bool groundTargetOnly { get { return true; } }
 	/// <summary>
 	/// Unlike the mortar, any player gets the Off2 reduction here, whatever the spec.

@@ -195,7 +195,7 @@ public class SkillRepair : GameSkill
 			if (GameTarget.instance != null) GameTarget.instance.DestroySelf();
 			GameObject go = Drararix.DynamicRoot.Create(mPrefab);
 			mTarget = go.AddMissingComponent<GameTarget>();
-			mTarget.snapping = GameTarget.Snapping.Unit | GameTarget.Snapping.Ground;
+			mTarget.snapping = GameTarget.Snapping.Unit | GameTarget.Snapping.CanBeTerrain;
 			mTarget.onUpdate = UpdateTarget;
 			mTarget.layerMask = mRaycastMask;
 			mTarget.color = Color.red;
@@ -456,7 +456,7 @@ public class SkillRepair : GameSkill
         if (mUnit.isInCombat || !mUnit.CanBeRepairedBy(mUnit)) return;
 
         // Only auto-repair while docked at a town that isn't hostile
-        if (mShip == null || !mShip.isActive || mShip.dockedTown == null || GameConfig.GetReaction(mShip.dockedTown, mShip) == GameZone.Reaction.Enemy)
+        if (mShip == null || !mShip.isActive || mShip.dockedTown == null || GameConfig.GetReaction(mShip.dockedTown, mShip) == GameConfig.Reaction.Hostile)
             return;
 
         // Needs a near-zero throttle, tighter than the 0.2 that interrupts a repair.

@@ -361,7 +361,7 @@ public class TeamManager : TNBehaviour
 			// Allow pirates to attempt respawn only in vanilla mode
 			ZoneData zone = GameWorld.region;
 
-			if (GameZone.piratesDefeated && GameZone.regionType == GameZone.RegionType.Vanilla)
+			if (GameZone.piratesDefeated && GameZone.regionType == GameZone.RegionType.World)
 			{
 				// Raids run only when a raid is already underway, the zone has a challenge level,
 				// it is contested, or there are enough players (default 5).

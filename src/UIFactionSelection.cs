@@ -63,7 +63,7 @@ public class UIFactionSelection : MonoBehaviour
 			// Faction 0 may be chosen only in a sea region that is not safe.
 			if (value == 0)
 			{
-				if (GameZone.regionType != RegionType.Sea)
+				if (GameZone.regionType != GameZone.RegionType.World)
 				{
 					UIStatusBar.ShowLocalized("Not in instance");
 					return;

@@ -512,7 +512,7 @@ public class UIItemIcon : UIDragDropItem
 				// Destroy.
 				if (!MyPlayer.MeetsLevelRequirement(1)) dt = null;
 
-				if (dt == null || MyPlayer.GetReaction(dt) == GamePlayer.Reaction.Defends)
+				if (dt == null || MyPlayer.GetReaction(dt) == GameConfig.Reaction.Hostile)
 				{
 					list.AddItem(Localization.Get("Info"), "Info");
 					list.AddItem(Localization.Get("Destroy Item"), "Destroy");
@@ -1040,7 +1040,7 @@ public class UIItemIcon : UIDragDropItem
 			// Opening a letter
 			if (mItem.quest != null && (!string.IsNullOrEmpty(mItem.quest.Get<string>()) || mItem.quest.GetChild<bool>("legacy")))
 			{
-				if (GameZone.regionType != GameZone.RegionType.Open)
+				if (GameZone.regionType != GameZone.RegionType.World)
 				{
 					UIStatusBar.ShowLocalized("Not in instance");
 					NGUITools.PlaySound(GameAudio.instance.error);

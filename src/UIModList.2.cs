@@ -5,15 +5,19 @@ using TNet;
 /// Game UI class.
 /// </summary>
 
-public class UIModList : MonoBehaviour
+public partial class UIModList
 {
 	static bool mInitDone = false;
 
-	static public UIModList instance;
-
 	public UIPanel modMenu;
 	public UIPanel mainMenu;
+
+	/// <summary>
+	/// UIWindow used to auto-connect after a successful download.
+	/// </summary>
+
 	public UIPanel autoConnect;
+
 	public GameObject rowPrefab;
 	public UIGrid grid;
 	public UIButton closeButton;
@@ -33,6 +37,8 @@ public class UIModList : MonoBehaviour
 
 	void Awake()
 	{
+		// Remember this instance.
+		instance = this;
 		// mInitDone is static, so when this scene loads again the mod scan is skipped and the menu
 		// opens right away.
 		if (mInitDone) Done();
@@ -42,6 +48,9 @@ public class UIModList : MonoBehaviour
 
 	void Start ()
 	{
+		// Refresh the mod list on start.
+		RefreshMods();
+
 		if (!mInitDone)
 		{
 			mInitDone = true;

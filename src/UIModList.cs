@@ -8,7 +8,7 @@ using TNet;
 [RequireComponent(typeof(UIGrid))]
 [RequireComponent(typeof(UIScrollView))]
 [AddComponentMenu("NGUI/UI/Mod List")]
-public class UIModList : UIWindow
+public partial class UIModList : UIWindow
 {
 	/// <summary>
 	/// The current mod list script instance.
@@ -21,12 +21,6 @@ public class UIModList : UIWindow
 	/// </summary>
 
 	public GameObject prefab;
-
-	/// <summary>
-	/// UIWindow used to auto-connect after a successful download.
-	/// </summary>
-
-	public UIWindow autoConnect;
 
 	// List of all currently added mods
 	[System.NonSerialized] List<GameObject> mAddedMods = new List<GameObject>();
@@ -41,7 +35,7 @@ public class UIModList : UIWindow
 		{
 			UIGrid grid = GetComponent<UIGrid>();
 			Transform tr = grid.transform;
-			List<GlobalManager.Mod> mods = GlobalManager.instance.mods;
+			List<GlobalManager.Mod> mods = GlobalManager.availableMods;
 
 			if (mods != null)
 			{
@@ -90,16 +84,4 @@ public class UIModList : UIWindow
 			NGUITools.SetActive(mAddedMods[i], false);
 		}
 	}
-
-	/// <summary>
-	/// Remember this instance.
-	/// </summary>
-
-	void Awake () { instance = this; }
-
-	/// <summary>
-	/// Refresh the mod list on start.
-	/// </summary>
-
-	void Start () { RefreshMods(); }
 }

@@ -175,6 +175,12 @@ public class UIProTip : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Named tip keys: Combat is the tip to repair after a fight (2).
+	/// </summary>
+
+	static public class Hint { public const int Combat = 2; }
+
+	/// <summary>
 	/// Hide the specified pro tip.
 	/// </summary>
 

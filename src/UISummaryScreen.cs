@@ -74,7 +74,7 @@ public class UISummaryScreen : MonoBehaviour
 			UIWindow.Show(panel);
 			panel.gameObject.BroadcastMessage("UpdateAnchors", SendMessageOptions.DontRequireReceiver);
 
-			if (count > 1 && GameZone.regionType != GameZone.RegionType.Empty)
+			if (count > 1 && GameZone.regionType != GameZone.RegionType.World)
 			{
 				System.Collections.Generic.List<Transform> list = grid.GetChildList();
 

@@ -91,7 +91,7 @@ public class UIZoneControl : MonoBehaviour
 			GameWorld.region != null &&
 			(establish || (timer == 0f && MyPlayer.hasNearbyRegionUnderControl)) &&
 			MyPlayer.myShip != null && !MyPlayer.myShip.isInCombat &&
-			(GameZone.regionType != GameZone.RegionType.Battlefield || !MyPlayer.myShip.HasBuff<BuffWhiteFlag>())
+			(GameZone.regionType != GameZone.RegionType.Battle || !MyPlayer.myShip.HasBuff<BuffWhiteFlag>())
 		);
 
 		if (showContestButton)

@@ -1,0 +1,23 @@
+using UnityEngine;
+
+/// <summary>
+/// Registers the scenes the game loads, in build order ("Menu" is level 0), and the prefabs it
+/// instantiates.
+/// </summary>
+
+static public class Scenes
+{
+	static bool mRegistered = false;
+
+	/// <summary>
+	/// Registers every scene and prefab builder (once).
+	/// </summary>
+
+	static public void Register ()
+	{
+		if (mRegistered) return;
+		mRegistered = true;
+		Engine.RegisterScene("Menu", MenuScene.Build);
+		Engine.RegisterPrefab("Prefabs/Mod Row", MenuScene.ModRow);
+	}
+}
