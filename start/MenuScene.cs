@@ -66,6 +66,15 @@ static public class MenuScene
 	}
 
 	/// <summary>
+	/// Registers the prefabs the menu instantiates.
+	/// </summary>
+
+	static public void RegisterPrefabs ()
+	{
+		Engine.RegisterPrefab("Prefabs/Mod Row", ModRow);
+	}
+
+	/// <summary>
 	/// One row of the mod list: the mod's name, version and the toggle that enables it.
 	/// </summary>
 

@@ -18,6 +18,10 @@ static public class Scenes
 		if (mRegistered) return;
 		mRegistered = true;
 		Engine.RegisterScene("Menu", MenuScene.Build);
-		Engine.RegisterPrefab("Prefabs/Mod Row", MenuScene.ModRow);
+		Engine.RegisterScene("2. WorldGen", WorldGenScene.Build);
+		Engine.RegisterScene("3. Procedural", RegionScene.Build);
+		MenuScene.RegisterPrefabs();
+		WorldGenScene.RegisterPrefabs();
+		RegionScene.RegisterPrefabs();
 	}
 }
