@@ -25,9 +25,11 @@ static public class MenuScene
 		root.AddComponent<UICamera>();
 		root.AddComponent<GraphicsQuality>();
 
+		// The info label sits on the bar itself: a click on the bar reaches the label's links.
 		UIStatusBar status = Ui.Add<UIStatusBar>(root, "Status Bar");
+		status.gameObject.AddComponent<BoxCollider>();
 		status.title = Ui.Label(status.gameObject, "Title");
-		status.info = Ui.Label(status.gameObject, "Info");
+		status.info = status.gameObject.AddComponent<UILabel>();
 		Ui.Add<UIVersion>(root, "Version");
 
 		// The main menu
@@ -37,15 +39,19 @@ static public class MenuScene
 		menu.username = Ui.Input(main, "Username", "Username");
 		menu.worldName = Ui.Input(main, "World", "World");
 		menu.address = Ui.Input(main, "Address", "Address");
+		// The inputs refresh the menu as they change: "Create"/"Continue", the player status and
+		// the lists' "Delete" entries follow what is typed.
+		EventDelegate.Add(menu.username.onChange, menu.UpdateState);
+		EventDelegate.Add(menu.worldName.onChange, menu.UpdateState);
 		menu.create = Ui.Button(main, "Create");
 		menu.createLabel = menu.create.GetComponentInChildren<UILabel>();
 		if (menu.createLabel == null) menu.createLabel = Ui.Label(menu.create.gameObject, "Label");
 		menu.connect = Ui.Button(main, "Connect", "Connect");
 		menu.servers = Ui.Button(main, "Servers", "Servers");
 		menu.playerLabel = Ui.Label(main, "Player Status");
-		menu.worldList = Ui.Popup(main, "World List");
-		menu.playerList = Ui.Popup(main, "Player List");
-		menu.serverList = Ui.Popup(main, "Server List");
+		menu.worldList = Popup(main, "World List", "Worlds");
+		menu.playerList = Popup(main, "Player List", "Players");
+		menu.serverList = Popup(main, "Server List", "Servers");
 		menu.openWorld = Ui.Toggle(main, "Open World", "Open World");
 		menu.background = Ui.Add<UIWidget>(main, "Background").gameObject;
 		Ui.Add<UIPlayerCount>(main, "Player Count");
@@ -63,6 +69,19 @@ static public class MenuScene
 		mods.closeButton = Ui.Button(modPanel.gameObject, "Close", "Done");
 		mods.rowPrefab = Resources.Load<GameObject>("Prefabs/Mod Row");
 		mods.enableWhenDone = new GameObject[0];
+	}
+
+	/// <summary>
+	/// A drop-down list with a label that shows its items while it is closed.
+	/// </summary>
+
+	static UIPopupList Popup (GameObject parent, string name, string caption)
+	{
+		UIPopupList list = Ui.Popup(parent, name);
+		PopupItems items = Ui.Add<PopupItems>(list.gameObject, "Items");
+		items.list = list;
+		items.caption = caption;
+		return list;
 	}
 
 	/// <summary>
@@ -88,4 +107,21 @@ static public class MenuScene
 		item.steam = Ui.Add<UIWidget>(go, "Steam");
 		return go;
 	}
+}
+
+/// <summary>
+/// Shows a drop-down list's items on a label ("Worlds: Delete, Sea"), as the console has no
+/// closed-list art; the game fills the items in UIMainMenu.UpdateState.
+/// </summary>
+
+public class PopupItems : MonoBehaviour
+{
+	public UIPopupList list;
+	public string caption;
+
+	UILabel mLabel;
+
+	void Awake () { mLabel = gameObject.AddComponent<UILabel>(); }
+
+	void LateUpdate () { mLabel.text = caption + ": " + string.Join(", ", list.items); }
 }

@@ -357,7 +357,7 @@ static public class RealTime
 static public class NGUIScreen
 {
 	/// <summary>
-	/// Text of every active, enabled label with text (markup removed), scene roots first to last, depth first, one a line.
+	/// Text of every active, enabled, visible label with text (markup removed), scene roots first to last, depth first, one a line.
 	/// </summary>
 
 	static public string Read ()
@@ -376,7 +376,7 @@ static public class NGUIScreen
 		for (int i = 0; i < labels.Length; ++i)
 		{
 			UILabel lbl = labels[i];
-			if (lbl.enabled && !string.IsNullOrEmpty(lbl.text)) sb.Append(NGUIText.StripSymbols(lbl.text)).Append('\n');
+			if (lbl.enabled && lbl.alpha > 0f && !string.IsNullOrEmpty(lbl.text)) sb.Append(NGUIText.StripSymbols(lbl.text)).Append('\n');
 		}
 		for (int i = 0; i < t.childCount; ++i) Append(t.GetChild(i), sb);
 	}

@@ -248,10 +248,17 @@ public class UILabel : UIWidget
 	public Color effectColor = Color.black;
 
 	/// <summary>
-	/// The [url=...] link under a world position: none, as nothing is laid out.
+	/// The [url=...] link under a world position: nothing is laid out, so the text's first link.
 	/// </summary>
 
-	public string GetUrlAtPosition (Vector3 worldPos) { return null; }
+	public string GetUrlAtPosition (Vector3 worldPos)
+	{
+		int start = mText.IndexOf("[url=");
+		if (start == -1) return null;
+		start += 5;
+		int end = mText.IndexOf(']', start);
+		return (end == -1) ? null : mText.Substring(start, end - start);
+	}
 
 	/// <summary>
 	/// Lay the text out again (nothing to lay out).
