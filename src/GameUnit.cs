@@ -2111,7 +2111,7 @@ public abstract class GameUnit : TNBehaviour
 
 				if (b != null)
 				{
-					b.Refresh(Mathf.Max(b.strength, buff.strength), Mathf.Max(b.duration, dur));
+					b.Refresh(Mathf.Max(b.strength, buff.strength), (dur < 0f) ? dur : Mathf.Max(b.duration, dur));
 				}
 				else
 				{

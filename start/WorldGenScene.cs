@@ -37,8 +37,8 @@ static public class WorldGenScene
 		options.GetComponent<UIWorldOptions>().nextWindow = map;
 
 		// The factions button opens the editor; its done button returns to the options
-		GameObject factionsButton = options.GetComponent<UIWorldOptions>().factionsButton.gameObject;
-		UIEventListener.Get(factionsButton).onClick = delegate(GameObject go) { UIWindow.Show(factions); };
+		UIButton factionsButton = options.GetComponent<UIWorldOptions>().factionsButton;
+		UIEventListener.Get(factionsButton.gameObject).onClick = delegate(GameObject go) { if (factionsButton.isEnabled) UIWindow.Show(factions); };
 		GameObject doneButton = factions.GetComponent<UIEditFactions>().doneButton.gameObject;
 		UIEventListener.Get(doneButton).onClick = delegate(GameObject go) { UIWindow.GoBack(false); };
 

@@ -6,13 +6,14 @@ using Xunit;
 
 /// <summary>
 /// Ships and combat: sailing on the controls and broadsides hitting an enemy, through GameShip,
-/// GunnerCrew, Cannon and Projectile. The ship is built with the parts a ship prefab has.
+/// GunnerCrew, Cannon and Projectile, with the start's "Ships/Sloop" prefab.
 /// </summary>
 
 public class ShipTests
 {
 	/// <summary>
-	/// Reset the engine, load the configuration and register a ship prefab and the cannonball.
+	/// Reset the engine with the game's configuration, a region of the usual size, the start's
+	/// prefabs and the cannonball set.
 	/// </summary>
 
 	static void Reset ()
@@ -21,67 +22,50 @@ public class ShipTests
 		string docs = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(docs);
 		Environment.SetEnvironmentVariable("GAME_DOCUMENTS", docs);
-		GameConfig.Load();
+		GameObject config = new GameObject("Game Config");
+		config.AddComponent<TNObject>();
+		config.AddComponent<GameConfig>();
 		MyPlayer.myShip = null;
+		ZoneCreator.terrainSize = 256;
 
-		Engine.RegisterPrefab("Test/Sloop", Sloop);
-		Engine.RegisterPrefab("Test/Cannonball", Cannonball);
+		Scenes.Register();
 		GamePrefabs prefabs = new GameObject("Game Prefabs").AddComponent<GamePrefabs>();
-		prefabs.regularCannonball = Resources.Load<GameObject>("Test/Cannonball");
+		prefabs.regularCannonball = Resources.Load<GameObject>("Prefabs/Cannonball");
 	}
 
 	/// <summary>
-	/// Ship prefab: network object, rigid body, ship, gunners with a cannon facing each side and a
-	/// hull collider on the "Hull" layer.
+	/// A ship of the nation, built from the prefab and given the sloop's stats, as the game does
+	/// for the player's ship.
 	/// </summary>
-
-	static GameObject Sloop ()
-	{
-		GameObject go = new GameObject("Sloop");
-		go.AddComponent<TNObject>();
-		Rigidbody rb = go.AddComponent<Rigidbody>();
-		rb.mass = 1000f;
-		go.AddComponent<GameShip>();
-		go.AddComponent<GunnerCrew>().fireEffectPrefab = null;
-
-		Transform cannons = new GameObject("Cannons").transform;
-		cannons.parent = go.transform;
-
-		for (int i = 0; i < 2; ++i)
-		{
-			Transform c = new GameObject("Cannon " + i).transform;
-			c.parent = cannons;
-			c.localPosition = new Vector3(i == 0 ? -0.8f : 0.8f, 0.8f, 0f);
-			c.localRotation = Quaternion.Euler(0f, i == 0 ? -90f : 90f, 0f);
-		}
-
-		GameObject hull = new GameObject("Hull");
-		hull.layer = LayerMask.NameToLayer("Hull");
-		hull.transform.parent = go.transform;
-		BoxCollider box = hull.AddComponent<BoxCollider>();
-		box.size = new Vector3(1.6f, 1.5f, 4f);
-		return go;
-	}
-
-	/// <summary>
-	/// Cannonball prefab: rigid body, small sphere collider and the projectile.
-	/// </summary>
-
-	static GameObject Cannonball ()
-	{
-		GameObject go = new GameObject("Cannonball");
-		go.layer = LayerMask.NameToLayer("Projectile");
-		go.AddComponent<Rigidbody>();
-		go.AddComponent<SphereCollider>().radius = 0.1f;
-		go.AddComponent<Projectile>().particles = new ParticleSystem[0];
-		return go;
-	}
 
 	static GameShip Ship (Vector3 pos, float angle, int factionID)
 	{
-		GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Test/Sloop"), pos, Quaternion.Euler(0f, angle, 0f));
+		GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Ships/Sloop"), pos, Quaternion.Euler(0f, angle, 0f));
 		GameShip ship = go.GetComponent<GameShip>();
 		ship.factionID = factionID;
+		ship.SetStats(GameConfig.GetShipData("Sloop"), null, 1);
+		return ship;
+	}
+
+	/// <summary>
+	/// An NPC ship made through the game's own creation call (it gets the AI).
+	/// </summary>
+
+	static GameShip Npc (string name, int factionID, Vector3 pos)
+	{
+		GameShip.Create(name, "Sloop", factionID, pos, 0f, 1);
+		return GameObject.Find(name).GetComponent<GameShip>();
+	}
+
+	/// <summary>
+	/// The player's ship, steered by the controls.
+	/// </summary>
+
+	static GameShip PlayerShip ()
+	{
+		GameShip ship = Ship(Vector3.zero, 0f, 1);
+		MyPlayer.myShip = ship;
+		Engine.Run(1f);
 		return ship;
 	}
 
@@ -89,18 +73,36 @@ public class ShipTests
 	public void ShipWithForwardInputMoves ()
 	{
 		Reset();
-		GameShip ship = Ship(Vector3.zero, 0f, 1);
-		MyPlayer.myShip = ship;
-		Engine.Run(1f);
+		GameShip ship = PlayerShip();
 		Vector3 start = ship.transform.position;
 
 		Input.SetKey(KeyCode.W, true);
 		Engine.Run(5f);
 
 		Vector3 moved = ship.transform.position - start;
-		Assert.True(moved.z > 2f, "moved " + moved);
-		Assert.True(Mathf.Abs(moved.x) < 0.5f, "moved " + moved);
-		Assert.True(ship.currentSpeed > 0.5f);
+		Assert.True(moved.z > 2f && Mathf.Abs(moved.x) < 0.5f, "moved " + moved);
+
+		// The brake stops it
+		Input.SetKey(KeyCode.W, false);
+		Input.SetKey(KeyCode.Space, true);
+		Engine.Run(3f);
+		Assert.True(Mathf.Abs(ship.currentSpeed) < 0.05f, "speed " + ship.currentSpeed);
+	}
+
+	[Fact]
+	public void KeysAreIgnoredWhileTyping ()
+	{
+		Reset();
+		GameShip ship = PlayerShip();
+		GameObject chat = new GameObject("Chat Input");
+		chat.AddComponent<UIInput>();
+		UICamera.selectedObject = chat;
+
+		Input.SetKey(KeyCode.W, true);
+		Engine.Run(3f);
+
+		Assert.True(ship.transform.position.z < 0.1f, "moved to " + ship.transform.position);
+		UICamera.selectedObject = null;
 	}
 
 	[Fact]
@@ -108,9 +110,41 @@ public class ShipTests
 	{
 		Reset();
 		GameShip ship = Ship(Vector3.zero, 0f, 1);
-		GameShip pirate = Ship(new Vector3(10f, 0f, 0f), 0f, 0);
+		GameShip pirate = Npc("Blackbeard", 0, new Vector3(10f, 0f, 0f));
 		Engine.Run(5f);
 
 		Assert.True(pirate.health < 1f, "pirate health " + pirate.health);
+	}
+
+	[Fact]
+	public void ShotLandsOnItsTargetWithinReachAndOnlyInsideTheGunsArc ()
+	{
+		Reset();
+		Cannon c = new Cannon();
+		c.trans = new GameObject("Cannon").transform;
+		c.trans.rotation = Quaternion.Euler(0f, 90f, 0f);
+		float g = -Physics.gravity.y;
+
+		foreach (float dist in new float[] { 4f, 12f, 20f })
+		{
+			Vector3 vel = c.Fire(new Vector3(dist, 0f, 0f), 16f, 0f, 1f, true);
+			float flight = 2f * vel.y / g;
+			Assert.Equal(dist, vel.x * flight, 2);
+			Assert.Equal(0f, vel.z, 3);
+		}
+
+		// Out of reach: the longest shot, at 45 degrees
+		Vector3 far = c.Fire(new Vector3(100f, 0f, 0f), 16f, 0f, 1f, true);
+		Assert.Equal(far.x, far.y, 3);
+		Assert.Equal(16f * 16f / g, Cannon.CalculateMaxRange(16f, 45f, 0f), 3);
+
+		Assert.True(c.CanFireAt(new Vector3(10f, 0f, 3f)));
+		Assert.False(c.CanFireAt(new Vector3(0f, 0f, 10f)));
+		Assert.False(c.CanFireAt(new Vector3(-10f, 0f, 0f)));
+
+		// A shot reloads the gun
+		Assert.False(c.canAim);
+		Engine.Run(1.1f);
+		Assert.True(c.canAim);
 	}
 }

@@ -88,6 +88,7 @@ public class WorldDataTests
 		// Still bound, and to this player
 		Assert.False(back.canBeGiven);
 		Assert.False(back.boundToAnother);
+		TNServerInstance.Stop();
 	}
 
 	static int IndexOf (byte[] data, byte[] part)

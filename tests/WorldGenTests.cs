@@ -48,30 +48,35 @@ public class WorldGenTests
 	{
 		Host();
 		Assert.Equal("2. WorldGen", Application.loadedLevelName);
-		Assert.False(GameConfig.alwaysAtWar);
+		bool war = !GameConfig.alwaysAtWar;
+		float damage = (GameConfig.damageScale > 0.5f) ? 0f : 1f;
 
 		TestGame.Input("click UI Root/World Options/PvP");
-		Find<UISlider>("UI Root/World Options/Damage").value = 1f;
+		Find<UISlider>("UI Root/World Options/Damage").value = damage;
 		TestGame.Input("wait 0.1");
 
-		Assert.True(GameConfig.alwaysAtWar);
-		Assert.Equal(1f, GameConfig.damageScale);
-		Assert.Equal("200%", Text("UI Root/World Options/Damage Value"));
-		Assert.True(TNManager.GetServerOption<bool>("war"));
-		Assert.Equal(1f, TNManager.GetServerOption<float>("damage"));
+		Assert.Equal(war, GameConfig.alwaysAtWar);
+		Assert.Equal(damage, GameConfig.damageScale);
+		Assert.Equal((damage == 1f) ? "200%" : "50%", Text("UI Root/World Options/Damage Value"));
+		Assert.Equal(war, TNManager.GetServerOption<bool>("war"));
+		Assert.Equal(damage, TNManager.GetServerOption<float>("damage"));
 	}
 
 	[Fact]
 	public void WorldOptionsAreRefusedWithoutTheAdminRight ()
 	{
 		Host();
+		bool war = GameConfig.alwaysAtWar;
+		float challenge = GameConfig.challengeScale;
+		string label = Text("UI Root/World Options/Challenge Value");
+
 		TNManager.SetAdmin("not the key");
 		TestGame.Input("click UI Root/World Options/PvP");
-		Find<UISlider>("UI Root/World Options/Challenge").value = 1f;
+		Find<UISlider>("UI Root/World Options/Challenge").value = (challenge > 0.5f) ? 0f : 1f;
 
-		Assert.False(GameConfig.alwaysAtWar);
-		Assert.Equal(0.5f, GameConfig.challengeScale);
-		Assert.Equal("100%", Text("UI Root/World Options/Challenge Value"));
+		Assert.Equal(war, GameConfig.alwaysAtWar);
+		Assert.Equal(challenge, GameConfig.challengeScale);
+		Assert.Equal(label, Text("UI Root/World Options/Challenge Value"));
 	}
 
 	[Fact]
@@ -160,6 +165,7 @@ public class WorldGenTests
 		TestGame.Input("click UI Root/Edit Factions/Done", "wait 0.1");
 		Assert.Equal("Sea Dogs", TNManager.GetServerOption("Factions").children[1].GetChild<string>("name"));
 		Assert.NotNull(GameObject.Find("UI Root/World Options"));
+		GameConfig.ResetFactionData();
 	}
 
 	[Fact]
@@ -180,6 +186,7 @@ public class WorldGenTests
 	public void ChoosingAFactionsRegionPicksTheFactionAndAllowsPlay ()
 	{
 		HostAndAccept();
+		TestGame.Input("type UI Root/World Map/Seed 4242", "wait 0.1");
 		Assert.False(UIPlayButton.canPlay);
 		TestGame.Input("click " + HomePath(2), "wait 0.1");
 

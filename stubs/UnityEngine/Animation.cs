@@ -146,7 +146,7 @@ namespace UnityEngine
 			s.mOwner = this;
 			s.clip = c;
 			s.name = name;
-			mStates.Add(s);
+			states.Add(s);
 			return s;
 		}
 
