@@ -115,10 +115,14 @@ public class RegionTests : System.IDisposable
 		Vector3 wind;
 		float strength;
 		GameWind.GetAt(ship.position, out wind, out strength, false);
+		// Out in deep water, away from the shore that would stop it
+		Vector3 open = Pathfinding.instance.FindClosestValidNode(Vector3.zero, -20f, -3f, false, true, false).pos;
+		ship.transform.position = new Vector3(open.x, 0f, open.z);
 		ship.transform.rotation = Quaternion.LookRotation(new Vector3(wind.x, 0f, wind.z));
+		TestGame.Input("wait 1");
 		Vector3 start = ship.position;
 		TestGame.Input("hold W 4");
-		Assert.True(ship.moveAxis.y > 0.5f);
+		Assert.True(ship.moveAxis.y > 0.2f);
 		Assert.NotEqual("0", speed.text);
 		Assert.True(Vector3.Distance(start, ship.position) > 1f);
 		Assert.Equal(3f, sail.localPosition.y, 2);

@@ -12,13 +12,15 @@ using Xunit;
 public class ShipTests
 {
 	/// <summary>
-	/// Reset the engine with the game's configuration, a region of the usual size, the start's
-	/// prefabs and the cannonball set.
+	/// Reset the engine and its random numbers (so a fight goes the same way in any test order),
+	/// with the game's configuration, a region of the usual size, the start's prefabs and the
+	/// cannonball set.
 	/// </summary>
 
 	static void Reset ()
 	{
 		Engine.Reset();
+		UnityEngine.Random.seed = 1;
 		string docs = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(docs);
 		Environment.SetEnvironmentVariable("GAME_DOCUMENTS", docs);

@@ -120,6 +120,7 @@ namespace UnityEngine
 			Physics.Clear();
 			PlayerPrefs.mValues = null;
 			Object.mNextID = 0;
+			Random.seed = 0;
 		}
 
 		/// <summary>
