@@ -15,16 +15,6 @@ namespace UnityEngine
 
 		public Vector2 (float x, float y) { this.x = x; this.y = y; }
 
-		/// <summary>
-		/// Component by index: 0 is x, 1 is y.
-		/// </summary>
-
-		public float this[int index]
-		{
-			get { if (index == 0) return x; if (index == 1) return y; throw new IndexOutOfRangeException("Invalid Vector2 index!"); }
-			set { if (index == 0) x = value; else if (index == 1) y = value; else throw new IndexOutOfRangeException("Invalid Vector2 index!"); }
-		}
-
 		static public Vector2 zero { get { return new Vector2(0f, 0f); } }
 		static public Vector2 one { get { return new Vector2(1f, 1f); } }
 		static public Vector2 up { get { return new Vector2(0f, 1f); } }
@@ -408,36 +398,6 @@ namespace UnityEngine
 
 		public Vector4 (float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 		public Vector4 (float x, float y, float z) { this.x = x; this.y = y; this.z = z; this.w = 0f; }
-
-		/// <summary>
-		/// Component by index: 0 is x ... 3 is w.
-		/// </summary>
-
-		public float this[int index]
-		{
-			get
-			{
-				switch (index)
-				{
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					case 3: return w;
-				}
-				throw new IndexOutOfRangeException("Invalid Vector4 index!");
-			}
-			set
-			{
-				switch (index)
-				{
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					case 3: w = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-				}
-			}
-		}
 
 		static public Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
 		static public Vector4 one { get { return new Vector4(1f, 1f, 1f, 1f); } }
