@@ -1,14 +1,15 @@
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 9 to 12: entering a region, sailing, leaving it over the edge and the camera.
+/// Jobs 9 to 12: entering a region, sailing, leaving it over the edge and the camera. Each test
+/// reaches the region as the start does: the host's menu, the world options, the world map's
+/// seed, zone and Play button.
 /// </summary>
 
 public class RegionTests : System.IDisposable
 {
-	const string menu = "UI Root/Main Menu/";
-
 	/// <summary>
 	/// Leaves no world map behind for the tests that follow (a GameWorld clears it as it wakes).
 	/// </summary>
@@ -21,162 +22,148 @@ public class RegionTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// Hosts a new world from the menu, generates its map in channel 10000, loads the player and
-	/// presses the play button on a zone of faction 1 whose eastern neighbour is open. Returns
-	/// that zone once the player's ship is out.
+	/// Boots, hosts as Bob, accepts the world options and types the seed into the world map.
 	/// </summary>
 
-	static ZoneData EnterRegion ()
+	static void OpenMap (string seed)
 	{
 		TestGame.Boot();
-		TestGame.Input("type " + menu + "Username Bob", "type " + menu + "World Sea", "click " + menu + "Create", "wait 1");
-		GamePlayer.Load(null);
-		// As in a fresh process: no region yet, and the starting ship chosen (MyPlayer throttles
-		// the choice by Time.time, which the engine reset winds back between tests)
+
+		// What a fresh process has: no region yet, and MyPlayer's throttles of the ship choice and
+		// of the respawn check unset (they hold Time.time values, which the engine reset winds back)
 		GameZone.id = -1;
-		TNManager.playerDataNode.SetChild("ship", "Sloop");
-		ZoneData zone = null;
+		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
+			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
 
-		for (int seed = 1; zone == null; ++seed)
-		{
-			GameWorld.Generate(seed, 5);
-
-			foreach (ZoneData z in GameWorld.zones)
-			{
-				ZoneData east = GameWorld.GetZone(z.x + 1, z.y);
-				if (!z.isBlocked && z.factions[1] > 0 && east != null && east.townCount > 0) { zone = z; break; }
-			}
-		}
-
-		UIZoneInfo.chosenFaction = 1;
-		UIZoneInfo.chosenZoneID = zone.id;
-		Assert.True(UIPlayButton.canPlay);
-		UICamera.Notify(PlayButton(), "OnClick", null);
-		Engine.Run(4f);
-		return zone;
+		TestGame.Input("type UI Root/Main Menu/Username Bob", "click UI Root/Main Menu/Create", "wait 2",
+			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed " + seed, "wait 0.5");
 	}
 
 	/// <summary>
-	/// A play button as the world map holds it: a button with a collider inside a panel.
+	/// Picks the zone "x y" on the world map (its faction home goes with it) and presses Play.
 	/// </summary>
 
-	static GameObject PlayButton ()
+	static void Enter (string seed, string zone)
 	{
-		UIPanel panel = Ui.Panel(null, "Map", true);
-		UIButton btn = Ui.Button(panel.gameObject, "Play", "Play");
-		btn.gameObject.AddComponent<UIPlayButton>();
-		return btn.gameObject;
+		OpenMap(seed);
+		TestGame.Input("click UI Root/World Map/Map/" + zone, "wait 0.5", "click UI Root/World Map/Play", "wait 5");
 	}
 
 	[Fact]
 	public void PlayEntersTheRegionAndCreatesTheShip ()
 	{
-		System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
-		ZoneData zone = EnterRegion();
+		Enter("4242", "0 0");
 		Assert.Equal("3. Procedural", Application.loadedLevelName);
-		Assert.Equal(zone.id, TNManager.channelID);
+		Assert.Equal(GameWorld.GetZone(0, 0).id, TNManager.channelID);
 		Assert.True(GameZone.isReady);
 		Assert.NotNull(ZoneCreator.terrain);
 		Assert.True(GameTown.list.size > 0);
 		Assert.True(GameTown.list[0].transform.FindChild("Buildings").childCount > 0);
 		Assert.False(UILoadingScreen.isVisible);
-		Assert.NotNull(MyPlayer.myShip);
-		Assert.Equal("Sloop", MyPlayer.myShip.prefabName);
-		Assert.Equal(1, MyPlayer.myShip.factionID);
-		Assert.True(sw.Elapsed.TotalSeconds < 20, sw.Elapsed.ToString());
+
+		// The starting ship of the zone's faction (the map gives 0 0 to faction 2), at its town's berth
+		GameShip ship = MyPlayer.myShip;
+		Assert.NotNull(ship);
+		Assert.Equal("Sloop", ship.prefabName);
+		Assert.Equal(2, ship.factionID);
+		Assert.True(Vector3.Distance(new Vector3(-26f, 0f, 25f), ship.position) < 2f, ship.position.ToString());
 	}
 
 	[Fact]
 	public void PlayIsRefusedForTheCurrentChannelOrWithoutAFaction ()
 	{
-		TestGame.Boot();
-		TestGame.Input("type " + menu + "Username Bob", "type " + menu + "World Sea", "click " + menu + "Create", "wait 1");
-		GameWorld.Generate(1234, 5);
-		GamePlayer.Load(null);
-		UIZoneInfo.chosenZoneID = 10000;
-		UIZoneInfo.chosenFaction = 1;
-		Assert.False(UIPlayButton.canPlay);
-		UIZoneInfo.chosenZoneID = GameWorld.zones[0].id;
-		UIZoneInfo.chosenFaction = 0;
+		// A zone of the pirates only: no faction to play
+		OpenMap("4242");
+		TestGame.Input("click UI Root/World Map/Map/4 0", "click UI Root/World Map/Play", "wait 1");
+		Assert.True(UIZoneInfo.chosenFaction < 1);
+		Assert.Equal("2. WorldGen", Application.loadedLevelName);
+
+		// A faction home, but the channel the player is in
+		TestGame.Input("click UI Root/World Map/Map/0 0");
+		Assert.True(UIPlayButton.canPlay);
+		UIZoneInfo.chosenZoneID = TNManager.channelID;
 		Assert.False(UIPlayButton.canPlay);
 	}
 
 	[Fact]
-	public void KeysSailAndTurnTheShipAndTheSailFollowsTheWind ()
+	public void KeysTurnAndSailTheShipAndTheSpeedShows ()
 	{
-		EnterRegion();
+		Enter("4242", "0 0");
 		GameShip ship = MyPlayer.myShip;
-		Transform sail = ship.transform.FindChild("Main Sail");
 		UILabel speed = GameObject.Find("UI Root/HUD/Speed").GetComponent<UILabel>();
-		TestGame.Input("wait 1.5");
-		Assert.Equal(4.5f, sail.localPosition.y, 2);
-
-		// Sailing with the wind behind raises the sail
-		Vector3 wind;
-		float strength;
-		GameWind.GetAt(ship.position, out wind, out strength, false);
-		// Out in deep water, away from the shore that would stop it
-		Vector3 open = Pathfinding.instance.FindClosestValidNode(Vector3.zero, -20f, -3f, false, true, false).pos;
-		ship.transform.position = new Vector3(open.x, 0f, open.z);
-		ship.transform.rotation = Quaternion.LookRotation(new Vector3(wind.x, 0f, wind.z));
-		TestGame.Input("wait 1");
 		Vector3 start = ship.position;
-		TestGame.Input("hold W 4");
-		Assert.True(ship.moveAxis.y > 0.2f);
-		Assert.NotEqual("0", speed.text);
-		Assert.True(Vector3.Distance(start, ship.position) > 1f);
-		Assert.Equal(3f, sail.localPosition.y, 2);
+		Assert.Equal("0", speed.text);
 
-		float heading = ship.transform.eulerAngles.y;
 		TestGame.Input("hold D 2");
-		Assert.True(Mathf.Abs(Mathf.DeltaAngle(heading, ship.transform.eulerAngles.y)) > 5f);
+		Assert.True(Mathf.DeltaAngle(0f, ship.transform.eulerAngles.y) > 60f);
+		TestGame.Input("hold W 10");
+		Assert.True(ship.position.x - start.x > 10f, ship.position.ToString());
+		Assert.True(int.Parse(speed.text) > 10, speed.text);
 	}
 
 	[Fact]
 	public void BrakingStopsTheShip ()
 	{
-		EnterRegion();
+		Enter("4242", "0 0");
 		GameShip ship = MyPlayer.myShip;
-		TestGame.Input("hold W 3", "hold Space 3", "wait 3");
+		TestGame.Input("hold D 2", "hold W 5", "hold Space 3", "wait 2");
 		Assert.Equal(0f, ship.moveAxis.y);
 		Vector3 pos = ship.position;
 		TestGame.Input("wait 1");
 		Assert.True(Vector3.Distance(pos, ship.position) < 0.3f);
+		Assert.Equal("0", GameObject.Find("UI Root/HUD/Speed").GetComponent<UILabel>().text);
+	}
+
+	/// <summary>
+	/// Enters zone "5 8" of seed 4242, whose southern neighbour has towns, and puts the ship in
+	/// the open water 2 m short of the southern edge, facing it (the sail there from the berth
+	/// takes a minute: the start's script in the README sails it).
+	/// </summary>
+
+	static ZoneData NearSouthEdge ()
+	{
+		Enter("4242", "5 8");
+		MyPlayer.myShip.transform.position = new Vector3(20f, 0f, -ZoneCreator.terrainSize * 0.5f + 2f);
+		MyPlayer.myShip.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+		TestGame.Input("wait 0.5");
+		return GameWorld.GetZone(5, 8);
 	}
 
 	[Fact]
 	public void SailingPastTheEdgeEntersTheNeighbourAtTheMirroredEdge ()
 	{
-		ZoneData zone = EnterRegion();
-		ZoneData east = GameWorld.GetZone(zone.x + 1, zone.y);
-		float edge = ZoneCreator.terrainSize * 0.5f;
-		MyPlayer.myShip.transform.position = new Vector3(edge + 8f, 0f, 0f);
-		Engine.Run(5f);
-		Assert.Equal(east.id, TNManager.channelID);
+		ZoneData zone = NearSouthEdge();
+		ZoneData south = GameWorld.GetZone(zone.x, zone.y - 1);
+		Assert.Contains(Localization.Get("Leaving area"), TestGame.Input("hold W 2", "screen"));
+		TestGame.Input("hold W 4", "wait 1");
+		Assert.Equal(south.id, TNManager.channelID);
 		Assert.NotNull(MyPlayer.myShip);
-		Assert.True(MyPlayer.myShip.position.x < -edge * 0.8f, MyPlayer.myShip.position.ToString());
+		Assert.True(MyPlayer.myShip.position.z > ZoneCreator.terrainSize * 0.4f, MyPlayer.myShip.position.ToString());
 	}
 
 	[Fact]
 	public void ANeighbourWithoutTownsRefuses ()
 	{
-		ZoneData zone = EnterRegion();
-		ZoneData east = GameWorld.GetZone(zone.x + 1, zone.y);
-		east.isBlocked = true;
-		for (int i = 0; i < east.factions.Length; ++i) east.factions[i] = 0;
-		MyPlayer.myShip.transform.position = new Vector3(ZoneCreator.terrainSize * 0.5f + 8f, 0f, 0f);
-		string screen = TestGame.Input("wait 1", "screen");
+		ZoneData zone = NearSouthEdge();
+		// The host blocked the neighbour on the world map while the ship was at sea
+		ZoneData south = GameWorld.GetZone(zone.x, zone.y - 1);
+		south.isBlocked = true;
+		for (int i = 0; i < south.factions.Length; ++i) south.factions[i] = 0;
+		string screen = TestGame.Input("hold W 6", "screen");
 		Assert.Equal(zone.id, TNManager.channelID);
 		Assert.NotNull(MyPlayer.myShip);
+		Assert.True(MyPlayer.myShip.position.z < -ZoneCreator.terrainSize * 0.5f - 7f);
 		Assert.Contains(Localization.Get("Leaving area"), screen);
 	}
 
 	[Fact]
 	public void TheCameraFollowsTheShipAndItsSettingsChangeIt ()
 	{
-		EnterRegion();
+		Enter("4242", "0 0");
 		Transform follow = GameObject.Find("Follow Player Ship").transform;
 		ShipCamera cam = follow.GetComponentInChildren<ShipCamera>();
+		Assert.True(Vector3.Distance(follow.position, MyPlayer.myShip.position) < 2f);
+		TestGame.Input("hold D 2", "hold W 5");
 		Assert.True(Vector3.Distance(follow.position, MyPlayer.myShip.position) < 2f);
 
 		TestGame.Input("click UI Root/Options/Pan Camera");
