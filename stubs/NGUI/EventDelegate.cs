@@ -17,19 +17,6 @@ public class EventDelegate
 	[SerializeField] string mMethodName;
 	[System.NonSerialized] Callback mCachedCallback;
 
-	/// <summary>
-	/// Component whose method is called, and the method's name.
-	/// </summary>
-
-	public MonoBehaviour target { get { return mTarget; } }
-	public string methodName { get { return mMethodName; } }
-
-	/// <summary>
-	/// Whether there is something to call.
-	/// </summary>
-
-	public bool isValid { get { return mCachedCallback != null || (mTarget != null && !string.IsNullOrEmpty(mMethodName)); } }
-
 	public EventDelegate (Callback call) { mCachedCallback = call; }
 	public EventDelegate (MonoBehaviour target, string methodName) { mTarget = target; mMethodName = methodName; }
 

@@ -40,12 +40,6 @@ public abstract class UITweener : MonoBehaviour
 	[System.NonSerialized] float mDirection = 1f;
 	[System.NonSerialized] float mFactor = 0f;
 
-	/// <summary>
-	/// How far the tween is, 0 to 1.
-	/// </summary>
-
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
-
 	void Update ()
 	{
 		float delta = ignoreTimeScale ? RealTime.deltaTime : Time.deltaTime;

@@ -125,12 +125,6 @@ namespace TNet
 		public void Clear () { if (buffer != null && size > 0) Array.Clear(buffer, 0, size); size = 0; }
 
 		/// <summary>
-		/// Forget the items and the buffer.
-		/// </summary>
-
-		public void Release () { size = 0; buffer = null; }
-
-		/// <summary>
 		/// Copy of the valid entries.
 		/// </summary>
 

@@ -408,12 +408,6 @@ public class TNManager : MonoBehaviour
 		mJoinState = 1;
 	}
 
-	/// <summary>
-	/// Leave the channel; OnNetworkLeaveChannel comes on the next frame.
-	/// </summary>
-
-	static public void LeaveChannel () { if (mChannel != null) LeaveCurrent(); }
-
 	static void LeaveCurrent ()
 	{
 		TNServerInstance.LeftChannel(mChannel);

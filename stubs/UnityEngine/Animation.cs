@@ -7,8 +7,6 @@ namespace UnityEngine
 {
 	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-	public enum AnimationBlendMode { Blend = 0, Additive = 1 }
 
 	/// <summary>
 	/// Animation data. Placeholder clips last one second.
@@ -21,7 +19,6 @@ namespace UnityEngine
 		public AnimationClip () { }
 
 		public float length { get { return mLength; } }
-		public float frameRate = 60f;
 		public WrapMode wrapMode = WrapMode.Default;
 		public bool legacy = true;
 	}
@@ -43,7 +40,6 @@ namespace UnityEngine
 		public float weight = 0f;
 		public int layer = 0;
 		public WrapMode wrapMode = WrapMode.Default;
-		public AnimationBlendMode blendMode = AnimationBlendMode.Blend;
 
 		public float length { get { return (clip != null) ? clip.length : 0f; } }
 
@@ -105,12 +101,6 @@ namespace UnityEngine
 			get { return (length > 0f) ? time / length : 0f; }
 			set { time = value * length; }
 		}
-
-		public float normalizedSpeed
-		{
-			get { return (length > 0f) ? speed / length : 0f; }
-			set { speed = value * length; }
-		}
 	}
 
 	/// <summary>
@@ -121,7 +111,6 @@ namespace UnityEngine
 	{
 		public AnimationClip clip;
 		public bool playAutomatically = true;
-		public bool animatePhysics = false;
 		public WrapMode wrapMode = WrapMode.Default;
 		[SerializeField] List<AnimationClip> mClips = new List<AnimationClip>();
 		[SerializeField] List<string> mNames = new List<string>();
@@ -171,8 +160,6 @@ namespace UnityEngine
 
 		public IEnumerator GetEnumerator () { return states.ToArray().GetEnumerator(); }
 
-		public int GetClipCount () { return states.Count; }
-
 		/// <summary>
 		/// Add a clip under a name (replacing a clip of that name).
 		/// </summary>
@@ -195,12 +182,6 @@ namespace UnityEngine
 			states.RemoveAll(s => s.name == clipName);
 		}
 
-		public AnimationClip GetClip (string name)
-		{
-			AnimationState s = this[name];
-			return (s != null) ? s.clip : null;
-		}
-
 		/// <summary>
 		/// Whether any clip is playing.
 		/// </summary>
@@ -212,12 +193,6 @@ namespace UnityEngine
 				foreach (AnimationState s in states) if (s.enabled) return true;
 				return false;
 			}
-		}
-
-		public bool IsPlaying (string name)
-		{
-			AnimationState s = this[name];
-			return s != null && s.enabled;
 		}
 
 		/// <summary>
@@ -256,11 +231,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public void CrossFade (string animation) { Play(animation); }
-		public void CrossFade (string animation, float fadeLength) { Play(animation); }
-		public void CrossFade (string animation, float fadeLength, PlayMode mode) { Play(animation); }
-		public void Blend (string animation, float targetWeight = 1f, float fadeLength = 0.3f) { AnimationState s = this[animation]; if (s != null) { s.weight = targetWeight; s.enabled = true; } }
-
 		public void Stop () { foreach (AnimationState s in states) { s.enabled = false; s.time = 0f; } }
 
 		public void Stop (string name)
@@ -268,9 +238,6 @@ namespace UnityEngine
 			AnimationState s = this[name];
 			if (s != null) { s.enabled = false; s.time = 0f; }
 		}
-
-		public void Rewind () { foreach (AnimationState s in states) s.time = 0f; }
-		public void Rewind (string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
 
 		/// <summary>
 		/// Pose the object at the states' current times (nothing to pose here).

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine's Application (engine absent): level loading through the start's builders, quit, log callback.
-using System;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -63,9 +62,6 @@ namespace UnityEngine
 		/// <summary>Asks the frame loop to stop (Engine.quitRequested).</summary>
 		static public void Quit () { Engine.mQuit = true; }
 
-		/// <summary>No browser here: the address is printed.</summary>
-		static public void OpenURL (string url) { Console.WriteLine("OpenURL: " + url); }
-
 		/// <summary>Sets the one callback that receives every log line.</summary>
 		static public void RegisterLogCallback (LogCallback handler) { mLogCallback = handler; }
 
@@ -78,12 +74,6 @@ namespace UnityEngine
 				return RuntimePlatform.LinuxPlayer;
 			}
 		}
-
-		/// <summary>Folder of the program.</summary>
-		static public string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
-
-		/// <summary>The documents folder (Engine.documentsPath).</summary>
-		static public string persistentDataPath { get { return Engine.documentsPath; } }
 
 		static public bool runInBackground { get; set; }
 		static public int targetFrameRate { get; set; }

@@ -1,11 +1,8 @@
 // Stand-in for UnityEngine's Camera (engine absent): settings kept, and the screen, viewport and world conversions of a plain perspective or orthographic camera over Screen.width/height.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	/// <summary>
 	/// A camera. It draws nothing, but converts between screen, viewport and world positions as a real one would.
 	/// </summary>
@@ -14,17 +11,9 @@ namespace UnityEngine
 	{
 		public float fieldOfView = 60f;
 		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
 		public bool orthographic = false;
 		public float orthographicSize = 5f;
-		public float depth = 0f;
-		public int cullingMask = -1;
-		public int eventMask = -1;
 		public bool hdr = false;
-		public bool useOcclusionCulling = true;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-		public Color backgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
-		public float[] layerCullDistances = new float[32];
 
 		/// <summary>
 		/// Part of the screen it covers, in 0..1.
@@ -53,9 +42,6 @@ namespace UnityEngine
 		static float ScreenWidth { get { return Mathf.Max(1, Screen.width); } }
 		static float ScreenHeight { get { return Mathf.Max(1, Screen.height); } }
 
-		public float pixelWidth { get { return pixelRect.width; } }
-		public float pixelHeight { get { return pixelRect.height; } }
-
 		/// <summary>
 		/// Width over height of its part of the screen.
 		/// </summary>
@@ -80,30 +66,6 @@ namespace UnityEngine
 					if (cam != null && !cam.mDestroyed && cam.enabled && cam.mGameObject.mTag == "MainCamera" && cam.mGameObject.activeInHierarchy) return cam;
 				}
 				return null;
-			}
-		}
-
-		/// <summary>
-		/// Camera being drawn: none, as nothing is drawn.
-		/// </summary>
-
-		static public Camera current { get { return null; } }
-
-		/// <summary>
-		/// Every enabled camera on an active object.
-		/// </summary>
-
-		static public Camera[] allCameras
-		{
-			get
-			{
-				List<Camera> list = new List<Camera>();
-				foreach (Component c in Engine.mLive)
-				{
-					Camera cam = c as Camera;
-					if (cam != null && !cam.mDestroyed && cam.enabled && cam.mGameObject.activeInHierarchy) list.Add(cam);
-				}
-				return list.ToArray();
 			}
 		}
 
@@ -153,22 +115,6 @@ namespace UnityEngine
 
 		public Vector3 WorldToScreenPoint (Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
 
-		/// <summary>
-		/// World position of a viewport point at distance z in front of the camera.
-		/// </summary>
-
-		public Vector3 ViewportToWorldPoint (Vector3 position)
-		{
-			float hw, hh;
-			HalfExtents(out hw, out hh);
-			float scale = orthographic ? 1f : position.z;
-			Vector3 local = new Vector3((position.x * 2f - 1f) * hw * scale, (position.y * 2f - 1f) * hh * scale, position.z);
-			Transform t = transform;
-			return t.position + t.rotation * local;
-		}
-
-		public Vector3 ScreenToWorldPoint (Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-
 		public Vector3 ScreenToViewportPoint (Vector3 position)
 		{
 			Rect r = pixelRect;
@@ -180,8 +126,5 @@ namespace UnityEngine
 			Rect r = pixelRect;
 			return new Vector3(position.x * r.width + r.x, position.y * r.height + r.y, position.z);
 		}
-
-		public void Render () { }
-		public void ResetAspect () { }
 	}
 }

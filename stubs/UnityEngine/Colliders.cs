@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's colliders (engine absent): spheres, boxes, capsules, mesh bounds, terrain heights and wheels, with the shape math the physics uses.
+// Stand-in for UnityEngine's colliders (engine absent): spheres, boxes, terrain heights and wheels, with the shape math the physics uses.
 using System;
 
 namespace UnityEngine
@@ -7,17 +7,16 @@ namespace UnityEngine
 	/// Shape kinds the physics knows.
 	/// </summary>
 
-	internal enum ShapeKind { None, Sphere, Capsule, Box, Terrain }
+	internal enum ShapeKind { None, Sphere, Box, Terrain }
 
 	/// <summary>
-	/// A collider's shape in world space: a core (point, segment or box) grown by a radius.
+	/// A collider's shape in world space: a core (point or box) grown by a radius.
 	/// </summary>
 
 	internal partial struct Shape
 	{
 		public ShapeKind kind;
-		public Vector3 a;		// sphere centre, capsule end, box centre
-		public Vector3 b;		// other capsule end
+		public Vector3 a;		// sphere centre, box centre
 		public float radius;
 		public Quaternion rot;	// box rotation
 		public Vector3 half;	// box half size
@@ -62,12 +61,6 @@ namespace UnityEngine
 		public Bounds bounds { get { return GetShape().GetBounds(); } }
 
 		/// <summary>
-		/// The point of the bounding box closest to the given point.
-		/// </summary>
-
-		public Vector3 ClosestPointOnBounds (Vector3 position) { return bounds.ClosestPoint(position); }
-
-		/// <summary>
 		/// Cast a ray against this collider only.
 		/// </summary>
 
@@ -109,7 +102,6 @@ namespace UnityEngine
 		[SerializeField] Vector3 mCenter = Vector3.zero;
 		[SerializeField] float mRadius = 0.5f;
 
-		public Vector3 center { get { return mCenter; } set { mCenter = value; } }
 		public float radius { get { return mRadius; } set { mRadius = value; } }
 
 		internal override Shape GetShape ()
@@ -118,43 +110,6 @@ namespace UnityEngine
 			s.kind = ShapeKind.Sphere;
 			s.a = transform.TransformPoint(mCenter);
 			s.radius = Mathf.Abs(mRadius) * maxScale;
-			return s;
-		}
-	}
-
-	/// <summary>
-	/// Capsule collider: a segment along one local axis (0 = X, 1 = Y, 2 = Z) grown by a radius.
-	/// </summary>
-
-	public class CapsuleCollider : Collider
-	{
-		[SerializeField] Vector3 mCenter = Vector3.zero;
-		[SerializeField] float mRadius = 0.5f;
-		[SerializeField] float mHeight = 2f;
-		[SerializeField] int mDirection = 1;
-
-		public Vector3 center { get { return mCenter; } set { mCenter = value; } }
-		public float radius { get { return mRadius; } set { mRadius = value; } }
-		public float height { get { return mHeight; } set { mHeight = value; } }
-		public int direction { get { return mDirection; } set { mDirection = value; } }
-
-		internal override Shape GetShape ()
-		{
-			Vector3 sc = transform.lossyScale;
-			float axisScale = Mathf.Abs(sc[mDirection]);
-			float radScale = 0f;
-			for (int i = 0; i < 3; ++i) if (i != mDirection) radScale = Mathf.Max(radScale, Mathf.Abs(sc[i]));
-
-			Shape s = new Shape();
-			s.kind = ShapeKind.Capsule;
-			s.radius = Mathf.Abs(mRadius) * radScale;
-			float halfSeg = Mathf.Max(0f, Mathf.Abs(mHeight) * axisScale * 0.5f - s.radius);
-			Vector3 axis = Vector3.zero;
-			axis[mDirection] = 1f;
-			axis = transform.rotation * axis;
-			Vector3 c = transform.TransformPoint(mCenter);
-			s.a = c - axis * halfSeg;
-			s.b = c + axis * halfSeg;
 			return s;
 		}
 	}
@@ -170,7 +125,6 @@ namespace UnityEngine
 
 		public Vector3 center { get { return mCenter; } set { mCenter = value; } }
 		public Vector3 size { get { return mSize; } set { mSize = value; } }
-		public Vector3 extents { get { return mSize * 0.5f; } set { mSize = value * 2f; } }
 
 		internal override Shape GetShape () { return BoxShape(this, mCenter, mSize); }
 
@@ -184,26 +138,6 @@ namespace UnityEngine
 			Vector3 h = Vector3.Scale(size, t.lossyScale) * 0.5f;
 			s.half = new Vector3(Mathf.Abs(h.x), Mathf.Abs(h.y), Mathf.Abs(h.z));
 			return s;
-		}
-	}
-
-	/// <summary>
-	/// Mesh collider, treated as the box of its mesh's bounds.
-	/// </summary>
-
-	public class MeshCollider : Collider
-	{
-		[SerializeField] Mesh mMesh;
-		[SerializeField] bool mConvex = false;
-
-		public Mesh sharedMesh { get { return mMesh; } set { mMesh = value; } }
-		public bool convex { get { return mConvex; } set { mConvex = value; } }
-
-		internal override Shape GetShape ()
-		{
-			if (mMesh == null) return new Shape();
-			Bounds b = mMesh.bounds;
-			return BoxCollider.BoxShape(this, b.center, b.size);
 		}
 	}
 
@@ -293,7 +227,6 @@ namespace UnityEngine
 		public Vector3 forwardDir;
 		public Vector3 sidewaysDir;
 		public float force;
-		public float forwardSlip;
 		public float sidewaysSlip;
 	}
 
@@ -307,43 +240,24 @@ namespace UnityEngine
 		[SerializeField] Vector3 mCenter = Vector3.zero;
 		[SerializeField] float mRadius = 0.5f;
 		[SerializeField] float mSuspension = 0.1f;
-		[SerializeField] float mMass = 1f;
 		[SerializeField] JointSpring mSpring = new JointSpring() { spring = 5500f, damper = 1000f, targetPosition = 0f };
-		[SerializeField] WheelFrictionCurve mForward = NewCurve(1f, 20000f, 2f, 10000f);
 		[SerializeField] WheelFrictionCurve mSideways = NewCurve(1f, 20000f, 2f, 10000f);
 
 		[NonSerialized] WheelHit mHit;
 		[NonSerialized] bool mGrounded = false;
 		[NonSerialized] float mRpm = 0f;
 
-		public Vector3 center { get { return mCenter; } set { mCenter = value; } }
-		public float radius { get { return mRadius; } set { mRadius = value; } }
-		public float suspensionDistance { get { return mSuspension; } set { mSuspension = value; } }
-		public JointSpring suspensionSpring { get { return mSpring; } set { mSpring = value; } }
-		public float mass { get { return mMass; } set { mMass = value; } }
-		public WheelFrictionCurve forwardFriction { get { return mForward; } set { mForward = value; } }
 		public WheelFrictionCurve sidewaysFriction { get { return mSideways; } set { mSideways = value; } }
 		public float motorTorque { get; set; }
 		public float brakeTorque { get; set; }
 		public float steerAngle { get; set; }
 		public bool isGrounded { get { return mGrounded; } }
-		public float rpm { get { return mRpm; } }
 
 		static WheelFrictionCurve NewCurve (float es, float ev, float aslip, float av)
 		{
 			WheelFrictionCurve c = new WheelFrictionCurve();
 			c.extremumSlip = es; c.extremumValue = ev; c.asymptoteSlip = aslip; c.asymptoteValue = av; c.stiffness = 1f;
 			return c;
-		}
-
-		/// <summary>
-		/// Ground contact of the last physics step.
-		/// </summary>
-
-		public bool GetGroundHit (out WheelHit hit)
-		{
-			hit = mHit;
-			return mGrounded;
 		}
 
 		internal override Shape GetShape ()

@@ -20,7 +20,6 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return mGameObject; } }
 		public Transform transform { get { return mGameObject != null ? mGameObject.mTransform : null; } }
-		public string tag { get { return mGameObject.tag; } set { mGameObject.tag = value; } }
 		public bool CompareTag (string tag) { return mGameObject.mTag == tag; }
 
 		public Collider collider { get { return GetComponent<Collider>(); } }
@@ -37,22 +36,11 @@ namespace UnityEngine
 		public T[] GetComponents<T> () { return mGameObject.GetComponents<T>(); }
 		public Component[] GetComponents (Type type) { return mGameObject.GetComponents(type); }
 		public T GetComponentInChildren<T> (bool includeInactive = false) { return mGameObject.GetComponentInChildren<T>(includeInactive); }
-		public Component GetComponentInChildren (Type type) { return mGameObject.GetComponentInChildren(type); }
 		public T[] GetComponentsInChildren<T> (bool includeInactive = false) { return mGameObject.GetComponentsInChildren<T>(includeInactive); }
-		public Component[] GetComponentsInChildren (Type type, bool includeInactive = false) { return mGameObject.GetComponentsInChildren(type, includeInactive); }
 		public T GetComponentInParent<T> () { return mGameObject.GetComponentInParent<T>(); }
-		public Component GetComponentInParent (Type type) { return mGameObject.GetComponentInParent(type); }
 
-		public void SendMessage (string methodName) { mGameObject.SendMessage(methodName); }
-		public void SendMessage (string methodName, object value) { mGameObject.SendMessage(methodName, value); }
-		public void SendMessage (string methodName, SendMessageOptions options) { mGameObject.SendMessage(methodName, options); }
-		public void SendMessage (string methodName, object value, SendMessageOptions options) { mGameObject.SendMessage(methodName, value, options); }
 		public void BroadcastMessage (string methodName) { mGameObject.BroadcastMessage(methodName); }
-		public void BroadcastMessage (string methodName, object value) { mGameObject.BroadcastMessage(methodName, value); }
-		public void BroadcastMessage (string methodName, SendMessageOptions options) { mGameObject.BroadcastMessage(methodName, options); }
 		public void BroadcastMessage (string methodName, object value, SendMessageOptions options) { mGameObject.BroadcastMessage(methodName, value, options); }
-		public void SendMessageUpwards (string methodName) { mGameObject.SendMessageUpwards(methodName); }
-		public void SendMessageUpwards (string methodName, object value) { mGameObject.SendMessageUpwards(methodName, value); }
 	}
 
 	/// <summary>
@@ -86,14 +74,8 @@ namespace UnityEngine
 		/// <summary>Calls the method after the given time, then every repeatRate seconds.</summary>
 		public void InvokeRepeating (string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
 
-		/// <summary>Cancels every pending Invoke of this behaviour.</summary>
-		public void CancelInvoke () { Engine.CancelInvoke(this, null); }
-
 		/// <summary>Cancels the pending Invokes of that method on this behaviour.</summary>
 		public void CancelInvoke (string methodName) { Engine.CancelInvoke(this, methodName); }
-
-		public bool IsInvoking () { return Engine.IsInvoking(this, null); }
-		public bool IsInvoking (string methodName) { return Engine.IsInvoking(this, methodName); }
 
 		/// <summary>
 		/// Runs the routine at once up to its first yield, then resumes it as the engine does.
@@ -119,11 +101,5 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine (string methodName) { Engine.StopCoroutines(this, c => c.mMethod == methodName); }
-		public void StopCoroutine (IEnumerator routine) { Engine.StopCoroutines(this, c => c.mRoutine == routine); }
-		public void StopCoroutine (Coroutine routine) { Engine.StopCoroutines(this, c => c == routine); }
-		public void StopAllCoroutines () { Engine.StopCoroutines(this, null); }
-
-		/// <summary>Same as Debug.Log.</summary>
-		static public void print (object message) { Debug.Log(message); }
 	}
 }

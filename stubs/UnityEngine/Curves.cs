@@ -17,11 +17,6 @@ namespace UnityEngine
 
 		public Keyframe (float time, float value) { mTime = time; mValue = value; mIn = 0f; mOut = 0f; tangentMode = 0; }
 
-		public Keyframe (float time, float value, float inTangent, float outTangent)
-		{
-			mTime = time; mValue = value; mIn = inTangent; mOut = outTangent; tangentMode = 0;
-		}
-
 		public float time { get { return mTime; } set { mTime = value; } }
 		public float value { get { return mValue; } set { mValue = value; } }
 		public float inTangent { get { return mIn; } set { mIn = value; } }
@@ -56,9 +51,6 @@ namespace UnityEngine
 				mKeys.Sort(delegate (Keyframe a, Keyframe b) { return a.time.CompareTo(b.time); });
 			}
 		}
-
-		public int length { get { return mKeys.Count; } }
-		public Keyframe this[int index] { get { return mKeys[index]; } }
 
 		/// <summary>
 		/// Add a key; returns its index, or -1 if a key already sits at that time.
@@ -110,14 +102,6 @@ namespace UnityEngine
 			mKeys[i] = k;
 		}
 
-		public int MoveKey (int index, Keyframe key)
-		{
-			mKeys.RemoveAt(index);
-			return AddKey(key);
-		}
-
-		public void RemoveKey (int index) { mKeys.RemoveAt(index); }
-
 		/// <summary>
 		/// Value of the curve at the given time.
 		/// </summary>
@@ -146,25 +130,6 @@ namespace UnityEngine
 			float m0 = k0.outTangent * dt;
 			float m1 = k1.inTangent * dt;
 			return (2f * t3 - 3f * t2 + 1f) * k0.value + (t3 - 2f * t2 + t) * m0 + (-2f * t3 + 3f * t2) * k1.value + (t3 - t2) * m1;
-		}
-
-		/// <summary>
-		/// Straight line between two points.
-		/// </summary>
-
-		static public AnimationCurve Linear (float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float slope = (timeEnd != timeStart) ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-		}
-
-		/// <summary>
-		/// Curve easing in and out between two points (flat tangents).
-		/// </summary>
-
-		static public AnimationCurve EaseInOut (float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 		}
 	}
 }

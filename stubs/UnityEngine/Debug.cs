@@ -13,11 +13,7 @@ namespace UnityEngine
 	{
 		static bool mInCallback = false;
 
-		/// <summary>A player build, not a development one.</summary>
-		static public bool isDebugBuild { get { return false; } }
-
 		static public void Log (object message) { Write(message, LogType.Log); }
-		static public void Log (object message, Object context) { Write(message, LogType.Log); }
 		static public void LogWarning (object message) { Write(message, LogType.Warning); }
 		static public void LogWarning (object message, Object context) { Write(message, LogType.Warning); }
 		static public void LogError (object message) { Write(message, LogType.Error); }
@@ -29,12 +25,6 @@ namespace UnityEngine
 			Console.Error.WriteLine("Exception: " + exception);
 			Callback(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
 		}
-
-		/// <summary>Nothing is drawn.</summary>
-		static public void DrawLine (Vector3 start, Vector3 end) { }
-		static public void DrawLine (Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-		static public void DrawRay (Vector3 start, Vector3 dir) { }
-		static public void DrawRay (Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
 
 		static void Write (object message, LogType type)
 		{

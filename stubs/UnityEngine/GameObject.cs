@@ -43,20 +43,10 @@ namespace UnityEngine
 			Attach(mTransform);
 		}
 
-		/// <summary>
-		/// New game object with the given components added.
-		/// </summary>
-
-		public GameObject (string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
-
 		public Transform transform { get { return mTransform; } }
 		public GameObject gameObject { get { return this; } }
 		public int layer { get { return mLayer; } set { mLayer = value; } }
 		public string tag { get { return mTag; } set { mTag = value; } }
-		public bool CompareTag (string tag) { return mTag == tag; }
 		public bool activeSelf { get { return mActiveSelf; } }
 
 		/// <summary>
@@ -73,9 +63,6 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Old form of activeInHierarchy / SetActive.</summary>
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-
 		/// <summary>
 		/// Activates or deactivates the object: OnEnable/OnDisable (and Awake the first time) on the hierarchy.
 		/// </summary>
@@ -87,13 +74,7 @@ namespace UnityEngine
 			Engine.Activate(this);
 		}
 
-		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
-		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
-		public Light light { get { return GetComponent<Light>(); } }
-		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
 		/// <summary>Adds a component of the type (and those its [RequireComponent] asks for).</summary>
 		public T AddComponent<T> () where T : Component { return (T)AddComponent(typeof(T)); }
@@ -146,12 +127,8 @@ namespace UnityEngine
 		/// <summary>First component of the type on this object or its children (active objects only unless asked).</summary>
 		public T GetComponentInChildren<T> (bool includeInactive = false) { T[] all = GetComponentsInChildren<T>(includeInactive); return all.Length > 0 ? all[0] : default(T); }
 
-		public Component GetComponentInChildren (Type type) { List<Component> list = new List<Component>(); Gather(type, includeInactive: false, list); return list.Count > 0 ? list[0] : null; }
-
 		/// <summary>Components of the type on this object and all its children, depth first.</summary>
 		public T[] GetComponentsInChildren<T> (bool includeInactive = false) { List<Component> list = new List<Component>(); Gather(typeof(T), includeInactive, list); return Collect<T>(list); }
-
-		public Component[] GetComponentsInChildren (Type type, bool includeInactive = false) { List<Component> list = new List<Component>(); Gather(type, includeInactive, list); return list.ToArray(); }
 
 		/// <summary>First component of the type on this object or its parents (active objects only).</summary>
 		public T GetComponentInParent<T> () { return (T)(object)GetComponentInParent(typeof(T)); }
@@ -183,20 +160,12 @@ namespace UnityEngine
 
 		/// <summary>Calls the method on every component of this object.</summary>
 		public void SendMessage (string methodName) { Engine.Send(this, methodName, null, SendMessageOptions.RequireReceiver, 0); }
-		public void SendMessage (string methodName, object value) { Engine.Send(this, methodName, value, SendMessageOptions.RequireReceiver, 0); }
-		public void SendMessage (string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, options, 0); }
 		public void SendMessage (string methodName, object value, SendMessageOptions options) { Engine.Send(this, methodName, value, options, 0); }
 
 		/// <summary>Calls the method on every component of this object and its active children.</summary>
 		public void BroadcastMessage (string methodName) { Engine.Send(this, methodName, null, SendMessageOptions.RequireReceiver, 1); }
-		public void BroadcastMessage (string methodName, object value) { Engine.Send(this, methodName, value, SendMessageOptions.RequireReceiver, 1); }
 		public void BroadcastMessage (string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, options, 1); }
 		public void BroadcastMessage (string methodName, object value, SendMessageOptions options) { Engine.Send(this, methodName, value, options, 1); }
-
-		/// <summary>Calls the method on every component of this object and its parents.</summary>
-		public void SendMessageUpwards (string methodName) { Engine.Send(this, methodName, null, SendMessageOptions.RequireReceiver, 2); }
-		public void SendMessageUpwards (string methodName, object value) { Engine.Send(this, methodName, value, SendMessageOptions.RequireReceiver, 2); }
-		public void SendMessageUpwards (string methodName, object value, SendMessageOptions options) { Engine.Send(this, methodName, value, options, 2); }
 
 		/// <summary>
 		/// Active scene object by name, or by path "a/b" (a leading "/" asks for a root object).
@@ -222,12 +191,5 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
-		/// <summary>First active scene object with the tag.</summary>
-		static public GameObject FindWithTag (string tag) { GameObject[] list = FindGameObjectsWithTag(tag); return list.Length > 0 ? list[0] : null; }
-		static public GameObject FindGameObjectWithTag (string tag) { return FindWithTag(tag); }
-
-		/// <summary>Every active scene object with the tag.</summary>
-		static public GameObject[] FindGameObjectsWithTag (string tag) { return Engine.mObjects.FindAll(go => !go.mDestroyed && go.mTag == tag && go.activeInHierarchy).ToArray(); }
 	}
 }

@@ -17,18 +17,6 @@ namespace UnityEngine
 
 		public Rect (float left, float top, float width, float height) { x = left; y = top; this.width = width; this.height = height; }
 
-		public float xMin { get { return x; } set { float xm = xMax; x = value; width = xm - x; } }
-		public float yMin { get { return y; } set { float ym = yMax; y = value; height = ym - y; } }
-		public float xMax { get { return x + width; } set { width = value - x; } }
-		public float yMax { get { return y + height; } set { height = value - y; } }
-		public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
-		public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
-		public Vector2 center { get { return new Vector2(x + width * 0.5f, y + height * 0.5f); } set { x = value.x - width * 0.5f; y = value.y - height * 0.5f; } }
-
-		public bool Contains (Vector2 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }
-		public bool Contains (Vector3 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }
-		public bool Overlaps (Rect other) { return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax; }
-
 		static public bool operator == (Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
 		static public bool operator != (Rect a, Rect b) { return !(a == b); }
 		public override bool Equals (object other) { return other is Rect && this == (Rect)other; }
@@ -79,19 +67,6 @@ namespace UnityEngine
 			Encapsulate(bounds.center + bounds.extents);
 		}
 
-		/// <summary>
-		/// Grow the size by the given amount along each side.
-		/// </summary>
-
-		public void Expand (float amount) { mExtents += new Vector3(amount, amount, amount) * 0.5f; }
-		public void Expand (Vector3 amount) { mExtents += amount * 0.5f; }
-
-		public bool Contains (Vector3 point)
-		{
-			Vector3 a = min, b = max;
-			return point.x >= a.x && point.x <= b.x && point.y >= a.y && point.y <= b.y && point.z >= a.z && point.z <= b.z;
-		}
-
 		public bool Intersects (Bounds bounds)
 		{
 			Vector3 a = min, b = max, c = bounds.min, d = bounds.max;
@@ -103,8 +78,6 @@ namespace UnityEngine
 		/// </summary>
 
 		public Vector3 ClosestPoint (Vector3 point) { return Vector3.Max(min, Vector3.Min(max, point)); }
-
-		public float SqrDistance (Vector3 point) { return (ClosestPoint(point) - point).sqrMagnitude; }
 
 		/// <summary>
 		/// Whether the ray hits the box; distance is how far along the ray.
@@ -134,8 +107,6 @@ namespace UnityEngine
 			distance = (tmin > 0f) ? tmin : 0f;
 			return true;
 		}
-
-		public bool IntersectRay (Ray ray) { float d; return IntersectRay(ray, out d); }
 
 		static public bool operator == (Bounds a, Bounds b) { return a.center == b.center && a.extents == b.extents; }
 		static public bool operator != (Bounds a, Bounds b) { return !(a == b); }
@@ -192,35 +163,6 @@ namespace UnityEngine
 			mDistance = d;
 		}
 
-		public Plane (Vector3 a, Vector3 b, Vector3 c)
-		{
-			mNormal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-			mDistance = -Vector3.Dot(mNormal, a);
-		}
-
-		public Vector3 normal { get { return mNormal; } set { mNormal = value; } }
-		public float distance { get { return mDistance; } set { mDistance = value; } }
-
-		public void SetNormalAndPosition (Vector3 inNormal, Vector3 inPoint)
-		{
-			mNormal = inNormal.normalized;
-			mDistance = -Vector3.Dot(inNormal, inPoint);
-		}
-
-		/// <summary>
-		/// Signed distance from the plane to the point.
-		/// </summary>
-
-		public float GetDistanceToPoint (Vector3 inPt) { return Vector3.Dot(mNormal, inPt) + mDistance; }
-
-		/// <summary>
-		/// Whether the point is on the side the normal points to.
-		/// </summary>
-
-		public bool GetSide (Vector3 inPt) { return GetDistanceToPoint(inPt) > 0f; }
-
-		public bool SameSide (Vector3 inPt0, Vector3 inPt1) { return GetSide(inPt0) == GetSide(inPt1); }
-
 		/// <summary>
 		/// Intersect a ray with the plane. Returns false when parallel or when the plane is behind the ray
 		/// (then enter is negative, or 0 when parallel).
@@ -252,10 +194,7 @@ namespace UnityEngine
 		public Vector3 point { get; set; }
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
-		public Vector2 textureCoord { get; set; }
 		public Collider collider { get { return mCollider; } }
-		public Rigidbody rigidbody { get { return (mCollider != null) ? mCollider.attachedRigidbody : null; } }
-		public Transform transform { get { return (mCollider != null) ? mCollider.transform : null; } }
 	}
 
 	/// <summary>
@@ -278,8 +217,6 @@ namespace UnityEngine
 			"", "", "", "", "", "", "", "",
 		};
 
-		public int value { get { return mMask; } set { mMask = value; } }
-
 		static public implicit operator int (LayerMask mask) { return mask.mMask; }
 		static public implicit operator LayerMask (int intVal) { LayerMask m; m.mMask = intVal; return m; }
 
@@ -292,28 +229,6 @@ namespace UnityEngine
 			if (string.IsNullOrEmpty(layerName)) return -1;
 			for (int i = 0; i < mNames.Length; ++i) if (mNames[i] == layerName) return i;
 			return -1;
-		}
-
-		/// <summary>
-		/// Name of the layer number, or an empty string.
-		/// </summary>
-
-		static public string LayerToName (int layer) { return (layer >= 0 && layer < 32) ? mNames[layer] : ""; }
-
-		/// <summary>
-		/// Mask of the named layers.
-		/// </summary>
-
-		static public int GetMask (params string[] layerNames)
-		{
-			int mask = 0;
-
-			foreach (string s in layerNames)
-			{
-				int l = NameToLayer(s);
-				if (l != -1) mask |= 1 << l;
-			}
-			return mask;
 		}
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine's Input and KeyCode (engine absent): key, button, axis and mouse state set by the start.
-using System;
+// Stand-in for UnityEngine's Input and KeyCode (engine absent): key, axis and mouse state set by the start.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -69,49 +68,14 @@ namespace UnityEngine
 		static public bool GetKey (KeyCode key) { return mHeld.Contains(key); }
 		static public bool GetKeyDown (KeyCode key) { return mDown.Contains(key); }
 		static public bool GetKeyUp (KeyCode key) { return mUp.Contains(key); }
-		static public bool GetKey (string name) { return GetKey(ToKey(name)); }
-		static public bool GetKeyDown (string name) { return GetKeyDown(ToKey(name)); }
-		static public bool GetKeyUp (string name) { return GetKeyUp(ToKey(name)); }
 
 		static public bool GetMouseButton (int button) { return GetKey(KeyCode.Mouse0 + button); }
 		static public bool GetMouseButtonDown (int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		static public bool GetMouseButtonUp (int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 
-		/// <summary>Virtual buttons as the engine's default input settings map them to keys.</summary>
-		static public bool GetButton (string name) { return Array.Exists(Buttons(name), GetKey); }
-		static public bool GetButtonDown (string name) { return Array.Exists(Buttons(name), GetKeyDown); }
-		static public bool GetButtonUp (string name) { return Array.Exists(Buttons(name), GetKeyUp); }
-
 		static public float GetAxis (string name) { float v; return mAxes.TryGetValue(name, out v) ? v : 0f; }
-		static public float GetAxisRaw (string name) { return GetAxis(name); }
 
 		static public Vector3 mousePosition { get { return mMouse; } }
 		static public bool anyKey { get { return mHeld.Count > 0; } }
-
-		static KeyCode[] Buttons (string name)
-		{
-			switch (name)
-			{
-				case "Fire1": return new KeyCode[] { KeyCode.LeftControl, KeyCode.Mouse0 };
-				case "Fire2": return new KeyCode[] { KeyCode.LeftAlt, KeyCode.Mouse1 };
-				case "Fire3": return new KeyCode[] { KeyCode.LeftShift, KeyCode.Mouse2 };
-				case "Jump": return new KeyCode[] { KeyCode.Space };
-				case "Submit": return new KeyCode[] { KeyCode.Return, KeyCode.KeypadEnter, KeyCode.JoystickButton0 };
-				case "Cancel": return new KeyCode[] { KeyCode.Escape, KeyCode.JoystickButton1 };
-			}
-			return new KeyCode[0];
-		}
-
-		/// <summary>The engine's key names: "a", "1", "up", "left shift", "mouse 0", "joystick button 0", "[1]"...</summary>
-		static KeyCode ToKey (string name)
-		{
-			KeyCode key;
-			if (name.Length == 1 && char.IsDigit(name[0])) return KeyCode.Alpha0 + (name[0] - '0');
-			if (name.Length == 3 && name[0] == '[' && char.IsDigit(name[1])) return KeyCode.Keypad0 + (name[1] - '0');
-			if (name == "up" || name == "down" || name == "left" || name == "right") name += "arrow";
-			else if (name == "enter") return KeyCode.KeypadEnter;
-			if (Enum.TryParse(name.Replace(" ", ""), true, out key)) return key;
-			throw new ArgumentException("Input Key named: " + name + " is unknown");
-		}
 	}
 }

@@ -20,18 +20,13 @@ namespace UnityEngine
 		static public float Cos (float f) { return (float)Math.Cos(f); }
 		static public float Tan (float f) { return (float)Math.Tan(f); }
 		static public float Asin (float f) { return (float)Math.Asin(f); }
-		static public float Acos (float f) { return (float)Math.Acos(f); }
 		static public float Atan (float f) { return (float)Math.Atan(f); }
-		static public float Atan2 (float y, float x) { return (float)Math.Atan2(y, x); }
 		static public float Sqrt (float f) { return (float)Math.Sqrt(f); }
 		static public float Abs (float f) { return Math.Abs(f); }
 		static public int Abs (int value) { return Math.Abs(value); }
 		static public float Pow (float f, float p) { return (float)Math.Pow(f, p); }
 		static public float Exp (float power) { return (float)Math.Exp(power); }
-		static public float Log (float f, float p) { return (float)Math.Log(f, p); }
 		static public float Log (float f) { return (float)Math.Log(f); }
-		static public float Log10 (float f) { return (float)Math.Log10(f); }
-		static public float Ceil (float f) { return (float)Math.Ceiling(f); }
 		static public float Floor (float f) { return (float)Math.Floor(f); }
 
 		/// <summary>
@@ -59,38 +54,6 @@ namespace UnityEngine
 		static public float Max (float a, float b) { return (a > b) ? a : b; }
 		static public int Max (int a, int b) { return (a > b) ? a : b; }
 
-		static public float Min (params float[] values)
-		{
-			if (values.Length == 0) return 0f;
-			float m = values[0];
-			for (int i = 1; i < values.Length; ++i) if (values[i] < m) m = values[i];
-			return m;
-		}
-
-		static public float Max (params float[] values)
-		{
-			if (values.Length == 0) return 0f;
-			float m = values[0];
-			for (int i = 1; i < values.Length; ++i) if (values[i] > m) m = values[i];
-			return m;
-		}
-
-		static public int Min (params int[] values)
-		{
-			if (values.Length == 0) return 0;
-			int m = values[0];
-			for (int i = 1; i < values.Length; ++i) if (values[i] < m) m = values[i];
-			return m;
-		}
-
-		static public int Max (params int[] values)
-		{
-			if (values.Length == 0) return 0;
-			int m = values[0];
-			for (int i = 1; i < values.Length; ++i) if (values[i] > m) m = values[i];
-			return m;
-		}
-
 		static public float Clamp (float value, float min, float max)
 		{
 			if (value < min) value = min;
@@ -117,17 +80,6 @@ namespace UnityEngine
 		/// </summary>
 
 		static public float Lerp (float from, float to, float t) { return from + (to - from) * Clamp01(t); }
-
-		/// <summary>
-		/// Interpolation between angles in degrees, going the short way round.
-		/// </summary>
-
-		static public float LerpAngle (float a, float b, float t)
-		{
-			float num = Repeat(b - a, 360f);
-			if (num > 180f) num -= 360f;
-			return a + num * Clamp01(t);
-		}
 
 		/// <summary>
 		/// Where value lies between a and b, as 0..1.
@@ -174,28 +126,11 @@ namespace UnityEngine
 			return num;
 		}
 
-		static public float SmoothStep (float from, float to, float t)
-		{
-			t = Clamp01(t);
-			t = -2f * t * t * t + 3f * t * t;
-			return to * t + from * (1f - t);
-		}
-
 		/// <summary>
 		/// Loop the value so it is never larger than length and never below 0.
 		/// </summary>
 
 		static public float Repeat (float t, float length) { return t - Floor(t / length) * length; }
-
-		/// <summary>
-		/// Bounce the value between 0 and length.
-		/// </summary>
-
-		static public float PingPong (float t, float length)
-		{
-			t = Repeat(t, length * 2f);
-			return length - Abs(t - length);
-		}
 
 		/// <summary>
 		/// Whether two floats are equal within a small relative tolerance.
@@ -205,51 +140,6 @@ namespace UnityEngine
 		{
 			return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
 		}
-
-		/// <summary>
-		/// Gradually change a value towards a target (critically damped spring).
-		/// </summary>
-
-		static public float SmoothDamp (float current, float target, ref float currentVelocity, float smoothTime)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
-		}
-
-		static public float SmoothDamp (float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-		}
-
-		static public float SmoothDamp (float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-		{
-			smoothTime = Max(0.0001f, smoothTime);
-			float omega = 2f / smoothTime;
-			float x = omega * deltaTime;
-			float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-			float change = current - target;
-			float originalTo = target;
-			float maxChange = maxSpeed * smoothTime;
-			change = Clamp(change, -maxChange, maxChange);
-			target = current - change;
-			float temp = (currentVelocity + omega * change) * deltaTime;
-			currentVelocity = (currentVelocity - omega * temp) * exp;
-			float output = target + (change + temp) * exp;
-
-			if (originalTo - current > 0f == output > originalTo)
-			{
-				output = originalTo;
-				currentVelocity = (deltaTime > 0f) ? (output - originalTo) / deltaTime : 0f;
-			}
-			return output;
-		}
-
-		static public float SmoothDampAngle (float current, float target, ref float currentVelocity, float smoothTime)
-		{
-			target = current + DeltaAngle(current, target);
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime);
-		}
-
-		static public bool IsPowerOfTwo (int value) { return value > 0 && (value & (value - 1)) == 0; }
 
 		static public int NextPowerOfTwo (int value)
 		{

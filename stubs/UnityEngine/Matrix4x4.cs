@@ -68,23 +68,6 @@ namespace UnityEngine
 		}
 
 		public Vector4 GetColumn (int i) { return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]); }
-		public Vector4 GetRow (int i) { return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]); }
-		public void SetColumn (int i, Vector4 v) { this[0, i] = v.x; this[1, i] = v.y; this[2, i] = v.z; this[3, i] = v.w; }
-		public void SetRow (int i, Vector4 v) { this[i, 0] = v.x; this[i, 1] = v.y; this[i, 2] = v.z; this[i, 3] = v.w; }
-
-		/// <summary>
-		/// Transform a point, with the projective divide.
-		/// </summary>
-
-		public Vector3 MultiplyPoint (Vector3 v)
-		{
-			float x = m00 * v.x + m01 * v.y + m02 * v.z + m03;
-			float y = m10 * v.x + m11 * v.y + m12 * v.z + m13;
-			float z = m20 * v.x + m21 * v.y + m22 * v.z + m23;
-			float w = m30 * v.x + m31 * v.y + m32 * v.z + m33;
-			w = 1f / w;
-			return new Vector3(x * w, y * w, z * w);
-		}
 
 		/// <summary>
 		/// Transform a point by the affine part only.
@@ -124,31 +107,6 @@ namespace UnityEngine
 			m.m20 = (xz - wy) * s.x; m.m21 = (yz + wx) * s.y; m.m22 = (1f - (xx + yy)) * s.z; m.m23 = pos.z;
 			m.m33 = 1f;
 			return m;
-		}
-
-		public void SetTRS (Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
-		static public Matrix4x4 Scale (Vector3 v)
-		{
-			Matrix4x4 m = new Matrix4x4();
-			m.m00 = v.x; m.m11 = v.y; m.m22 = v.z; m.m33 = 1f;
-			return m;
-		}
-
-		/// <summary>
-		/// The transposed matrix.
-		/// </summary>
-
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 r = new Matrix4x4();
-				for (int i = 0; i < 4; ++i)
-					for (int j = 0; j < 4; ++j)
-						r[i, j] = this[j, i];
-				return r;
-			}
 		}
 
 		/// <summary>
@@ -201,15 +159,6 @@ namespace UnityEngine
 				}
 			}
 			return r;
-		}
-
-		static public Vector4 operator * (Matrix4x4 m, Vector4 v)
-		{
-			return new Vector4(
-				m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
-				m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-				m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
-				m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
 		}
 
 		static public bool operator == (Matrix4x4 a, Matrix4x4 b)

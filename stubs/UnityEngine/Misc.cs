@@ -49,8 +49,6 @@ namespace UnityEngine
 
 		public bool isDone { get { return mDone; } }
 		public float progress { get { return mProgress; } }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 
 	/// <summary>

@@ -81,9 +81,6 @@ namespace UnityEngine
 			if (go != null) go.transform.root.mGameObject.mKeep = true;
 		}
 
-		/// <summary>Copies the object; a game object is copied with its whole hierarchy and components.</summary>
-		static public Object Instantiate (Object original) { return Clone(original, Vector3.zero, Quaternion.identity, false); }
-
 		/// <summary>Copies the object and places the copy at the given position and rotation.</summary>
 		static public Object Instantiate (Object original, Vector3 position, Quaternion rotation) { return Clone(original, position, rotation, true); }
 
@@ -115,9 +112,6 @@ namespace UnityEngine
 
 		/// <summary>Typed form of FindObjectOfType.</summary>
 		static public T FindObjectOfType<T> () where T : Object { return FindObjectOfType(typeof(T)) as T; }
-
-		/// <summary>Typed form of FindObjectsOfType.</summary>
-		static public T[] FindObjectsOfType<T> () where T : Object { return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o); }
 
 		/// <summary>
 		/// Instantiate: a game object (or a component's game object) is copied with its hierarchy, the components' fields

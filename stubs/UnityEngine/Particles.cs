@@ -34,14 +34,12 @@ namespace UnityEngine
 		public float startSize = 1f;
 		public float startLifetime = 5f;
 		public float startRotation = 0f;
-		public float startDelay = 0f;
 		public float gravityModifier = 0f;
 		public float playbackSpeed = 1f;
 		public float duration = 5f;
 		public bool loop = true;
 		public bool playOnAwake = true;
 		public int maxParticles = 1000;
-		public uint randomSeed = 0;
 
 		static System.Random mRandom = new System.Random(0);
 
@@ -53,10 +51,7 @@ namespace UnityEngine
 		[NonSerialized] float mCarry = 0f;
 
 		public bool isPlaying { get { Advance(); return mPlaying && !mPaused; } }
-		public bool isStopped { get { Advance(); return !mPlaying && mParticles.Count == 0; } }
-		public bool isPaused { get { return mPaused; } }
 		public int particleCount { get { Advance(); return mParticles.Count; } }
-		public float time { get { return mPlayTime; } set { mPlayTime = value; } }
 
 		/// <summary>
 		/// Plays on its own when the object wakes, if asked to.
@@ -174,20 +169,6 @@ namespace UnityEngine
 			Spawn(count);
 		}
 
-		public void Emit (Vector3 position, Vector3 velocity, float size, float lifetime, Color32 color)
-		{
-			Advance();
-			if (mParticles.Count >= maxParticles) return;
-			Particle p = new Particle();
-			p.position = position;
-			p.velocity = velocity;
-			p.size = size;
-			p.lifetime = lifetime;
-			p.startLifetime = lifetime;
-			p.color = color;
-			mParticles.Add(p);
-		}
-
 		/// <summary>
 		/// Copy the live particles into the array; returns how many were copied.
 		/// </summary>
@@ -209,8 +190,6 @@ namespace UnityEngine
 			mParticles.Clear();
 			for (int i = 0; i < size && i < particles.Length && i < maxParticles; ++i) mParticles.Add(particles[i]);
 		}
-
-		public void Simulate (float t) { mLast -= t; Advance(); }
 	}
 
 	/// <summary>
@@ -219,12 +198,6 @@ namespace UnityEngine
 
 	public sealed class ParticleAnimator : Component
 	{
-		public bool doesAnimateColor = true;
-		public Color[] colorAnimation = new Color[5];
-		public Vector3 worldRotationAxis, localRotationAxis, rndForce, force;
-		public float sizeGrow = 0f;
-		public float damping = 1f;
-		public bool autodestruct = false;
 	}
 
 	/// <summary>
@@ -234,9 +207,6 @@ namespace UnityEngine
 	public struct ClothSkinningCoefficient
 	{
 		public float maxDistance;
-		public float maxDistanceBias;
-		public float collisionSphereRadius;
-		public float collisionSphereDistance;
 	}
 
 	/// <summary>
@@ -272,19 +242,6 @@ namespace UnityEngine
 				Transform t = transform;
 				for (int i = 0; i < v.Length; ++i) v[i] = t.TransformPoint(v[i]);
 				return v;
-			}
-		}
-
-		public Vector3[] normals
-		{
-			get
-			{
-				SkinnedMeshRenderer smr = GetComponent<SkinnedMeshRenderer>();
-				if (smr == null || smr.sharedMesh == null) return new Vector3[0];
-				Vector3[] n = smr.sharedMesh.normals;
-				Transform t = transform;
-				for (int i = 0; i < n.Length; ++i) n[i] = t.TransformDirection(n[i]);
-				return n;
 			}
 		}
 	}

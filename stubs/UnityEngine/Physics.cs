@@ -36,8 +36,6 @@ namespace UnityEngine
 		FreezeAll = 126,
 	}
 
-	public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2 }
-	public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
 	public enum PhysicMaterialCombine { Average = 0, Multiply = 1, Minimum = 2, Maximum = 3 }
 
 	/// <summary>
@@ -47,13 +45,11 @@ namespace UnityEngine
 	public class PhysicMaterial : Object
 	{
 		public float dynamicFriction = 0.6f;
-		public float staticFriction = 0.6f;
 		public float bounciness = 0f;
 		public PhysicMaterialCombine frictionCombine = PhysicMaterialCombine.Average;
 		public PhysicMaterialCombine bounceCombine = PhysicMaterialCombine.Average;
 
 		public PhysicMaterial () { }
-		public PhysicMaterial (string name) { this.name = name; }
 
 		static internal float Combine (float a, float b, PhysicMaterialCombine ca, PhysicMaterialCombine cb)
 		{
@@ -78,9 +74,6 @@ namespace UnityEngine
 		internal Collider mThis, mOther;
 
 		public Vector3 point { get { return mPoint; } }
-		public Vector3 normal { get { return mNormal; } }
-		public Collider thisCollider { get { return mThis; } }
-		public Collider otherCollider { get { return mOther; } }
 	}
 
 	/// <summary>
@@ -93,9 +86,7 @@ namespace UnityEngine
 		internal Vector3 mRelVel;
 		internal ContactPoint[] mContacts;
 
-		public Collider collider { get { return mCollider; } }
 		public GameObject gameObject { get { return (mCollider != null) ? mCollider.gameObject : null; } }
-		public Transform transform { get { return (mCollider != null) ? mCollider.transform : null; } }
 		public Rigidbody rigidbody { get { return (mCollider != null) ? mCollider.attachedRigidbody : null; } }
 		public Vector3 relativeVelocity { get { return mRelVel; } }
 		public ContactPoint[] contacts { get { return mContacts; } }
@@ -107,7 +98,6 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public const int IgnoreRaycastLayer = 4;
 		public const int DefaultRaycastLayers = -5;
 		public const int AllLayers = -1;
 
@@ -189,23 +179,6 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- Queries
 
-		static public bool Raycast (Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit hit;
-			return Raycast(new Ray(origin, direction), out hit, distance, layerMask);
-		}
-
-		static public bool Raycast (Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			return Raycast(new Ray(origin, direction), out hitInfo, distance, layerMask);
-		}
-
-		static public bool Raycast (Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit hit;
-			return Raycast(ray, out hit, distance, layerMask);
-		}
-
 		/// <summary>
 		/// Closest collider the ray hits within the distance, on the layers of the mask.
 		/// </summary>
@@ -240,49 +213,6 @@ namespace UnityEngine
 				}
 			}
 			return found;
-		}
-
-		static public RaycastHit[] RaycastAll (Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			return RaycastAll(new Ray(origin, direction), distance, layerMask);
-		}
-
-		/// <summary>
-		/// Every collider the ray hits within the distance.
-		/// </summary>
-
-		static public RaycastHit[] RaycastAll (Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			List<RaycastHit> list = new List<RaycastHit>();
-
-			foreach (Collider c in allColliders)
-			{
-				if (!IsActive(c) || !InMask(c, layerMask) || c is WheelCollider) continue;
-				RaycastHit h;
-
-				if (c.GetShape().Raycast(ray, distance, out h))
-				{
-					h.mCollider = c;
-					list.Add(h);
-				}
-			}
-			return list.ToArray();
-		}
-
-		/// <summary>
-		/// Whether anything lies between the two points.
-		/// </summary>
-
-		static public bool Linecast (Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit hit;
-			return Linecast(start, end, out hit, layerMask);
-		}
-
-		static public bool Linecast (Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
-		{
-			Vector3 dir = end - start;
-			return Raycast(new Ray(start, dir), out hitInfo, dir.magnitude, layerMask);
 		}
 
 		/// <summary>
@@ -325,11 +255,6 @@ namespace UnityEngine
 			Pair p = new Pair(collider1, collider2);
 			if (ignore) mIgnored.Add(p);
 			else mIgnored.Remove(p);
-		}
-
-		static public bool GetIgnoreCollision (Collider collider1, Collider collider2)
-		{
-			return mIgnored.Contains(new Pair(collider1, collider2));
 		}
 
 		// ---------------------------------------------------------------- Simulation

@@ -71,7 +71,6 @@ namespace UnityEngine
 
 		static public int GetInt (string key) { return Get(key, 0); }
 		static public int GetInt (string key, int defaultValue) { return Get(key, defaultValue); }
-		static public float GetFloat (string key) { return Get(key, 0f); }
 		static public float GetFloat (string key, float defaultValue) { return Get(key, defaultValue); }
 		static public string GetString (string key) { return Get(key, ""); }
 		static public string GetString (string key, string defaultValue) { return Get(key, defaultValue); }
@@ -79,8 +78,6 @@ namespace UnityEngine
 		static public void SetFloat (string key, float value) { Set(key, value); }
 		static public void SetString (string key, string value) { Set(key, value ?? ""); }
 		static public bool HasKey (string key) { return values.ContainsKey(key); }
-		static public void DeleteKey (string key) { if (values.Remove(key)) Save(); }
-		static public void DeleteAll () { values.Clear(); Save(); }
 
 		/// <summary>Writes the file.</summary>
 		static public void Save ()

@@ -10,8 +10,6 @@ namespace UnityEngine
 
 	public struct Quaternion
 	{
-		public const float kEpsilon = 1E-06f;
-
 		public float x;
 		public float y;
 		public float z;
@@ -33,24 +31,6 @@ namespace UnityEngine
 		{
 			get { return ToEuler(this); }
 			set { this = Euler(value); }
-		}
-
-		public void Set (float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
-		public void SetLookRotation (Vector3 view) { this = LookRotation(view); }
-		public void SetLookRotation (Vector3 view, Vector3 up) { this = LookRotation(view, up); }
-		public void SetFromToRotation (Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
-
-		/// <summary>
-		/// Axis and angle (degrees) of this rotation.
-		/// </summary>
-
-		public void ToAngleAxis (out float angle, out Vector3 axis)
-		{
-			Quaternion q = Normalize(this);
-			if (q.w < 0f) q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-			angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-			float s = (float)Math.Sqrt(1.0 - q.w * q.w);
-			axis = (s < 1E-04f) ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
 		}
 
 		static public float Dot (Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
@@ -247,17 +227,6 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Angle in degrees between two rotations.
-		/// </summary>
-
-		static public float Angle (Quaternion a, Quaternion b)
-		{
-			float dot = Mathf.Abs(Dot(a, b));
-			if (dot > 1f - kEpsilon) return 0f;
-			return (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
-		}
-
-		/// <summary>
 		/// Spherical interpolation along the shortest way, t clamped to 0..1.
 		/// </summary>
 
@@ -289,28 +258,6 @@ namespace UnityEngine
 			}
 			return Normalize(new Quaternion((float)(a.x * wa + b.x * wb), (float)(a.y * wa + b.y * wb),
 				(float)(a.z * wa + b.z * wb), (float)(a.w * wa + b.w * wb)));
-		}
-
-		/// <summary>
-		/// Normalized linear interpolation along the shortest way, t clamped to 0..1.
-		/// </summary>
-
-		static public Quaternion Lerp (Quaternion a, Quaternion b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-			return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
-		}
-
-		/// <summary>
-		/// Turn from one rotation towards another by at most the given angle in degrees.
-		/// </summary>
-
-		static public Quaternion RotateTowards (Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float angle = Angle(from, to);
-			if (angle == 0f) return to;
-			return SlerpUnclamped(from, to, Mathf.Min(1f, maxDegreesDelta / angle));
 		}
 
 		static public Quaternion operator * (Quaternion l, Quaternion r)

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine's Random (engine absent): one seedable, repeatable generator.
-using System;
 
 namespace UnityEngine
 {
@@ -43,62 +42,6 @@ namespace UnityEngine
 			if (max > min) return min + mRand.Next(max - min);
 			if (max < min) return min - mRand.Next(min - max);
 			return min;
-		}
-
-		/// <summary>
-		/// Random point inside a sphere of radius 1.
-		/// </summary>
-
-		static public Vector3 insideUnitSphere
-		{
-			get
-			{
-				Vector3 v = onUnitSphere;
-				return v * (float)Math.Pow(value, 1.0 / 3.0);
-			}
-		}
-
-		/// <summary>
-		/// Random point on the surface of a sphere of radius 1.
-		/// </summary>
-
-		static public Vector3 onUnitSphere
-		{
-			get
-			{
-				float z = Range(-1f, 1f);
-				float a = Range(0f, Mathf.PI * 2f);
-				float r = Mathf.Sqrt(1f - z * z);
-				return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z);
-			}
-		}
-
-		/// <summary>
-		/// Random point inside a circle of radius 1.
-		/// </summary>
-
-		static public Vector2 insideUnitCircle
-		{
-			get
-			{
-				float a = Range(0f, Mathf.PI * 2f);
-				float r = Mathf.Sqrt(value);
-				return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a));
-			}
-		}
-
-		/// <summary>
-		/// Random rotation.
-		/// </summary>
-
-		static public Quaternion rotation
-		{
-			get
-			{
-				float u1 = value, u2 = Range(0f, Mathf.PI * 2f), u3 = Range(0f, Mathf.PI * 2f);
-				float a = Mathf.Sqrt(1f - u1), b = Mathf.Sqrt(u1);
-				return new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3));
-			}
 		}
 	}
 }

@@ -18,9 +18,6 @@ namespace UnityEngine
 		[NonSerialized] bool mInstanced = false;
 
 		public bool castShadows = true;
-		public bool receiveShadows = true;
-		public int lightmapIndex = -1;
-		public int sortingOrder = 0;
 
 		/// <summary>
 		/// Disabled renderers are not drawn.
@@ -134,7 +131,6 @@ namespace UnityEngine
 		public Transform[] bones = new Transform[0];
 		public Transform rootBone;
 		public bool updateWhenOffscreen = false;
-		public Bounds localBounds;
 
 		internal override Mesh drawnMesh { get { return sharedMesh; } }
 	}
@@ -181,10 +177,6 @@ namespace UnityEngine
 		public int boneIndex1 { get; set; }
 		public int boneIndex2 { get; set; }
 		public int boneIndex3 { get; set; }
-		public float weight0 { get; set; }
-		public float weight1 { get; set; }
-		public float weight2 { get; set; }
-		public float weight3 { get; set; }
 	}
 
 	/// <summary>
@@ -218,11 +210,7 @@ namespace UnityEngine
 		public Mesh () { }
 
 		public Vector3[] vertices { get { return (Vector3[])mVertices.Clone(); } set { mVertices = Copy(value); RecalculateBounds(); } }
-		public Vector3[] normals { get { return (Vector3[])mNormals.Clone(); } set { mNormals = Copy(value); } }
-		public Vector4[] tangents { get { return (Vector4[])mTangents.Clone(); } set { mTangents = Copy(value); } }
 		public Vector2[] uv { get { return (Vector2[])mUV.Clone(); } set { mUV = Copy(value); } }
-		public Vector2[] uv2 { get { return (Vector2[])mUV2.Clone(); } set { mUV2 = Copy(value); } }
-		public Color[] colors { get { return (Color[])mColors.Clone(); } set { mColors = Copy(value); } }
 		public BoneWeight[] boneWeights { get { return (BoneWeight[])mWeights.Clone(); } set { mWeights = Copy(value); } }
 		public Matrix4x4[] bindposes { get { return (Matrix4x4[])mBindposes.Clone(); } set { mBindposes = Copy(value); } }
 		public int vertexCount { get { return mVertices.Length; } }
@@ -242,16 +230,6 @@ namespace UnityEngine
 
 		static T[] Copy<T> (T[] a) { return (a != null) ? (T[])a.Clone() : new T[0]; }
 
-		public int subMeshCount
-		{
-			get { return mSubMeshes.Count; }
-			set
-			{
-				while (mSubMeshes.Count < value) mSubMeshes.Add(new int[0]);
-				if (value >= 1 && mSubMeshes.Count > value) mSubMeshes.RemoveRange(value, mSubMeshes.Count - value);
-			}
-		}
-
 		/// <summary>
 		/// All triangles of all sub-meshes. Setting makes one sub-mesh.
 		/// </summary>
@@ -269,14 +247,6 @@ namespace UnityEngine
 				mSubMeshes.Clear();
 				mSubMeshes.Add(Copy(value));
 			}
-		}
-
-		public int[] GetTriangles (int submesh) { return (int[])mSubMeshes[submesh].Clone(); }
-
-		public void SetTriangles (int[] triangles, int submesh)
-		{
-			subMeshCount = Math.Max(subMeshCount, submesh + 1);
-			mSubMeshes[submesh] = Copy(triangles);
 		}
 
 		/// <summary>
@@ -327,12 +297,7 @@ namespace UnityEngine
 			mNormals = n;
 		}
 
-		public void RecalculateTangents () { }
-		public void Optimize () { }
-		public void MarkDynamic () { }
-
 		public void CombineMeshes (CombineInstance[] combine) { CombineMeshes(combine, true, true); }
-		public void CombineMeshes (CombineInstance[] combine, bool mergeSubMeshes) { CombineMeshes(combine, mergeSubMeshes, true); }
 
 		/// <summary>
 		/// Make this mesh from the given meshes, each moved by its matrix (one sub-mesh each unless merged).
@@ -394,12 +359,7 @@ namespace UnityEngine
 		static Dictionary<string, Shader> mShaders = new Dictionary<string, Shader>();
 		static Dictionary<string, object> mGlobals = new Dictionary<string, object>();
 
-		public int maximumLOD = -1;
-		static public int globalMaximumLOD = -1;
-
 		Shader () { }
-
-		public bool isSupported { get { return true; } }
 
 		/// <summary>
 		/// The shader of that name (every name is known).
@@ -420,8 +380,6 @@ namespace UnityEngine
 
 		static public void SetGlobalColor (string propertyName, Color color) { mGlobals[propertyName] = color; }
 		static public void SetGlobalFloat (string propertyName, float value) { mGlobals[propertyName] = value; }
-		static public void SetGlobalVector (string propertyName, Vector4 vec) { mGlobals[propertyName] = vec; }
-		static public void SetGlobalTexture (string propertyName, Texture tex) { mGlobals[propertyName] = tex; }
 	}
 
 	/// <summary>
@@ -434,11 +392,9 @@ namespace UnityEngine
 
 		public Shader shader;
 		public int renderQueue = 2000;
-		public string[] shaderKeywords = new string[0];
 
 		Material () { }
 		public Material (Shader shader) { this.shader = shader; }
-		public Material (string contents) { shader = Shader.Find("Diffuse"); }
 
 		/// <summary>
 		/// Copy of another material.
@@ -454,8 +410,6 @@ namespace UnityEngine
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
 		T Get<T> (string name, T fallback)
 		{
@@ -463,29 +417,14 @@ namespace UnityEngine
 			return (mProps.TryGetValue(name, out o) && o is T) ? (T)o : fallback;
 		}
 
-		/// <summary>
-		/// Whether the property was set (or is the main colour or texture every shader here has).
-		/// </summary>
-
-		public bool HasProperty (string propertyName) { return mProps.ContainsKey(propertyName) || propertyName == "_Color" || propertyName == "_MainTex"; }
-
 		public void SetColor (string propertyName, Color color) { mProps[propertyName] = color; }
 		public Color GetColor (string propertyName) { return Get(propertyName, propertyName == "_Color" ? Color.white : new Color(0f, 0f, 0f, 0f)); }
 		public void SetFloat (string propertyName, float value) { mProps[propertyName] = value; }
 		public float GetFloat (string propertyName) { return Get(propertyName, 0f); }
-		public void SetInt (string propertyName, int value) { mProps[propertyName] = (float)value; }
-		public int GetInt (string propertyName) { return (int)GetFloat(propertyName); }
 		public void SetVector (string propertyName, Vector4 vector) { mProps[propertyName] = vector; }
 		public Vector4 GetVector (string propertyName) { return Get(propertyName, Vector4.zero); }
 		public void SetTexture (string propertyName, Texture texture) { mProps[propertyName] = texture; }
 		public Texture GetTexture (string propertyName) { return Get<Texture>(propertyName, null); }
-		public void SetTextureOffset (string propertyName, Vector2 offset) { mProps[propertyName + "_ST.offset"] = offset; }
-		public Vector2 GetTextureOffset (string propertyName) { return Get(propertyName + "_ST.offset", Vector2.zero); }
-		public void SetTextureScale (string propertyName, Vector2 scale) { mProps[propertyName + "_ST.scale"] = scale; }
-		public Vector2 GetTextureScale (string propertyName) { return Get(propertyName + "_ST.scale", Vector2.one); }
-		public void CopyPropertiesFromMaterial (Material mat) { mProps = new Dictionary<string, object>(mat.mProps); }
-		public void EnableKeyword (string keyword) { }
-		public void DisableKeyword (string keyword) { }
 	}
 
 	/// <summary>
@@ -498,10 +437,7 @@ namespace UnityEngine
 		public Color color = Color.white;
 		public float intensity = 1f;
 		public float range = 10f;
-		public float spotAngle = 30f;
 		public LightShadows shadows = LightShadows.None;
-		public float shadowStrength = 1f;
-		public int cullingMask = -1;
 	}
 
 	/// <summary>
@@ -510,9 +446,6 @@ namespace UnityEngine
 
 	public sealed class RenderSettings : Object
 	{
-		static public bool fog = false;
-		static public Color fogColor = Color.gray;
-		static public Color ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
 		static public Material skybox;
 	}
 
@@ -524,9 +457,6 @@ namespace UnityEngine
 	{
 		static public int antiAliasing = 0;
 		static public int vSyncCount = 1;
-		static public float shadowDistance = 150f;
-		static public int pixelLightCount = 4;
-		static public int masterTextureLimit = 0;
 	}
 
 	/// <summary>
@@ -540,10 +470,6 @@ namespace UnityEngine
 
 		static public void DrawCube (Vector3 center, Vector3 size) { }
 		static public void DrawWireCube (Vector3 center, Vector3 size) { }
-		static public void DrawSphere (Vector3 center, float radius) { }
 		static public void DrawWireSphere (Vector3 center, float radius) { }
-		static public void DrawLine (Vector3 from, Vector3 to) { }
-		static public void DrawRay (Vector3 from, Vector3 direction) { }
-		static public void DrawIcon (Vector3 center, string name) { }
 	}
 }

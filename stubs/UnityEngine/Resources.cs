@@ -15,7 +15,6 @@ namespace UnityEngine
 		byte[] mBytes = new byte[0];
 
 		public TextAsset () { }
-		public TextAsset (string text) { mBytes = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset (byte[] bytes) { mBytes = bytes; }
 
 		/// <summary>The data as UTF-8 text.</summary>
@@ -36,8 +35,6 @@ namespace UnityEngine
 	static public class Resources
 	{
 		static Dictionary<string, Object> mCache = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
-
-		static public Object Load (string path) { return Load(path, typeof(Object)); }
 
 		static public T Load<T> (string path) where T : Object { return Load(path, typeof(T)) as T; }
 

@@ -19,9 +19,6 @@ namespace UnityEngine
 		[SerializeField] RigidbodyConstraints mConstraints = RigidbodyConstraints.None;
 		[SerializeField] float mMaxAngular = 7f;
 
-		public CollisionDetectionMode collisionDetectionMode = CollisionDetectionMode.Discrete;
-		public RigidbodyInterpolation interpolation = RigidbodyInterpolation.None;
-
 		[NonSerialized] Vector3 mVelocity = Vector3.zero;
 		[NonSerialized] Vector3 mAngular = Vector3.zero;
 		[NonSerialized] Vector3 mForce = Vector3.zero;
@@ -44,17 +41,6 @@ namespace UnityEngine
 		public bool isKinematic { get { return mIsKinematic; } set { mIsKinematic = value; } }
 		public bool detectCollisions { get { return mDetect; } set { mDetect = value; } }
 		public RigidbodyConstraints constraints { get { return mConstraints; } set { mConstraints = value; } }
-		public bool freezeRotation
-		{
-			get { return (mConstraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation; }
-			set { if (value) mConstraints |= RigidbodyConstraints.FreezeRotation; else mConstraints &= ~RigidbodyConstraints.FreezeRotation; }
-		}
-
-		/// <summary>
-		/// Fastest spin allowed, in radians per second.
-		/// </summary>
-
-		public float maxAngularVelocity { get { return mMaxAngular; } set { mMaxAngular = value; } }
 
 		/// <summary>
 		/// Velocity in world space (m/s).
@@ -94,8 +80,6 @@ namespace UnityEngine
 		internal Vector3 currentVelocity { get { return mIsKinematic ? mKinematicVelocity : mVelocity; } }
 
 		public void AddForce (Vector3 force) { AddForce(force, ForceMode.Force); }
-		public void AddForce (float x, float y, float z) { AddForce(new Vector3(x, y, z), ForceMode.Force); }
-		public void AddForce (float x, float y, float z, ForceMode mode) { AddForce(new Vector3(x, y, z), mode); }
 
 		/// <summary>
 		/// Push the body. Force and Acceleration act over the next step; Impulse and VelocityChange act at once.
@@ -115,15 +99,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void AddRelativeForce (Vector3 force) { AddForce(transform.rotation * force, ForceMode.Force); }
-		public void AddRelativeForce (Vector3 force, ForceMode mode) { AddForce(transform.rotation * force, mode); }
-		public void AddRelativeForce (float x, float y, float z) { AddRelativeForce(new Vector3(x, y, z), ForceMode.Force); }
-		public void AddRelativeForce (float x, float y, float z, ForceMode mode) { AddRelativeForce(new Vector3(x, y, z), mode); }
-
-		public void AddTorque (Vector3 torque) { AddTorque(torque, ForceMode.Force); }
-		public void AddTorque (float x, float y, float z) { AddTorque(new Vector3(x, y, z), ForceMode.Force); }
-		public void AddTorque (float x, float y, float z, ForceMode mode) { AddTorque(new Vector3(x, y, z), mode); }
-
 		/// <summary>
 		/// Turn the body (world-space torque).
 		/// </summary>
@@ -142,16 +117,9 @@ namespace UnityEngine
 			}
 		}
 
-		public void AddRelativeTorque (Vector3 torque) { AddTorque(transform.rotation * torque, ForceMode.Force); }
 		public void AddRelativeTorque (Vector3 torque, ForceMode mode) { AddTorque(transform.rotation * torque, mode); }
 		public void AddRelativeTorque (float x, float y, float z) { AddRelativeTorque(new Vector3(x, y, z), ForceMode.Force); }
 		public void AddRelativeTorque (float x, float y, float z, ForceMode mode) { AddRelativeTorque(new Vector3(x, y, z), mode); }
-
-		/// <summary>
-		/// Push the body at a point: the force, and the turn it gives about the centre of mass.
-		/// </summary>
-
-		public void AddForceAtPosition (Vector3 force, Vector3 position) { AddForceAtPosition(force, position, ForceMode.Force); }
 
 		public void AddForceAtPosition (Vector3 force, Vector3 position, ForceMode mode)
 		{
@@ -162,11 +130,6 @@ namespace UnityEngine
 		public void AddExplosionForce (float explosionForce, Vector3 explosionPosition, float explosionRadius)
 		{
 			AddExplosionForce(explosionForce, explosionPosition, explosionRadius, 0f, ForceMode.Force);
-		}
-
-		public void AddExplosionForce (float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier)
-		{
-			AddExplosionForce(explosionForce, explosionPosition, explosionRadius, upwardsModifier, ForceMode.Force);
 		}
 
 		/// <summary>
@@ -192,8 +155,6 @@ namespace UnityEngine
 
 		public Vector3 GetPointVelocity (Vector3 worldPoint) { return mVelocity + Vector3.Cross(mAngular, worldPoint - worldCenterOfMass); }
 
-		public Vector3 GetRelativePointVelocity (Vector3 relativePoint) { return GetPointVelocity(transform.TransformPoint(relativePoint)); }
-
 		/// <summary>
 		/// Move the body to the position on the next physics step.
 		/// </summary>
@@ -205,10 +166,6 @@ namespace UnityEngine
 		/// </summary>
 
 		public void MoveRotation (Quaternion rot) { mTurnTo = rot; mHasTurn = true; }
-
-		public void Sleep () { mSleeping = true; mVelocity = Vector3.zero; mAngular = Vector3.zero; }
-		public void WakeUp () { mSleeping = false; }
-		public bool IsSleeping () { return mSleeping; }
 
 		/// <summary>
 		/// Middle of the colliders of this body, in local space.

@@ -258,11 +258,6 @@ namespace UnityEngine
 			mInvokes.RemoveAll(e => e.cancelled);
 		}
 
-		static internal bool IsInvoking (MonoBehaviour mb, string name)
-		{
-			return mInvokes.Exists(e => !e.cancelled && e.target == (object)mb && (name == null || e.name == name));
-		}
-
 		/// <summary>Calls the Invokes that are due (game time), repeating ones as many times as they fell due.</summary>
 
 		static void RunInvokes ()

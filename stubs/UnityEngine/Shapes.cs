@@ -14,12 +14,6 @@ namespace UnityEngine
 			switch (kind)
 			{
 				case ShapeKind.Sphere: return new Bounds(a, Vector3.one * (radius * 2f));
-				case ShapeKind.Capsule:
-				{
-					Bounds bb = new Bounds(a, Vector3.one * (radius * 2f));
-					bb.Encapsulate(new Bounds(b, Vector3.one * (radius * 2f)));
-					return bb;
-				}
 				case ShapeKind.Box:
 				{
 					Vector3 ex = Vector3.zero;
@@ -41,7 +35,6 @@ namespace UnityEngine
 			switch (kind)
 			{
 				case ShapeKind.Sphere: return Grow(a, p, radius);
-				case ShapeKind.Capsule: return Grow(ClosestOnSegment(a, b, p), p, radius);
 				case ShapeKind.Box: return BoxClosest(p);
 				case ShapeKind.Terrain:
 				{
@@ -62,78 +55,11 @@ namespace UnityEngine
 			return (m <= r) ? p : core + d * (r / m);
 		}
 
-		static public Vector3 ClosestOnSegment (Vector3 a, Vector3 b, Vector3 p)
-		{
-			Vector3 ab = b - a;
-			float len = Vector3.Dot(ab, ab);
-			if (len < 1E-12f) return a;
-			return a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len);
-		}
-
-		/// <summary>
-		/// Closest points of two segments.
-		/// </summary>
-
-		static void SegmentSegment (Vector3 p1, Vector3 q1, Vector3 p2, Vector3 q2, out Vector3 c1, out Vector3 c2)
-		{
-			Vector3 d1 = q1 - p1, d2 = q2 - p2, r = p1 - p2;
-			float aa = Vector3.Dot(d1, d1), e = Vector3.Dot(d2, d2), f = Vector3.Dot(d2, r);
-			float s, t;
-
-			if (aa < 1E-12f && e < 1E-12f) { c1 = p1; c2 = p2; return; }
-
-			if (aa < 1E-12f)
-			{
-				s = 0f;
-				t = Mathf.Clamp01(f / e);
-			}
-			else
-			{
-				float c = Vector3.Dot(d1, r);
-
-				if (e < 1E-12f)
-				{
-					t = 0f;
-					s = Mathf.Clamp01(-c / aa);
-				}
-				else
-				{
-					float bb = Vector3.Dot(d1, d2);
-					float denom = aa * e - bb * bb;
-					s = (denom != 0f) ? Mathf.Clamp01((bb * f - c * e) / denom) : 0f;
-					t = (bb * s + f) / e;
-					if (t < 0f) { t = 0f; s = Mathf.Clamp01(-c / aa); }
-					else if (t > 1f) { t = 1f; s = Mathf.Clamp01((bb - c) / aa); }
-				}
-			}
-			c1 = p1 + d1 * s;
-			c2 = p2 + d2 * t;
-		}
-
 		Vector3 BoxClosest (Vector3 p)
 		{
 			Vector3 l = Quaternion.Inverse(rot) * (p - a);
 			l = new Vector3(Mathf.Clamp(l.x, -half.x, half.x), Mathf.Clamp(l.y, -half.y, half.y), Mathf.Clamp(l.z, -half.z, half.z));
 			return a + rot * l;
-		}
-
-		/// <summary>
-		/// Closest points of a segment and this box (the distance along a segment to a convex box has one minimum).
-		/// </summary>
-
-		void SegmentBox (Vector3 p, Vector3 q, out Vector3 onSeg, out Vector3 onBox)
-		{
-			float lo = 0f, hi = 1f;
-
-			for (int i = 0; i < 40; ++i)
-			{
-				float m1 = lo + (hi - lo) / 3f, m2 = hi - (hi - lo) / 3f;
-				Vector3 s1 = Vector3.LerpUnclamped(p, q, m1), s2 = Vector3.LerpUnclamped(p, q, m2);
-				if ((BoxClosest(s1) - s1).sqrMagnitude <= (BoxClosest(s2) - s2).sqrMagnitude) hi = m2;
-				else lo = m1;
-			}
-			onSeg = Vector3.LerpUnclamped(p, q, (lo + hi) * 0.5f);
-			onBox = BoxClosest(onSeg);
 		}
 
 		/// <summary>
@@ -172,9 +98,6 @@ namespace UnityEngine
 					if (!RaySphere(ray, a, radius, out dist)) return false;
 					normal = (ray.GetPoint(dist) - a).normalized;
 					break;
-				case ShapeKind.Capsule:
-					if (!RayCapsule(ray, out dist, out normal)) return false;
-					break;
 				case ShapeKind.Box:
 					if (!RayBox(ray, out dist, out normal)) return false;
 					break;
@@ -203,56 +126,6 @@ namespace UnityEngine
 			if (disc < 0f) return false;
 			dist = -b - Mathf.Sqrt(disc);
 			return dist >= 0f;
-		}
-
-		bool RayCapsule (Ray ray, out float dist, out Vector3 normal)
-		{
-			dist = float.MaxValue;
-			normal = Vector3.up;
-			Vector3 o = ray.origin, d = ray.direction;
-			if ((ClosestOnSegment(a, b, o) - o).sqrMagnitude <= radius * radius) return false;
-			bool found = false;
-			float t;
-
-			if (RaySphere(ray, a, radius, out t) && t < dist) { dist = t; found = true; }
-			if (RaySphere(ray, b, radius, out t) && t < dist) { dist = t; found = true; }
-
-			// Side of the cylinder
-			Vector3 axis = b - a;
-			float len = axis.magnitude;
-
-			if (len > 1E-06f)
-			{
-				axis /= len;
-				Vector3 m = o - a;
-				Vector3 dp = d - axis * Vector3.Dot(d, axis);
-				Vector3 mp = m - axis * Vector3.Dot(m, axis);
-				float qa = Vector3.Dot(dp, dp), qb = 2f * Vector3.Dot(dp, mp), qc = Vector3.Dot(mp, mp) - radius * radius;
-				float disc = qb * qb - 4f * qa * qc;
-
-				if (qa > 1E-12f && disc >= 0f)
-				{
-					t = (-qb - Mathf.Sqrt(disc)) / (2f * qa);
-
-					if (t >= 0f && t < dist)
-					{
-						float h = Vector3.Dot(o + d * t - a, axis);
-
-						if (h >= 0f && h <= len)
-						{
-							dist = t;
-							found = true;
-						}
-					}
-				}
-			}
-
-			if (found)
-			{
-				Vector3 p = o + d * dist;
-				normal = (p - ClosestOnSegment(a, b, p)).normalized;
-			}
-			return found;
 		}
 
 		bool RayBox (Ray ray, out float dist, out Vector3 normal)
@@ -374,11 +247,8 @@ namespace UnityEngine
 			}
 			if (B.kind == ShapeKind.Box) return RoundBox(A, B, out normal, out depth, out point);
 
-			// Sphere and capsule cores: points or segments
-			Vector3 pa, pb;
-			Vector3 aEnd = (A.kind == ShapeKind.Capsule) ? A.b : A.a;
-			Vector3 bEnd = (B.kind == ShapeKind.Capsule) ? B.b : B.a;
-			SegmentSegment(A.a, aEnd, B.a, bEnd, out pa, out pb);
+			// Two spheres
+			Vector3 pa = A.a, pb = B.a;
 			Vector3 diff = pa - pb;
 			float d = diff.magnitude;
 			float rr = A.radius + B.radius;
@@ -390,14 +260,12 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Sphere or capsule A against box B.
+		/// Sphere A against box B.
 		/// </summary>
 
 		static bool RoundBox (Shape A, Shape B, out Vector3 normal, out float depth, out Vector3 point)
 		{
-			Vector3 onA, onB;
-			if (A.kind == ShapeKind.Capsule) B.SegmentBox(A.a, A.b, out onA, out onB);
-			else { onA = A.a; onB = B.BoxClosest(onA); }
+			Vector3 onA = A.a, onB = B.BoxClosest(onA);
 
 			Vector3 diff = onA - onB;
 			float d = diff.magnitude;
@@ -483,7 +351,6 @@ namespace UnityEngine
 				pts[8] = A.a;
 				r = 0f;
 			}
-			else if (A.kind == ShapeKind.Capsule) pts = new Vector3[] { A.a, (A.a + A.b) * 0.5f, A.b };
 			else pts = new Vector3[] { A.a };
 
 			bool found = false;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Terrain and TerrainData (engine absent): a real height field (heights 0..1 scaled by size.y), splat, detail and tree data kept as state.
+// Stand-in for UnityEngine's Terrain and TerrainData (engine absent): a real height field (heights 0..1 scaled by size.y), splat and detail data kept as state.
 using System;
 using System.Collections.Generic;
 
@@ -12,56 +12,10 @@ namespace UnityEngine
 	public sealed class SplatPrototype
 	{
 		public Texture2D texture;
-		public Texture2D normalMap;
-		public Vector2 tileSize = new Vector2(15f, 15f);
-		public Vector2 tileOffset = Vector2.zero;
 	}
 
 	/// <summary>
-	/// Kind of tree a terrain places.
-	/// </summary>
-
-	[Serializable]
-	public sealed class TreePrototype
-	{
-		public GameObject prefab;
-		public float bendFactor;
-	}
-
-	/// <summary>
-	/// One tree of a terrain; position is normalized (0..1) over the terrain.
-	/// </summary>
-
-	public struct TreeInstance
-	{
-		public Vector3 position;
-		public float widthScale;
-		public float heightScale;
-		public Color color;
-		public Color lightmapColor;
-		public int prototypeIndex;
-	}
-
-	public enum DetailRenderMode { GrassBillboard = 0, VertexLit = 1, Grass = 2 }
-
-	/// <summary>
-	/// Kind of grass or detail mesh a terrain scatters.
-	/// </summary>
-
-	[Serializable]
-	public sealed class DetailPrototype
-	{
-		public GameObject prototype;
-		public Texture2D prototypeTexture;
-		public float minWidth = 1f, maxWidth = 2f, minHeight = 1f, maxHeight = 2f;
-		public Color healthyColor = Color.white;
-		public Color dryColor = Color.white;
-		public DetailRenderMode renderMode = DetailRenderMode.Grass;
-		public bool usePrototypeMesh;
-	}
-
-	/// <summary>
-	/// Heights, texture weights, details and trees of a terrain.
+	/// Heights, texture weights and details of a terrain.
 	/// </summary>
 
 	public sealed class TerrainData : Object
@@ -74,13 +28,9 @@ namespace UnityEngine
 		SplatPrototype[] mSplats = new SplatPrototype[0];
 		int mDetailRes = 1024;
 		int mDetailPatch = 8;
-		DetailPrototype[] mDetails = new DetailPrototype[0];
 		List<int[,]> mDetailLayers = new List<int[,]>();
-		TreePrototype[] mTreeProtos = new TreePrototype[0];
-		TreeInstance[] mTrees = new TreeInstance[0];
 
 		public PhysicMaterial physicMaterial;
-		public int baseMapResolution = 1024;
 
 		/// <summary>
 		/// Samples per side of the height map (a power of two plus one, 33..4097). Setting it clears the heights.
@@ -105,12 +55,6 @@ namespace UnityEngine
 		/// </summary>
 
 		public Vector3 size { get { return mSize; } set { mSize = value; } }
-
-		/// <summary>
-		/// Size of one height map cell (y: the full height).
-		/// </summary>
-
-		public Vector3 heightmapScale { get { return new Vector3(mSize.x / (mRes - 1), mSize.y, mSize.z / (mRes - 1)); } }
 
 		/// <summary>
 		/// Heights (0..1) of a block: the result is [height, width], rows along z.
@@ -148,17 +92,6 @@ namespace UnityEngine
 					mHeights[yy, xx] = Mathf.Clamp01(heights[y, x]);
 				}
 			}
-		}
-
-		/// <summary>
-		/// Height in world units (above the terrain's base) of one sample.
-		/// </summary>
-
-		public float GetHeight (int x, int y)
-		{
-			x = Mathf.Clamp(x, 0, mRes - 1);
-			y = Mathf.Clamp(y, 0, mRes - 1);
-			return mHeights[y, x] * mSize.y;
 		}
 
 		/// <summary>
@@ -206,10 +139,6 @@ namespace UnityEngine
 			set { mAlphaRes = Mathf.Clamp(Mathf.ClosestPowerOfTwo(value), 16, 2048); mAlpha = null; }
 		}
 
-		public int alphamapWidth { get { return mAlphaRes; } }
-		public int alphamapHeight { get { return mAlphaRes; } }
-		public int alphamapLayers { get { return mSplats.Length; } }
-
 		public SplatPrototype[] splatPrototypes
 		{
 			get { return (SplatPrototype[])mSplats.Clone(); }
@@ -234,22 +163,6 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>
-		/// Texture weights of a block: [height, width, layer].
-		/// </summary>
-
-		public float[,,] GetAlphamaps (int x, int y, int width, int height)
-		{
-			float[,,] a = alphamaps;
-			int layers = mSplats.Length;
-			float[,,] result = new float[height, width, layers];
-			for (int j = 0; j < height; ++j)
-				for (int i = 0; i < width; ++i)
-					for (int l = 0; l < layers; ++l)
-						result[j, i, l] = a[Mathf.Clamp(y + j, 0, mAlphaRes - 1), Mathf.Clamp(x + i, 0, mAlphaRes - 1), l];
-			return result;
-		}
-
 		public void SetAlphamaps (int x, int y, float[,,] map)
 		{
 			float[,,] a = alphamaps;
@@ -269,11 +182,6 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- Details
 
-		public int detailResolution { get { return mDetailRes; } }
-		public int detailWidth { get { return mDetailRes; } }
-		public int detailHeight { get { return mDetailRes; } }
-		public int detailResolutionPerPatch { get { return mDetailPatch; } }
-
 		/// <summary>
 		/// Size of the detail maps and of their patches. Clears the detail layers.
 		/// </summary>
@@ -284,57 +192,6 @@ namespace UnityEngine
 			mDetailPatch = Mathf.Clamp(resolutionPerPatch, 8, 128);
 			mDetailLayers.Clear();
 		}
-
-		public DetailPrototype[] detailPrototypes
-		{
-			get { return (DetailPrototype[])mDetails.Clone(); }
-			set { mDetails = (value != null) ? (DetailPrototype[])value.Clone() : new DetailPrototype[0]; mDetailLayers.Clear(); }
-		}
-
-		int[,] DetailLayer (int layer)
-		{
-			while (mDetailLayers.Count <= layer) mDetailLayers.Add(new int[mDetailRes, mDetailRes]);
-			return mDetailLayers[layer];
-		}
-
-		public int[,] GetDetailLayer (int xBase, int yBase, int width, int height, int layer)
-		{
-			int[,] d = DetailLayer(layer);
-			int[,] result = new int[height, width];
-			for (int y = 0; y < height; ++y)
-				for (int x = 0; x < width; ++x)
-					if (yBase + y < mDetailRes && xBase + x < mDetailRes) result[y, x] = d[yBase + y, xBase + x];
-			return result;
-		}
-
-		public void SetDetailLayer (int xBase, int yBase, int layer, int[,] details)
-		{
-			int[,] d = DetailLayer(layer);
-			for (int y = 0; y < details.GetLength(0); ++y)
-				for (int x = 0; x < details.GetLength(1); ++x)
-					if (yBase + y >= 0 && yBase + y < mDetailRes && xBase + x >= 0 && xBase + x < mDetailRes)
-						d[yBase + y, xBase + x] = details[y, x];
-		}
-
-		// ---------------------------------------------------------------- Trees
-
-		public TreePrototype[] treePrototypes
-		{
-			get { return (TreePrototype[])mTreeProtos.Clone(); }
-			set { mTreeProtos = (value != null) ? (TreePrototype[])value.Clone() : new TreePrototype[0]; }
-		}
-
-		public TreeInstance[] treeInstances
-		{
-			get { return (TreeInstance[])mTrees.Clone(); }
-			set { mTrees = (value != null) ? (TreeInstance[])value.Clone() : new TreeInstance[0]; }
-		}
-
-		public int treeInstanceCount { get { return mTrees.Length; } }
-		public TreeInstance GetTreeInstance (int index) { return mTrees[index]; }
-		public void SetTreeInstance (int index, TreeInstance instance) { mTrees[index] = instance; }
-
-		public void RefreshPrototypes () { }
 	}
 
 	/// <summary>
@@ -346,18 +203,6 @@ namespace UnityEngine
 		[SerializeField] TerrainData mData;
 
 		public bool castShadows = true;
-		public float heightmapPixelError = 5f;
-		public int heightmapMaximumLOD = 0;
-		public float basemapDistance = 1000f;
-		public float treeDistance = 5000f;
-		public float treeBillboardDistance = 50f;
-		public float treeCrossFadeLength = 5f;
-		public int treeMaximumFullLODCount = 50;
-		public float detailObjectDistance = 80f;
-		public float detailObjectDensity = 1f;
-		public bool drawTreesAndFoliage = true;
-		public int lightmapIndex = -1;
-		public Material materialTemplate;
 
 		public TerrainData terrainData { get { return mData; } set { mData = value; } }
 
@@ -379,24 +224,6 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Every enabled terrain of the scene.
-		/// </summary>
-
-		static public Terrain[] activeTerrains
-		{
-			get
-			{
-				List<Terrain> list = new List<Terrain>();
-				foreach (Component c in Engine.mLive)
-				{
-					Terrain t = c as Terrain;
-					if (t != null && !t.mDestroyed && t.enabled && t.mGameObject.activeInHierarchy) list.Add(t);
-				}
-				return list.ToArray();
-			}
-		}
-
-		/// <summary>
 		/// World position of the terrain's corner.
 		/// </summary>
 
@@ -414,21 +241,6 @@ namespace UnityEngine
 			return mData.GetInterpolatedHeight(size.x != 0f ? p.x / size.x : 0f, size.z != 0f ? p.z / size.z : 0f);
 		}
 
-		/// <summary>
-		/// Add a tree to the terrain's data.
-		/// </summary>
-
-		public void AddTreeInstance (TreeInstance instance)
-		{
-			if (mData == null) return;
-			TreeInstance[] trees = mData.treeInstances;
-			Array.Resize(ref trees, trees.Length + 1);
-			trees[trees.Length - 1] = instance;
-			mData.treeInstances = trees;
-		}
-
 		public void Flush () { }
-		public void ApplyDelayedHeightmapModification () { }
-		public void SetNeighbors (Terrain left, Terrain top, Terrain right, Terrain bottom) { }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Texture and Texture2D (engine absent): a real pixel array, with PNG load and save so images round-trip.
+// Stand-in for UnityEngine's Texture and Texture2D (engine absent): a real pixel array, with PNG load.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -6,7 +6,6 @@ using System.IO.Compression;
 namespace UnityEngine
 {
 	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
 
 	public enum TextureFormat
 	{
@@ -21,9 +20,6 @@ namespace UnityEngine
 	public class Texture : Object
 	{
 		public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
-		public FilterMode filterMode = FilterMode.Bilinear;
-		public int anisoLevel = 1;
-		public float mipMapBias = 0f;
 
 		public virtual int width { get { return 0; } set { } }
 		public virtual int height { get { return 0; } set { } }
@@ -61,43 +57,6 @@ namespace UnityEngine
 
 		public override int width { get { return mWidth; } set { } }
 		public override int height { get { return mHeight; } set { } }
-		public TextureFormat format { get { return mFormat; } }
-		public int mipmapCount { get { return mMipmap ? 1 + (int)Math.Floor(Math.Log(Math.Max(mWidth, mHeight), 2)) : 1; } }
-
-		int Index (int x, int y)
-		{
-			if (wrapMode == TextureWrapMode.Repeat)
-			{
-				x %= mWidth; if (x < 0) x += mWidth;
-				y %= mHeight; if (y < 0) y += mHeight;
-			}
-			else
-			{
-				x = Mathf.Clamp(x, 0, mWidth - 1);
-				y = Mathf.Clamp(y, 0, mHeight - 1);
-			}
-			return y * mWidth + x;
-		}
-
-		/// <summary>
-		/// Pixel colour; (0, 0) is the lower-left corner. Outside coordinates wrap or clamp by wrapMode.
-		/// </summary>
-
-		public Color GetPixel (int x, int y) { return mPixels[Index(x, y)]; }
-
-		/// <summary>
-		/// Colour at normalized coordinates, blended between the four nearest pixels.
-		/// </summary>
-
-		public Color GetPixelBilinear (float u, float v)
-		{
-			float x = u * mWidth - 0.5f, y = v * mHeight - 0.5f;
-			int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
-			float tx = x - x0, ty = y - y0;
-			Color a = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
-			Color b = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-			return Color.Lerp(a, b, ty);
-		}
 
 		public void SetPixel (int x, int y, Color color)
 		{
@@ -105,24 +64,7 @@ namespace UnityEngine
 			mPixels[y * mWidth + x] = color;
 		}
 
-		/// <summary>
-		/// All pixels, row by row from the bottom.
-		/// </summary>
-
-		public Color[] GetPixels () { return (Color[])mPixels.Clone(); }
-		public Color[] GetPixels (int miplevel) { return GetPixels(); }
-
-		public Color[] GetPixels (int x, int y, int blockWidth, int blockHeight)
-		{
-			Color[] result = new Color[blockWidth * blockHeight];
-			for (int j = 0; j < blockHeight; ++j)
-				for (int i = 0; i < blockWidth; ++i)
-					result[j * blockWidth + i] = GetPixel(x + i, y + j);
-			return result;
-		}
-
 		public void SetPixels (Color[] colors) { SetPixels(0, 0, mWidth, mHeight, colors); }
-		public void SetPixels (Color[] colors, int miplevel) { SetPixels(colors); }
 
 		public void SetPixels (int x, int y, int blockWidth, int blockHeight, Color[] colors)
 		{
@@ -132,92 +74,11 @@ namespace UnityEngine
 					SetPixel(x + i, y + j, colors[j * blockWidth + i]);
 		}
 
-		public Color32[] GetPixels32 ()
-		{
-			Color32[] result = new Color32[mPixels.Length];
-			for (int i = 0; i < result.Length; ++i) result[i] = mPixels[i];
-			return result;
-		}
-
-		public void SetPixels32 (Color32[] colors)
-		{
-			if (colors == null || colors.Length < mPixels.Length) throw new ArgumentException("Array size must be at least width*height");
-			for (int i = 0; i < mPixels.Length; ++i) mPixels[i] = colors[i];
-		}
-
 		public void Apply () { }
-		public void Apply (bool updateMipmaps) { }
-		public void Apply (bool updateMipmaps, bool makeNoLongerReadable) { }
-		public void Compress (bool highQuality) { }
-
-		/// <summary>
-		/// New size; the pixels are cleared.
-		/// </summary>
-
-		public bool Resize (int width, int height)
-		{
-			mWidth = Math.Max(1, width);
-			mHeight = Math.Max(1, height);
-			mPixels = new Color[mWidth * mHeight];
-			return true;
-		}
-
-		public bool Resize (int width, int height, TextureFormat format, bool hasMipMap)
-		{
-			mFormat = format;
-			mMipmap = hasMipMap;
-			return Resize(width, height);
-		}
-
-		/// <summary>
-		/// Pixels of the screen are not kept: the block reads as black.
-		/// </summary>
-
-		public void ReadPixels (Rect source, int destX, int destY)
-		{
-			for (int j = 0; j < (int)source.height; ++j)
-				for (int i = 0; i < (int)source.width; ++i)
-					SetPixel(destX + i, destY + j, Color.black);
-		}
 
 		// ---------------------------------------------------------------- PNG
 
 		static readonly byte[] mSignature = { 137, 80, 78, 71, 13, 10, 26, 10 };
-
-		/// <summary>
-		/// Encode the pixels as a PNG (8-bit RGBA).
-		/// </summary>
-
-		public byte[] EncodeToPNG ()
-		{
-			MemoryStream raw = new MemoryStream();
-
-			for (int y = mHeight - 1; y >= 0; --y)
-			{
-				raw.WriteByte(0);
-
-				for (int x = 0; x < mWidth; ++x)
-				{
-					Color32 c = mPixels[y * mWidth + x];
-					raw.WriteByte(c.r); raw.WriteByte(c.g); raw.WriteByte(c.b); raw.WriteByte(c.a);
-				}
-			}
-
-			MemoryStream packed = new MemoryStream();
-			using (ZLibStream z = new ZLibStream(packed, CompressionLevel.Optimal, true)) raw.WriteTo(z);
-
-			MemoryStream png = new MemoryStream();
-			png.Write(mSignature, 0, 8);
-			byte[] ihdr = new byte[13];
-			WriteInt(ihdr, 0, mWidth);
-			WriteInt(ihdr, 4, mHeight);
-			ihdr[8] = 8;	// bit depth
-			ihdr[9] = 6;	// RGBA
-			WriteChunk(png, "IHDR", ihdr);
-			WriteChunk(png, "IDAT", packed.ToArray());
-			WriteChunk(png, "IEND", new byte[0]);
-			return png.ToArray();
-		}
 
 		/// <summary>
 		/// Load a PNG (8-bit grey, grey+alpha, RGB, RGBA or palette, not interlaced); the texture takes its size.
@@ -333,44 +194,5 @@ namespace UnityEngine
 		}
 
 		static int ReadInt (byte[] d, int p) { return (d[p] << 24) | (d[p + 1] << 16) | (d[p + 2] << 8) | d[p + 3]; }
-
-		static void WriteInt (byte[] d, int p, int v)
-		{
-			d[p] = (byte)(v >> 24); d[p + 1] = (byte)(v >> 16); d[p + 2] = (byte)(v >> 8); d[p + 3] = (byte)v;
-		}
-
-		static void WriteChunk (Stream s, string kind, byte[] body)
-		{
-			byte[] head = new byte[8];
-			WriteInt(head, 0, body.Length);
-			for (int i = 0; i < 4; ++i) head[4 + i] = (byte)kind[i];
-			s.Write(head, 0, 8);
-			s.Write(body, 0, body.Length);
-			uint crc = Crc(head, 4, 4, 0xffffffffu);
-			crc = Crc(body, 0, body.Length, crc) ^ 0xffffffffu;
-			byte[] tail = new byte[4];
-			WriteInt(tail, 0, (int)crc);
-			s.Write(tail, 0, 4);
-		}
-
-		static uint[] mCrcTable;
-
-		static uint Crc (byte[] d, int offset, int count, uint crc)
-		{
-			if (mCrcTable == null)
-			{
-				uint[] t = new uint[256];
-
-				for (uint n = 0; n < 256; ++n)
-				{
-					uint c = n;
-					for (int k = 0; k < 8; ++k) c = ((c & 1) != 0) ? 0xedb88320u ^ (c >> 1) : c >> 1;
-					t[n] = c;
-				}
-				mCrcTable = t;
-			}
-			for (int i = offset; i < offset + count; ++i) crc = mCrcTable[(crc ^ d[i]) & 0xff] ^ (crc >> 8);
-			return crc;
-		}
 	}
 }

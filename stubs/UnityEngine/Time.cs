@@ -19,7 +19,6 @@ namespace UnityEngine
 		static public float deltaTime { get { return Engine.mInFixed ? mFixedDelta : Engine.mDelta; } }
 
 		static public float fixedDeltaTime { get { return mFixedDelta; } set { mFixedDelta = value; } }
-		static public float fixedTime { get { return (float)Engine.mFixedTime; } }
 		static public float unscaledTime { get { return (float)Engine.mUnscaled; } }
 		static public float unscaledDeltaTime { get { return Engine.mFrame > 0 ? Engine.frameStep : 0f; } }
 

@@ -91,20 +91,6 @@ namespace UnityEngine
 			return new Vector3(b.x != 0f ? a.x / b.x : 0f, b.y != 0f ? a.y / b.y : 0f, b.z != 0f ? a.z / b.z : 0f);
 		}
 
-		/// <summary>Moves by the vector, given in local axes (Self) or world axes.</summary>
-		public void Translate (Vector3 translation, Space relativeTo = Space.Self)
-		{
-			position += (relativeTo == Space.Self) ? TransformDirection(translation) : translation;
-		}
-
-		/// <summary>Rotates by Euler angles around the local (Self) or world axes.</summary>
-		public void Rotate (Vector3 eulers, Space relativeTo = Space.Self)
-		{
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self) mRot = mRot * q;
-			else rotation = q * rotation;
-		}
-
 		/// <summary>Rotates by the angle around the axis, given in local (Self) or world space.</summary>
 		public void Rotate (Vector3 axis, float angle, Space relativeTo = Space.Self)
 		{
@@ -112,16 +98,6 @@ namespace UnityEngine
 			else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
 		}
 
-		/// <summary>Rotates around the world axis going through the point.</summary>
-		public void RotateAround (Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
-
-		public void LookAt (Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt (Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
 		public void LookAt (Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 
 		/// <summary>Turns the forward axis toward the point.</summary>
@@ -133,8 +109,6 @@ namespace UnityEngine
 
 		/// <summary>Parent in the hierarchy; setting it keeps the world position, rotation and scale.</summary>
 		public Transform parent { get { return mParent; } set { SetParent(value, true); } }
-
-		public void SetParent (Transform p) { SetParent(p, true); }
 
 		/// <summary>
 		/// Moves this transform under another (or to the root), keeping its world values if asked.
@@ -196,16 +170,6 @@ namespace UnityEngine
 
 		/// <summary>Old name of Find.</summary>
 		public Transform FindChild (string name) { return Find(name); }
-
-		/// <summary>True if this transform is the given one or below it.</summary>
-		public bool IsChildOf (Transform p)
-		{
-			for (Transform t = this; t != null; t = t.mParent) if (t == p) return true;
-			return false;
-		}
-
-		/// <summary>Moves every child to the root.</summary>
-		public void DetachChildren () { foreach (Transform c in mChildren.ToArray()) c.SetParent(null, true); }
 
 		/// <summary>Enumerates the children (a copy of the list, so the loop may change it).</summary>
 		public IEnumerator GetEnumerator () { return mChildren.ToArray().GetEnumerator(); }

@@ -16,9 +16,6 @@ namespace UnityEngine
 		public Vector2 (float x, float y) { this.x = x; this.y = y; }
 
 		static public Vector2 zero { get { return new Vector2(0f, 0f); } }
-		static public Vector2 one { get { return new Vector2(1f, 1f); } }
-		static public Vector2 up { get { return new Vector2(0f, 1f); } }
-		static public Vector2 right { get { return new Vector2(1f, 0f); } }
 
 		/// <summary>
 		/// Length of the vector.
@@ -32,69 +29,14 @@ namespace UnityEngine
 
 		public float sqrMagnitude { get { return x * x + y * y; } }
 
-		/// <summary>
-		/// The vector with a length of 1 (zero if it is too short).
-		/// </summary>
-
-		public Vector2 normalized { get { Vector2 v = this; v.Normalize(); return v; } }
-
-		/// <summary>
-		/// Make the vector's length 1, or zero if it is too short.
-		/// </summary>
-
-		public void Normalize ()
-		{
-			float mag = magnitude;
-			if (mag > 1E-05f) this = this / mag;
-			else this = zero;
-		}
-
-		public void Set (float newX, float newY) { x = newX; y = newY; }
-
 		static public float Dot (Vector2 a, Vector2 b) { return a.x * b.x + a.y * b.y; }
 		static public float Distance (Vector2 a, Vector2 b) { return (a - b).magnitude; }
 		static public float SqrMagnitude (Vector2 a) { return a.x * a.x + a.y * a.y; }
 		static public Vector2 Lerp (Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t); }
-		static public Vector2 Scale (Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
-		static public Vector2 Min (Vector2 a, Vector2 b) { return new Vector2(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y)); }
-		static public Vector2 Max (Vector2 a, Vector2 b) { return new Vector2(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y)); }
-
-		/// <summary>
-		/// Angle in degrees between two vectors (0 to 180).
-		/// </summary>
-
-		static public float Angle (Vector2 from, Vector2 to)
-		{
-			return (float)Math.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
-		}
-
-		/// <summary>
-		/// Move a point towards a target by no more than the given distance.
-		/// </summary>
-
-		static public Vector2 MoveTowards (Vector2 current, Vector2 target, float maxDistanceDelta)
-		{
-			Vector2 a = target - current;
-			float mag = a.magnitude;
-			if (mag <= maxDistanceDelta || mag == 0f) return target;
-			return current + a / mag * maxDistanceDelta;
-		}
-
-		/// <summary>
-		/// Copy of the vector with its length limited.
-		/// </summary>
-
-		static public Vector2 ClampMagnitude (Vector2 v, float maxLength)
-		{
-			if (v.sqrMagnitude > maxLength * maxLength) return v.normalized * maxLength;
-			return v;
-		}
 
 		static public Vector2 operator + (Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		static public Vector2 operator - (Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		static public Vector2 operator - (Vector2 a) { return new Vector2(-a.x, -a.y); }
 		static public Vector2 operator * (Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		static public Vector2 operator * (float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
 		static public Vector2 operator / (Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 		static public bool operator == (Vector2 a, Vector2 b) { return SqrMagnitude(a - b) < 9.99999944E-11f; }
 		static public bool operator != (Vector2 a, Vector2 b) { return !(a == b); }
@@ -114,12 +56,6 @@ namespace UnityEngine
 		{
 			return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
 		}
-
-		public string ToString (string format)
-		{
-			return string.Format(CultureInfo.InvariantCulture, "({0}, {1})", x.ToString(format, CultureInfo.InvariantCulture),
-				y.ToString(format, CultureInfo.InvariantCulture));
-		}
 	}
 
 	/// <summary>
@@ -135,7 +71,6 @@ namespace UnityEngine
 		public float z;
 
 		public Vector3 (float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3 (float x, float y) { this.x = x; this.y = y; this.z = 0f; }
 
 		/// <summary>
 		/// Component by index: 0 is x, 1 is y, 2 is z.
@@ -169,7 +104,6 @@ namespace UnityEngine
 		static public Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
 		static public Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
 		static public Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
-		static public Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 		static public Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
 		static public Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
 		static public Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
@@ -198,8 +132,6 @@ namespace UnityEngine
 
 		public void Normalize () { this = Normalize(this); }
 
-		public void Set (float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-
 		/// <summary>
 		/// The vector with a length of 1 (zero if it is too short).
 		/// </summary>
@@ -219,10 +151,8 @@ namespace UnityEngine
 		}
 
 		static public float Distance (Vector3 a, Vector3 b) { return (a - b).magnitude; }
-		static public float Magnitude (Vector3 a) { return a.magnitude; }
 		static public float SqrMagnitude (Vector3 a) { return a.x * a.x + a.y * a.y + a.z * a.z; }
 		static public Vector3 Scale (Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-		public void Scale (Vector3 s) { x *= s.x; y *= s.y; z *= s.z; }
 		static public Vector3 Min (Vector3 a, Vector3 b) { return new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z)); }
 		static public Vector3 Max (Vector3 a, Vector3 b) { return new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z)); }
 
@@ -268,91 +198,12 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Turn a vector towards a target by at most the given angle (radians) and length change.
-		/// </summary>
-
-		static public Vector3 RotateTowards (Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-		{
-			float mc = current.magnitude;
-			float mt = target.magnitude;
-			float mag = Mathf.MoveTowards(mc, mt, maxMagnitudeDelta);
-			if (mc < kEpsilon || mt < kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
-			float angle = (float)Math.Acos(Mathf.Clamp(Dot(current / mc, target / mt), -1f, 1f));
-			if (angle <= maxRadiansDelta) return target / mt * mag;
-			return Slerp(current / mc, target / mt, maxRadiansDelta / angle).normalized * mag;
-		}
-
-		/// <summary>
-		/// Move a point towards a target by no more than the given distance.
-		/// </summary>
-
-		static public Vector3 MoveTowards (Vector3 current, Vector3 target, float maxDistanceDelta)
-		{
-			Vector3 a = target - current;
-			float mag = a.magnitude;
-			if (mag <= maxDistanceDelta || mag == 0f) return target;
-			return current + a / mag * maxDistanceDelta;
-		}
-
-		/// <summary>
 		/// Angle in degrees between two vectors (0 to 180).
 		/// </summary>
 
 		static public float Angle (Vector3 from, Vector3 to)
 		{
 			return (float)Math.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
-		}
-
-		/// <summary>
-		/// Projection of a vector onto another.
-		/// </summary>
-
-		static public Vector3 Project (Vector3 vector, Vector3 onNormal)
-		{
-			float num = Dot(onNormal, onNormal);
-			if (num < Mathf.Epsilon) return zero;
-			return onNormal * Dot(vector, onNormal) / num;
-		}
-
-		/// <summary>
-		/// Projection of a vector onto the plane with the given normal.
-		/// </summary>
-
-		static public Vector3 ProjectOnPlane (Vector3 vector, Vector3 planeNormal) { return vector - Project(vector, planeNormal); }
-
-		/// <summary>
-		/// Reflection of a vector off the plane with the given normal.
-		/// </summary>
-
-		static public Vector3 Reflect (Vector3 inDirection, Vector3 inNormal) { return -2f * Dot(inNormal, inDirection) * inNormal + inDirection; }
-
-		/// <summary>
-		/// Copy of the vector with its length limited.
-		/// </summary>
-
-		static public Vector3 ClampMagnitude (Vector3 v, float maxLength)
-		{
-			if (v.sqrMagnitude > maxLength * maxLength) return v.normalized * maxLength;
-			return v;
-		}
-
-		/// <summary>
-		/// Gradually change a vector towards a target (critically damped spring).
-		/// </summary>
-
-		static public Vector3 SmoothDamp (Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-		}
-
-		static public Vector3 SmoothDamp (Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-		{
-			float vx = currentVelocity.x, vy = currentVelocity.y, vz = currentVelocity.z;
-			Vector3 r = new Vector3(Mathf.SmoothDamp(current.x, target.x, ref vx, smoothTime, maxSpeed, deltaTime),
-				Mathf.SmoothDamp(current.y, target.y, ref vy, smoothTime, maxSpeed, deltaTime),
-				Mathf.SmoothDamp(current.z, target.z, ref vz, smoothTime, maxSpeed, deltaTime));
-			currentVelocity = new Vector3(vx, vy, vz);
-			return r;
 		}
 
 		static public Vector3 operator + (Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
@@ -377,12 +228,6 @@ namespace UnityEngine
 		{
 			return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
 		}
-
-		public string ToString (string format)
-		{
-			return "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture) +
-				", " + z.ToString(format, CultureInfo.InvariantCulture) + ")";
-		}
 	}
 
 	/// <summary>
@@ -397,32 +242,15 @@ namespace UnityEngine
 		public float w;
 
 		public Vector4 (float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-		public Vector4 (float x, float y, float z) { this.x = x; this.y = y; this.z = z; this.w = 0f; }
 
 		static public Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
-		static public Vector4 one { get { return new Vector4(1f, 1f, 1f, 1f); } }
 		public float sqrMagnitude { get { return x * x + y * y + z * z + w * w; } }
-		public float magnitude { get { return (float)Math.Sqrt(sqrMagnitude); } }
-		static public float Dot (Vector4 a, Vector4 b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
-		static public Vector4 Lerp (Vector4 a, Vector4 b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return new Vector4(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-		}
-
-		static public Vector4 operator + (Vector4 a, Vector4 b) { return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w); }
 		static public Vector4 operator - (Vector4 a, Vector4 b) { return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w); }
-		static public Vector4 operator - (Vector4 a) { return new Vector4(-a.x, -a.y, -a.z, -a.w); }
-		static public Vector4 operator * (Vector4 a, float d) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
-		static public Vector4 operator * (float d, Vector4 a) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
-		static public Vector4 operator / (Vector4 a, float d) { return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d); }
 		static public bool operator == (Vector4 a, Vector4 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
 		static public bool operator != (Vector4 a, Vector4 b) { return !(a == b); }
 		static public implicit operator Vector4 (Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
 		static public implicit operator Vector3 (Vector4 v) { return new Vector3(v.x, v.y, v.z); }
-		static public implicit operator Vector4 (Vector2 v) { return new Vector4(v.x, v.y, 0f, 0f); }
-		static public implicit operator Vector2 (Vector4 v) { return new Vector2(v.x, v.y); }
 
 		public override bool Equals (object other)
 		{
