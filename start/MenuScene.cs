@@ -18,11 +18,8 @@ static public class MenuScene
 		manager.AddComponent<GlobalManager>();
 		manager.AddComponent<GameConfig>();
 
-		GameObject root = new GameObject("UI Root");
-		root.layer = 5;
-		root.AddComponent<UIRoot>();
+		GameObject root = Ui.Root();
 		root.AddComponent<UIEnlargeUI>();
-		root.AddComponent<UICamera>();
 		root.AddComponent<GraphicsQuality>();
 
 		// The info label sits on the bar itself: a click on the bar reaches the label's links.

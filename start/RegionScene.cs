@@ -81,14 +81,8 @@ static public class RegionScene
 
 	static void BuildUI (ShipCamera sc)
 	{
-		GameObject root = new GameObject("UI Root");
-		root.layer = 5;
-		root.AddComponent<UIRoot>();
-		root.AddComponent<UICamera>();
-
-		UIStatusBar status = Ui.Add<UIStatusBar>(root, "Status Bar");
-		status.title = Ui.Label(status.gameObject, "Title");
-		status.info = Ui.Label(status.gameObject, "Info");
+		GameObject root = Ui.Root();
+		Ui.StatusBar(root);
 
 		// Loading screen, shown from the start until the region is generated
 		UIWidget loading = Ui.Add<UIWidget>(root, "Loading Screen");

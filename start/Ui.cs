@@ -8,6 +8,31 @@ using UnityEngine;
 static public class Ui
 {
 	/// <summary>
+	/// A level's UI root, with the camera that delivers the input to its widgets.
+	/// </summary>
+
+	static public GameObject Root ()
+	{
+		GameObject root = new GameObject("UI Root");
+		root.layer = 5;
+		root.AddComponent<UIRoot>();
+		root.AddComponent<UICamera>();
+		return root;
+	}
+
+	/// <summary>
+	/// The status bar of an in-game level: a title and an info label.
+	/// </summary>
+
+	static public UIStatusBar StatusBar (GameObject root)
+	{
+		UIStatusBar status = Add<UIStatusBar>(root, "Status Bar");
+		status.title = Label(status.gameObject, "Title");
+		status.info = Label(status.gameObject, "Info");
+		return status;
+	}
+
+	/// <summary>
 	/// A plain child object.
 	/// </summary>
 

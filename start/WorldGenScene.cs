@@ -19,14 +19,8 @@ static public class WorldGenScene
 		world.AddComponent<TNObject>();
 		world.AddComponent<GameWorld>();
 
-		GameObject root = new GameObject("UI Root");
-		root.layer = 5;
-		root.AddComponent<UIRoot>();
-		root.AddComponent<UICamera>();
-
-		UIStatusBar status = Ui.Add<UIStatusBar>(root, "Status Bar");
-		status.title = Ui.Label(status.gameObject, "Title");
-		status.info = Ui.Label(status.gameObject, "Info");
+		GameObject root = Ui.Root();
+		Ui.StatusBar(root);
 
 		UIGameWindow hub = Ui.Add<UIGameWindow>(root, "Game Window");
 		hub.popup = Ui.Popup(hub.gameObject, "Popup");
