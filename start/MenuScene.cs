@@ -28,6 +28,7 @@ static public class MenuScene
 		status.title = Ui.Label(status.gameObject, "Title");
 		status.info = status.gameObject.AddComponent<UILabel>();
 		Ui.Add<UIVersion>(root, "Version");
+		Ui.Dialog(root);
 
 		// The main menu
 		UIPanel mainPanel = Ui.Panel(root, "Main Menu");

@@ -83,6 +83,7 @@ static public class RegionScene
 	{
 		GameObject root = Ui.Root();
 		Ui.StatusBar(root);
+		Ui.Dialog(root);
 
 		// Loading screen, shown from the start until the region is generated
 		UIWidget loading = Ui.Add<UIWidget>(root, "Loading Screen");

@@ -33,6 +33,24 @@ static public class Ui
 	}
 
 	/// <summary>
+	/// The dialog window (hidden until a dialog is shown): title, text, rewards, item, yes and no.
+	/// </summary>
+
+	static public UIDialogWindow Dialog (GameObject root)
+	{
+		UIDialogWindow dlg = Add<UIDialogWindow>(root, "Dialog");
+		dlg.panel = Panel(dlg.gameObject, "Panel");
+		GameObject go = dlg.panel.gameObject;
+		dlg.title = Label(go, "Title");
+		dlg.text = Label(go, "Text");
+		dlg.rewards = Label(go, "Rewards");
+		dlg.item = Label(go, "Item");
+		dlg.yesButton = Button(go, "Yes", "Yes");
+		dlg.noButton = Button(go, "No", "OK");
+		return dlg;
+	}
+
+	/// <summary>
 	/// A plain child object.
 	/// </summary>
 

@@ -21,6 +21,7 @@ static public class WorldGenScene
 
 		GameObject root = Ui.Root();
 		Ui.StatusBar(root);
+		Ui.Dialog(root);
 
 		UIGameWindow hub = Ui.Add<UIGameWindow>(root, "Game Window");
 		hub.popup = Ui.Popup(hub.gameObject, "Popup");

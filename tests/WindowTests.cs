@@ -43,15 +43,7 @@ public class WindowTests
 	{
 		Engine.Reset();
 		UIWindow.Close();
-		GameObject go = Ui.Child(null, "Dialog");
-		UIDialogWindow dlg = go.AddComponent<UIDialogWindow>();
-		dlg.panel = Ui.Panel(go, "Panel");
-		dlg.title = Ui.Label(dlg.panel.gameObject, "Title");
-		dlg.text = Ui.Label(dlg.panel.gameObject, "Text");
-		dlg.rewards = Ui.Label(dlg.panel.gameObject, "Rewards");
-		dlg.item = Ui.Label(dlg.panel.gameObject, "Item");
-		dlg.yesButton = Ui.Button(dlg.panel.gameObject, "Yes");
-		dlg.noButton = Ui.Button(dlg.panel.gameObject, "No");
+		UIDialogWindow dlg = Ui.Dialog(Ui.Root());
 		Engine.Step();
 
 		int yes = 0, no = 0;
