@@ -269,9 +269,12 @@ public class GameZone : TNBehaviour
 
 	static void OnSetWarNow (int state, long end)
 	{
+		// The war's end stops the records if no pirate town keeps them going: time for the summary
+		bool ended = (mWarState == 1 && state != 1 && piratesDefeated);
 		mWarState = state;
 		mWarEnd = end;
 		if (TNManager.isHosting) UpdateChannelInfo();
+		if (ended) UISummaryScreen.Show();
 	}
 
 	/// <summary>
@@ -312,7 +315,8 @@ public class GameZone : TNBehaviour
 	}
 
 	/// <summary>
-	/// Once the last pirate town falls, everyone in the region is rewarded. Host only.
+	/// Once the last pirate town falls, everyone in the region is rewarded (and shown the summary
+	/// unless a war keeps the records going). Host only.
 	/// </summary>
 
 	static public void AwardPirateXP ()
@@ -325,6 +329,7 @@ public class GameZone : TNBehaviour
 	[RFC] void OnPirateXP ()
 	{
 		mPirateXPAwarded = true;
+		if (!isContested) UISummaryScreen.Show();
 		if (MyPlayer.myShip == null) return;
 		UIStatusBar.ShowLocalized("Pirates defeated");
 		MyPlayer.AwardXP(GameConfig.xpFromCombat * 5f * rewardMultiplier, "Combat");

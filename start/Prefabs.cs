@@ -43,6 +43,7 @@ static public class Prefabs
 		Engine.RegisterPrefab("Prefabs/Poison", delegate() { return Effect<PoisonEffect>("Poison", 5f); });
 		Engine.RegisterPrefab("Prefabs/Ground Target", delegate() { return Solid("Ground Target", 1f); });
 		Engine.RegisterPrefab("Prefabs/Water Target", delegate() { return Solid("Water Target", 1f); });
+		RegionHud.RegisterPrefabs();
 	}
 
 	static void RegisterTower (string path)
@@ -123,6 +124,11 @@ static public class Prefabs
 		sail.transform.localPosition = new Vector3(0f, 3f, 0f);
 		sail.heightAdjustment = 1.5f;
 		Ui.Add<ShipCameraTarget>(go, "Camera Target").transform.localPosition = new Vector3(0f, 1f, 0f);
+
+		// The overhead display: name tag and floating texts
+		UIGameUnitHud hud = Ui.Add<UIGameUnitHud>(go, "HUD");
+		hud.nameLabel = Ui.Label(hud.gameObject, "Name");
+		hud.hudText = Ui.Add<HUDText>(hud.gameObject, "HUD Text");
 	}
 
 	/// <summary>

@@ -1,19 +1,18 @@
-// Stand-in for the HUD Text add-on (absent): floating texts are kept as text in a list; UIFollowTarget keeps its target.
+// Stand-in for the HUD Text add-on (absent): each floating text is a child label that lives for its stay plus the time it takes to rise and fade; UIFollowTarget keeps its target.
 
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Floating texts over a unit, kept as text.
+/// Floating texts over a unit, each a label while it lives.
 /// </summary>
 
 public class HUDText : MonoBehaviour
 {
 	/// <summary>
-	/// Every text added, oldest first.
+	/// Seconds a text takes to rise and fade once its stay is over.
 	/// </summary>
 
-	[System.NonSerialized] public List<string> texts = new List<string>();
+	public float fadeDuration = 2f;
 
 	/// <summary>
 	/// Add a floating text: a number is shown rounded, anything else as its text.
@@ -22,8 +21,11 @@ public class HUDText : MonoBehaviour
 	public void Add (object obj, Color c, float stayDuration)
 	{
 		if (obj == null) return;
-		if (obj is float) texts.Add(Mathf.RoundToInt((float)obj).ToString());
-		else texts.Add(obj.ToString());
+		string text = (obj is float) ? Mathf.RoundToInt((float)obj).ToString() : obj.ToString();
+		UILabel lbl = NGUITools.AddWidget<UILabel>(gameObject, 0);
+		lbl.text = text;
+		lbl.color = c;
+		Destroy(lbl.gameObject, stayDuration + fadeDuration);
 	}
 
 	/// <summary>
