@@ -416,7 +416,7 @@ public class GamePlayer : TNBehaviour
 	{
 		mAFK = val;
 		if (!isObserver && !isAnonymous)
-		UIChat.Add(Localization.Format(val ? "AFK On" : "AFK Off", netPlayer.name), Color.gray);
+		UIGameChat.AddMisc(Localization.Format(val ? "AFK On" : "AFK Off", netPlayer.name), Color.gray);
 	}
 
 	/// <summary>
@@ -884,7 +884,7 @@ public class GamePlayer : TNBehaviour
 
 			if (GameZone.regionType != GameZone.RegionType.World && !MyPlayer.isObserver)
 				if (!TNServerInstance.isActive || TNServerInstance.playerCount > 1)
-					UIChat.Add(Localization.Get("Instance Help"), Color.yellow);
+					UIGameChat.AddCurrent(Localization.Get("Instance Help"), Color.yellow);
 
 			// Cache reputation for quick lookup
 			MyPlayer.CacheRep();

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The "Menu" scene, the first one the game loads: the persistent game manager (GlobalManager,
-/// GameConfig) and the UI root with the mod list, the main menu, the status bar and the version.
+/// GameConfig, GameChat) and the UI root with the mod list, the main menu, the status bar and the version.
 /// </summary>
 
 static public class MenuScene
@@ -17,6 +17,7 @@ static public class MenuScene
 		manager.AddComponent<TNObject>();
 		manager.AddComponent<GlobalManager>();
 		manager.AddComponent<GameConfig>();
+		manager.AddComponent<GameChat>();
 
 		GameObject root = Ui.Root();
 		root.AddComponent<UIEnlargeUI>();

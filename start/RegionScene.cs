@@ -103,6 +103,7 @@ static public class RegionScene
 		chat.window = Ui.Add<UIWidget>(chat.gameObject, "Window");
 		chat.input = Ui.Input(chat.gameObject, "Input");
 		chat.input.onSubmit.Add(new EventDelegate(chat, "OnSubmit"));
+		RegionChat.Build(root);
 
 		// Camera option
 		UIPanel options = Ui.Add<UIPanel>(root, "Options");

@@ -593,16 +593,3 @@ public class TypewriterEffect : MonoBehaviour
 
 	public void ResetToBeginning () { }
 }
-
-/// <summary>
-/// Chat sink of the game: each line goes to the console.
-/// </summary>
-
-public class UIChat : MonoBehaviour
-{
-	/// <summary>
-	/// Add a coloured line to the chat.
-	/// </summary>
-
-	static public void Add (string text, Color color) { Debug.Log(NGUIText.StripSymbols(text)); }
-}

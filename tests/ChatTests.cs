@@ -1,0 +1,89 @@
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs 35 and 36: the region's chat (channels, private messages, ignore list, window size,
+/// links) and pirate speak, typed into the chat input as a player does.
+/// </summary>
+
+public class ChatTests : System.IDisposable
+{
+	/// <summary>
+	/// Leaves no world map behind for the tests that follow (a GameWorld clears it as it wakes).
+	/// </summary>
+
+	public void Dispose ()
+	{
+		Engine.Reset();
+		new GameObject("World").AddComponent<GameWorld>();
+		Engine.Reset();
+	}
+
+	/// <summary>
+	/// Hosts as Bob and enters zone 0 0 of seed 4242, alone on the server.
+	/// </summary>
+
+	static void Enter ()
+	{
+		TestGame.Boot();
+		GameZone.id = -1;
+		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
+			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+
+		TestGame.Input("type UI Root/Main Menu/Username Bob", "click UI Root/Main Menu/Create", "wait 2",
+			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",
+			"click UI Root/World Map/Map/0 0", "wait 0.5", "click UI Root/World Map/Play", "wait 5");
+	}
+
+	/// <summary>
+	/// Types and submits a chat line, then returns the tab's lines.
+	/// </summary>
+
+	static string Say (string text)
+	{
+		TestGame.Input("type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input", "wait 0.6");
+		return Tab();
+	}
+
+	/// <summary>
+	/// The lines of "Tab 1" as the screen shows them.
+	/// </summary>
+
+	static string Tab () { return NGUIText.StripSymbols(GameObject.Find("UI Root/Chat/Tab 1/Text").GetComponent<UILabel>().text); }
+
+	[Fact]
+	public void ChannelsAndPrivateMessagesShowInTheTab ()
+	{
+		Enter();
+		Assert.Equal("No one here", Say("Ahoy"));
+		Assert.EndsWith("[Global][Bob]: Hi all", Say("/g Hi all"));
+		Assert.EndsWith("[GTeam][Bob]: Hi team", Say("/gt Hi team"));
+		Assert.EndsWith("No one here", Say("/t Hi crew"));
+		Assert.EndsWith("To Bob:  hi me\n[Private][Bob]:  hi me", Say("/pm Bob: hi me"));
+		Assert.EndsWith("To Bob: again\n[Private][Bob]: again", Say("/r again"));
+		Assert.EndsWith("To Zed:  who\nPlayer Zed not found\nPlayer Zed not found", Say("/pm Zed: who"));
+		Assert.Contains("[Private][Bob]: again", TestGame.Input("screen"));
+
+		Assert.EndsWith("Ignoring Zed", Say("/ignore Zed"));
+		Assert.Equal(new string[] { "Zed" }, File.ReadAllLines(TestGame.Documents("ClientConfig/ignore.txt")));
+
+		PlayerPrefs.SetInt("ChatWidth", 800);
+		Say("/resetChat");
+		UIWidget window = UIGameChat.instance.window;
+		Assert.Equal(500, window.width);
+		Assert.Equal(212, window.height);
+		Assert.Equal(500, PlayerPrefs.GetInt("ChatWidth"));
+	}
+
+	[Fact]
+	public void PirateSpeakTranslatesGlobalLines ()
+	{
+		Enter();
+		Assert.EndsWith("pirateSpeak: True", Say("/pirateSpeak"));
+		Assert.EndsWith("[Global][Bob]: Ahoy sailin' mateys", Say("/g Hello sailing friends"));
+		Assert.EndsWith("pirateSpeak: False", Say("/pirateSpeak"));
+		Assert.EndsWith("[Global][Bob]: Hello sailing friends", Say("/g Hello sailing friends"));
+	}
+}
