@@ -59,7 +59,7 @@ public class ChatTests : System.IDisposable
 		Enter();
 		Assert.Equal("No one here", Say("Ahoy"));
 		Assert.EndsWith("[Global][Bob]: Hi all", Say("/g Hi all"));
-		Assert.EndsWith("[GTeam][Bob]: Hi team", Say("/gt Hi team"));
+		Assert.EndsWith("[Faction][Bob]: Hi team", Say("/gt Hi team"));
 		Assert.EndsWith("No one here", Say("/t Hi crew"));
 		Assert.EndsWith("To Bob:  hi me\n[Private][Bob]:  hi me", Say("/pm Bob: hi me"));
 		Assert.EndsWith("To Bob: again\n[Private][Bob]: again", Say("/r again"));
