@@ -140,7 +140,7 @@ public class GameZone : TNBehaviour
 	/// Whether no pirate town remains in the region.
 	/// </summary>
 
-	static public bool piratesDefeated { get { return isReady && GameTown.Count(0) == 0; } }
+	static public bool piratesDefeated { get { return GameTown.Count(0) == 0; } }
 
 	/// <summary>
 	/// Seconds left: positive while the area is contested, negative while it is locked after a war,

@@ -254,7 +254,7 @@ public class UIItemIcon : UIDragDropItem
 		}
 
 		if (background != null) background.color = item.color;
-		if (title != null) title.name = mItem.name;
+		if (title != null) title.text = mItem.name;
 		if (caption != null) caption.text = mItem.caption;
 
 		if (price != null)

@@ -52,7 +52,8 @@ static public class Prefabs
 
 	/// <summary>
 	/// A ship: the network object, its body, the hull collider, the gun ports facing both sides,
-	/// the sail that follows the wind and the point the camera follows. The origin is at the
+	/// the sail that follows the wind with its cloth and pennant, the painted hull and the point
+	/// the camera follows. The origin is at the
 	/// waterline.
 	/// </summary>
 
@@ -101,7 +102,8 @@ static public class Prefabs
 		Ui.Add<PFObstacle>(go, "Obstacle").size = new Vector2(2f * size, 4f * size);
 
 		GameObject fbx = Ui.Child(go, "FBX");
-		fbx.AddComponent<MeshRenderer>();
+		fbx.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("Models/Ship - Hull");
+		fbx.AddComponent<ShipHull>();
 		Ui.Child(go, "Center of Mass").transform.localPosition = new Vector3(0f, -0.5f, 0f);
 		go.GetComponent<GameShip>().centerOfMass = go.transform.FindChild("Center of Mass");
 
@@ -122,11 +124,19 @@ static public class Prefabs
 		Drararix.MainSail sail = Ui.Add<Drararix.MainSail>(go, "Main Sail");
 		sail.transform.localPosition = new Vector3(0f, 3f, 0f);
 		sail.heightAdjustment = 1.5f;
+		GameObject cloth = Ui.Child(sail.gameObject, "Cloth");
+		cloth.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("Models/Cloth/Sails - Front");
+		cloth.AddComponent<ShipCloth>();
+		GameObject pennant = Ui.Child(sail.gameObject, "Pennant");
+		pennant.transform.localPosition = new Vector3(0f, 2f, 0f);
+		pennant.AddComponent<SkinnedMeshRenderer>();
+		pennant.AddComponent<ShipPennant>();
 		Ui.Add<ShipCameraTarget>(go, "Camera Target").transform.localPosition = new Vector3(0f, 1f, 0f);
 	}
 
 	/// <summary>
-	/// A town of the specified style: the town, its dock and the buildings it grows.
+	/// A town of the specified style: the town (which can be captured, and docked at through its
+	/// overlay), its dock and the buildings it grows.
 	/// </summary>
 
 	static public GameObject Town (string style)
@@ -134,6 +144,7 @@ static public class Prefabs
 		GameObject go = new GameObject(style);
 		go.AddComponent<TNObject>();
 		GameTown town = go.AddComponent<GameTown>();
+		go.AddComponent<CapturableTown>();
 		town.dockPrefabs = new GameObject[] { Resources.Load<GameObject>("Prefabs/Dock") };
 		town.buildingPrefabs = new GameObject[] { Resources.Load<GameObject>("Prefabs/House") };
 		return go;
@@ -166,7 +177,7 @@ static public class Prefabs
 	}
 
 	/// <summary>
-	/// A building of the specified kind: network object, renderer and collider.
+	/// A building of the specified kind: network object, renderer and collider; it can be captured.
 	/// </summary>
 
 	static public GameObject Building<T> (string name) where T : GameBuilding
@@ -175,6 +186,7 @@ static public class Prefabs
 		go.AddComponent<TNObject>();
 		T b = go.AddComponent<T>();
 		b.mainRenderer = go.GetComponent<Renderer>();
+		go.AddComponent<CapturableBuilding>();
 		return go;
 	}
 

@@ -125,7 +125,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// One frame: Start of new scripts, FixedUpdate and the physics step for each fixed step due, Update, Invokes,
-		/// coroutines, LateUpdate, end-of-frame coroutines, destroys, then a level load if one was asked for.
+		/// coroutines, LateUpdate, rendering, end-of-frame coroutines, destroys, then a level load if one was asked for.
 		/// </summary>
 
 		static public void Step ()
@@ -161,6 +161,7 @@ namespace UnityEngine
 				RunInvokes();
 				RunCoroutines(false);
 				foreach (Component c in mLive.ToArray()) if (Ready(c) && c.mInfo.lateUpdate != null) Run(c, ref c.mLateUpdate, c.mInfo.lateUpdate);
+				Render();
 				RunCoroutines(true);
 				RunDestroys();
 				if (onFrameEnd != null) onFrameEnd();
@@ -172,6 +173,22 @@ namespace UnityEngine
 				Input.EndFrame();
 			}
 			LoadPendingLevel();
+		}
+
+		/// <summary>
+		/// What drawing the frame asks of the scripts: while an enabled camera on an active object renders, every
+		/// enabled renderer on an active object has OnWillRenderObject sent to its object.
+		/// </summary>
+
+		static void Render ()
+		{
+			if (!mLive.Exists(c => c is Camera && !c.mDestroyed && ((Camera)c).enabled && c.mGameObject.activeInHierarchy)) return;
+
+			foreach (Component c in mLive.ToArray())
+			{
+				Renderer ren = c as Renderer;
+				if (ren != null && !ren.mDestroyed && ren.isVisible) SendTo(ren.mGameObject, "OnWillRenderObject", null);
+			}
 		}
 
 		/// <summary>
