@@ -76,8 +76,7 @@ public class UISkillIcon : MonoBehaviour
 	void Update ()
 	{
 		if (skill == null) return;
-		float total = skill.cooldown;
-		if (cooldown != null) cooldown.fillAmount = (total > 0f) ? Mathf.Clamp01(skill.activeCooldown / total) : 0f;
+		if (cooldown != null) cooldown.fillAmount = Mathf.Clamp01(skill.activeCooldown);
 		icon.color = (skill.isUsable && !skill.isOnCooldown) ? Color.white : Color.gray;
 		if (selection != null) selection.enabled = (GameSkill.activeSkill == skill) || (UISkillBar.isEditing && UISkillBar.selectedSkill == this);
 	}

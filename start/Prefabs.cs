@@ -27,7 +27,7 @@ static public class Prefabs
 		}
 		Engine.RegisterPrefab("Prefabs/Dock", Dock);
 		Engine.RegisterPrefab("Prefabs/House", delegate() { return Solid("House", 1f); });
-		Engine.RegisterPrefab("Prefabs/Lighthouse", delegate() { return Building<Lighthouse>("Lighthouse"); });
+		Engine.RegisterPrefab("Prefabs/Lighthouse", delegate() { return RegionCombat.Lit(Building<Lighthouse>("Lighthouse")); });
 		for (int i = 1; i < 5; ++i) RegisterTower("Prefabs/Guard Tower S" + i);
 
 		Engine.RegisterPrefab("Prefabs/Cannonball", delegate() { return Cannonball("Cannonball"); });
@@ -41,13 +41,14 @@ static public class Prefabs
 		Engine.RegisterPrefab("Prefabs/Fog", delegate() { return Effect<FogEffect>("Fog", 6f); });
 		Engine.RegisterPrefab("Prefabs/Inferno", delegate() { return Effect<InfernoEffect>("Inferno", 5f); });
 		Engine.RegisterPrefab("Prefabs/Poison", delegate() { return Effect<PoisonEffect>("Poison", 5f); });
-		Engine.RegisterPrefab("Prefabs/Ground Target", delegate() { return Solid("Ground Target", 1f); });
-		Engine.RegisterPrefab("Prefabs/Water Target", delegate() { return Solid("Water Target", 1f); });
+		Engine.RegisterPrefab("Prefabs/Ground Target", delegate() { return RegionCombat.Marker("Ground Target"); });
+		Engine.RegisterPrefab("Prefabs/Water Target", delegate() { return RegionCombat.Marker("Water Target"); });
+		RegionCombat.RegisterPrefabs();
 	}
 
 	static void RegisterTower (string path)
 	{
-		Engine.RegisterPrefab(path, delegate() { return Building<GuardTower>(path.Substring(8)); });
+		Engine.RegisterPrefab(path, delegate() { return RegionCombat.Guns(Building<GuardTower>(path.Substring(8))); });
 	}
 
 	/// <summary>
@@ -82,6 +83,7 @@ static public class Prefabs
 		GameAirShip ship = go.AddComponent<GameAirShip>();
 		ship.offset = Ui.Child(go, "Offset").transform;
 		Rig(go, 1.2f);
+		ship.innateSkills = new string[] { "SkillRepair", "SkillAirShip" };
 		return go;
 	}
 
@@ -104,6 +106,7 @@ static public class Prefabs
 		fbx.AddComponent<MeshRenderer>();
 		Ui.Child(go, "Center of Mass").transform.localPosition = new Vector3(0f, -0.5f, 0f);
 		go.GetComponent<GameShip>().centerOfMass = go.transform.FindChild("Center of Mass");
+		go.GetComponent<GameShip>().innateSkills = new string[] { "SkillRepair" };
 
 		GunnerCrew crew = go.AddComponent<GunnerCrew>();
 		GameObject cannons = Ui.Child(go, "Cannons");
