@@ -112,6 +112,8 @@ static public class RegionScene
 		pan.onChange.Add(new EventDelegate(sc, "SetPanCamera"));
 		RegionHud.Build(root);
 
+		RegionCombat.Build(root);
+
 		// The widgets' colliders stay out of the ships' way
 		root.transform.position = new Vector3(0f, 1000f, 0f);
 	}
