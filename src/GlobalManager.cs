@@ -249,9 +249,8 @@ public class GlobalManager : MonoBehaviour
 			string fileName = files[i];
 
 			// Build directories should always be ignored
-			if (fileName.Contains("\\obj\\")) continue;
-			// These filters match only backslash-separated paths.
-			if (fileName.Contains("\\Debug\\")) continue;
+			if (fileName.Replace('\\', '/').Contains("/obj/")) continue;
+			if (fileName.Replace('\\', '/').Contains("/Debug/")) continue;
 
 			// We don't want to reload system assemblies
 			if (fileName.EndsWith("Assembly-CSharp.dll")) continue;
@@ -465,6 +464,7 @@ public class GlobalManager : MonoBehaviour
 
 		// Finally the localization needs to be updated
 		MergeModdedLocalization();
+		GameConfig.Load();
 	}
 
 	/// <summary>

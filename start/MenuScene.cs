@@ -58,14 +58,15 @@ static public class MenuScene
 		Ui.Label(servers.gameObject, "Title", "Servers");
 		menu.serverSelection = servers;
 
-		// The mod list, shown first while the workshop downloads are checked
+		// The mod list: its rows (one a mod, found or downloaded) stay listed in the menu; its
+		// panel with the Done button is shown first while the workshop downloads are checked
 		UIModList mods = Ui.Add<UIModList>(root, "Mod List");
-		UIPanel modPanel = Ui.Panel(mods.gameObject, "Mods");
+		UIPanel modPanel = Ui.Panel(root, "Mods");
 		mods.modMenu = modPanel;
 		mods.mainMenu = mainPanel;
-		mods.grid = Ui.Add<UIGrid>(modPanel.gameObject, "Grid");
+		mods.grid = mods.GetComponent<UIGrid>();
 		mods.closeButton = Ui.Button(modPanel.gameObject, "Close", "Done");
-		mods.rowPrefab = Resources.Load<GameObject>("Prefabs/Mod Row");
+		mods.rowPrefab = mods.prefab = Resources.Load<GameObject>("Prefabs/Mod Row");
 		mods.enableWhenDone = new GameObject[0];
 	}
 
@@ -102,6 +103,7 @@ static public class MenuScene
 		item.label = Ui.Label(go, "Name");
 		item.info = Ui.Label(go, "Info");
 		item.toggle = Ui.Toggle(go, "Enabled");
+		item.toggle.activeSprite = Ui.Label(item.toggle.gameObject, "Label", "Enabled");
 		item.steam = Ui.Add<UIWidget>(go, "Steam");
 		return go;
 	}

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's interactive controls (library absent): buttons, toggles, sliders, inputs, pop-up lists, colour picker, key bindings; they keep their value and run their EventDelegate lists.
+// Stand-in for NGUI's interactive controls (library absent): buttons, toggles (and their saved option), sliders, inputs, pop-up lists, colour picker, key bindings; they keep their value and run their EventDelegate lists.
 
 using System.Collections.Generic;
 using UnityEngine;
@@ -133,6 +133,12 @@ public class UIToggle : MonoBehaviour
 
 	public Validate validator;
 
+	/// <summary>
+	/// Widget shown while the toggle is on (the check mark): its alpha follows the state.
+	/// </summary>
+
+	public UIWidget activeSprite;
+
 	[System.NonSerialized] bool mIsActive = false;
 	[System.NonSerialized] bool mStarted = false;
 
@@ -182,11 +188,39 @@ public class UIToggle : MonoBehaviour
 		}
 
 		mIsActive = state;
+		if (activeSprite != null) activeSprite.alpha = state ? 1f : 0f;
 		UIToggle prev = current;
 		current = this;
 		EventDelegate.Execute(onChange);
 		current = prev;
 	}
+}
+
+/// <summary>
+/// Keeps the state of the toggle on its object in PlayerPrefs under keyName (1 on, 0 off): loaded
+/// when enabled, saved as it changes.
+/// </summary>
+
+public class UISavedOption : MonoBehaviour
+{
+	/// <summary>
+	/// PlayerPrefs key of the state.
+	/// </summary>
+
+	public string keyName;
+
+	UIToggle mToggle;
+
+	void OnEnable ()
+	{
+		mToggle = GetComponent<UIToggle>();
+		mToggle.value = PlayerPrefs.GetInt(keyName, mToggle.value ? 1 : 0) == 1;
+		EventDelegate.Add(mToggle.onChange, SaveState);
+	}
+
+	void OnDisable () { EventDelegate.Remove(mToggle.onChange, SaveState); }
+
+	void SaveState () { PlayerPrefs.SetInt(keyName, mToggle.value ? 1 : 0); }
 }
 
 /// <summary>
@@ -331,12 +365,14 @@ public class UIInput : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Store the value in PlayerPrefs under savedAs.
+	/// Store the value in PlayerPrefs under savedAs; an empty value removes the key.
 	/// </summary>
 
 	public void SaveValue ()
 	{
-		if (!string.IsNullOrEmpty(savedAs)) PlayerPrefs.SetString(savedAs, value);
+		if (string.IsNullOrEmpty(savedAs)) return;
+		if (string.IsNullOrEmpty(value)) PlayerPrefs.DeleteKey(savedAs);
+		else PlayerPrefs.SetString(savedAs, value);
 	}
 
 	/// <summary>

@@ -78,6 +78,7 @@ namespace UnityEngine
 		static public void SetFloat (string key, float value) { Set(key, value); }
 		static public void SetString (string key, string value) { Set(key, value ?? ""); }
 		static public bool HasKey (string key) { return values.ContainsKey(key); }
+		static public void DeleteKey (string key) { if (values.Remove(key)) Save(); }
 
 		/// <summary>Writes the file.</summary>
 		static public void Save ()
