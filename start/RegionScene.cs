@@ -71,6 +71,7 @@ static public class RegionScene
 		GameCamera gc = follow.AddComponent<GameCamera>();
 		gc.followTarget = ft;
 		gc.shipCamera = sc;
+		RegionOptions.Environment();
 
 		BuildUI(sc);
 	}

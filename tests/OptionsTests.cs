@@ -144,4 +144,27 @@ public class OptionsTests : System.IDisposable
 		Assert.StartsWith("WSS ", PlayerPrefs.GetString("Username"));
 		Assert.True(File.Exists(TestGame.Documents("Players/" + PlayerPrefs.GetString("Username") + ".player")));
 	}
+
+	/// <summary>
+	/// Boots and enters the region "0 0" of seed 4242 as the host Bob.
+	/// </summary>
+
+	static void Enter ()
+	{
+		TestGame.Boot();
+		Restart();
+		Host(true);
+		TestGame.Input("click " + P + "Play", "wait 5");
+	}
+
+	[Fact]
+	public void Job44_TheDayRunsWithTheServersTime ()
+	{
+		Enter();
+		GameSun sun = Object.FindObjectOfType<GameSun>();
+		float start = GameSun.time;
+		TestGame.Input("wait 30");
+		Assert.Equal(0.25f, GameSun.time - start, 2);
+		Assert.Equal(sun.dayTime, GameSun.time);
+	}
 }
