@@ -104,12 +104,14 @@ static public class RegionScene
 		chat.window = Ui.Add<UIWidget>(chat.gameObject, "Window");
 		chat.input = Ui.Input(chat.gameObject, "Input");
 		chat.input.onSubmit.Add(new EventDelegate(chat, "OnSubmit"));
+		RegionChat.Build(root);
 
 		// Camera option
 		UIPanel options = Ui.Add<UIPanel>(root, "Options");
 		UIToggle pan = Ui.Toggle(options.gameObject, "Pan Camera", "Pan Camera");
 		pan.startsActive = PlayerPrefs.GetInt("Pan Camera", 1) == 1;
 		pan.onChange.Add(new EventDelegate(sc, "SetPanCamera"));
+		RegionHud.Build(root);
 
 		// The widgets' colliders stay out of the ships' way
 		root.transform.position = new Vector3(0f, 1000f, 0f);
