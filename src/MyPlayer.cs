@@ -543,7 +543,7 @@ public static class MyPlayer
 	{
 		// Rank maps to a price factor: rank -2 doubles prices, rank -1 adds 25%, and ranks 1-6
 		// give 1% to 7% off.
-		return MyPlayer.GetReputationRank(MyPlayer.GetReputation(factionID)) switch
+		return MyPlayer.GetReputationRank(factionID) switch
 		{
 			-2 => 2f, 
 			-1 => 1.25f, 

@@ -532,7 +532,7 @@ public class UIGameChat : MonoBehaviour
 						
 						if (int.TryParse(arg, out val))
 						{
-							TNManager.Log("[DEV] Goto " + cmd);
+							TNManager.Log("[DEV] Goto " + arg);
 							TNManager.SetAdmin(GameTools.adminKey);
 							MyPlayer.TravelTo(val, GameZone.RegionType.World);
 						}
@@ -622,7 +622,7 @@ public class UIGameChat : MonoBehaviour
 					// delete region command
 					else if (TNManager.isAdmin && cmd == "deleteRegion")
 					{
-						TNManager.Log("[DEV] Delete " + cmd);
+						TNManager.Log("[DEV] Delete " + arg);
 						TNManager.SetAdmin(GameTools.adminKey);
 						int val = 0;
 						

@@ -310,6 +310,12 @@ public class TNManager : MonoBehaviour
 				return;
 			}
 
+			if (TNServerInstance.IsBanned(mPlayer))
+			{
+				UnityTools.Broadcast("OnNetworkConnect", false, "You have been banned from this server");
+				return;
+			}
+
 			mConnected = true;
 			mAdmin = false;
 			TNServerInstance.AddPlayer(mPlayer);
@@ -358,9 +364,14 @@ public class TNManager : MonoBehaviour
 
 	static public void SetAdmin (string key) { if (mConnected) mAdmin = TNServerInstance.IsAdmin(key); }
 
+	/// <summary>
+	/// Add an alias (a Steam ID, a device ID) to this player; the server drops a player whose alias it has banned.
+	/// </summary>
+
 	static public void SetAlias (string alias)
 	{
 		if (!string.IsNullOrEmpty(alias) && !mPlayer.aliases.Contains(alias)) mPlayer.aliases.Add(alias);
+		if (mConnected && TNServerInstance.IsBanned(mPlayer)) Disconnect();
 	}
 
 	/// <summary>
@@ -750,8 +761,10 @@ public class TNManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The server handles the request: channel data and new admins are kept; bans, kicks, player logs and config
-	/// reloads have no one else to act on and are ignored.
+	/// The server handles the request: channel data and new admins are kept; an admin's kick drops the player it names
+	/// (by id, or by name or alias after an id of 0), a ban (the same forms, or a bare key) goes on the ban list and drops
+	/// that player, an unban lifts a key; log-players writes the players to the server's log; a reload re-reads the
+	/// server's config files. A player may ban itself without being an admin.
 	/// </summary>
 
 	static public void EndSend ()
@@ -773,9 +786,39 @@ public class TNManager : MonoBehaviour
 			{
 				if (mAdmin) TNServerInstance.AddAdmin(reader.ReadString());
 			}
+			else if (packet == Packet.RequestKick)
+			{
+				if (mAdmin && IsNamed(ReadTarget(reader))) Disconnect();
+			}
+			else if (packet == Packet.RequestBan)
+			{
+				string key = ReadTarget(reader);
+				if (!mAdmin && !IsNamed(key)) return;
+				TNServerInstance.Ban(key);
+				if (TNServerInstance.IsBanned(mPlayer)) Disconnect();
+			}
+			else if (mAdmin && packet == Packet.RequestUnban) TNServerInstance.Unban(reader.ReadString());
+			else if (mAdmin && packet == Packet.RequestLogPlayers) TNServerInstance.LogPlayers();
+			else if (mAdmin && packet == Packet.RequestReloadServerConfig) TNServerInstance.LoadConfig();
 		}
 		catch (EndOfStreamException) { }
 	}
+
+	/// <summary>
+	/// The player a kick or ban names: a player id (this player's name stands for it), or after an id of 0 a name or
+	/// alias; a request of other length than an id holds the key alone.
+	/// </summary>
+
+	static string ReadTarget (BinaryReader reader)
+	{
+		long length = reader.BaseStream.Length;
+		int id = (length >= 4) ? reader.ReadInt32() : -1;
+		if (length == 4) return (id == mPlayer.id) ? mPlayer.name : null;
+		if (id != 0) reader.BaseStream.Position = 0;
+		return reader.ReadString();
+	}
+
+	static bool IsNamed (string key) { return key != null && (key == mPlayer.name || mPlayer.aliases.Contains(key)); }
 
 	/// <summary>
 	/// Handle server packets of this kind (only ForwardTargetNotFound is ever sent here).

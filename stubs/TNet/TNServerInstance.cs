@@ -64,6 +64,9 @@ public class TNServerInstance : MonoBehaviour
 	static Dictionary<int, Channel> mChannels = new Dictionary<int, Channel>();
 	static DataNode mOptions = new DataNode("Options");
 	static DataNode mPlayers = new DataNode("Players");
+	static Player mPlayer;
+	static TNet.List<string> mAdmins = new TNet.List<string>();
+	static TNet.List<string> mBans = new TNet.List<string>();
 
 	/// <summary>
 	/// Whether the server is running.
@@ -114,6 +117,7 @@ public class TNServerInstance : MonoBehaviour
 		mPlayerCount = 0;
 		mNextPlayerID = 1;
 		if (!string.IsNullOrEmpty(fileName) && !Load(fileName)) return false;
+		LoadConfig();
 
 		mPort = tcpPort;
 		mStartTime = Time.realtimeSinceStartup;
@@ -252,12 +256,17 @@ public class TNServerInstance : MonoBehaviour
 	static internal void AddPlayer (Player p)
 	{
 		mPlayerCount = 1;
+		mPlayer = p;
 		p.id = mNextPlayerID++;
 		DataNode saved = FindExact(mPlayers, p.name);
 		if (saved != null && p.data == null) p.data = DataNode.Read(saved.value as byte[]);
 	}
 
-	static internal void RemovePlayer (Player p) { mPlayerCount = 0; }
+	static internal void RemovePlayer (Player p)
+	{
+		mPlayerCount = 0;
+		mPlayer = null;
+	}
 
 	/// <summary>
 	/// Keep the player's data (under its name) with the server.
@@ -286,23 +295,61 @@ public class TNServerInstance : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Whether the key is in the server's admin list (ServerConfig/admin.txt in the documents folder).
+	/// Read the server's config files: the admin list (ServerConfig/admin.txt) and the ban list (ServerConfig/ban.txt).
 	/// </summary>
 
-	static internal bool IsAdmin (string key)
+	static internal void LoadConfig ()
 	{
-		TNet.List<string> list = new TNet.List<string>();
-		Tools.LoadList("ServerConfig/admin.txt", list);
-		return !string.IsNullOrEmpty(key) && list.Contains(key);
+		mAdmins.Clear();
+		mBans.Clear();
+		Tools.LoadList("ServerConfig/admin.txt", mAdmins);
+		Tools.LoadList("ServerConfig/ban.txt", mBans);
 	}
 
-	static internal void AddAdmin (string key)
+	/// <summary>
+	/// Whether the key is in the server's admin list.
+	/// </summary>
+
+	static internal bool IsAdmin (string key) { return !string.IsNullOrEmpty(key) && mAdmins.Contains(key); }
+
+	static internal void AddAdmin (string key) { AddKey("ServerConfig/admin.txt", mAdmins, key); }
+
+	/// <summary>
+	/// Whether the player's name or one of its aliases is in the ban list.
+	/// </summary>
+
+	static internal bool IsBanned (Player p)
 	{
-		TNet.List<string> list = new TNet.List<string>();
-		Tools.LoadList("ServerConfig/admin.txt", list);
+		if (mBans.Contains(p.name)) return true;
+		for (int i = 0; i < p.aliases.size; ++i) if (mBans.Contains(p.aliases[i])) return true;
+		return false;
+	}
+
+	static internal void Ban (string key) { AddKey("ServerConfig/ban.txt", mBans, key); }
+
+	static internal void Unban (string key)
+	{
+		if (mBans.Remove(key)) Tools.SaveList("ServerConfig/ban.txt", mBans);
+	}
+
+	static void AddKey (string file, TNet.List<string> list, string key)
+	{
 		if (string.IsNullOrEmpty(key) || list.Contains(key)) return;
 		list.Add(key);
-		Tools.SaveList("ServerConfig/admin.txt", list);
+		Tools.SaveList(file, list);
+	}
+
+	/// <summary>
+	/// Write the connected players (id, name, aliases) to the server's log.
+	/// </summary>
+
+	static internal void LogPlayers ()
+	{
+		Tools.LogFile("Players: " + mPlayerCount);
+		if (mPlayer == null) return;
+		string aliases = "";
+		for (int i = 0; i < mPlayer.aliases.size; ++i) aliases += (i == 0 ? "" : ", ") + mPlayer.aliases[i];
+		Tools.LogFile("[" + mPlayer.id + "] " + mPlayer.name + " (" + aliases + ")");
 	}
 
 	/// <summary>
