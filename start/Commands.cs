@@ -3,8 +3,10 @@ using System.Globalization;
 using UnityEngine;
 
 /// <summary>
-/// The player's input, one line a command: click, type, submit, key, hold, wait, screen.
-/// An object path is the path GameObject.Find takes ("UI Root/Main Menu/Create").
+/// The player's input, one line a command: click, rclick, type, submit, key, hold, down, up, mouse,
+/// hover, slide, drag, axis, wait, screen. An object path is the path GameObject.Find takes
+/// ("UI Root/Main Menu/Create"). The mouse lines move the pointer and press its buttons, and the
+/// UI camera delivers the events, as a player's mouse would.
 /// </summary>
 
 static public class Commands
@@ -27,7 +29,53 @@ static public class Commands
 				GameObject go = Find(rest, out text);
 				if (go == null) return "Nothing at " + rest;
 				UICamera.selectedObject = go;
+				UICamera.currentKey = KeyCode.Mouse0;
 				UICamera.Notify(go, "OnClick", null);
+				Engine.Step();
+				return null;
+			}
+			case "rclick":
+			case "hover":
+			case "mouse":
+			{
+				if (!PointAt(rest))
+				{
+					GameObject go = Find(rest, out text);
+					if (go == null || !string.IsNullOrEmpty(text)) return "Nothing at " + rest;
+					PointAt(go);
+				}
+				if (verb == "hover") { UICamera.ShowTooltip(UICamera.hoveredObject); Engine.Step(); }
+				if (verb == "rclick") { Press(KeyCode.Mouse1, true); Press(KeyCode.Mouse1, false); }
+				return null;
+			}
+			case "drag":
+			{
+				GameObject from = Find(rest, out text);
+				GameObject to = !string.IsNullOrEmpty(text) ? GameObject.Find(text) : null;
+				if (to == null) return "Nothing at " + rest;
+				PointAt(from);
+				Press(KeyCode.Mouse0, true);
+				PointAt(to);
+				Press(KeyCode.Mouse0, false);
+				return null;
+			}
+			case "slide":
+			{
+				GameObject go = Find(rest, out text);
+				UISlider slider = (go != null) ? go.GetComponent<UISlider>() : null;
+				if (slider == null) return "No slider at " + rest;
+				slider.value = float.Parse(text, CultureInfo.InvariantCulture);
+				Engine.Step();
+				return null;
+			}
+			case "down":
+			case "up":
+				Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true), verb == "down");
+				return null;
+			case "axis":
+			{
+				string[] parts = rest.Split(' ');
+				Input.SetAxis(parts[0], float.Parse(parts[1], CultureInfo.InvariantCulture));
 				Engine.Step();
 				return null;
 			}
@@ -61,6 +109,70 @@ static public class Commands
 				return NGUIScreen.Read();
 		}
 		return "Unknown command: " + verb;
+	}
+
+	/// <summary>
+	/// Presses or releases a key or mouse button, for one frame.
+	/// </summary>
+
+	static void Press (KeyCode key, bool pressed)
+	{
+		Input.SetKey(key, pressed);
+		Engine.Step();
+	}
+
+	/// <summary>
+	/// The pointer over the object: a widget at its place on the UI root's screen (one unit a
+	/// pixel from the middle), a world object where the main camera sees it.
+	/// </summary>
+
+	static void PointAt (GameObject go)
+	{
+		Vector3 pos = go.transform.position;
+		UIRoot root = NGUITools.FindInParents<UIRoot>(go);
+		Vector3 screen;
+
+		if (root != null) screen = root.transform.InverseTransformPoint(pos) + new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+		else screen = (Camera.main != null) ? Camera.main.WorldToScreenPoint(pos) : Vector3.zero;
+		Move(screen, go, pos);
+	}
+
+	/// <summary>
+	/// The pointer at a screen position ("x y") or over a world point ("x y z"), over what the
+	/// main camera sees there. Returns false if the text is not two or three numbers.
+	/// </summary>
+
+	static bool PointAt (string numbers)
+	{
+		string[] parts = numbers.Split(' ');
+		float[] v = new float[parts.Length];
+		if (parts.Length < 2 || parts.Length > 3) return false;
+
+		for (int i = 0; i < parts.Length; ++i)
+			if (!float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v[i])) return false;
+
+		Camera cam = Camera.main;
+		Vector3 world = (parts.Length == 3) ? new Vector3(v[0], v[1], v[2]) : Vector3.zero;
+		Vector3 screen = (parts.Length == 2) ? new Vector3(v[0], v[1], 0f) : (cam != null) ? cam.WorldToScreenPoint(world) : Vector3.zero;
+		RaycastHit hit;
+
+		// A collider of a rigid body stands for the body's object, as the UI camera has it
+		if (cam == null || !Physics.Raycast(cam.ScreenPointToRay(screen), out hit)) Move(screen, null, world);
+		else if (hit.collider.attachedRigidbody != null) Move(screen, hit.collider.attachedRigidbody.gameObject, hit.point);
+		else Move(screen, hit.collider.gameObject, hit.point);
+		return true;
+	}
+
+	/// <summary>
+	/// Moves the mouse to the screen position over the object and lets a frame pass.
+	/// </summary>
+
+	static void Move (Vector3 screen, GameObject over, Vector3 world)
+	{
+		Input.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+		UICamera.lastWorldPosition = world;
+		UICamera.hoveredObject = over;
+		Engine.Step();
 	}
 
 	/// <summary>

@@ -6,7 +6,8 @@ using UnityEngine;
 /// <summary>
 /// Delivers UI events. Notify(go, "OnClick", null) calls the matching global delegate, then sends the message to the object's
 /// components. An enabled UICamera component also turns key presses (OnKey to the selected object), mouse presses and clicks
-/// (OnPress, OnClick to the hovered object) and mouse moves into events each frame.
+/// (OnPress, OnClick to the hovered object), drags (OnDragStart, OnDrag, OnDragOver, OnDragOut, OnDragEnd, OnDrop) and mouse
+/// moves into events each frame. The hovered object is set by the start, which knows what the pointer is over.
 /// </summary>
 
 public class UICamera : MonoBehaviour
@@ -36,6 +37,9 @@ public class UICamera : MonoBehaviour
 
 	static MouseOrTouch[] mMouse = new MouseOrTouch[] { new MouseOrTouch(), new MouseOrTouch(), new MouseOrTouch() };
 	static GameObject[] mPressed = new GameObject[3];
+	static GameObject[] mDragged = new GameObject[3];
+	static GameObject[] mDragOver = new GameObject[3];
+	static GameObject mHover;
 	static KeyCode[] mKeys = (KeyCode[])System.Enum.GetValues(typeof(KeyCode));
 	static UICamera mActive;
 	static GameObject mSelected;
@@ -109,10 +113,14 @@ public class UICamera : MonoBehaviour
 	static public Vector2 lastEventPosition = Vector2.zero;
 
 	/// <summary>
-	/// Object under the mouse.
+	/// Object under the mouse. Changing it sends OnHover(false) to the old one and OnHover(true) to the new one.
 	/// </summary>
 
-	static public GameObject hoveredObject { get; set; }
+	static public GameObject hoveredObject
+	{
+		get { return mHover; }
+		set { Change(ref mHover, value, "OnHover"); }
+	}
 
 	/// <summary>
 	/// Object the controller has highlighted.
@@ -127,14 +135,20 @@ public class UICamera : MonoBehaviour
 	static public GameObject selectedObject
 	{
 		get { return mSelected; }
-		set
-		{
-			if (mSelected == value) return;
-			GameObject old = mSelected;
-			mSelected = value;
-			if (old != null) Notify(old, "OnSelect", false);
-			if (value != null) Notify(value, "OnSelect", true);
-		}
+		set { Change(ref mSelected, value, "OnSelect"); }
+	}
+
+	/// <summary>
+	/// Sets the field to the object, sending the message with false to the old one and with true to the new one.
+	/// </summary>
+
+	static void Change (ref GameObject field, GameObject value, string funcName)
+	{
+		if (field == value) return;
+		GameObject old = field;
+		field = value;
+		if (old != null) Notify(old, funcName, false);
+		if (value != null) Notify(value, funcName, true);
 	}
 
 	/// <summary>
@@ -203,6 +217,28 @@ public class UICamera : MonoBehaviour
 		if (go != null && go.activeInHierarchy) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
 	}
 
+	/// <summary>
+	/// Mouse button b's event begins: its pointer id, pointer and key.
+	/// </summary>
+
+	static void Begin (int b)
+	{
+		currentTouchID = -1 - b;
+		currentTouch = mMouse[b];
+		currentTouch.current = hoveredObject;
+		currentKey = KeyCode.Mouse0 + b;
+	}
+
+	/// <summary>
+	/// The mouse button's event is over.
+	/// </summary>
+
+	static void End ()
+	{
+		currentTouch = null;
+		currentTouchID = -1;
+	}
+
 	void OnEnable () { if (mActive == null) mActive = this; }
 	void OnDisable () { if (mActive == this) mActive = null; }
 
@@ -213,6 +249,7 @@ public class UICamera : MonoBehaviour
 
 		// Mouse moves
 		Vector2 pos = Input.mousePosition;
+		bool moved = false;
 
 		if (!mHasLastPos || pos != mLastPos)
 		{
@@ -221,19 +258,39 @@ public class UICamera : MonoBehaviour
 			mLastPos = pos;
 			lastEventPosition = pos;
 			for (int i = 0; i < 3; ++i) { mMouse[i].delta = delta; mMouse[i].pos = pos; }
-			if (delta != Vector2.zero && onMouseMove != null) onMouseMove(delta);
+			moved = (delta != Vector2.zero);
+			if (moved && onMouseMove != null) onMouseMove(delta);
 		}
 
-		// Mouse buttons: press and release on the hovered object, a click when released where pressed
+		// Drags: a held button's pressed object is dragged by the moves, over the hovered object
+		for (int b = 0; b < 3; ++b)
+		{
+			if (!moved || mPressed[b] == null || !Input.GetMouseButton(b)) continue;
+			Begin(b);
+
+			if (mDragged[b] == null)
+			{
+				mDragged[b] = mPressed[b];
+				Notify(mDragged[b], "OnDragStart", null);
+			}
+			Notify(mDragged[b], "OnDrag", mMouse[b].delta);
+
+			if (mDragOver[b] != hoveredObject)
+			{
+				if (mDragOver[b] != null) Notify(mDragOver[b], "OnDragOut", mDragged[b]);
+				mDragOver[b] = hoveredObject;
+				if (hoveredObject != null) Notify(hoveredObject, "OnDragOver", mDragged[b]);
+			}
+			End();
+		}
+
+		// Mouse buttons: press and release on the hovered object, a click when released where pressed, a drop after a drag
 		for (int b = 0; b < 3; ++b)
 		{
 			bool down = Input.GetMouseButtonDown(b);
 			bool up = Input.GetMouseButtonUp(b);
 			if (!down && !up) continue;
-
-			currentTouchID = -1 - b;
-			currentTouch = mMouse[b];
-			currentTouch.current = hoveredObject;
+			Begin(b);
 
 			if (down)
 			{
@@ -245,13 +302,14 @@ public class UICamera : MonoBehaviour
 			if (up)
 			{
 				GameObject pressed = mPressed[b];
-				mPressed[b] = null;
+				GameObject dragged = mDragged[b];
+				mPressed[b] = mDragged[b] = mDragOver[b] = null;
+				if (dragged != null) Notify(dragged, "OnDragEnd", null);
 				Notify(pressed, "OnPress", false);
-				if (pressed == hoveredObject) Notify(pressed, "OnClick", null);
+				if (dragged == null && pressed == hoveredObject) Notify(pressed, "OnClick", null);
+				else if (dragged != null) Notify(hoveredObject, "OnDrop", dragged);
 			}
-
-			currentTouch = null;
-			currentTouchID = -1;
+			End();
 		}
 
 		// Keys go to the selected object
