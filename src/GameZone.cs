@@ -40,6 +40,7 @@ public class GameZone : TNBehaviour
 	static int mWarState = 0;
 	static long mWarEnd = 0;
 	static bool mPirateXPAwarded = false;
+	static bool mWasInCombat = false;
 	static System.Collections.Generic.Dictionary<int, List<int>> mBanVotes = new System.Collections.Generic.Dictionary<int, List<int>>();
 
 	/// <summary>
@@ -184,17 +185,24 @@ public class GameZone : TNBehaviour
 		mWarState = 0;
 		mWarEnd = 0;
 		mPirateXPAwarded = false;
+		mWasInCombat = false;
 		mBanVotes.Clear();
 	}
 
 	void OnDestroy () { if (mInst == this) mInst = null; }
 
 	/// <summary>
-	/// The host sends batched channel updates and ends wars whose time ran out.
+	/// The summary of the fight shows once the region's records end (its pirate towns taken and
+	/// no war or battle going); the host sends batched channel updates and ends wars whose time
+	/// ran out.
 	/// </summary>
 
 	void Update ()
 	{
+		bool combat = isReady && isInCombat;
+		if (mWasInCombat && !combat) UISummaryScreen.Show();
+		mWasInCombat = combat;
+
 		if (!TNManager.isHosting) return;
 		if (updateChannelInfo) UpdateChannelInfo();
 		if (mWarState == 1 && mWarEnd <= TNManager.serverTime) EndWarIfPossible();
@@ -269,12 +277,9 @@ public class GameZone : TNBehaviour
 
 	static void OnSetWarNow (int state, long end)
 	{
-		// The war's end stops the records if no pirate town keeps them going: time for the summary
-		bool ended = (mWarState == 1 && state != 1 && piratesDefeated);
 		mWarState = state;
 		mWarEnd = end;
 		if (TNManager.isHosting) UpdateChannelInfo();
-		if (ended) UISummaryScreen.Show();
 	}
 
 	/// <summary>
@@ -315,8 +320,7 @@ public class GameZone : TNBehaviour
 	}
 
 	/// <summary>
-	/// Once the last pirate town falls, everyone in the region is rewarded (and shown the summary
-	/// unless a war keeps the records going). Host only.
+	/// Once the last pirate town falls, everyone in the region is rewarded. Host only.
 	/// </summary>
 
 	static public void AwardPirateXP ()
@@ -329,7 +333,6 @@ public class GameZone : TNBehaviour
 	[RFC] void OnPirateXP ()
 	{
 		mPirateXPAwarded = true;
-		if (!isContested) UISummaryScreen.Show();
 		if (MyPlayer.myShip == null) return;
 		UIStatusBar.ShowLocalized("Pirates defeated");
 		MyPlayer.AwardXP(GameConfig.xpFromCombat * 5f * rewardMultiplier, "Combat");

@@ -43,7 +43,7 @@ public class RegionTests : System.IDisposable
 	/// Picks the zone "x y" on the world map (its faction home goes with it) and presses Play.
 	/// </summary>
 
-	static void Enter (string seed, string zone)
+	static public void Enter (string seed, string zone)
 	{
 		OpenMap(seed);
 		TestGame.Input("click UI Root/World Map/Map/" + zone, "wait 0.5", "click UI Root/World Map/Play", "wait 5");
