@@ -34,6 +34,7 @@ static public class RegionChat
 		GameObject lines = Ui.Child(toggle.gameObject, "Text");
 		tab.textList = lines.AddComponent<UITextList>();
 		tab.textList.textLabel = lines.AddComponent<UILabel>();
+		tab.textList.textLabel.pivot = UIWidget.Pivot.TopLeft;
 		lines.AddComponent<BoxCollider>();
 	}
 }

@@ -59,7 +59,7 @@ public class ChatTests : System.IDisposable
 		Enter();
 		Assert.Equal("No one here", Say("Ahoy"));
 		Assert.EndsWith("[Global][Bob]: Hi all", Say("/g Hi all"));
-		Assert.EndsWith("[GTeam][Bob]: Hi team", Say("/gt Hi team"));
+		Assert.EndsWith("[Faction][Bob]: Hi team", Say("/gt Hi team"));
 		Assert.EndsWith("No one here", Say("/t Hi crew"));
 		Assert.EndsWith("To Bob:  hi me\n[Private][Bob]:  hi me", Say("/pm Bob: hi me"));
 		Assert.EndsWith("To Bob: again\n[Private][Bob]: again", Say("/r again"));
@@ -85,5 +85,33 @@ public class ChatTests : System.IDisposable
 		Assert.EndsWith("[Global][Bob]: Ahoy sailin' mateys", Say("/g Hello sailing friends"));
 		Assert.EndsWith("pirateSpeak: False", Say("/pirateSpeak"));
 		Assert.EndsWith("[Global][Bob]: Hello sailing friends", Say("/g Hello sailing friends"));
+	}
+
+	[Fact]
+	public void LinesBeforeTheWindowShowsAreKeptAndIgnoredPlayersHidden ()
+	{
+		Enter();
+
+		// Alone on the host nothing shows the window; the tab keeps its lines all the same
+		Assert.Equal("Pirates: 0\nThe Crown: 0\nThe Republic: 0\nThe Guild: 0\nThe Clans: 0", Say("/rep"));
+		Assert.False(UIGameChat.instance.window.gameObject.activeSelf);
+		Assert.Contains("The Clans: 0", TestGame.Input("screen"));
+		Assert.EndsWith("The Clans: 0\n[Global][Bob]: Hi", Say("/g Hi"));
+		Assert.True(UIGameChat.instance.window.gameObject.activeSelf);
+
+		// Ignoring a name hides what it sends, what this player sends included
+		Assert.EndsWith("Ignoring Bob", Say("/ignore Bob"));
+		Say("/g Hidden");
+		Assert.EndsWith("Ignoring Bob\nTo Bob:  psst", Say("/pm Bob: psst"));
+		Assert.EndsWith("No longer ignoring Bob", Say("/ignore Bob"));
+		Assert.Empty(File.ReadAllLines(TestGame.Documents("ClientConfig/ignore.txt")));
+
+		// Five idle minutes make the player away, a key brings it back: the lines go to the tab.
+		// (A fresh process has touched no control yet; the engine reset winds the clock back.)
+		typeof(Drararix.InputManager).GetField("mLastActive", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Time.realtimeSinceStartup);
+		TestGame.Input("wait 301");
+		Assert.EndsWith("Bob is away", Tab());
+		TestGame.Input("key W");
+		Assert.EndsWith("Bob is back", Tab());
 	}
 }

@@ -254,7 +254,7 @@ static public class NGUIText
 	/// Length of the markup symbol starting at the index, 0 if there is none.
 	/// </summary>
 
-	static int SymbolLength (string text, int index)
+	static internal int SymbolLength (string text, int index)
 	{
 		for (int i = 0; i < mTags.Length; ++i)
 			if (string.CompareOrdinal(text, index, mTags[i], 0, mTags[i].Length) == 0) return mTags[i].Length;

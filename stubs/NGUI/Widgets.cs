@@ -73,6 +73,14 @@ public abstract class UIRect : MonoBehaviour
 
 public class UIWidget : UIRect
 {
+	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+
+	/// <summary>
+	/// Point of the widget its position is: the label's text is placed around it.
+	/// </summary>
+
+	public Pivot pivot = Pivot.Center;
+
 	[SerializeField] protected Color mColor = Color.white;
 	[SerializeField] protected int mWidth = 100;
 	[SerializeField] protected int mHeight = 100;
@@ -248,16 +256,42 @@ public class UILabel : UIWidget
 	public Color effectColor = Color.black;
 
 	/// <summary>
-	/// The [url=...] link under a world position: nothing is laid out, so the text's first link.
+	/// The [url=...] link under a world position, null if none. Nothing is drawn, so the text is laid
+	/// out plainly: its lines (markup left out) are fontSize + spacingY tall and their characters
+	/// fontSize / 2 wide, left-aligned, the block placed on the label's position by its pivot.
 	/// </summary>
 
 	public string GetUrlAtPosition (Vector3 worldPos)
 	{
-		int start = mText.IndexOf("[url=");
-		if (start == -1) return null;
-		start += 5;
-		int end = mText.IndexOf(']', start);
-		return (end == -1) ? null : mText.Substring(start, end - start);
+		string[] lines = NGUIText.StripSymbols(mText).Split('\n');
+		float h = fontSize + spacingY, w = fontSize * 0.5f;
+		int longest = 0;
+		foreach (string s in lines) longest = Mathf.Max(longest, s.Length);
+
+		// Pivot's share of the block left of and above the position: 0, a half or all of it
+		int px = (int)pivot % 3, py = (int)pivot / 3;
+		Vector3 lp = cachedTransform.InverseTransformPoint(worldPos);
+		int line = Mathf.FloorToInt((py * lines.Length * h * 0.5f - lp.y) / h);
+		int column = Mathf.FloorToInt((lp.x + px * longest * w * 0.5f) / w);
+		if (line < 0 || line >= lines.Length || column < 0 || column >= lines[line].Length) return null;
+
+		// Walk the markup to that character, keeping the link it lies in
+		string url = null;
+
+		for (int i = 0, ln = 0, col = 0; i < mText.Length; )
+		{
+			int len = (mText[i] == '[') ? NGUIText.SymbolLength(mText, i) : 0;
+
+			if (len > 0)
+			{
+				if (string.CompareOrdinal(mText, i, "[url=", 0, 5) == 0) url = mText.Substring(i + 5, len - 6);
+				else if (string.CompareOrdinal(mText, i, "[/url]", 0, 6) == 0) url = null;
+				i += len;
+			}
+			else if (mText[i++] == '\n') { ++ln; col = 0; }
+			else if (ln == line && col++ == column) return url;
+		}
+		return null;
 	}
 
 	/// <summary>
