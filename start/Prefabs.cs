@@ -44,6 +44,7 @@ static public class Prefabs
 		Engine.RegisterPrefab("Prefabs/Ground Target", delegate() { return Solid("Ground Target", 1f); });
 		Engine.RegisterPrefab("Prefabs/Water Target", delegate() { return Solid("Water Target", 1f); });
 		RegionHud.RegisterPrefabs();
+		Engine.RegisterPrefab("Prefabs/Skill Icon", RegionOptions.SkillIcon);
 	}
 
 	static void RegisterTower (string path)

@@ -22,6 +22,7 @@ static public class WorldGenScene
 		GameObject root = Ui.Root();
 		Ui.StatusBar(root);
 		Ui.Dialog(root);
+		RegionOptions.Navigation(root);
 
 		UIGameWindow hub = Ui.Add<UIGameWindow>(root, "Game Window");
 		hub.popup = Ui.Popup(hub.gameObject, "Popup");

@@ -167,4 +167,41 @@ public class OptionsTests : System.IDisposable
 		Assert.Equal(0.25f, GameSun.time - start, 2);
 		Assert.Equal(sun.dayTime, GameSun.time);
 	}
+
+	[Fact]
+	public void Job41_OptionsAreKeptAndReadByTheirComponents ()
+	{
+		Enter();
+		const string O = "UI Root/Options/";
+		Light sun = Object.FindObjectOfType<GameSun>().GetComponent<Light>();
+		UIRoot root = GameObject.Find("UI Root").GetComponent<UIRoot>();
+		Assert.Equal(720, root.maximumHeight);
+		Assert.Equal(LightShadows.None, sun.shadows);
+
+		TestGame.Input("click " + O + "Graphics", "click " + O + "Graphics/Drop-down List/Graphics100",
+			"click " + O + "Enlarge UI", "click " + O + "Shadows", "click " + O + "Mouse Control");
+		Assert.Equal(0.5f, PlayerPrefs.GetFloat("Graphics", 0f));
+		Assert.Equal(0.5f, GraphicsQuality.level);
+		Assert.Equal(0, PlayerPrefs.GetInt("Enlarge UI"));
+		Assert.Equal(1080, root.maximumHeight);
+		Assert.Equal(1, PlayerPrefs.GetInt("Shadows"));
+		Assert.Equal(LightShadows.Hard, sun.shadows);
+		Assert.Equal(0, PlayerPrefs.GetInt("MouseControl", 1));
+		Assert.False(MouseControl.allowed);
+
+		// The chat's /fps adds the counter to the game manager; /noui hides the HUD and options
+		TestGame.Input("type UI Root/Chat/Input /fps", "submit UI Root/Chat/Input", "wait 1");
+		Assert.Matches("^FPS: [0-9]+$", GlobalManager.instance.GetComponentInChildren<UILabel>().text);
+		string screen = TestGame.Input("type UI Root/Chat/Input /noui", "submit UI Root/Chat/Input", "screen");
+		Assert.DoesNotContain("Pan Camera", screen);
+		Assert.Null(GameObject.Find("UI Root/HUD"));
+		Assert.Contains("Pan Camera", TestGame.Input("type UI Root/Chat/Input /noui", "submit UI Root/Chat/Input", "screen"));
+
+		// The saved toggles come back on the next start
+		Restart();
+		Host(false);
+		TestGame.Input("click " + P + "Play", "wait 5");
+		Assert.Equal(1080, GameObject.Find("UI Root").GetComponent<UIRoot>().maximumHeight);
+		Assert.Equal(LightShadows.Hard, Object.FindObjectOfType<GameSun>().GetComponent<Light>().shadows);
+	}
 }
