@@ -27,7 +27,7 @@ static public class Prefabs
 		}
 		Engine.RegisterPrefab("Prefabs/Dock", Dock);
 		Engine.RegisterPrefab("Prefabs/House", delegate() { return Solid("House", 1f); });
-		Engine.RegisterPrefab("Prefabs/Lighthouse", delegate() { return Building<Lighthouse>("Lighthouse"); });
+		Engine.RegisterPrefab("Prefabs/Lighthouse", delegate() { return RegionCombat.Lit(Building<Lighthouse>("Lighthouse")); });
 		for (int i = 1; i < 5; ++i) RegisterTower("Prefabs/Guard Tower S" + i);
 
 		Engine.RegisterPrefab("Prefabs/Cannonball", delegate() { return Cannonball("Cannonball"); });
@@ -41,20 +41,22 @@ static public class Prefabs
 		Engine.RegisterPrefab("Prefabs/Fog", delegate() { return Effect<FogEffect>("Fog", 6f); });
 		Engine.RegisterPrefab("Prefabs/Inferno", delegate() { return Effect<InfernoEffect>("Inferno", 5f); });
 		Engine.RegisterPrefab("Prefabs/Poison", delegate() { return Effect<PoisonEffect>("Poison", 5f); });
-		Engine.RegisterPrefab("Prefabs/Ground Target", delegate() { return Solid("Ground Target", 1f); });
-		Engine.RegisterPrefab("Prefabs/Water Target", delegate() { return Solid("Water Target", 1f); });
+		Engine.RegisterPrefab("Prefabs/Ground Target", delegate() { return RegionCombat.Marker("Ground Target"); });
+		Engine.RegisterPrefab("Prefabs/Water Target", delegate() { return RegionCombat.Marker("Water Target"); });
+		RegionCombat.RegisterPrefabs();
 		RegionHud.RegisterPrefabs();
 		Engine.RegisterPrefab("Prefabs/Skill Icon", RegionOptions.SkillIcon);
 	}
 
 	static void RegisterTower (string path)
 	{
-		Engine.RegisterPrefab(path, delegate() { return Building<GuardTower>(path.Substring(8)); });
+		Engine.RegisterPrefab(path, delegate() { return RegionCombat.Guns(Building<GuardTower>(path.Substring(8))); });
 	}
 
 	/// <summary>
 	/// A ship: the network object, its body, the hull collider, the gun ports facing both sides,
-	/// the sail that follows the wind and the point the camera follows. The origin is at the
+	/// the sail that follows the wind with its cloth and pennant, the painted hull and the point
+	/// the camera follows. The origin is at the
 	/// waterline.
 	/// </summary>
 
@@ -84,6 +86,7 @@ static public class Prefabs
 		GameAirShip ship = go.AddComponent<GameAirShip>();
 		ship.offset = Ui.Child(go, "Offset").transform;
 		Rig(go, 1.2f);
+		ship.innateSkills = new string[] { "SkillRepair", "SkillAirShip" };
 		return go;
 	}
 
@@ -103,9 +106,11 @@ static public class Prefabs
 		Ui.Add<PFObstacle>(go, "Obstacle").size = new Vector2(2f * size, 4f * size);
 
 		GameObject fbx = Ui.Child(go, "FBX");
-		fbx.AddComponent<MeshRenderer>();
+		fbx.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("Models/Ship - Hull");
+		fbx.AddComponent<ShipHull>();
 		Ui.Child(go, "Center of Mass").transform.localPosition = new Vector3(0f, -0.5f, 0f);
 		go.GetComponent<GameShip>().centerOfMass = go.transform.FindChild("Center of Mass");
+		go.GetComponent<GameShip>().innateSkills = new string[] { "SkillRepair" };
 
 		GunnerCrew crew = go.AddComponent<GunnerCrew>();
 		GameObject cannons = Ui.Child(go, "Cannons");
@@ -124,6 +129,13 @@ static public class Prefabs
 		Drararix.MainSail sail = Ui.Add<Drararix.MainSail>(go, "Main Sail");
 		sail.transform.localPosition = new Vector3(0f, 3f, 0f);
 		sail.heightAdjustment = 1.5f;
+		GameObject cloth = Ui.Child(sail.gameObject, "Cloth");
+		cloth.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("Models/Cloth/Sails - Front");
+		cloth.AddComponent<ShipCloth>();
+		GameObject pennant = Ui.Child(sail.gameObject, "Pennant");
+		pennant.transform.localPosition = new Vector3(0f, 2f, 0f);
+		pennant.AddComponent<SkinnedMeshRenderer>();
+		pennant.AddComponent<ShipPennant>();
 		Ui.Add<ShipCameraTarget>(go, "Camera Target").transform.localPosition = new Vector3(0f, 1f, 0f);
 
 		// The overhead display: name tag and floating texts
@@ -133,7 +145,8 @@ static public class Prefabs
 	}
 
 	/// <summary>
-	/// A town of the specified style: the town, its dock and the buildings it grows.
+	/// A town of the specified style: the town (which can be captured, and docked at through its
+	/// overlay), its dock and the buildings it grows.
 	/// </summary>
 
 	static public GameObject Town (string style)
@@ -141,6 +154,7 @@ static public class Prefabs
 		GameObject go = new GameObject(style);
 		go.AddComponent<TNObject>();
 		GameTown town = go.AddComponent<GameTown>();
+		go.AddComponent<CapturableTown>();
 		town.dockPrefabs = new GameObject[] { Resources.Load<GameObject>("Prefabs/Dock") };
 		town.buildingPrefabs = new GameObject[] { Resources.Load<GameObject>("Prefabs/House") };
 		return go;
@@ -173,7 +187,7 @@ static public class Prefabs
 	}
 
 	/// <summary>
-	/// A building of the specified kind: network object, renderer and collider.
+	/// A building of the specified kind: network object, renderer and collider; it can be captured.
 	/// </summary>
 
 	static public GameObject Building<T> (string name) where T : GameBuilding
@@ -182,6 +196,7 @@ static public class Prefabs
 		go.AddComponent<TNObject>();
 		T b = go.AddComponent<T>();
 		b.mainRenderer = go.GetComponent<Renderer>();
+		go.AddComponent<CapturableBuilding>();
 		return go;
 	}
 

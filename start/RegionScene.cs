@@ -114,6 +114,8 @@ static public class RegionScene
 		RegionHud.Build(root);
 		RegionOptions.Build(root);
 
+		RegionCombat.Build(root);
+
 		// The widgets' colliders stay out of the ships' way
 		root.transform.position = new Vector3(0f, 1000f, 0f);
 	}
