@@ -45,6 +45,7 @@ static public class Prefabs
 		Engine.RegisterPrefab("Prefabs/Water Target", delegate() { return RegionCombat.Marker("Water Target"); });
 		RegionCombat.RegisterPrefabs();
 		RegionHud.RegisterPrefabs();
+		Engine.RegisterPrefab("Prefabs/Skill Icon", RegionOptions.SkillIcon);
 	}
 
 	static void RegisterTower (string path)
