@@ -43,6 +43,7 @@ static public class Prefabs
 		Engine.RegisterPrefab("Prefabs/Poison", delegate() { return Effect<PoisonEffect>("Poison", 5f); });
 		Engine.RegisterPrefab("Prefabs/Ground Target", delegate() { return Solid("Ground Target", 1f); });
 		Engine.RegisterPrefab("Prefabs/Water Target", delegate() { return Solid("Water Target", 1f); });
+		RegionTown.RegisterPrefabs();
 	}
 
 	static void RegisterTower (string path)

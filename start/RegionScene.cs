@@ -110,6 +110,8 @@ static public class RegionScene
 		pan.startsActive = PlayerPrefs.GetInt("Pan Camera", 1) == 1;
 		pan.onChange.Add(new EventDelegate(sc, "SetPanCamera"));
 
+		RegionTown.Build(root);
+
 		// The widgets' colliders stay out of the ships' way
 		root.transform.position = new Vector3(0f, 1000f, 0f);
 	}
