@@ -71,6 +71,7 @@ static public class RegionScene
 		GameCamera gc = follow.AddComponent<GameCamera>();
 		gc.followTarget = ft;
 		gc.shipCamera = sc;
+		RegionOptions.Environment();
 
 		BuildUI(sc);
 	}
@@ -103,12 +104,16 @@ static public class RegionScene
 		chat.window = Ui.Add<UIWidget>(chat.gameObject, "Window");
 		chat.input = Ui.Input(chat.gameObject, "Input");
 		chat.input.onSubmit.Add(new EventDelegate(chat, "OnSubmit"));
+		RegionChat.Build(root);
 
 		// Camera option
 		UIPanel options = Ui.Add<UIPanel>(root, "Options");
 		UIToggle pan = Ui.Toggle(options.gameObject, "Pan Camera", "Pan Camera");
 		pan.startsActive = PlayerPrefs.GetInt("Pan Camera", 1) == 1;
 		pan.onChange.Add(new EventDelegate(sc, "SetPanCamera"));
+		RegionHud.Build(root);
+
+		RegionCombat.Build(root);
 
 		RegionTown.Build(root);
 
