@@ -135,7 +135,10 @@ static public class Prefabs
 		cloth.AddComponent<ShipCloth>();
 		GameObject pennant = Ui.Child(sail.gameObject, "Pennant");
 		pennant.transform.localPosition = new Vector3(0f, 2f, 0f);
-		pennant.AddComponent<SkinnedMeshRenderer>();
+		Mesh flag = new Mesh();
+		flag.vertices = new Vector3[] { Vector3.zero, new Vector3(0f, 0.4f, 0f), new Vector3(0.8f, 0.2f, 0f) };
+		flag.triangles = new int[] { 0, 1, 2 };
+		pennant.AddComponent<SkinnedMeshRenderer>().sharedMesh = flag;
 		pennant.AddComponent<ShipPennant>();
 		Ui.Add<ShipCameraTarget>(go, "Camera Target").transform.localPosition = new Vector3(0f, 1f, 0f);
 

@@ -32,12 +32,12 @@ static public class RegionTown
 		UIGameWindow gw = root.GetComponentInChildren<UIGameWindow>(true);
 
 		// The player's equipment and inventory, always shown
-		GameObject inv = Ui.Child(root, "Inventory");
+		GameObject inv = (gw.inventory != null) ? gw.inventory : Ui.Child(root, "Inventory");
 		GameObject eq = Ui.Child(inv, "Equipment");
 		foreach (string name in mEquipment) Slot(eq, UIItemSlot.Category.Equipment, name, name.TrimEnd('0', '1'));
 		for (int i = 0; i < mCargoSlots; ++i) Slot(eq, UIItemSlot.Category.Equipment, "Cargo" + i, "Cargo");
 		Slots(Ui.Child(inv, "Items"), UIItemSlot.Category.Inventory, 25);
-		if (gw != null) gw.inventory = inv;
+		gw.inventory = inv;
 
 		// The town window, shown by the window stack while docked
 		UIPanel panel = Ui.Panel(root, "Town");
@@ -75,7 +75,7 @@ static public class RegionTown
 		GameObject vault = Tab(go, "Vault", false, out town.vaultCount);
 		Slots(Ui.Child(vault, "List"), UIItemSlot.Category.TownVault, 120);
 
-		if (gw != null) gw.town = town;
+		gw.town = town;
 
 		// The tooltip of items and goods, hidden until shown
 		UIGameTooltip tip = Ui.Add<UIGameTooltip>(root, "Tooltip");
