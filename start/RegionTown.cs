@@ -34,14 +34,18 @@ static public class RegionTown
 		// The player's equipment and inventory, always shown
 		GameObject inv = (gw.inventory != null) ? gw.inventory : Ui.Child(root, "Inventory");
 		GameObject eq = Ui.Child(inv, "Equipment");
-		foreach (string name in mEquipment) Slot(eq, UIItemSlot.Category.Equipment, name, name.TrimEnd('0', '1'));
-		for (int i = 0; i < mCargoSlots; ++i) Slot(eq, UIItemSlot.Category.Equipment, "Cargo" + i, "Cargo");
-		Slots(Ui.Child(inv, "Items"), UIItemSlot.Category.Inventory, 25);
+		eq.transform.localPosition = new Vector3(-450f, 300f, 0f);
+		for (int i = 0; i < mEquipment.Length; ++i) Slot(eq, UIItemSlot.Category.Equipment, mEquipment[i], mEquipment[i].TrimEnd('0', '1'), i);
+		for (int i = 0; i < mCargoSlots; ++i) Slot(eq, UIItemSlot.Category.Equipment, "Cargo" + i, "Cargo", mEquipment.Length + i);
+		GameObject items = Ui.Child(inv, "Items");
+		items.transform.localPosition = new Vector3(-450f, 100f, 0f);
+		Slots(items, UIItemSlot.Category.Inventory, 25);
 		gw.inventory = inv;
 
 		// The town window, shown by the window stack while docked
 		UIPanel panel = Ui.Panel(root, "Town");
 		GameObject go = panel.gameObject;
+		go.transform.localPosition = new Vector3(100f, 0f, 0f);
 		UITown town = go.AddComponent<UITown>();
 		town.panel = panel;
 		town.townNameLabel = Ui.Label(go, "Name");
@@ -56,9 +60,9 @@ static public class RegionTown
 		town.productionItem = Resources.Load<GameObject>("Prefabs/Town Production");
 		town.demandItem = Resources.Load<GameObject>("Prefabs/Town Demand");
 
-		GameObject items = Tab(go, "Items", false, out town.itemCount);
-		town.lowLevelLabel = Ui.Label(items, "Low Level", Localization.Get("Low level"));
-		town.townInventory = Ui.Add<UIGrid>(items, "List");
+		GameObject goods = Tab(go, "Items", false, out town.itemCount);
+		town.lowLevelLabel = Ui.Label(goods, "Low Level", Localization.Get("Low level"));
+		town.townInventory = Ui.Add<UIGrid>(goods, "List");
 		Slots(town.townInventory.gameObject, UIItemSlot.Category.TownInventory, 25);
 
 		GameObject quests = Tab(go, "Quests", false, out town.questCount);
@@ -107,17 +111,18 @@ static public class RegionTown
 
 	static void Slots (GameObject parent, UIItemSlot.Category category, int count)
 	{
-		for (int i = 0; i < count; ++i) Slot(parent, category, i.ToString(), null);
+		for (int i = 0; i < count; ++i) Slot(parent, category, i.ToString(), null, i);
 	}
 
 	/// <summary>
-	/// An item slot: the widget whose alpha hides it, the collider that takes clicks and drops,
-	/// and the slot itself (which brings its own item icon).
+	/// An item slot, the index-th of its rows of ten: the widget whose alpha hides it, the collider
+	/// that takes clicks and drops, and the slot itself (which brings its own item icon).
 	/// </summary>
 
-	static void Slot (GameObject parent, UIItemSlot.Category category, string name, string type)
+	static void Slot (GameObject parent, UIItemSlot.Category category, string name, string type, int index)
 	{
 		GameObject go = Ui.Add<UIWidget>(parent, name).gameObject;
+		go.transform.localPosition = new Vector3((index % 10) * 40f, (index / 10) * -40f, 0f);
 		go.AddComponent<BoxCollider>();
 		UIItemSlot slot = go.AddComponent<UIItemSlot>();
 		slot.category = category;

@@ -49,6 +49,7 @@ public class TownTests : System.IDisposable
 			GamePlayer.Save(true);
 			TNManager.Disconnect();
 			TNServerInstance.Stop();
+			Engine.Run(0.5f);
 		}
 
 		TestGame.Input("type UI Root/Main Menu/Username Bob", "click UI Root/Main Menu/Create", "wait 2",
@@ -138,5 +139,60 @@ public class TownTests : System.IDisposable
 		screen = TestGame.Input("click " + Town + "Cargo/Page/List/" + name + "/Sell", "screen");
 		Assert.Contains(" for a profit of ", screen);
 		Assert.Equal(gold - price + paid, MyPlayer.GetResource("gold"));
+	}
+
+	/// <summary>
+	/// The inventory slot holding the named item, or null.
+	/// </summary>
+
+	static string InventorySlot (string itemName)
+	{
+		foreach (TNet.DataNode node in MyPlayer.inventory.children)
+		{
+			PlayerItem it = node.Get<PlayerItem>();
+			if (it != null && it.name == itemName) return node.name;
+		}
+		return null;
+	}
+
+	[Fact]
+	public void ItemsAreEquippedThroughTheirMenuKeptInTheVaultAndAShipIsBought ()
+	{
+		EnterDocked(20000);
+		int gold = MyPlayer.GetResource("gold");
+		string hull = MyPlayer.equipment.GetChild<PlayerItem>("Hull").name;
+
+		// Unequipped into the inventory, and equipped again, through the item's menu
+		TestGame.Input("rclick UI Root/Inventory/Equipment/Hull/Item Icon(Clone)");
+		TestGame.Input("click " + MenuEntry("Unequip"));
+		Assert.Null(MyPlayer.equipment.GetChild<PlayerItem>("Hull"));
+		string slot = InventorySlot(hull);
+		Assert.NotNull(slot);
+		string icon = "UI Root/Inventory/Items/" + slot + "/Item Icon(Clone)";
+		TestGame.Input("rclick " + icon);
+		TestGame.Input("click " + MenuEntry("Equip"));
+		Assert.Equal(hull, MyPlayer.equipment.GetChild<PlayerItem>("Hull").name);
+		Assert.Null(InventorySlot(hull));
+
+		// Into the vault with a Ctrl-click while it is open, and back with a drag
+		TestGame.Input("rclick UI Root/Inventory/Equipment/Hull/Item Icon(Clone)");
+		TestGame.Input("click " + MenuEntry("Unequip"));
+		TestGame.Input("click " + Town + "Vault", "down LeftControl", "click " + icon, "up LeftControl");
+		Assert.Null(InventorySlot(hull));
+		Assert.Equal(hull, MyPlayer.vault.GetChild<PlayerItem>("0").name);
+		TestGame.Input("drag " + Town + "Vault/Page/List/0/Item Icon(Clone) UI Root/Inventory/Items/" + slot);
+		Assert.Null(MyPlayer.vault.GetChild<PlayerItem>("0"));
+		Assert.Equal(slot, InventorySlot(hull));
+
+		// A ship from the town's shipyard: paid, unlocked and sailed
+		TestGame.Input("click " + Town + "Ships", "click " + Town + "Ships/Page/List/Schooner/Choose", "wait 16");
+		Assert.Equal(gold - 2500, MyPlayer.GetResource("gold"));
+		Assert.True(MyPlayer.IsUnlocked("Schooner"));
+		Assert.Equal("Schooner", MyPlayer.myShip.prefabName);
+
+		// The periodic save wrote all of it to the player file
+		TNet.DataNode saved = TNet.DataNode.Read(System.IO.File.ReadAllBytes(TestGame.Documents("Players/Bob.player")));
+		Assert.Equal("Schooner", saved.GetChild<string>("ship"));
+		Assert.Equal(hull, saved.GetChild("Inventory").GetChild<PlayerItem>(slot).name);
 	}
 }
