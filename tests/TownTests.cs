@@ -97,15 +97,10 @@ public class TownTests : System.IDisposable
 		Assert.Contains(home.name, screen);
 		foreach (TownResource res in home.demand) Assert.Contains(Localization.Get(res.name), screen);
 
-		// Buy the dearest good there is gold for: the cargo is filled, the gold paid
+		// Buy the cheapest good another town wants: the cargo is filled, the gold paid
 		float mult = GameZone.rewardMultiplier;
-		string good = null, dearest = null;
-		foreach (TownResource res in home.production)
-		{
-			int offer = home.GetFinalProductionOffer(res.name, mult);
-			if (offer <= 250 && (good == null || offer > home.GetFinalProductionOffer(good, mult))) good = res.name;
-			if (dearest == null || offer > home.GetFinalProductionOffer(dearest, mult)) dearest = res.name;
-		}
+		GameTown buyer;
+		string good = Exported(home, out buyer);
 		int price = home.GetFinalProductionOffer(good, mult);
 		string shipment = Localization.Format("Shipment of", Localization.Get(good));
 		screen = TestGame.Input("click " + Town + "Cargo/Page/List/" + good + "/Buy", "screen");
@@ -114,35 +109,41 @@ public class TownTests : System.IDisposable
 		Assert.Equal(shipment, MyPlayer.equipment.GetChild<PlayerItem>("Cargo0").name);
 
 		// Not enough gold left for the dearest
+		string dearest = good;
+		foreach (TownResource res in home.production)
+			if (home.GetFinalProductionOffer(res.name, mult) > home.GetFinalProductionOffer(dearest, mult)) dearest = res.name;
 		Assert.True(home.GetFinalProductionOffer(dearest, mult) > 250 - price);
 		Assert.Contains("Can't afford", TestGame.Input("click " + Town + "Cargo/Page/List/" + dearest + "/Buy", "screen"));
 		Assert.Null(MyPlayer.equipment.GetChild<PlayerItem>("Cargo1"));
 
-		// Sold back here through the cargo's menu: three quarters of the price, a loss
-		TestGame.Input("rclick " + Cargo0);
-		screen = TestGame.Input("click " + MenuEntry("Sell back"), "screen");
-		Assert.Contains("Sold " + shipment + " at a loss", screen);
-		Assert.Equal(250 - price + Mathf.RoundToInt(price * 0.75f), MyPlayer.GetResource("gold"));
-		Assert.Null(MyPlayer.equipment.GetChild<PlayerItem>("Cargo0"));
-
-		// A good another town wants, sold there at a profit
-		GameTown buyer;
-		string name = Exported(home, out buyer);
-		int gold = MyPlayer.GetResource("gold");
-		price = home.GetFinalProductionOffer(name, mult);
-		TestGame.Input("click " + Town + "Cargo/Page/List/" + name + "/Buy");
+		// Sold at the town that wants it, at a profit; the sale is one of its tasks
 		MyPlayer.myShip.transform.position = buyer.dock.respawnPos;
 		MyPlayer.myShip.transform.rotation = Quaternion.Euler(0f, buyer.dock.respawnAngle, 0f);
 		TestGame.Input("wait 0.5", Dock, "wait 0.1");
 		Assert.Equal(buyer, MyPlayer.dockedTown);
-		int paid = buyer.GetFinalDemandOffer(name, mult);
-		screen = TestGame.Input("click " + Town + "Cargo/Page/List/" + name + "/Sell", "screen");
-		Assert.Contains(" for a profit of ", screen);
-		Assert.Equal(gold - price + paid, MyPlayer.GetResource("gold"));
+		int paid = buyer.GetFinalDemandOffer(good, mult);
+		int tasks = buyer.tasksNeeded;
+		screen = TestGame.Input("click " + Town + "Cargo/Page/List/" + good + "/Sell", "screen");
+		Assert.Contains("Sold " + shipment + " for a profit of ", screen);
+		Assert.Equal(250 - price + paid, MyPlayer.GetResource("gold"));
+		Assert.Null(MyPlayer.equipment.GetChild<PlayerItem>("Cargo0"));
+		Assert.Equal(tasks - 1, buyer.tasksNeeded);
+
+		// A good of this town, sold back to it through the cargo's menu: three quarters of the
+		// price, a loss
+		good = buyer.production[0].name;
+		foreach (TownResource res in buyer.production)
+			if (buyer.GetFinalProductionOffer(res.name, mult) < buyer.GetFinalProductionOffer(good, mult)) good = res.name;
+		int gold = MyPlayer.GetResource("gold");
+		price = buyer.GetFinalProductionOffer(good, mult);
+		TestGame.Input("click " + Town + "Cargo/Page/List/" + good + "/Buy", "rclick " + Cargo0);
+		screen = TestGame.Input("click " + MenuEntry("Sell back"), "screen");
+		Assert.Contains(" at a loss of ", screen);
+		Assert.Equal(gold - price + Mathf.RoundToInt(price * 0.75f), MyPlayer.GetResource("gold"));
 	}
 
 	/// <summary>
-	/// The inventory slot holding the named item, or null.
+	/// The inventory slot holding the item of that name (or type), or null.
 	/// </summary>
 
 	static string InventorySlot (string itemName)
@@ -150,9 +151,19 @@ public class TownTests : System.IDisposable
 		foreach (TNet.DataNode node in MyPlayer.inventory.children)
 		{
 			PlayerItem it = node.Get<PlayerItem>();
-			if (it != null && it.name == itemName) return node.name;
+			if (it != null && (it.name == itemName || it.type == itemName)) return node.name;
 		}
 		return null;
+	}
+
+	/// <summary>
+	/// Equips the item of that type through its menu.
+	/// </summary>
+
+	static void Equip (string type)
+	{
+		TestGame.Input("rclick UI Root/Inventory/Items/" + InventorySlot(type) + "/Item Icon(Clone)");
+		TestGame.Input("click " + MenuEntry("Equip"));
 	}
 
 	[Fact]
@@ -194,5 +205,78 @@ public class TownTests : System.IDisposable
 		TNet.DataNode saved = TNet.DataNode.Read(System.IO.File.ReadAllBytes(TestGame.Documents("Players/Bob.player")));
 		Assert.Equal("Schooner", saved.GetChild<string>("ship"));
 		Assert.Equal(hull, saved.GetChild("Inventory").GetChild<PlayerItem>(slot).name);
+	}
+
+	[Fact]
+	public void AnUploadedSymbolAndAPennantEquippedChangeTheShipsLooks ()
+	{
+		EnterDocked();
+		Material cloth = MyPlayer.myShip.GetComponentInChildren<ShipCloth>().GetComponent<Renderer>().sharedMaterials[0];
+		Material pennant = MyPlayer.myShip.GetComponentInChildren<ShipPennant>().GetComponent<Renderer>().sharedMaterials[0];
+		Assert.Equal("Triangle", pennant.mainTexture.name);
+
+		// The admin uploads a symbol: the server's Uploads option holds its MD5, and the file
+		// comes down into the cache
+		byte[] png = System.Convert.FromBase64String(
+			"iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+		System.IO.Directory.CreateDirectory(TestGame.Documents("Symbols"));
+		System.IO.File.WriteAllBytes(TestGame.Documents("Symbols/Gull.png"), png);
+		string screen = TestGame.Input("type UI Root/Chat/Input /upload Symbols/Gull.png", "submit UI Root/Chat/Input", "wait 0.5", "screen");
+		Assert.Contains("Uploaded Symbols/Gull.png (" + png.Length + " bytes)", screen);
+		Assert.Contains("Received Symbols/Gull.png: (" + png.Length + " bytes)", screen);
+		Assert.Equal(TNet.UnityTools.GetMD5Hash(png), TNManager.GetServerOption("Uploads").GetChild<string>("Symbols/Gull.png"));
+		Assert.Equal(png, System.IO.File.ReadAllBytes(TestGame.Documents("Cache/Symbols/Gull.png")));
+
+		// A symbol of it and a pennant, made by the admin's commands and equipped: the sail's and
+		// the pennant's materials take them as they render
+		TestGame.Input("type UI Root/Chat/Input /createSymbol Gull", "submit UI Root/Chat/Input",
+			"type UI Root/Chat/Input /createPennant Skull", "submit UI Root/Chat/Input");
+		Equip("Symbol");
+		Equip("Flag");
+		TestGame.Input("wait 0.5");
+		Assert.Equal("Gull", MyPlayer.equipment.GetChild<PlayerItem>("Symbol").info);
+		Assert.Equal(1, cloth.GetTexture("_SymbolMap").width);
+		Assert.Equal(1f, cloth.GetFloat("_MaskEffect"));
+		Assert.Equal("Skull", pennant.mainTexture.name);
+	}
+
+	[Fact]
+	public void SoldOutGoodsComeBackTasksGrowATownAndRenamingCostsGold ()
+	{
+		GameTown home = EnterDocked(20000);
+
+		// The scarcest good bought out: the row shows it balanced until it comes back
+		string good = home.production[0].name;
+		foreach (TownResource res in home.production) if (res.count < home.GetProduction(good)) good = res.name;
+		Assert.True(home.GetProduction(good) <= MyPlayer.cargoSlots);
+		while (home.GetProduction(good) > 0) TestGame.Input("click " + Town + "Cargo/Page/List/" + good + "/Buy");
+		Assert.Contains(Localization.Get("Balanced"), TestGame.Input("screen"));
+		TestGame.Input("wait 290");
+		Assert.Equal(0, home.GetProduction(good));
+		TestGame.Input("wait 15");
+		Assert.Equal(1, home.GetProduction(good));
+		Assert.DoesNotContain(Localization.Get("Balanced"), TestGame.Input("screen"));
+
+		// Each task done for another town (a quest completed or a good it wants delivered)
+		// brings it closer to growing; the last one grows it by a building
+		GameTown other = GameTown.list[(GameTown.list.IndexOf(home) + 1) % GameTown.list.size];
+		int size = other.townSize;
+		int buildings = other.transform.FindChild("Buildings").childCount;
+		for (int i = other.tasksNeeded; i > 1; --i) other.CompletedTask();
+		Assert.Equal(size, other.townSize);
+		other.CompletedTask();
+		string screen = TestGame.Input("wait 0.1", "screen");
+		Assert.Contains(Localization.Format("Town grown", other.name), screen);
+		Assert.Equal(size + 1, other.townSize);
+		Assert.Equal(buildings + 1, other.transform.FindChild("Buildings").childCount);
+
+		// Renamed for challenge x 200 + size x 100 gold
+		int gold = MyPlayer.GetResource("gold");
+		int cost = GameZone.challengeLevel * 200 + home.townSize * 100;
+		screen = TestGame.Input("click " + Town + "Rename", "screen");
+		Assert.Contains(NGUIText.StripSymbols(Localization.Format("Cost to rename", GameTools.FormatGold(cost, false, true))), screen);
+		TestGame.Input("type " + Town + "Name Input Gullhaven", "submit " + Town + "Name Input", "wait 0.1");
+		Assert.Equal("Gullhaven", home.name);
+		Assert.Equal(gold - cost, MyPlayer.GetResource("gold"));
 	}
 }
