@@ -269,6 +269,8 @@ public class TownTests : System.IDisposable
 		Assert.Contains(Localization.Format("Town grown", other.name), screen);
 		Assert.Equal(size + 1, other.townSize);
 		Assert.Equal(buildings + 1, other.transform.FindChild("Buildings").childCount);
+		// Growing past size 2 takes (size - 1) x 3 + 1 to 3 tasks
+		Assert.InRange(other.tasksNeeded, (other.townSize - 1) * 3 + 1, (other.townSize - 1) * 3 + 3);
 
 		// Renamed for challenge x 200 + size x 100 gold
 		int gold = MyPlayer.GetResource("gold");
@@ -278,5 +280,47 @@ public class TownTests : System.IDisposable
 		TestGame.Input("type " + Town + "Name Input Gullhaven", "submit " + Town + "Name Input", "wait 0.1");
 		Assert.Equal("Gullhaven", home.name);
 		Assert.Equal(gold - cost, MyPlayer.GetResource("gold"));
+	}
+
+	[Fact]
+	public void PricesFollowTheSupplyAndTheHoldGoldAndNamesLimitWhatIsDone ()
+	{
+		GameTown home = EnterDocked();
+		int gold = MyPlayer.GetResource("gold");
+		string name = home.name;
+		Assert.InRange(home.tasksNeeded, (home.townSize - 1) * 3 + 1, (home.townSize - 1) * 3 + 3);
+
+		// Renaming costs challenge x 200 + size x 100 gold: refused without it; another town's
+		// name is refused before any cost
+		int cost = GameZone.challengeLevel * 200 + home.townSize * 100;
+		Assert.True(cost > gold);
+		TestGame.Input("click " + Town + "Rename", "type " + Town + "Name Input Gullhaven");
+		Assert.Contains("Can't afford " + cost + " (you have " + gold + ")", TestGame.Input("submit " + Town + "Name Input", "screen"));
+		TestGame.Input("click " + Town + "Rename", "type " + Town + "Name Input " + GameTown.list[(GameTown.list.IndexOf(home) + 1) % GameTown.list.size].name,
+			"submit " + Town + "Name Input", "wait 0.1");
+		Assert.Equal(name, home.name);
+		Assert.Equal(gold, MyPlayer.GetResource("gold"));
+
+		// A ship needs its price in gold
+		Assert.Contains("Can't afford", TestGame.Input("click " + Town + "Ships", "click " + Town + "Ships/Page/List/Schooner/Choose", "screen"));
+		Assert.Equal("Sloop", MyPlayer.myShip.prefabName);
+
+		// The less a town has of a good, the dearer it sells it
+		string good = home.production[0].name;
+		foreach (TownResource res in home.production) if (res.count > home.GetProduction(good)) good = res.name;
+		float mult = GameZone.rewardMultiplier;
+		int price = home.GetFinalProductionOffer(good, mult);
+		TestGame.Input("click " + Town + "Cargo", "click " + Town + "Cargo/Page/List/" + good + "/Buy");
+		Assert.True(home.GetFinalProductionOffer(good, mult) > price);
+
+		// A quest taken fills the last cargo slot; then the hold has no room for goods or quests
+		TestGame.Input("click " + Town + "Quests");
+		Transform quests = GameObject.Find(Town + "Quests/Page/List").transform;
+		TestGame.Input("click " + Town + "Quests/Page/List/" + quests.GetChild(0).name + "/Accept");
+		Assert.Equal("Quest", MyPlayer.equipment.GetChild<PlayerItem>("Cargo1").quest.name);
+		Assert.Contains(Localization.Get("No cargo space"), TestGame.Input("click " + Town + "Quests/Page/List/" + quests.GetChild(0).name + "/Accept", "screen"));
+		gold = MyPlayer.GetResource("gold");
+		Assert.Contains(Localization.Get("No cargo space"), TestGame.Input("click " + Town + "Cargo", "click " + Town + "Cargo/Page/List/" + good + "/Buy", "screen"));
+		Assert.Equal(gold, MyPlayer.GetResource("gold"));
 	}
 }
