@@ -204,4 +204,33 @@ public class OptionsTests : System.IDisposable
 		Assert.Equal(1080, GameObject.Find("UI Root").GetComponent<UIRoot>().maximumHeight);
 		Assert.Equal(LightShadows.Hard, Object.FindObjectOfType<GameSun>().GetComponent<Light>().shadows);
 	}
+
+	[Fact]
+	public void Job42_PadButtonsAndKeyBindings ()
+	{
+		// Cancel in the world level disconnects, back to the menu
+		TestGame.Boot();
+		Restart();
+		TestGame.Input("type " + M + "Username Bob", "click " + M + "Create", "wait 2", "key JoystickButton1", "wait 1");
+		Assert.Equal("Menu", Application.loadedLevelName);
+
+		Enter();
+		// Away from the town's berth (where the button docks), the game menu opens and closes
+		TestGame.Input("hold D 2", "hold W 15", "hold Space 3");
+		System.Console.WriteLine("DBG " + (UIWindow.current != null) + " " + (UIClickableTarget.instance != null) + " " + (UIClickableTarget.instance != null && UIClickableTarget.instance.isClickable) + " " + (UIGameWindow.instance.menu != null) + " " + UICamera.disableController);
+		Assert.Contains("Menu", TestGame.Input("key JoystickButton13", "screen"));
+		Assert.DoesNotContain("Menu", TestGame.Input("key JoystickButton13", "screen"));
+
+		// A bound button clicks its widget: the pad's button 7 flips the shadows
+		TestGame.Input("key JoystickButton6");
+		Assert.Equal(1, PlayerPrefs.GetInt("Shadows"));
+
+		// The skill bar's edit mode: the pad's DX axis enters it, button 2 rebinds the selected
+		// skill, the next key becomes its key
+		UISkillIcon icon = Object.FindObjectOfType<UISkillIcon>();
+		Assert.NotNull(icon.skill);
+		TestGame.Input("axis DX 1", "wait 0.1", "axis DX 0");
+		Assert.True(UISkillBar.isEditing);
+		Assert.Equal("...", TestGame.Input("key JoystickButton2", "screen").Split('\n')[0]);
+	}
 }
