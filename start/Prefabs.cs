@@ -46,6 +46,7 @@ static public class Prefabs
 		RegionCombat.RegisterPrefabs();
 		RegionHud.RegisterPrefabs();
 		Engine.RegisterPrefab("Prefabs/Skill Icon", RegionOptions.SkillIcon);
+		RegionTown.RegisterPrefabs();
 	}
 
 	static void RegisterTower (string path)
