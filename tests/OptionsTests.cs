@@ -22,11 +22,13 @@ public class OptionsTests : System.IDisposable
 	const string P = "UI Root/World Map/";
 
 	/// <summary>
-	/// Leaves no world map behind for the tests that follow (a GameWorld clears it as it wakes).
+	/// Leaves no world map and no raised graphics level behind for the tests that follow (a
+	/// GameWorld clears the map as it wakes).
 	/// </summary>
 
 	public void Dispose ()
 	{
+		GraphicsQuality.level = 0f;
 		Engine.Reset();
 		new GameObject("World").AddComponent<GameWorld>();
 		Engine.Reset();
@@ -52,29 +54,31 @@ public class OptionsTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// Writes a mod folder: info.txt (title, version), Config.txt, Localization.csv and this
-	/// assembly as its DLL, plus the build folders FindDLLs skips.
+	/// Writes a mod folder: info.txt (title, version), Config.txt (tipCount), Localization.csv
+	/// (the Create button's caption) and copies of this assembly under the names given.
 	/// </summary>
 
-	static void WriteMod ()
+	static void WriteMod (string title, int tipCount, params string[] dlls)
 	{
-		string dir = TestGame.Documents("Mods/Options Test Mod");
-		Directory.CreateDirectory(Path.Combine(dir, "obj"));
-		Directory.CreateDirectory(Path.Combine(dir, "bin", "Debug"));
-		File.WriteAllText(Path.Combine(dir, "info.txt"), "Version = 3\n\ttitle = Options Test Mod\n");
-		File.WriteAllText(Path.Combine(dir, "Config.txt"), "Config\n\ttipCount = 7\n");
-		File.WriteAllText(Path.Combine(dir, "Localization.csv"), "KEY,English\nCreate,Set Sail\n");
-		string dll = typeof(OptionsTestMod).Assembly.Location;
-		File.Copy(dll, Path.Combine(dir, "OptionsTestMod.dll"));
-		File.Copy(dll, Path.Combine(dir, "obj", "Skipped.dll"));
-		File.Copy(dll, Path.Combine(dir, "bin", "Debug", "Skipped.dll"));
+		string dir = TestGame.Documents("Mods/" + title);
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(Path.Combine(dir, "info.txt"), "Version = 3\n\ttitle = " + title + "\n");
+		File.WriteAllText(Path.Combine(dir, "Config.txt"), "Config\n\ttipCount = " + tipCount + "\n");
+		File.WriteAllText(Path.Combine(dir, "Localization.csv"), "KEY,English\nCreate,Set Sail with " + title + "\n");
+
+		foreach (string dll in dlls)
+		{
+			string path = Path.Combine(dir, dll);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.Copy(typeof(OptionsTestMod).Assembly.Location, path);
+		}
 	}
 
 	[Fact]
 	public void Job39_ModIsListedEnabledAndLoadedOnHost ()
 	{
 		TestGame.Boot();
-		WriteMod();
+		WriteMod("Options Test Mod", 7, "OptionsTestMod.dll");
 		Restart();
 
 		// The list shows the mod's title and version, disabled ("Enabled" hidden)
@@ -85,7 +89,7 @@ public class OptionsTests : System.IDisposable
 
 		screen = TestGame.Input("click UI Root/Mod List/Mod Row(Clone)/Enabled", "click UI Root/Mods/Close", "screen");
 		Assert.Contains("Enabled", screen);
-		Assert.Contains("Set Sail", screen);
+		Assert.Contains("Set Sail with Options Test Mod", screen);
 		TestGame.Input("type " + M + "Username Bob", "click " + M + "Create", "wait 2");
 		Assert.Equal(1, PlayerPrefs.GetInt("Mod: Options Test Mod"));
 		Assert.Equal("2. WorldGen", Application.loadedLevelName);
@@ -158,7 +162,7 @@ public class OptionsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void Job44_TheDayRunsWithTheServersTime ()
+	public void Job44_TheDayThePauseAndTheErrorLog ()
 	{
 		Enter();
 		GameSun sun = Object.FindObjectOfType<GameSun>();
@@ -166,6 +170,17 @@ public class OptionsTests : System.IDisposable
 		TestGame.Input("wait 30");
 		Assert.Equal(0.25f, GameSun.time - start, 2);
 		Assert.Equal(sun.dayTime, GameSun.time);
+
+		// The game menu pauses the solo game while it is shown
+		TestGame.Input("hold D 2", "hold W 15", "hold Space 3", "key JoystickButton13", "wait 0.1");
+		Assert.Equal(0.001f, Time.timeScale);
+		TestGame.Input("key JoystickButton13");
+		Assert.Equal(1f, Time.timeScale);
+
+		// An error the engine reports goes to the chat and to the error log
+		Debug.LogError("The kraken escaped");
+		Assert.Contains("Error: The kraken escaped", TestGame.Input("wait 0.5", "screen"));
+		Assert.Contains("The kraken escaped", File.ReadAllText(TestGame.Documents("Debug/wwlog.txt")));
 	}
 
 	[Fact]
@@ -182,12 +197,21 @@ public class OptionsTests : System.IDisposable
 			"click " + O + "Enlarge UI", "click " + O + "Shadows", "click " + O + "Mouse Control");
 		Assert.Equal(0.5f, PlayerPrefs.GetFloat("Graphics", 0f));
 		Assert.Equal(0.5f, GraphicsQuality.level);
+		Assert.NotNull(MyPlayer.myShip.GetComponentInChildren<ShipPennant>().GetComponent<SkinnedCloth>());
 		Assert.Equal(0, PlayerPrefs.GetInt("Enlarge UI"));
 		Assert.Equal(1080, root.maximumHeight);
 		Assert.Equal(1, PlayerPrefs.GetInt("Shadows"));
 		Assert.Equal(LightShadows.Hard, sun.shadows);
 		Assert.Equal(0, PlayerPrefs.GetInt("MouseControl", 1));
 		Assert.False(MouseControl.allowed);
+
+		// The music's volume: its slider starts at the saved 0.35; the playing track follows it
+		UISlider music = GameObject.Find(O + "Music").GetComponent<UISlider>();
+		Assert.Equal(0.35f, music.value);
+		TestGame.Input("slide " + O + "Music 0.7", "wait 3");
+		Assert.Equal(0.7f, PlayerPrefs.GetFloat("Music", 0f));
+		AudioSource track = System.Array.Find(GameObject.Find("Music").GetComponents<AudioSource>(), a => a.clip != null);
+		Assert.Equal(0.7f, track.volume, 3);
 
 		// The chat's /fps adds the counter to the game manager; /noui hides the HUD and options
 		TestGame.Input("type UI Root/Chat/Input /fps", "submit UI Root/Chat/Input", "wait 1");
@@ -217,7 +241,6 @@ public class OptionsTests : System.IDisposable
 		Enter();
 		// Away from the town's berth (where the button docks), the game menu opens and closes
 		TestGame.Input("hold D 2", "hold W 15", "hold Space 3");
-		System.Console.WriteLine("DBG " + (UIWindow.current != null) + " " + (UIClickableTarget.instance != null) + " " + (UIClickableTarget.instance != null && UIClickableTarget.instance.isClickable) + " " + (UIGameWindow.instance.menu != null) + " " + UICamera.disableController);
 		Assert.Contains("Menu", TestGame.Input("key JoystickButton13", "screen"));
 		Assert.DoesNotContain("Menu", TestGame.Input("key JoystickButton13", "screen"));
 
@@ -227,10 +250,89 @@ public class OptionsTests : System.IDisposable
 
 		// The skill bar's edit mode: the pad's DX axis enters it, button 2 rebinds the selected
 		// skill, the next key becomes its key
-		UISkillIcon icon = Object.FindObjectOfType<UISkillIcon>();
-		Assert.NotNull(icon.skill);
 		TestGame.Input("axis DX 1", "wait 0.1", "axis DX 0");
 		Assert.True(UISkillBar.isEditing);
-		Assert.Equal("...", TestGame.Input("key JoystickButton2", "screen").Split('\n')[0]);
+		UISkillIcon icon = UISkillBar.selectedSkill;
+		TestGame.Input("key JoystickButton2");
+		Assert.Equal("...", icon.binding.label.text);
+		TestGame.Input("key R");
+		Assert.Equal("R", icon.binding.label.text);
+		Assert.Equal("R", MyPlayer.data.GetChild("Keybindings").GetChild<string>(icon.skill.GetType().ToString()));
+
+		// Out of the edit mode, R is the skill's key, not the chat's reply; the slash, unbound,
+		// still opens the chat
+		TestGame.Input("key JoystickButton1");
+		Assert.False(UISkillBar.isEditing);
+		UIInput chat = GameObject.Find("UI Root/Chat/Input").GetComponent<UIInput>();
+		TestGame.Input("key R");
+		Assert.Equal("", chat.value);
+		TestGame.Input("key Slash", "wait 0.1");
+		Assert.Equal("/", chat.value);
+	}
+
+	/// <summary>
+	/// Runs the input lines and returns what they wrote to the console (Steam.OpenURL prints the
+	/// address it opens there).
+	/// </summary>
+
+	static string Console (params string[] lines)
+	{
+		TextWriter prev = System.Console.Out;
+		StringWriter sw = new StringWriter();
+		System.Console.SetOut(sw);
+		try { TestGame.Input(lines); }
+		finally { System.Console.SetOut(prev); }
+		return sw.ToString();
+	}
+
+	[Fact]
+	public void Job43_TheTipLinksAndHelp ()
+	{
+		Enter();
+		// The region held by no faction: its tip replaces the welcome tip
+		Assert.Contains(Localization.Get("ProTip30"), TestGame.Input("screen"));
+		TestGame.Input("click UI Root/Pro Tip/Text/Close", "wait 0.5");
+		Assert.Equal(1, PlayerPrefs.GetInt("ProTip30"));
+		Assert.DoesNotContain(Localization.Get("ProTip30"), TestGame.Input("screen"));
+
+		Assert.Contains("_Wiki\n",
+			Console("click UI Root/Useful Links", "click UI Root/Useful Links/Drop-down List/Wiki"));
+		Assert.Contains("https://patchnotes.example/notes", Console("click UI Root/Patch Notes"));
+		Assert.Contains("-help/edit?usp=sharing\n",
+			Console("type UI Root/Chat/Input /help", "submit UI Root/Chat/Input"));
+		Assert.Contains("Help is available here.", TestGame.Input("wait 0.5", "screen"));
+	}
+
+	[Fact]
+	public void ModsFoundFirstWinAndBuildOrSystemDllsAreNotLoaded ()
+	{
+		TestGame.Boot();
+		WriteMod("Options Test Mod", 5, "UnityEngine.dll", "Assembly-CSharp.dll", "obj/Mod.dll", "bin/Debug/Mod.dll");
+		WriteMod("Beta Mod", 6);
+		PlayerPrefs.SetInt("Mod: Options Test Mod", 1);
+		PlayerPrefs.SetInt("Mod: Beta Mod", 1);
+		Restart();
+		TestGame.Input("click UI Root/Mods/Close");
+
+		// Discovery follows the folder listing; the first found is merged last, so it wins. The
+		// component named after the mod is not added: its only DLLs are build or system ones
+		string first = Path.GetFileName(Directory.GetDirectories(TestGame.Documents("Mods"))[0]);
+		Assert.Equal("Set Sail with " + first, Localization.Get("Create"));
+		Assert.Equal(first == "Beta Mod" ? 6 : 5, GameConfig.data.GetChild<int>("tipCount"));
+		Assert.Null(GlobalManager.instance.GetComponent<OptionsTestMod>());
+	}
+
+	[Fact]
+	public void TheHoursFirstBackupStays ()
+	{
+		Enter();
+		string backup = TestGame.Documents("Backup/" + System.DateTime.Now.ToString("M_d_yyyy_HH") + "/Players/Bob.player");
+		byte[] first = File.ReadAllBytes(backup);
+		byte[] saved = File.ReadAllBytes(TestGame.Documents("Players/Bob.player"));
+
+		// A later save in the same hour (a town discovered, then the periodic save) keeps the backup
+		TestGame.Input("hold D 2", "hold W 5", "wait 12");
+		Assert.NotEqual(saved, File.ReadAllBytes(TestGame.Documents("Players/Bob.player")));
+		Assert.Equal(first, File.ReadAllBytes(backup));
 	}
 }
