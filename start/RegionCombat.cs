@@ -58,7 +58,8 @@ static public class RegionCombat
 	}
 
 	/// <summary>
-	/// One icon of the skill bar: the skill's picture, its cooldown fill and its name.
+	/// One icon of the skill bar: the skill's picture, its cooldown fill, its name, the selection
+	/// the pad's edit mode moves and the key bound to it.
 	/// </summary>
 
 	static GameObject SkillIcon ()
@@ -70,6 +71,9 @@ static public class RegionCombat
 		icon.icon = Ui.Add<UISprite>(go, "Icon");
 		icon.cooldown = Ui.Add<UISprite>(go, "Cooldown");
 		icon.label = Ui.Label(go, "Label");
+		icon.selection = Ui.Add<UISprite>(go, "Selection");
+		icon.binding = go.AddComponent<UIGameKeyBinding>();
+		icon.binding.label = Ui.Label(go, "Key");
 		return go;
 	}
 

@@ -22,29 +22,39 @@ public class OptionsTests : System.IDisposable
 	const string P = "UI Root/World Map/";
 
 	/// <summary>
-	/// Leaves no world map and no raised graphics level behind for the tests that follow (a
-	/// GameWorld clears the map as it wakes).
+	/// Leaves no world map, no mods and no raised graphics level behind for the tests that follow
+	/// (a GameWorld clears the map as it wakes).
 	/// </summary>
 
 	public void Dispose ()
 	{
 		GraphicsQuality.level = 0f;
+		ClearMods();
 		Engine.Reset();
 		new GameObject("World").AddComponent<GameWorld>();
 		Engine.Reset();
 	}
 
 	/// <summary>
-	/// Starts the game again on the same documents folder, as a new process would: the game's
-	/// static mod lists and the mod list's "done once" flag start empty.
+	/// Empties the game's static mod lists and the mod list's "done once" flag, as a new process
+	/// has them.
+	/// </summary>
+
+	static void ClearMods ()
+	{
+		foreach (string name in new string[] { "availableMods", "enabledMods", "assemblyMods" })
+			((IList)typeof(GlobalManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		typeof(UIModList).GetField("mInitDone", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+	}
+
+	/// <summary>
+	/// Starts the game again on the same documents folder, as a new process would.
 	/// </summary>
 
 	static void Restart ()
 	{
 		Engine.Reset();
-		foreach (string name in new string[] { "availableMods", "enabledMods", "assemblyMods" })
-			((IList)typeof(GlobalManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		typeof(UIModList).GetField("mInitDone", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		ClearMods();
 		GameZone.id = -1;
 		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
 			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
