@@ -223,6 +223,13 @@ public class OptionsTests : System.IDisposable
 		AudioSource track = System.Array.Find(GameObject.Find("Music").GetComponents<AudioSource>(), a => a.clip != null);
 		Assert.Equal(0.7f, track.volume, 3);
 
+		// The resolution is applied and kept by Apply, the kept one shown again by Revert
+		TestGame.Input("click " + O + "Resolution", "click " + O + "Resolution/Drop-down List/1920x1080", "click " + O + "Apply",
+			"click " + O + "Resolution", "click " + O + "Resolution/Drop-down List/1366x768", "click " + O + "Revert");
+		Assert.Equal("1920x1080", PlayerPrefs.GetString("Resolution"));
+		Assert.Equal(1920, Screen.width);
+		Assert.Equal("1920x1080", GameObject.Find(O + "Resolution").GetComponent<UIPopupList>().value);
+
 		// The chat's /fps adds the counter to the game manager; /noui hides the HUD and options
 		TestGame.Input("type UI Root/Chat/Input /fps", "submit UI Root/Chat/Input", "wait 1");
 		Assert.Matches("^FPS: [0-9]+$", GlobalManager.instance.GetComponentInChildren<UILabel>().text);
