@@ -45,7 +45,6 @@ static public class Prefabs
 		Engine.RegisterPrefab("Prefabs/Water Target", delegate() { return RegionCombat.Marker("Water Target"); });
 		RegionCombat.RegisterPrefabs();
 		RegionHud.RegisterPrefabs();
-		Engine.RegisterPrefab("Prefabs/Skill Icon", RegionOptions.SkillIcon);
 		RegionTown.RegisterPrefabs();
 	}
 

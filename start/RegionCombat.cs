@@ -58,7 +58,7 @@ static public class RegionCombat
 	}
 
 	/// <summary>
-	/// One icon of the skill bar: the skill's picture, its cooldown fill and its name.
+	/// One icon of the skill bar: the skill's picture, cooldown, name, selection and key.
 	/// </summary>
 
 	static GameObject SkillIcon ()
@@ -69,7 +69,10 @@ static public class RegionCombat
 		UISkillIcon icon = go.AddComponent<UISkillIcon>();
 		icon.icon = Ui.Add<UISprite>(go, "Icon");
 		icon.cooldown = Ui.Add<UISprite>(go, "Cooldown");
-		icon.label = Ui.Label(go, "Label");
+		icon.label = Ui.Label(go, "Name");
+		icon.selection = Ui.Add<UISprite>(go, "Selection");
+		icon.binding = go.AddComponent<UIGameKeyBinding>();
+		icon.binding.label = Ui.Label(go, "Key");
 		return go;
 	}
 

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The region's options, bindings, tips and housekeeping pieces: the options panel, the game
-/// menu, the pad's navigation and bindings, the skill bar, the tip and the links; the sun with its
+/// menu, the pad's navigation and bindings, the tip and the links; the sun with its
 /// day cycle, the clouds and the music (no art: blank placeholders where the game names a clip or
 /// a material).
 /// </summary>
@@ -22,7 +22,7 @@ static public class RegionOptions
 
 	/// <summary>
 	/// Adds the region's pieces under its UI root: the options beside the camera option, the game
-	/// menu (it pauses a solo game while shown), the skill bar, the tip and the links.
+	/// menu (it pauses a solo game while shown), the tip and the links.
 	/// </summary>
 
 	static public void Build (GameObject root)
@@ -59,12 +59,6 @@ static public class RegionOptions
 		UIGameWindow.instance.menu = menu;
 		UIGameWindow.instance.inventory = Ui.Add<UIWidget>(root, "Inventory").gameObject;
 
-		// The skill bar, its icons made from the player's ship's skills
-		UISkillBar bar = Ui.Child(root, "Skill Bar", false).AddComponent<UISkillBar>();
-		bar.grid = Ui.Add<UIGrid>(bar.gameObject, "Grid");
-		bar.iconPrefab = Resources.Load<GameObject>("Prefabs/Skill Icon");
-		bar.gameObject.SetActive(true);
-
 		// The tip (hidden until shown) and the links
 		UIProTip tip = Ui.Child(root, "Pro Tip", false).AddComponent<UIProTip>();
 		tip.label = Ui.Label(tip.gameObject, "Text");
@@ -86,24 +80,6 @@ static public class RegionOptions
 		return tog;
 	}
 
-	/// <summary>
-	/// One icon of the skill bar: the skill's picture, cooldown, name, selection and key.
-	/// </summary>
-
-	static public GameObject SkillIcon ()
-	{
-		GameObject go = new GameObject("Skill Icon");
-		go.layer = 5;
-		go.AddComponent<BoxCollider>();
-		UISkillIcon icon = go.AddComponent<UISkillIcon>();
-		icon.icon = Ui.Add<UISprite>(go, "Icon");
-		icon.cooldown = Ui.Add<UISprite>(go, "Cooldown");
-		icon.label = Ui.Label(go, "Name");
-		icon.selection = Ui.Add<UISprite>(go, "Selection");
-		icon.binding = go.AddComponent<UIGameKeyBinding>();
-		icon.binding.label = Ui.Label(go, "Key");
-		return go;
-	}
 	/// <summary>
 	/// The sun (its light and the day's clip, sampled by GameSun), a cloud and the level's music.
 	/// Built after the main camera, which the cloud follows.
