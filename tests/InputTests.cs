@@ -38,9 +38,9 @@ public class InputTests : System.IDisposable
 	public void SliderHoverAndRightClickReachTheWorldChannelsWindows ()
 	{
 		Host();
-		string screen = TestGame.Input("slide UI Root/World Options/Challenge 1", "screen");
-		Assert.Equal(1f, GameConfig.challengeScale);
-		Assert.Contains("200%", screen);
+		string screen = TestGame.Input("slide UI Root/World Options/Pirates 0.8", "screen");
+		Assert.Equal(0.8f, GameConfig.piratePresence);
+		Assert.Contains("80%", screen);
 
 		// The pointer resting on a zone shows its region, leaving it shows the player's again
 		TestGame.Input("click UI Root/World Options/Accept", "wait 1", "type " + map + "Seed 4242", "wait 0.5");
