@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// The player's input, one line a command: click, rclick, type, submit, key, hold, down, up, mouse,
-/// hover, slide, drag, axis, wait, screen. An object path is the path GameObject.Find takes
+/// hover, slide, drag, axis, server, wait, screen. An object path is the path GameObject.Find takes
 /// ("UI Root/Main Menu/Create"). The mouse lines move the pointer and press its buttons, and the
 /// UI camera delivers the events, as a player's mouse would.
 /// </summary>
@@ -99,6 +99,14 @@ static public class Commands
 				if (verb == "hold" && parts.Length > 1) Engine.Run(float.Parse(parts[1], CultureInfo.InvariantCulture));
 				else Engine.Step();
 				Input.SetKey(key, false);
+				Engine.Step();
+				return null;
+			}
+			case "server":
+			{
+				string[] parts = rest.Split(new char[] { ' ' }, 2);
+				string file = (parts.Length > 1) ? TNet.Tools.GetDocumentsPath(parts[1]) : null;
+				if (!TNServerInstance.StartAsAnotherProcess(int.Parse(parts[0]), file)) return "Unable to start the server on " + rest;
 				Engine.Step();
 				return null;
 			}

@@ -1,9 +1,11 @@
 using System.Reflection;
+using TNet;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The mouse, slider, key and axis lines reaching the game's code as a player's hardware would.
+/// The mouse, slider, key and axis lines reaching the game's code as a player's hardware would;
+/// job 4, joining a server that another process runs.
 /// </summary>
 
 public class InputTests : System.IDisposable
@@ -32,6 +34,28 @@ public class InputTests : System.IDisposable
 		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
 			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
 		TestGame.Input("type UI Root/Main Menu/Username Bob", "click UI Root/Main Menu/Create", "wait 2");
+	}
+
+	[Fact]
+	public void ConnectJoinsTheServerAnotherProcessRuns ()
+	{
+		TestGame.Boot();
+		const string menu = "UI Root/Main Menu/";
+		string screen = TestGame.Input("server 5127 Worlds/Open.dat", "type " + menu + "Username Ann",
+			"type " + menu + "Address 127.0.0.1:5127", "click " + menu + "Connect", "wait 1", "screen");
+		Assert.Contains("Accept\nFactions", screen);
+		Assert.Equal("2. WorldGen", Application.loadedLevelName);
+		Assert.Equal(10000, TNManager.channelID);
+		Assert.Equal("127.0.0.1:5127", PlayerPrefs.GetString("AddressList"));
+
+		// This process does not host it: no host's privileges, and the menu leaves it running
+		Assert.False(TNServerInstance.isActive);
+		Assert.False(GameConfig.elevatedPrivileges);
+		TNManager.Disconnect();
+		TestGame.Input("wait 1");
+		Assert.Equal("Menu", Application.loadedLevelName);
+		TestGame.Input("click " + menu + "Connect", "wait 1");
+		Assert.Equal(10000, TNManager.channelID);
 	}
 
 	[Fact]

@@ -133,7 +133,7 @@ public class TNManager : MonoBehaviour
 
 	static public long serverTime
 	{
-		get { return TNServerInstance.isActive ? TNServerInstance.time : (long)(Time.realtimeSinceStartup * 1000.0); }
+		get { return TNServerInstance.isRunning ? TNServerInstance.time : (long)(Time.realtimeSinceStartup * 1000.0); }
 	}
 
 	static public int ping { get { return 0; } }
@@ -156,7 +156,7 @@ public class TNManager : MonoBehaviour
 	/// Server options: the server's while connected, else a local set.
 	/// </summary>
 
-	static public DataNode serverOptions { get { return (mConnected && TNServerInstance.isActive) ? TNServerInstance.options : mLocalOptions; } }
+	static public DataNode serverOptions { get { return (mConnected && TNServerInstance.isRunning) ? TNServerInstance.options : mLocalOptions; } }
 
 	/// <summary>
 	/// This player's data; setting it shares it with the server.
@@ -301,7 +301,7 @@ public class TNManager : MonoBehaviour
 		{
 			if (!mTrying) return;
 			mTrying = false;
-			bool ok = TNServerInstance.isActive && (inProcess ||
+			bool ok = TNServerInstance.isRunning && (inProcess ||
 				(TNServerInstance.listeningPort != 0 && port == TNServerInstance.listeningPort && Tools.IsLocalAddress(address)));
 
 			if (!ok)
@@ -327,7 +327,7 @@ public class TNManager : MonoBehaviour
 		if (!mConnected && !mTrying) return;
 		bool wasConnected = mConnected;
 		if (mChannel != null) TNServerInstance.LeftChannel(mChannel);
-		if (mConnected && TNServerInstance.isActive) TNServerInstance.RemovePlayer(mPlayer);
+		if (mConnected && TNServerInstance.isRunning) TNServerInstance.RemovePlayer(mPlayer);
 		mChannel = null;
 		mJoinState = 0;
 		mConnected = false;
@@ -387,7 +387,7 @@ public class TNManager : MonoBehaviour
 	{
 		Create();
 
-		if (!mConnected || !TNServerInstance.isActive)
+		if (!mConnected || !TNServerInstance.isRunning)
 		{
 			Queue(delegate () { UnityTools.Broadcast("OnNetworkJoinChannel", false, "Not connected"); });
 			return;
@@ -545,7 +545,7 @@ public class TNManager : MonoBehaviour
 	static public GameObject CreateEx (int rccID, bool persistent, string path, params object[] objs)
 	{
 		if (objs == null) objs = new object[0];
-		uint uid = (mConnected && TNServerInstance.isActive) ? TNServerInstance.NextUID() : mLocalUID++;
+		uint uid = (mConnected && TNServerInstance.isRunning) ? TNServerInstance.NextUID() : mLocalUID++;
 		GameObject go = CreateObject(rccID, path, objs, uid, mPlayer.id);
 		if (go == null) return null;
 
@@ -681,7 +681,7 @@ public class TNManager : MonoBehaviour
 
 	static public void SyncPlayerData ()
 	{
-		if (mConnected && TNServerInstance.isActive) TNServerInstance.SavePlayerData(mPlayer);
+		if (mConnected && TNServerInstance.isRunning) TNServerInstance.SavePlayerData(mPlayer);
 		if (mSyncPending) return;
 		mSyncPending = true;
 

@@ -8,7 +8,7 @@ using UnityEngine;
 
 /// <summary>
 /// The in-process server. TNManager.Connect reaches it when the address is this machine and the port is the one it
-/// listens on (or with no address at all).
+/// listens on (or with no address at all). Started as another process's server, this process does not host it.
 /// </summary>
 
 public class TNServerInstance : MonoBehaviour
@@ -55,6 +55,7 @@ public class TNServerInstance : MonoBehaviour
 
 	static TNServerInstance mInstance;
 	static bool mActive = false;
+	static bool mOther = false;
 	static int mPort = 0;
 	static int mPlayerCount = 0;
 	static int mNextPlayerID = 1;
@@ -66,10 +67,16 @@ public class TNServerInstance : MonoBehaviour
 	static DataNode mPlayers = new DataNode("Players");
 
 	/// <summary>
-	/// Whether the server is running.
+	/// Whether this process hosts a running server (not so for another process's server).
 	/// </summary>
 
-	static public bool isActive { get { return mActive; } }
+	static public bool isActive { get { return mActive && !mOther; } }
+
+	/// <summary>
+	/// Whether a server is running, this process's or another's.
+	/// </summary>
+
+	static internal bool isRunning { get { return mActive; } }
 
 	/// <summary>
 	/// Whether the server runs without a listening port (Start(file)).
@@ -104,7 +111,8 @@ public class TNServerInstance : MonoBehaviour
 
 	static public bool Start (int tcpPort, int lobbyPort, string fileName, bool openPort = false)
 	{
-		if (mActive) Stop();
+		if (mActive) Shutdown();
+		mOther = false;
 
 		mChannels.Clear();
 		mOptions = new DataNode("Options");
@@ -126,10 +134,24 @@ public class TNServerInstance : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Stop the server; a connected client is disconnected. Nothing is saved (see SaveTo).
+	/// Start the server as another process on this machine runs it: listening on the port, loading the file, not hosted by
+	/// this process (isActive stays false) and not stopped by it.
 	/// </summary>
 
-	static public void Stop ()
+	static public bool StartAsAnotherProcess (int tcpPort, string fileName)
+	{
+		if (!Start(tcpPort, 0, fileName, true)) return false;
+		mOther = true;
+		return true;
+	}
+
+	/// <summary>
+	/// Stop the server this process hosts; a connected client is disconnected. Nothing is saved (see SaveTo).
+	/// </summary>
+
+	static public void Stop () { if (!mOther) Shutdown(); }
+
+	static void Shutdown ()
 	{
 		if (!mActive) return;
 		mActive = false;
@@ -148,7 +170,7 @@ public class TNServerInstance : MonoBehaviour
 	{
 		if (mInstance != this) return;
 		mInstance = null;
-		Stop();
+		Shutdown();
 	}
 
 	/// <summary>
