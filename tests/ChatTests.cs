@@ -83,6 +83,9 @@ public class ChatTests : System.IDisposable
 		Enter();
 		Assert.EndsWith("pirateSpeak: True", Say("/pirateSpeak"));
 		Assert.EndsWith("[Global][Bob]: Ahoy sailin' mateys", Say("/g Hello sailing friends"));
+
+		// Private messages too; "king" keeps its g, a short apostrophe word joins the next one
+		Assert.EndsWith("[Private][Bob]:  Th'king be singin'", Say("/pm Bob: The king is singing"));
 		Assert.EndsWith("pirateSpeak: False", Say("/pirateSpeak"));
 		Assert.EndsWith("[Global][Bob]: Hello sailing friends", Say("/g Hello sailing friends"));
 	}
