@@ -71,6 +71,7 @@ static public class RegionScene
 		GameCamera gc = follow.AddComponent<GameCamera>();
 		gc.followTarget = ft;
 		gc.shipCamera = sc;
+		RegionOptions.Environment();
 
 		BuildUI(sc);
 	}
@@ -111,6 +112,11 @@ static public class RegionScene
 		pan.startsActive = PlayerPrefs.GetInt("Pan Camera", 1) == 1;
 		pan.onChange.Add(new EventDelegate(sc, "SetPanCamera"));
 		RegionHud.Build(root);
+		RegionOptions.Build(root);
+
+		RegionCombat.Build(root);
+
+		RegionTown.Build(root);
 
 		// The widgets' colliders stay out of the ships' way
 		root.transform.position = new Vector3(0f, 1000f, 0f);
