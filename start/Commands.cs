@@ -151,6 +151,7 @@ static public class Commands
 		for (int i = 0; i < parts.Length; ++i)
 			if (!float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v[i])) return false;
 
+		if (parts.Length == 2 && OverText(new Vector3(v[0], v[1], 0f))) return true;
 		Camera cam = Camera.main;
 		Vector3 world = (parts.Length == 3) ? new Vector3(v[0], v[1], v[2]) : Vector3.zero;
 		Vector3 screen = (parts.Length == 2) ? new Vector3(v[0], v[1], 0f) : (cam != null) ? cam.WorldToScreenPoint(world) : Vector3.zero;
@@ -161,6 +162,25 @@ static public class Commands
 		else if (hit.collider.attachedRigidbody != null) Move(screen, hit.collider.attachedRigidbody.gameObject, hit.point);
 		else Move(screen, hit.collider.gameObject, hit.point);
 		return true;
+	}
+
+	/// <summary>
+	/// The UI camera sees first: the pointer over the text of a label that takes clicks (has a
+	/// collider), at its point on the UI root. Returns false if no such text is there.
+	/// </summary>
+
+	static bool OverText (Vector3 screen)
+	{
+		foreach (UILabel lbl in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
+		{
+			UIRoot root = NGUITools.FindInParents<UIRoot>(lbl.gameObject);
+			if (root == null || lbl.GetComponent<Collider>() == null) continue;
+			Vector3 world = root.transform.TransformPoint(screen - new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+			if (lbl.GetCharacterIndexAtPosition(world, true) == -1) continue;
+			Move(screen, lbl.gameObject, world);
+			return true;
+		}
+		return false;
 	}
 
 	/// <summary>

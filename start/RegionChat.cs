@@ -30,11 +30,13 @@ static public class RegionChat
 		tab.highlight = Ui.Add<UISprite>(toggle.gameObject, "Highlight");
 		tab.highlight.alpha = 0f;
 
-		// The text list and its label on one object: a click on it reaches the label's links
+		// The text list and its label on one object: a click on it reaches the label's links. The
+		// lines sit on the screen's bottom-left corner, the last one lowest.
 		GameObject lines = Ui.Child(toggle.gameObject, "Text");
+		lines.transform.localPosition = new Vector3(Screen.width * -0.5f, Screen.height * -0.5f, 0f);
 		tab.textList = lines.AddComponent<UITextList>();
 		tab.textList.textLabel = lines.AddComponent<UILabel>();
-		tab.textList.textLabel.pivot = UIWidget.Pivot.TopLeft;
+		tab.textList.textLabel.pivot = UIWidget.Pivot.BottomLeft;
 		lines.AddComponent<BoxCollider>();
 	}
 }

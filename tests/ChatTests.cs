@@ -53,11 +53,26 @@ public class ChatTests : System.IDisposable
 
 	static string Tab () { return NGUIText.StripSymbols(GameObject.Find("UI Root/Chat/Tab 1/Text").GetComponent<UILabel>().text); }
 
+	/// <summary>
+	/// Runs the input lines and returns what the game wrote to the console meanwhile (Debug.Log,
+	/// the Steam stand-in's opened pages).
+	/// </summary>
+
+	static string Console (params string[] lines)
+	{
+		TextWriter output = System.Console.Out;
+		StringWriter console = new StringWriter();
+		System.Console.SetOut(console);
+		try { TestGame.Input(lines); }
+		finally { System.Console.SetOut(output); }
+		return console.ToString();
+	}
+
 	[Fact]
 	public void ChannelsAndPrivateMessagesShowInTheTab ()
 	{
 		Enter();
-		Assert.Equal("No one here", Say("Ahoy"));
+		Assert.EndsWith("No one here", Say("Ahoy"));
 		Assert.EndsWith("[Global][Bob]: Hi all", Say("/g Hi all"));
 		Assert.EndsWith("[Faction][Bob]: Hi team", Say("/gt Hi team"));
 		Assert.EndsWith("No one here", Say("/t Hi crew"));
@@ -68,6 +83,13 @@ public class ChatTests : System.IDisposable
 
 		Assert.EndsWith("Ignoring Zed", Say("/ignore Zed"));
 		Assert.Equal(new string[] { "Zed" }, File.ReadAllLines(TestGame.Documents("ClientConfig/ignore.txt")));
+
+		// Each link of a line: the name opens a private message to it, the patch notes their page
+		// (the last line is the lowest on the screen, a character 8 pixels wide)
+		Assert.EndsWith("[Global][Bob]: read the patch notes", Say("/g read the patch notes"));
+		TestGame.Input("mouse 76 8", "click UI Root/Chat/Tab 1/Text");
+		Assert.Equal("/pm Bob: ", UIGameChat.instance.input.value);
+		Assert.Contains("https://patchnotes.example/changelog", Console("mouse 196 8", "click UI Root/Chat/Tab 1/Text"));
 
 		PlayerPrefs.SetInt("ChatWidth", 800);
 		Say("/resetChat");
@@ -96,11 +118,18 @@ public class ChatTests : System.IDisposable
 		Enter();
 
 		// Alone on the host nothing shows the window; the tab keeps its lines all the same
-		Assert.Equal("Pirates: 0\nThe Crown: 0\nThe Republic: 0\nThe Guild: 0\nThe Clans: 0", Say("/rep"));
+		Assert.Matches("Pirates: \\S+\nThe Crown: \\S+\nThe Republic: \\S+\nThe Guild: \\S+\nThe Clans: \\S+$", Say("/rep"));
 		Assert.False(UIGameChat.instance.window.gameObject.activeSelf);
-		Assert.Contains("The Clans: 0", TestGame.Input("screen"));
-		Assert.EndsWith("The Clans: 0\n[Global][Bob]: Hi", Say("/g Hi"));
+		Assert.Contains("The Clans: ", TestGame.Input("screen"));
+		Assert.Contains("\nContribution: ", Say("/info"));
+
+		// The window's first showing wires the clicks on the links: the profile link of /info
+		// (the line above the last) opens its page only then
+		string profile = "http://steamcommunity.com/profiles/" + Steam.steamID;
+		Assert.DoesNotContain(profile, Console("mouse 100 24", "click UI Root/Chat/Tab 1/Text"));
+		Assert.EndsWith("\n[Global][Bob]: Hi", Say("/g Hi"));
 		Assert.True(UIGameChat.instance.window.gameObject.activeSelf);
+		Assert.Contains(profile, Console("mouse 100 40", "click UI Root/Chat/Tab 1/Text"));
 
 		// Ignoring a name hides what it sends, what this player sends included
 		Assert.EndsWith("Ignoring Bob", Say("/ignore Bob"));

@@ -256,12 +256,13 @@ public class UILabel : UIWidget
 	public Color effectColor = Color.black;
 
 	/// <summary>
-	/// The [url=...] link under a world position, null if none. Nothing is drawn, so the text is laid
-	/// out plainly: its lines (markup left out) are fontSize + spacingY tall and their characters
-	/// fontSize / 2 wide, left-aligned, the block placed on the label's position by its pivot.
+	/// Index in the text (markup included) of the character at a world position, -1 where none is
+	/// (always precise). Nothing is drawn, so the text is laid out plainly: its lines (markup left
+	/// out) are fontSize + spacingY tall and their characters fontSize / 2 wide, left-aligned, the
+	/// block placed on the label's position by its pivot.
 	/// </summary>
 
-	public string GetUrlAtPosition (Vector3 worldPos)
+	public int GetCharacterIndexAtPosition (Vector3 worldPos, bool precise)
 	{
 		string[] lines = NGUIText.StripSymbols(mText).Split('\n');
 		float h = fontSize + spacingY, w = fontSize * 0.5f;
@@ -273,25 +274,30 @@ public class UILabel : UIWidget
 		Vector3 lp = cachedTransform.InverseTransformPoint(worldPos);
 		int line = Mathf.FloorToInt((py * lines.Length * h * 0.5f - lp.y) / h);
 		int column = Mathf.FloorToInt((lp.x + px * longest * w * 0.5f) / w);
-		if (line < 0 || line >= lines.Length || column < 0 || column >= lines[line].Length) return null;
-
-		// Walk the markup to that character, keeping the link it lies in
-		string url = null;
+		if (line < 0 || line >= lines.Length || column < 0 || column >= lines[line].Length) return -1;
 
 		for (int i = 0, ln = 0, col = 0; i < mText.Length; )
 		{
 			int len = (mText[i] == '[') ? NGUIText.SymbolLength(mText, i) : 0;
-
-			if (len > 0)
-			{
-				if (string.CompareOrdinal(mText, i, "[url=", 0, 5) == 0) url = mText.Substring(i + 5, len - 6);
-				else if (string.CompareOrdinal(mText, i, "[/url]", 0, 6) == 0) url = null;
-				i += len;
-			}
-			else if (mText[i++] == '\n') { ++ln; col = 0; }
-			else if (ln == line && col++ == column) return url;
+			if (len > 0) i += len;
+			else if (mText[i] == '\n') { ++ln; col = 0; ++i; }
+			else if (ln == line && col++ == column) return i;
+			else ++i;
 		}
-		return null;
+		return -1;
+	}
+
+	/// <summary>
+	/// The [url=...] link the character at a world position lies in, null if none.
+	/// </summary>
+
+	public string GetUrlAtPosition (Vector3 worldPos)
+	{
+		int index = GetCharacterIndexAtPosition(worldPos, true);
+		int start = (index == -1) ? -1 : mText.LastIndexOf("[url=", index);
+		if (start == -1 || mText.LastIndexOf("[/url]", index) > start) return null;
+		start += 5;
+		return mText.Substring(start, mText.IndexOf(']', start) - start);
 	}
 
 	/// <summary>
