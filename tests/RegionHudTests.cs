@@ -80,4 +80,21 @@ public class RegionHudTests : System.IDisposable
 		string screen = TestGame.Input("click UI Root/HUD Root/Clickable UI Target(Clone)/Collider", "screen");
 		Assert.Contains(Localization.Get("Not welcome"), screen);
 	}
+
+	[Fact]
+	public void ARightClickedShipOffersItsHireInTheGameWindowsPopup ()
+	{
+		RegionTests.Enter("4242", "0 0");
+		GameShip me = MyPlayer.myShip, npc = null;
+		for (int i = 0; i < GameShip.list.size; ++i) if (GameShip.list[i] != me && GameShip.list[i].factionID == me.factionID) npc = GameShip.list[i];
+
+		string screen = TestGame.Input("rclick " + npc.name, "screen");
+		string item = NGUIText.StripSymbols(UIGameWindow.popupList.items[0]);
+		Assert.StartsWith("Hire for", item);
+		Assert.Contains(item, screen);
+
+		TestGame.Input("click UI Root/Game Window/Popup/Drop-down List/" + item);
+		Assert.Equal(me, npc.GetComponent<AIShip>().followTarget);
+		Assert.Null(GameObject.Find("UI Root/Game Window/Popup/Drop-down List"));
+	}
 }
