@@ -115,6 +115,7 @@ static public class RegionScene
 		RegionOptions.Build(root);
 
 		RegionCombat.Build(root);
+		RegionPlayers.Build(root);
 
 		RegionTown.Build(root);
 
