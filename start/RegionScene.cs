@@ -117,6 +117,7 @@ static public class RegionScene
 		RegionCombat.Build(root);
 
 		RegionTown.Build(root);
+		RegionCapture.Build(root);
 
 		// The widgets' colliders stay out of the ships' way
 		root.transform.position = new Vector3(0f, 1000f, 0f);
