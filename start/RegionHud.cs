@@ -24,9 +24,11 @@ static public class RegionHud
 		summary.grid.cellHeight = 30f;
 		summary.row = Resources.Load<GameObject>("Prefabs/Summary Row");
 
-		// The hub of the in-game windows and its popup list
+		// The hub of the in-game windows and its popup list; the scene's objects wake once it is
+		// built, so the hub is made the instance now for the builders that link windows to it
 		UIGameWindow gw = Ui.Add<UIGameWindow>(root, "Game Window");
 		gw.popup = Ui.Popup(gw.gameObject, "Popup");
+		UIGameWindow.instance = gw;
 
 		// Overlays over the world's objects go here
 		Ui.Add<UIHudRoot>(root, "HUD Root");

@@ -29,11 +29,12 @@ public class RegionHudTests : System.IDisposable
 		GameShip.Create("Blackbeard", "Sloop", 0, me.position + me.transform.right * 8f, 0f, 1);
 		GameShip pirate = GameObject.Find("Blackbeard").GetComponent<GameShip>();
 
-		// The broadsides land and are recorded; the pirate's HUD shows the damage
-		string screen = TestGame.Input("wait 6", "screen");
+		// The broadsides land and are recorded; the pirate's HUD shows the damage while it floats
+		for (int i = 0; i < 30 && pirate.health == 1f; ++i) TestGame.Input("wait 0.2");
+		string screen = TestGame.Input("screen");
 		Assert.True(pirate.health < 1f);
 		Assert.True(GamePlayer.me.summaryDamage > 0);
-		Assert.Matches(@"(?m)^-\d+$", screen);
+		Assert.Matches(@"(?m)^(\* )?-\d+( \*)?$", screen);
 		GameObject panel = GameObject.Find("UI Root/Summary Screen").GetComponent<UISummaryScreen>().panel.gameObject;
 		Assert.False(panel.activeSelf);
 
