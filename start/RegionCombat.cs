@@ -58,8 +58,7 @@ static public class RegionCombat
 	}
 
 	/// <summary>
-	/// One icon of the skill bar: the skill's picture, its cooldown fill, its name, the selection
-	/// the pad's edit mode moves and the key bound to it.
+	/// One icon of the skill bar: the skill's picture, cooldown, name, selection and key.
 	/// </summary>
 
 	static GameObject SkillIcon ()
@@ -70,7 +69,7 @@ static public class RegionCombat
 		UISkillIcon icon = go.AddComponent<UISkillIcon>();
 		icon.icon = Ui.Add<UISprite>(go, "Icon");
 		icon.cooldown = Ui.Add<UISprite>(go, "Cooldown");
-		icon.label = Ui.Label(go, "Label");
+		icon.label = Ui.Label(go, "Name");
 		icon.selection = Ui.Add<UISprite>(go, "Selection");
 		icon.binding = go.AddComponent<UIGameKeyBinding>();
 		icon.binding.label = Ui.Label(go, "Key");

@@ -78,6 +78,7 @@ static public class RegionOptions
 		tog.gameObject.AddComponent<UISavedOption>().keyName = name;
 		return tog;
 	}
+
 	/// <summary>
 	/// The sun (its light and the day's clip, sampled by GameSun), a cloud and the level's music.
 	/// Built after the main camera, which the cloud follows.
