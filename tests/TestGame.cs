@@ -13,14 +13,16 @@ using Xunit;
 static public class TestGame
 {
 	/// <summary>
-	/// Resets the engine and the pointer's last world position (a fresh process's), points the documents
-	/// folder at a new empty folder and loads the menu.
+	/// Resets the engine, the pointer's last world position and the factions' names (a fresh
+	/// process's), points the documents folder at a new empty folder and loads the menu.
 	/// </summary>
 
 	static public void Boot ()
 	{
 		Engine.Reset();
 		UICamera.lastWorldPosition = Vector3.zero;
+		GameConfig.ResetFactionData();
+		Localization.ClearReplacements();
 		string docs = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(docs);
 		Environment.SetEnvironmentVariable("GAME_DOCUMENTS", docs);
