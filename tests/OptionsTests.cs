@@ -352,4 +352,19 @@ public class OptionsTests : System.IDisposable
 		Assert.NotEqual(saved, File.ReadAllBytes(TestGame.Documents("Players/Bob.player")));
 		Assert.Equal(first, File.ReadAllBytes(backup));
 	}
+
+	[Fact]
+	public void TheMenuPausesOnlyAGameThisProcessHosts ()
+	{
+		// A client of a server another process runs: the game menu leaves the time running
+		TestGame.Boot();
+		Restart();
+		TestGame.Input("server 5131", "type " + M + "Username Ann", "type " + M + "Address 127.0.0.1:5131",
+			"click " + M + "Connect", "wait 2", "click " + W + "Accept", "wait 1", "type " + P + "Seed 4242", "wait 0.5",
+			"click " + P + "Map/0 0", "wait 0.5", "click " + P + "Play", "wait 5");
+		Assert.Equal("3. Procedural", Application.loadedLevelName);
+		Assert.False(TNServerInstance.isActive);
+		Assert.Contains("Menu", TestGame.Input("hold D 2", "hold W 15", "hold Space 3", "key JoystickButton13", "wait 0.1", "screen"));
+		Assert.Equal(1f, Time.timeScale);
+	}
 }
