@@ -28,9 +28,13 @@ public class ChatTests : System.IDisposable
 	static void Enter ()
 	{
 		TestGame.Boot();
+
+		// What a fresh process has: no region yet, MyPlayer's throttles unset, the graphics level
+		// not read yet from the (fresh) preferences
 		GameZone.id = -1;
 		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
 			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+		typeof(GraphicsQuality).GetField("mLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 
 		TestGame.Input("type UI Root/Main Menu/Username Bob", "click UI Root/Main Menu/Create", "wait 2",
 			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",
@@ -91,9 +95,13 @@ public class ChatTests : System.IDisposable
 		Assert.Equal("/pm Bob: ", UIGameChat.instance.input.value);
 		Assert.Contains("https://patchnotes.example/changelog", Console("mouse 196 8", "click UI Root/Chat/Tab 1/Text"));
 
-		PlayerPrefs.SetInt("ChatWidth", 800);
-		Say("/resetChat");
+		// The window as a player's drag left it, then reset
 		UIWidget window = UIGameChat.instance.window;
+		window.rightAnchor.absolute = 800;
+		window.UpdateAnchors();
+		PlayerPrefs.SetInt("ChatWidth", 800);
+		Assert.Equal(800, window.width);
+		Say("/resetChat");
 		Assert.Equal(500, window.width);
 		Assert.Equal(212, window.height);
 		Assert.Equal(500, PlayerPrefs.GetInt("ChatWidth"));
@@ -113,14 +121,14 @@ public class ChatTests : System.IDisposable
 	}
 
 	[Fact]
-	public void LinesBeforeTheWindowShowsAreKeptAndIgnoredPlayersHidden ()
+	public void LinesBeforeTheWindowShowsAreKeptAndFilteredOrIgnoredLinesHidden ()
 	{
 		Enter();
 
 		// Alone on the host nothing shows the window; the tab keeps its lines all the same
-		Assert.Matches("Pirates: \\S+\nThe Crown: \\S+\nThe Republic: \\S+\nThe Guild: \\S+\nThe Clans: \\S+$", Say("/rep"));
+		Assert.Matches("([^\n]+: -?[0-9,]+\n){4}[^\n]+: -?[0-9,]+$", Say("/rep"));
 		Assert.False(UIGameChat.instance.window.gameObject.activeSelf);
-		Assert.Contains("The Clans: ", TestGame.Input("screen"));
+		Assert.Contains(Tab(), TestGame.Input("screen"));
 		Assert.Contains("\nContribution: ", Say("/info"));
 
 		// The window's first showing wires the clicks on the links: the profile link of /info
@@ -131,9 +139,16 @@ public class ChatTests : System.IDisposable
 		Assert.True(UIGameChat.instance.window.gameObject.activeSelf);
 		Assert.Contains(profile, Console("mouse 100 40", "click UI Root/Chat/Tab 1/Text"));
 
+		// The tab's right-click menu turns a channel off: its lines no longer reach the tab, and the
+		// tab's filter bits keep it (Global is 2)
+		Assert.Contains("(+) Global", TestGame.Input("rclick UI Root/Chat/Tab 1", "screen"));
+		TestGame.Input("click UI Root/Game Window/Popup/Drop-down List/(+) Global");
+		Assert.Equal(2, PlayerPrefs.GetInt("Tab 1"));
+		Assert.True(GameObject.Find("UI Root/Chat/Tab 1").GetComponent<UIToggle>().value);
+		Assert.EndsWith("\n[Global][Bob]: Hi", Say("/g Unheard"));
+
 		// Ignoring a name hides what it sends, what this player sends included
 		Assert.EndsWith("Ignoring Bob", Say("/ignore Bob"));
-		Say("/g Hidden");
 		Assert.EndsWith("Ignoring Bob\nTo Bob:  psst", Say("/pm Bob: psst"));
 		Assert.EndsWith("No longer ignoring Bob", Say("/ignore Bob"));
 		Assert.Empty(File.ReadAllLines(TestGame.Documents("ClientConfig/ignore.txt")));
