@@ -115,8 +115,10 @@ static public class RegionScene
 		RegionOptions.Build(root);
 
 		RegionCombat.Build(root);
+		RegionPlayers.Build(root);
 
 		RegionTown.Build(root);
+		RegionCapture.Build(root);
 
 		// The widgets' colliders stay out of the ships' way
 		root.transform.position = new Vector3(0f, 1000f, 0f);
