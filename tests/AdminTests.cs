@@ -37,18 +37,28 @@ public class AdminTests : System.IDisposable
 	}
 
 	/// <summary>
+	/// What a fresh process has: no region yet, MyPlayer's throttles unset and no input seen yet (the engine reset winds
+	/// the clock back).
+	/// </summary>
+
+	static void Fresh ()
+	{
+		GameZone.id = -1;
+		foreach (string field in new string[] { "mNextChoice", "mNextRespawnCheck" })
+			typeof(MyPlayer).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+		typeof(Drararix.InputManager).GetField("mLastActive", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+	}
+
+	/// <summary>
 	/// Boots, hosts as the player (from a saved file with this much experience, if any) and enters zone "0 0" of seed
-	/// 4242, with what a fresh process has: no region yet, MyPlayer's throttles unset and no input seen yet.
+	/// 4242.
 	/// </summary>
 
 	static void Enter (string name, int xp = 0)
 	{
 		TestGame.Boot();
 		if (xp > 0) SavePlayer(name, xp);
-		GameZone.id = -1;
-		foreach (string field in new string[] { "mNextChoice", "mNextRespawnCheck" })
-			typeof(MyPlayer).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
-		typeof(Drararix.InputManager).GetField("mLastActive", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+		Fresh();
 		TestGame.Input("type UI Root/Main Menu/Username " + name, "click UI Root/Main Menu/Create", "wait 2",
 			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",
 			"click UI Root/World Map/Map/0 0", "wait 0.5", "click UI Root/World Map/Play", "wait 5");
@@ -128,5 +138,104 @@ public class AdminTests : System.IDisposable
 		Assert.Equal(ship.name, GameObject.Find("UI Root/Observer/Root/Label").GetComponent<UILabel>().text);
 		Assert.Contains(Localization.Get("Observer off"), Chat("/obs"));
 		Assert.False(GameObject.Find("UI Root/Observer").transform.FindChild("Root").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void Job38AdministerTheServer ()
+	{
+		Enter("Bob");
+		int region = TNManager.channelID;
+		Assert.True(TNManager.isAdmin);
+
+		// Server options: set, read, remove; the admin sees each change
+		string screen = Chat("/set pirateSpeak=true");
+		Assert.Contains("Updated pirateSpeak", screen);
+		Assert.True(TNManager.GetServerOption<bool>("pirateSpeak"));
+		Assert.Contains("pirateSpeak = true", Chat("/get pirateSpeak"));
+		Chat("/remove pirateSpeak");
+		Assert.Null(TNManager.GetServerOption("pirateSpeak"));
+		Assert.Contains("Welcome aboard", Chat("/motd Welcome aboard"));
+		Assert.Equal("Welcome aboard", GlobalManager.messageOfTheDay);
+
+		// Reports and bugs go to the admins and the logs
+		Assert.Contains("Report by [Bob]: [Region " + region + "]: Ann cheats", Chat("/report Ann cheats"));
+		Chat("/bug Sails vanish");
+		string log = File.ReadAllText(TestGame.Documents("Log.txt"));
+		Assert.Contains("REPORT: [Region " + region + "]: Ann cheats", log);
+		Assert.Contains("BUG: [Region " + region + "]: Sails vanish", log);
+		Assert.Contains("BUG by [Bob]: [Region " + region + "]: Sails vanish", File.ReadAllText(TestGame.Documents("log.txt")));
+
+		// A new admin's key; a ban kept and lifted
+		Chat("/admin 76561190000000002");
+		Assert.Contains("76561190000000002", File.ReadAllLines(TestGame.Documents("ServerConfig/admin.txt")));
+		Assert.Contains("Banning 76561190000000003", Chat("/ban 76561190000000003"));
+		Assert.Contains("76561190000000003", File.ReadAllLines(TestGame.Documents("ServerConfig/ban.txt")));
+		Chat("/unban 76561190000000003");
+		Assert.DoesNotContain("76561190000000003", File.ReadAllLines(TestGame.Documents("ServerConfig/ban.txt")));
+
+		// Going to another region, deleting the one left
+		int other = GameWorld.GetZone(1, 0).id;
+		TestGame.Input("type UI Root/Chat/Input /goto " + other, "submit UI Root/Chat/Input", "wait 5");
+		Assert.Equal(other, TNManager.channelID);
+		Assert.Contains("Deleting region [ " + region + " ]", Chat("/deleteRegion " + region));
+		log = File.ReadAllText(TestGame.Documents("Log.txt"));
+		Assert.Contains("[DEV] Goto " + other, log);
+		Assert.Contains("[DEV] Delete " + region, log);
+
+		// Kicking oneself: disconnected, back at the menu
+		Chat("/kick Bob");
+		Assert.False(TNManager.isConnected);
+		TestGame.Input("wait 1");
+		Assert.Equal("Menu", Application.loadedLevelName);
+	}
+
+	/// <summary>
+	/// Boots, brings up a server as another process would and enters zone "0 0" of its world as Ann.
+	/// </summary>
+
+	static void EnterServer ()
+	{
+		const string menu = "UI Root/Main Menu/";
+		TestGame.Input("server 5127 Worlds/Open.dat", "type " + menu + "Username Ann", "type " + menu + "Address 127.0.0.1:5127",
+			"click " + menu + "Connect", "wait 1", "click UI Root/World Options/Accept", "wait 1",
+			"type UI Root/World Map/Seed 4242", "wait 0.5", "click UI Root/World Map/Map/0 0", "wait 0.5",
+			"click UI Root/World Map/Play", "wait 5");
+	}
+
+	[Fact]
+	public void OnAnotherProcesssServerOnlyItsAdminFileGivesAdminRights ()
+	{
+		TestGame.Boot();
+		Fresh();
+		EnterServer();
+		Assert.Equal("3. Procedural", Application.loadedLevelName);
+
+		// The game claims admin with its own key (written for hosting), but the server's admin file did not hold it
+		Chat("/admin");
+		Assert.False(TNManager.isAdmin);
+		Assert.Contains("Invalid command", Chat("/grow"));
+		Assert.Contains(Localization.Format("Requires TP Action", 150), Chat("/summon0 1"));
+
+		// A non-admin who chats twice within half a second is thrown out
+		TestGame.Input("type UI Root/Chat/Input hi", "submit UI Root/Chat/Input", "type UI Root/Chat/Input hi",
+			"submit UI Root/Chat/Input", "wait 0.1");
+		Assert.False(TNManager.isConnected);
+		Assert.True(Engine.quitRequested);
+
+		// Started again with the key in its admin file: the key gives the rights, and /grow and /takeover (not for a
+		// hosted world) change the nearest town
+		TestGame.Boot();
+		Fresh();
+		Directory.CreateDirectory(TestGame.Documents("ServerConfig"));
+		File.WriteAllText(TestGame.Documents("ServerConfig/admin.txt"), Steam.steamID + "\n");
+		EnterServer();
+		Chat("/admin");
+		Assert.True(TNManager.isAdmin);
+		GameTown town = GameTown.FindClosest(MyPlayer.myShip.position);
+		int size = town.townSize;
+		Chat("/grow");
+		Assert.Equal(size + 1, town.townSize);
+		Chat("/takeover");
+		Assert.Equal(MyPlayer.myShip.factionID, town.factionID);
 	}
 }
