@@ -80,6 +80,12 @@ public class AdminTests : System.IDisposable
 		return null;
 	}
 
+	/// <summary>
+	/// The lines of the chat's "Tab 1".
+	/// </summary>
+
+	static string Tab () { return NGUIText.StripSymbols(GameObject.Find("UI Root/Chat/Tab 1/Text").GetComponent<UILabel>().text); }
+
 	[Fact]
 	public void Job34ReputationSummonAndAward ()
 	{
@@ -237,5 +243,70 @@ public class AdminTests : System.IDisposable
 		Assert.Equal(size + 1, town.townSize);
 		Chat("/takeover");
 		Assert.Equal(MyPlayer.myShip.factionID, town.factionID);
+	}
+
+	[Fact]
+	public void AwardsAndSummonsNeedTheirTalentPointsAndEachKeepsItsOwnCooldown ()
+	{
+		Enter("Bob", 19247251);
+		Assert.Equal(225, MyPlayer.talentPoints);
+
+		// 225 TP: the size-1 summon and the quality-13 award, not the next ones
+		Assert.Contains(Localization.Format("Requires TP Action", 300), Chat("/summon2 2"));
+		Assert.Contains(Localization.Format("Requires TP Action", 300), Chat("/award4 Ann"));
+
+		// A faction that does not exist summons nothing and starts no cooldown
+		GameShip[] before = GameShip.list.ToArray();
+		Chat("/summon1 9");
+		Assert.Null(NewShip(before));
+		Chat("/summon1 2");
+		Assert.NotNull(NewShip(before));
+
+		// Each size waits 300 s per size step, apart from the others
+		Assert.Matches("Please wait (59[0-9]|600) seconds", Chat("/summon1 2"));
+		before = GameShip.list.ToArray();
+		Chat("/summon0 2");
+		Assert.NotNull(NewShip(before));
+		Assert.Matches("Please wait (29[0-9]|300) seconds", Chat("/summon0 2"));
+
+		// An award that reaches no one, named or all, starts no cooldown
+		Chat("/award3 Ann");
+		Chat("/award3");
+		Chat("/award3 Ann");
+		Assert.EndsWith("Player Ann not found", Tab());
+		Assert.Equal(0L, MyPlayer.Get<long>("award13", 0L));
+	}
+
+	[Fact]
+	public void BannedPlayersAreRefusedAndSetMergesFilesIntoTheOptionsWhereMuteSparesOneself ()
+	{
+		Enter("Bob");
+
+		// Muted by the server: others are hidden, oneself never
+		Chat("/set Mute/Ann=true");
+		Chat("/set Mute/Bob=true");
+		Assert.True(UIGameChat.IsIgnoring("Ann"));
+		Assert.False(UIGameChat.IsIgnoring("Bob"));
+		Assert.Contains("[Global][Bob]: Still heard", Chat("/g Still heard"));
+
+		// A file merges into the options: its values replace, its new keys join, the rest stays
+		File.WriteAllText(TestGame.Documents("Extra.txt"), "Options\n\tMute\n\t\tCid = true\n\tchallenge = 0.75\n");
+		float damage = TNManager.GetServerOption<float>("damage");
+		Assert.Contains("Merged Extra.txt", Chat("/set Extra.txt"));
+		DataNode mute = TNManager.GetServerOption("Mute");
+		Assert.True(mute.GetChild<bool>("Ann") && mute.GetChild<bool>("Bob") && mute.GetChild<bool>("Cid"));
+		Assert.Equal(0.75f, TNManager.GetServerOption<float>("challenge"));
+		Assert.Equal(damage, TNManager.GetServerOption<float>("damage"));
+		Assert.Contains("Unable to load Missing.txt", Chat("/set Missing.txt"));
+		Assert.Contains("No such option", Chat("/get Nope"));
+
+		// Banning oneself: disconnected, and the server refuses the next connect, under another name too
+		Chat("/ban Bob");
+		Assert.False(TNManager.isConnected);
+		Assert.Equal(new string[] { Steam.steamID }, File.ReadAllLines(TestGame.Documents("ServerConfig/ban.txt")));
+		TestGame.Input("wait 1", "click UI Root/Main Menu/Create", "wait 1");
+		Assert.False(TNManager.isConnected);
+		TestGame.Input("type UI Root/Main Menu/Username Ann", "click UI Root/Main Menu/Create", "wait 1");
+		Assert.False(TNManager.isConnected);
 	}
 }
