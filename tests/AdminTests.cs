@@ -25,7 +25,7 @@ public class AdminTests : System.IDisposable
 	{
 		GameConfig.Load();
 		TNManager.playerName = name;
-		TNServerInstance.Start("Worlds/Scratch.dat");
+		TNServerInstance.Start(TestGame.Documents("Worlds/Scratch.dat"));
 		TNManager.Connect();
 		Engine.Step();
 		GamePlayer.Load(null);

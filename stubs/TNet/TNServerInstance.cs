@@ -1,6 +1,6 @@
 // Stand-in for TNet's TNServerInstance (library absent): the game's server inside this process, with no sockets. It keeps
-// the channels (persistent objects, saved calls, channel data), the server options, the admin list and the players' data,
-// and loads and saves them through its file (a binary DataNode).
+// the channels (persistent objects, saved calls, channel data), the server options and the players' data, and loads and
+// saves them through its file (a binary DataNode); its admin and ban lists are files of their own (ServerConfig/).
 using System;
 using System.Collections.Generic;
 using TNet;
