@@ -29,11 +29,12 @@ public class RegionHudTests : System.IDisposable
 		GameShip.Create("Blackbeard", "Sloop", 0, me.position + me.transform.right * 8f, 0f, 1);
 		GameShip pirate = GameObject.Find("Blackbeard").GetComponent<GameShip>();
 
-		// The broadsides land and are recorded; the pirate's HUD shows the damage
-		string screen = TestGame.Input("wait 6", "screen");
+		// The broadsides land and are recorded; the pirate's HUD shows the damage while it floats
+		for (int i = 0; i < 30 && pirate.health == 1f; ++i) TestGame.Input("wait 0.2");
+		string screen = TestGame.Input("screen");
 		Assert.True(pirate.health < 1f);
 		Assert.True(GamePlayer.me.summaryDamage > 0);
-		Assert.Matches(@"(?m)^-\d+$", screen);
+		Assert.Matches(@"(?m)^(\* )?-\d+( \*)?$", screen);
 		GameObject panel = GameObject.Find("UI Root/Summary Screen").GetComponent<UISummaryScreen>().panel.gameObject;
 		Assert.False(panel.activeSelf);
 
@@ -79,5 +80,22 @@ public class RegionHudTests : System.IDisposable
 
 		string screen = TestGame.Input("click UI Root/HUD Root/Clickable UI Target(Clone)/Collider", "screen");
 		Assert.Contains(Localization.Get("Not welcome"), screen);
+	}
+
+	[Fact]
+	public void ARightClickedShipOffersItsHireInTheGameWindowsPopup ()
+	{
+		RegionTests.Enter("4242", "0 0");
+		GameShip me = MyPlayer.myShip, npc = null;
+		for (int i = 0; i < GameShip.list.size; ++i) if (GameShip.list[i] != me && GameShip.list[i].factionID == me.factionID) npc = GameShip.list[i];
+
+		string screen = TestGame.Input("rclick " + npc.name, "screen");
+		string item = NGUIText.StripSymbols(UIGameWindow.popupList.items[0]);
+		Assert.StartsWith("Hire for", item);
+		Assert.Contains(item, screen);
+
+		TestGame.Input("click UI Root/Game Window/Popup/Drop-down List/" + item);
+		Assert.Equal(me, npc.GetComponent<AIShip>().followTarget);
+		Assert.Null(GameObject.Find("UI Root/Game Window/Popup/Drop-down List"));
 	}
 }
