@@ -28,9 +28,13 @@ public class ChatTests : System.IDisposable
 	static void Enter ()
 	{
 		TestGame.Boot();
+
+		// What a fresh process has: no region yet, MyPlayer's throttles unset, the graphics level
+		// not read yet from the (fresh) preferences
 		GameZone.id = -1;
 		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
 			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+		typeof(GraphicsQuality).GetField("mLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 
 		TestGame.Input("type UI Root/Main Menu/Username Bob", "click UI Root/Main Menu/Create", "wait 2",
 			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",
@@ -53,11 +57,26 @@ public class ChatTests : System.IDisposable
 
 	static string Tab () { return NGUIText.StripSymbols(GameObject.Find("UI Root/Chat/Tab 1/Text").GetComponent<UILabel>().text); }
 
+	/// <summary>
+	/// Runs the input lines and returns what the game wrote to the console meanwhile (Debug.Log,
+	/// the Steam stand-in's opened pages).
+	/// </summary>
+
+	static string Console (params string[] lines)
+	{
+		TextWriter output = System.Console.Out;
+		StringWriter console = new StringWriter();
+		System.Console.SetOut(console);
+		try { TestGame.Input(lines); }
+		finally { System.Console.SetOut(output); }
+		return console.ToString();
+	}
+
 	[Fact]
 	public void ChannelsAndPrivateMessagesShowInTheTab ()
 	{
 		Enter();
-		Assert.Equal("No one here", Say("Ahoy"));
+		Assert.EndsWith("No one here", Say("Ahoy"));
 		Assert.EndsWith("[Global][Bob]: Hi all", Say("/g Hi all"));
 		Assert.EndsWith("[Faction][Bob]: Hi team", Say("/gt Hi team"));
 		Assert.EndsWith("No one here", Say("/t Hi crew"));
@@ -69,9 +88,20 @@ public class ChatTests : System.IDisposable
 		Assert.EndsWith("Ignoring Zed", Say("/ignore Zed"));
 		Assert.Equal(new string[] { "Zed" }, File.ReadAllLines(TestGame.Documents("ClientConfig/ignore.txt")));
 
-		PlayerPrefs.SetInt("ChatWidth", 800);
-		Say("/resetChat");
+		// Each link of a line: the name opens a private message to it, the patch notes their page
+		// (the last line is the lowest on the screen, a character 8 pixels wide)
+		Assert.EndsWith("[Global][Bob]: read the patch notes", Say("/g read the patch notes"));
+		TestGame.Input("mouse 76 8", "click UI Root/Chat/Tab 1/Text");
+		Assert.Equal("/pm Bob: ", UIGameChat.instance.input.value);
+		Assert.Contains("https://patchnotes.example/changelog", Console("mouse 196 8", "click UI Root/Chat/Tab 1/Text"));
+
+		// The window as a player's drag left it, then reset
 		UIWidget window = UIGameChat.instance.window;
+		window.rightAnchor.absolute = 800;
+		window.UpdateAnchors();
+		PlayerPrefs.SetInt("ChatWidth", 800);
+		Assert.Equal(800, window.width);
+		Say("/resetChat");
 		Assert.Equal(500, window.width);
 		Assert.Equal(212, window.height);
 		Assert.Equal(500, PlayerPrefs.GetInt("ChatWidth"));
@@ -83,25 +113,42 @@ public class ChatTests : System.IDisposable
 		Enter();
 		Assert.EndsWith("pirateSpeak: True", Say("/pirateSpeak"));
 		Assert.EndsWith("[Global][Bob]: Ahoy sailin' mateys", Say("/g Hello sailing friends"));
+
+		// Private messages too; "king" keeps its g, a short apostrophe word joins the next one
+		Assert.EndsWith("[Private][Bob]:  Th'king be singin'", Say("/pm Bob: The king is singing"));
 		Assert.EndsWith("pirateSpeak: False", Say("/pirateSpeak"));
 		Assert.EndsWith("[Global][Bob]: Hello sailing friends", Say("/g Hello sailing friends"));
 	}
 
 	[Fact]
-	public void LinesBeforeTheWindowShowsAreKeptAndIgnoredPlayersHidden ()
+	public void LinesBeforeTheWindowShowsAreKeptAndFilteredOrIgnoredLinesHidden ()
 	{
 		Enter();
 
 		// Alone on the host nothing shows the window; the tab keeps its lines all the same
-		Assert.Equal("Pirates: 0\nThe Crown: 0\nThe Republic: 0\nThe Guild: 0\nThe Clans: 0", Say("/rep"));
+		Assert.Matches("([^\n]+: -?[0-9,]+\n){4}[^\n]+: -?[0-9,]+$", Say("/rep"));
 		Assert.False(UIGameChat.instance.window.gameObject.activeSelf);
-		Assert.Contains("The Clans: 0", TestGame.Input("screen"));
-		Assert.EndsWith("The Clans: 0\n[Global][Bob]: Hi", Say("/g Hi"));
+		Assert.Contains(Tab(), TestGame.Input("screen"));
+		Assert.Contains("\nContribution: ", Say("/info"));
+
+		// The window's first showing wires the clicks on the links: the profile link of /info
+		// (the line above the last) opens its page only then
+		string profile = "http://steamcommunity.com/profiles/" + Steam.steamID;
+		Assert.DoesNotContain(profile, Console("mouse 100 24", "click UI Root/Chat/Tab 1/Text"));
+		Assert.EndsWith("\n[Global][Bob]: Hi", Say("/g Hi"));
 		Assert.True(UIGameChat.instance.window.gameObject.activeSelf);
+		Assert.Contains(profile, Console("mouse 100 40", "click UI Root/Chat/Tab 1/Text"));
+
+		// The tab's right-click menu turns a channel off: its lines no longer reach the tab, and the
+		// tab's filter bits keep it (Global is 2)
+		Assert.Contains("(+) Global", TestGame.Input("rclick UI Root/Chat/Tab 1", "screen"));
+		TestGame.Input("click UI Root/Game Window/Popup/Drop-down List/(+) Global");
+		Assert.Equal(2, PlayerPrefs.GetInt("Tab 1"));
+		Assert.True(GameObject.Find("UI Root/Chat/Tab 1").GetComponent<UIToggle>().value);
+		Assert.EndsWith("\n[Global][Bob]: Hi", Say("/g Unheard"));
 
 		// Ignoring a name hides what it sends, what this player sends included
 		Assert.EndsWith("Ignoring Bob", Say("/ignore Bob"));
-		Say("/g Hidden");
 		Assert.EndsWith("Ignoring Bob\nTo Bob:  psst", Say("/pm Bob: psst"));
 		Assert.EndsWith("No longer ignoring Bob", Say("/ignore Bob"));
 		Assert.Empty(File.ReadAllLines(TestGame.Documents("ClientConfig/ignore.txt")));

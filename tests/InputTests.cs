@@ -1,9 +1,11 @@
 using System.Reflection;
+using TNet;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The mouse, slider, key and axis lines reaching the game's code as a player's hardware would.
+/// The mouse, slider, key and axis lines reaching the game's code as a player's hardware would;
+/// job 4, joining a server that another process runs.
 /// </summary>
 
 public class InputTests : System.IDisposable
@@ -35,12 +37,34 @@ public class InputTests : System.IDisposable
 	}
 
 	[Fact]
+	public void ConnectJoinsTheServerAnotherProcessRuns ()
+	{
+		TestGame.Boot();
+		const string menu = "UI Root/Main Menu/";
+		string screen = TestGame.Input("server 5127 Worlds/Open.dat", "type " + menu + "Username Ann",
+			"type " + menu + "Address 127.0.0.1:5127", "click " + menu + "Connect", "wait 1", "screen");
+		Assert.Contains("Accept\nFactions", screen);
+		Assert.Equal("2. WorldGen", Application.loadedLevelName);
+		Assert.Equal(10000, TNManager.channelID);
+		Assert.Equal("127.0.0.1:5127", PlayerPrefs.GetString("AddressList"));
+
+		// This process does not host it: no host's privileges, and the menu leaves it running
+		Assert.False(TNServerInstance.isActive);
+		Assert.False(GameConfig.elevatedPrivileges);
+		TNManager.Disconnect();
+		TestGame.Input("wait 1");
+		Assert.Equal("Menu", Application.loadedLevelName);
+		TestGame.Input("click " + menu + "Connect", "wait 1");
+		Assert.Equal(10000, TNManager.channelID);
+	}
+
+	[Fact]
 	public void SliderHoverAndRightClickReachTheWorldChannelsWindows ()
 	{
 		Host();
-		string screen = TestGame.Input("slide UI Root/World Options/Challenge 1", "screen");
-		Assert.Equal(1f, GameConfig.challengeScale);
-		Assert.Contains("200%", screen);
+		string screen = TestGame.Input("slide UI Root/World Options/Pirates 0.8", "screen");
+		Assert.Equal(0.8f, GameConfig.piratePresence);
+		Assert.Contains("80%", screen);
 
 		// The pointer resting on a zone shows its region, leaving it shows the player's again
 		TestGame.Input("click UI Root/World Options/Accept", "wait 1", "type " + map + "Seed 4242", "wait 0.5");
