@@ -135,7 +135,9 @@ static public class Prefabs
 		cloth.AddComponent<ShipCloth>();
 		GameObject pennant = Ui.Child(sail.gameObject, "Pennant");
 		pennant.transform.localPosition = new Vector3(0f, 2f, 0f);
-		pennant.AddComponent<SkinnedMeshRenderer>();
+		Mesh flag = new Mesh();
+		flag.vertices = new Vector3[] { Vector3.zero, Vector3.up, Vector3.right, new Vector3(1f, 1f, 0f) };
+		pennant.AddComponent<SkinnedMeshRenderer>().sharedMesh = flag;
 		pennant.AddComponent<ShipPennant>();
 		Ui.Add<ShipCameraTarget>(go, "Camera Target").transform.localPosition = new Vector3(0f, 1f, 0f);
 

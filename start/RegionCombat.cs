@@ -1,21 +1,19 @@
 using UnityEngine;
 
 /// <summary>
-/// The region's combat pieces: the skill bar with its icon prefab, the aiming markers, the effects
-/// of the innate skills, the guard towers' guns, the lighthouse's light and the shipwrecks that
-/// PlaceShipWrecks puts under water once the region's terrain exists. Components and field links
-/// only, no art.
+/// The region's combat pieces: the aiming markers, the effects of the innate skills, the guard
+/// towers' guns, the lighthouse's light and the shipwrecks that PlaceShipWrecks puts under water
+/// once the region's terrain exists. Components and field links only, no art.
 /// </summary>
 
 static public class RegionCombat
 {
 	/// <summary>
-	/// Registers the prefabs of the skill bar, the repair highlight, the airship's effects and the wreck.
+	/// Registers the prefabs of the repair highlight, the airship's effects and the wreck.
 	/// </summary>
 
 	static public void RegisterPrefabs ()
 	{
-		Engine.RegisterPrefab("Prefabs/Skill Icon", SkillIcon);
 		Engine.RegisterPrefab("Prefabs/Ground Highlight", delegate() { return Marker("Ground Highlight"); });
 		Engine.RegisterPrefab("Prefabs/Takeoff Effect", delegate() { return Follower("Takeoff Effect"); });
 		Engine.RegisterPrefab("Prefabs/Landing Effect", delegate() { return Follower("Landing Effect"); });
@@ -23,54 +21,16 @@ static public class RegionCombat
 	}
 
 	/// <summary>
-	/// The skill bar in the region's UI and the wrecks in the region.
+	/// The wrecks in the region.
 	/// </summary>
 
-	static public void Build (GameObject root)
-	{
-		SkillBar(root);
-		Wrecks();
-	}
-
-	/// <summary>
-	/// The skill bar: a grid that the bar fills with one icon per skill of the player's ship.
-	/// </summary>
-
-	static void SkillBar (GameObject root)
-	{
-		UIWidget bar = Ui.Add<UIWidget>(root, "Skill Bar");
-		UISkillBar sb = bar.gameObject.AddComponent<UISkillBar>();
-		sb.grid = Ui.Add<UIGrid>(bar.gameObject, "Grid");
-		sb.iconPrefab = Resources.Load<GameObject>("Prefabs/Skill Icon");
-	}
-
-	/// <summary>
-	/// The wrecks of the region, placed by PlaceShipWrecks over the whole terrain once it exists.
-	/// </summary>
-
-	static void Wrecks ()
+	static public void Build ()
 	{
 		GameObject go = new GameObject("Ship Wrecks");
 		PlaceShipWrecks place = go.AddComponent<PlaceShipWrecks>();
 		place.shipWrecks = new GameObject[] { Resources.Load<GameObject>("Prefabs/Shipwreck") };
 		place.layerMask = (1 << LayerMask.NameToLayer("Default")) | (1 << LayerMask.NameToLayer("Hull"));
 		go.AddComponent<WreckPlacement>().place = place;
-	}
-
-	/// <summary>
-	/// One icon of the skill bar: the skill's picture, its cooldown fill and its name.
-	/// </summary>
-
-	static GameObject SkillIcon ()
-	{
-		GameObject go = new GameObject("Skill Icon");
-		go.layer = 5;
-		go.AddComponent<BoxCollider>();
-		UISkillIcon icon = go.AddComponent<UISkillIcon>();
-		icon.icon = Ui.Add<UISprite>(go, "Icon");
-		icon.cooldown = Ui.Add<UISprite>(go, "Cooldown");
-		icon.label = Ui.Label(go, "Label");
-		return go;
 	}
 
 	/// <summary>

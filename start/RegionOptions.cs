@@ -56,8 +56,9 @@ static public class RegionOptions
 		UIPanel menu = Ui.Panel(root, "Menu");
 		menu.gameObject.AddComponent<PauseWhenEnabled>();
 		Ui.Label(menu.gameObject, "Title", "Menu");
-		UIGameWindow.instance.menu = menu;
-		UIGameWindow.instance.inventory = Ui.Add<UIWidget>(root, "Inventory").gameObject;
+		UIGameWindow gw = root.GetComponentInChildren<UIGameWindow>(true);
+		gw.menu = menu;
+		gw.inventory = Ui.Add<UIWidget>(root, "Inventory").gameObject;
 
 		// The skill bar, its icons made from the player's ship's skills
 		UISkillBar bar = Ui.Child(root, "Skill Bar", false).AddComponent<UISkillBar>();

@@ -73,6 +73,7 @@ static public class RegionScene
 		gc.shipCamera = sc;
 		RegionOptions.Environment();
 
+		RegionCombat.Build();
 		BuildUI(sc);
 	}
 
@@ -113,8 +114,6 @@ static public class RegionScene
 		pan.onChange.Add(new EventDelegate(sc, "SetPanCamera"));
 		RegionHud.Build(root);
 		RegionOptions.Build(root);
-
-		RegionCombat.Build(root);
 
 		RegionTown.Build(root);
 
