@@ -73,6 +73,7 @@ static public class RegionScene
 		gc.shipCamera = sc;
 		RegionOptions.Environment();
 
+		RegionCombat.Build();
 		BuildUI(sc);
 	}
 
@@ -114,7 +115,6 @@ static public class RegionScene
 		RegionHud.Build(root);
 		RegionOptions.Build(root);
 
-		RegionCombat.Build(root);
 		RegionPlayers.Build(root);
 
 		RegionTown.Build(root);
