@@ -215,8 +215,8 @@ public class GameZone : TNBehaviour
 
 	static public void UpdateChannelInfo (bool isLeavingZone = false)
 	{
-		updateChannelInfo = false;
 		if (!isReady || TNManager.channelID == 10000) return;
+		updateChannelInfo = false;
 
 		byte[] factions = new byte[8];
 

@@ -30,9 +30,10 @@ public class CaptureTests : IDisposable
 	/// picks the zone "x y" of seed 4242 and presses Play.
 	/// </summary>
 
-	static GameShip Enter (string name, string zone)
+	static GameShip Enter (string name, string zone, params string[] options)
 	{
 		TestGame.Boot();
+		UnityEngine.Random.seed = 1;
 		string saved = Path.Combine(AppContext.BaseDirectory, "../../../Players", name + ".player");
 
 		if (File.Exists(saved))
@@ -46,10 +47,53 @@ public class CaptureTests : IDisposable
 		foreach (string f in new string[] { "mNextChoice", "mNextRespawnCheck" })
 			typeof(MyPlayer).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
 
-		TestGame.Input("type UI Root/Main Menu/Username " + name, "click UI Root/Main Menu/Create", "wait 2",
-			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",
+		TestGame.Input("type UI Root/Main Menu/Username " + name, "click UI Root/Main Menu/Create", "wait 2");
+		TestGame.Input(options);
+		TestGame.Input("click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",
 			"click UI Root/World Map/Map/" + zone, "wait 0.5", "click UI Root/World Map/Play", "wait 5");
 		return MyPlayer.myShip;
+	}
+
+	/// <summary>
+	/// The world options of an easy world: the lowest challenge and damage (the host's sliders).
+	/// </summary>
+
+	static readonly string[] Resources = { "gold", "wood", "stone", "powder" };
+
+	static readonly string[] Easy = { "slide UI Root/World Options/Challenge 0", "slide UI Root/World Options/Damage 0" };
+
+	/// <summary>
+	/// The town whose berth is nearest the point.
+	/// </summary>
+
+	static GameTown TownAt (float x, float z)
+	{
+		GameTown best = null;
+
+		for (int i = 0; i < GameTown.list.size; ++i)
+		{
+			GameTown t = GameTown.list[i];
+			if (best == null || Vector3.Distance(t.respawnPos, new Vector3(x, 0f, z)) < Vector3.Distance(best.respawnPos, new Vector3(x, 0f, z))) best = t;
+		}
+		return best;
+	}
+
+	/// <summary>
+	/// Steers the ship with the mouse (left button held, the pointer put back over the point each
+	/// second) until it is within 4 units of the point, at most the given seconds.
+	/// </summary>
+
+	static void SailTo (float x, float z, int seconds)
+	{
+		string point = "mouse " + x + " 0 " + z;
+		TestGame.Input(point, "down Mouse0");
+
+		for (int i = 0; i < seconds && MyPlayer.myShip != null; ++i)
+		{
+			if (GameTools.GetFlatSqrDistance(MyPlayer.myShip.position, new Vector3(x, 0f, z)) < 16f) break;
+			TestGame.Input("wait 1", point);
+		}
+		TestGame.Input("up Mouse0");
 	}
 
 	/// <summary>
@@ -96,5 +140,52 @@ public class CaptureTests : IDisposable
 		TestGame.Input("click UI Root/HUD/Flag", "click " + Popup + "The Republic");
 		Assert.Matches("Please wait [0-9]+ seconds", TestGame.Input("screen"));
 		Assert.Equal(0, ship.factionID);
+	}
+
+	[Fact]
+	public void Job21StayingAtAPirateBerthCapturesAndPlundersTheTown ()
+	{
+		// The Crown's region with three pirate towns, in an easy world
+		GameShip ship = Enter("Bob", "5 0", Easy);
+		Assert.Equal(1, ship.factionID);
+		Assert.Equal(new byte[] { 3, 2, 0, 0, 0, 0, 0, 0 }, GameWorld.region.factions);
+		GameTown town = TownAt(44.5f, 98.5f);
+		Assert.Equal(0, town.factionID);
+		int[] before = new int[4];
+		for (int i = 0; i < 4; ++i) before[i] = MyPlayer.GetResource(Resources[i]);
+
+		// The ship starts docked at another pirate town, whose guard tower is in range: no progress
+		GameTown guarded = TownAt(-16f, 41f);
+		TestGame.Input("wait 2");
+		Assert.True(guarded.dock.HasShip(ship));
+		Assert.True(ship.enemiesNearby);
+		Assert.Equal(1f, guarded.GetComponent<CapturableTown>().control);
+
+		// Sail (the mouse steering) north, east, then to the pirate town's berth, and stay
+		SailTo(-16f, 70f, 15);
+		SailTo(30f, 85f, 20);
+		SailTo(44.5f, 98.5f, 15);
+		Assert.True(town.dock.HasShip(ship), ship.position + " " + ship.health);
+		TestGame.Input("wait 10");
+		Assert.True(town.GetComponent<CapturableTown>().control < 1f);
+		for (int i = 0; i < 40 && town.factionID == 0; ++i) TestGame.Input("wait 1");
+		string screen = TestGame.Input("screen");
+		Assert.Equal(1, town.factionID);
+		Assert.Contains(town.name + " was captured by The Crown", screen);
+		Assert.Equal(new byte[] { 2, 3, 0, 0, 0, 0, 0, 0 }, GameWorld.region.factions);
+		for (int i = 0; i < 4; ++i) Assert.True(MyPlayer.GetResource(Resources[i]) > before[i], Resources[i]);
+
+		// Half the time the townsfolk ask to join another faction at peace with the captor: Yes
+		// gives it the town
+		if (screen.Contains("The townsfolk wish to join"))
+		{
+			screen = TestGame.Input("click UI Root/Dialog/Panel/Yes", "wait 1", "screen");
+			Assert.NotEqual(1, town.factionID);
+			Assert.Equal(1, GameWorld.region.factions[town.factionID]);
+
+			// (The embassy's line is followed at once by the flag the standing with it unlocks)
+			Assert.Contains("Flag: " + GameConfig.GetFactionName(town.factionID), screen);
+			Assert.Contains(town.factionID, MyPlayer.unlockedFactions);
+		}
 	}
 }
