@@ -188,4 +188,38 @@ public class CaptureTests : IDisposable
 			Assert.Contains(town.factionID, MyPlayer.unlockedFactions);
 		}
 	}
+
+	[Fact]
+	public void Job22AnEmbassyThenAContestedArea ()
+	{
+		// A region of the Crown's four towns, no pirate town; the player has The Republic's flag too
+		GameShip ship = Enter("Flagger", "6 0", Easy);
+		Assert.Equal(1, ship.factionID);
+		GameObject button = GameObject.Find("UI Root/Zone Control").GetComponent<UIZoneControl>().contestButton.gameObject;
+
+		// Every town is the Crown's: no button, even with the mouse at the top of the screen
+		TestGame.Input("mouse 640 700", "wait 1");
+		Assert.False(button.activeInHierarchy);
+
+		// Docked at the Crown's town under the Republic's flag: the embassy is offered
+		TestGame.Input("click UI Root/HUD Root/Clickable UI Target(Clone)/Collider", "wait 0.5");
+		GameTown town = MyPlayer.dockedTown;
+		Assert.NotNull(town);
+		TestGame.Input("click UI Root/HUD/Flag", "click " + Popup + "The Republic", "mouse 640 360", "wait 1");
+		Assert.True(button.activeInHierarchy);
+		Assert.Contains("Establish an Embassy", TestGame.Input("screen"));
+		string screen = TestGame.Input("click UI Root/Zone Control/Contest", "click UI Root/Dialog/Panel/Yes", "wait 0.5", "screen");
+		Assert.Equal(2, town.factionID);
+		Assert.Contains(town.name + " is now part of The Republic", screen);
+
+		// Now the Republic holds a town here: with the mouse at the top, the area can be contested
+		TestGame.Input("wait 4", "mouse 640 700", "wait 1");
+		Assert.True(button.activeInHierarchy);
+		screen = TestGame.Input("screen");
+		Assert.Contains("Contest the Area", screen);
+		screen = TestGame.Input("click UI Root/Zone Control/Contest", "click UI Root/Dialog/Panel/Yes", "wait 1.5", "screen");
+		Assert.True(GameZone.isContested);
+		Assert.Matches("Contested area: 4:5[0-9]", screen);
+		Assert.Equal(GameConfig.Reaction.Hostile, GameConfig.GetReaction(1, 2));
+	}
 }
