@@ -1739,7 +1739,7 @@ public abstract class GameUnit : TNBehaviour
 	/// Show some local HUD text.
 	/// </summary>
 
-	public void AddHudText (string message, Color color, float duration, bool localized = false)
+	public void AddHudText (string message, Color color, float duration, bool localized = true)
 	{
 		tno.Send("OnHT", Target.All, message, color, duration, localized);
 	}
