@@ -135,7 +135,8 @@ static public class Prefabs
 		GameObject pennant = Ui.Child(sail.gameObject, "Pennant");
 		pennant.transform.localPosition = new Vector3(0f, 2f, 0f);
 		Mesh flag = new Mesh();
-		flag.vertices = new Vector3[] { Vector3.zero, Vector3.up, Vector3.back, new Vector3(0f, 1f, -1f) };
+		flag.vertices = new Vector3[] { Vector3.zero, new Vector3(0f, 0.4f, 0f), new Vector3(0.8f, 0.2f, 0f) };
+		flag.triangles = new int[] { 0, 1, 2 };
 		pennant.AddComponent<SkinnedMeshRenderer>().sharedMesh = flag;
 		pennant.AddComponent<ShipPennant>();
 		Ui.Add<ShipCameraTarget>(go, "Camera Target").transform.localPosition = new Vector3(0f, 1f, 0f);
