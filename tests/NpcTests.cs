@@ -1,6 +1,5 @@
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 /// <summary>
 /// Jobs 28 to 30: NPC ships hired, bribed, dismissed and controlled; the AI's raids, adversaries
@@ -11,8 +10,6 @@ using Xunit.Abstractions;
 public class NpcTests : System.IDisposable
 {
 	const string List = "UI Root/Game Window/Popup/Drop-down List/";
-	ITestOutputHelper mOut;
-	public NpcTests (ITestOutputHelper o) { mOut = o; }
 
 	/// <summary>
 	/// Leaves no world map behind for the tests that follow.
@@ -56,17 +53,6 @@ public class NpcTests : System.IDisposable
 	/// </summary>
 
 	static string Say (string text) { return TestGame.Input("type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input", "screen"); }
-
-	void Dump ()
-	{
-		mOut.WriteLine("t=" + Time.time + " me=" + (MyPlayer.myShip ? MyPlayer.myShip.position.ToString() : "-") + " gold=" + MyPlayer.gp);
-		for (int i = 0; i < GameShip.list.size; ++i)
-		{
-			GameShip s = GameShip.list[i];
-			AIShip ai = s.ai;
-			mOut.WriteLine(s.name + " f=" + s.factionID + " pos=" + s.position + " xp=" + s.xp + " combat=" + s.isInCombat + " ai=" + (ai != null ? ai.state + " follow=" + ai.followTarget + " ctl=" + ai.control : "-"));
-		}
-	}
 
 	[Fact]
 	public void HireDismissBribeAndControl ()
@@ -142,5 +128,84 @@ public class NpcTests : System.IDisposable
 		TestGame.Input("click " + List + Localization.Get("Release"), "wait 0.5");
 		Assert.Null(npc.ai.control);
 		Assert.Null(MyPlayer.ship);
+	}
+
+	/// <summary>
+	/// The floating crates, the item each holds (null for resources) by position.
+	/// </summary>
+
+	static System.Collections.Generic.List<FloatingLoot> Crates ()
+	{
+		System.Collections.Generic.List<FloatingLoot> list = new System.Collections.Generic.List<FloatingLoot>();
+		foreach (FloatingLoot fl in (System.Collections.IEnumerable)Object.FindObjectsOfType(typeof(FloatingLoot))) list.Add(fl);
+		return list;
+	}
+
+	[Fact]
+	public void DieRespawnLootAndBlueprints ()
+	{
+		// Hunter's saved player has counted 9 kills of frigates, whose blueprints a new player
+		// lacks
+		TestGame.Boot();
+		System.IO.Directory.CreateDirectory(TestGame.Documents("Players"));
+		System.IO.File.Copy(System.IO.Path.Combine(System.AppContext.BaseDirectory, "../../../Players/Hunter.player"), TestGame.Documents("Players/Hunter.player"));
+		GameZone.id = -1;
+		foreach (string f in new string[] { "mNextChoice", "mNextRespawnCheck" })
+			typeof(MyPlayer).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0f);
+		TestGame.Input("type UI Root/Main Menu/Username Hunter", "click UI Root/Main Menu/Create", "wait 2",
+			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",
+			"click UI Root/World Map/Map/0 0", "wait 0.5", "click UI Root/World Map/Play", "wait 5");
+		GameShip me = MyPlayer.myShip;
+
+		// A shipment bought at the home town, then the ship sunk with /die: the cargo is lost
+		TestGame.Input("click UI Root/HUD Root/Clickable UI Target(Clone)", "wait 0.1");
+		GameTown home = MyPlayer.dockedTown;
+		string good = null;
+		foreach (TownResource res in home.production) if (good == null || home.GetFinalProductionOffer(res.name, 1f) < home.GetFinalProductionOffer(good, 1f)) good = res.name;
+		string shipment = Localization.Format("Shipment of", Localization.Get(good));
+		TestGame.Input("click UI Root/Town/Cargo/Page/List/" + good + "/Buy", "hold D 2", "hold W 4", "hold Space 2");
+		Assert.Equal(shipment, MyPlayer.GetEquippedItem("Cargo").name);
+		Assert.Contains(Localization.Format("Something lost", shipment), Say("/die"));
+		float died = Time.time;
+		Assert.False(me.isActive);
+		Assert.Null(MyPlayer.GetEquippedItem("Cargo"));
+
+		// 8 seconds later the cargo floats where the ship sank
+		TestGame.Input("wait 8.5");
+		FloatingLoot cargo = Crates().Find(delegate (FloatingLoot fl) { return fl.item != null && fl.item.name == shipment; });
+		Assert.NotNull(cargo);
+		Assert.True(GameTools.GetFlatDistance(cargo.transform.position, me.position) < 1f);
+
+		// The respawn: 14 seconds after the death the player is ready, the team manager picks the
+		// closest town that is not hostile and the new ship is at its berth
+		while (MyPlayer.myShip == me || MyPlayer.myShip == null) TestGame.Input("wait 0.25");
+		Assert.InRange(Time.time - died, 14f, 16f);
+		GameTown at = null;
+		for (int i = 0; i < GameTown.list.size; ++i) if (Vector3.Distance(GameTown.list[i].respawnPos, MyPlayer.myShip.position) < 0.5f) at = GameTown.list[i];
+		Assert.True(at != null, MyPlayer.myShip.position.ToString());
+		Assert.NotEqual(GameConfig.Reaction.Hostile, GameConfig.GetReaction(at.factionID, 2));
+		Assert.True(MyPlayer.myShip.isActive);
+
+		// Sailed (here: put) next to the crate, the ship picks its cargo up again
+		MyPlayer.myShip.transform.position = cargo.transform.position;
+		TestGame.Input("wait 0.5");
+		Assert.Equal(shipment, MyPlayer.GetEquippedItem("Cargo").name);
+		Assert.DoesNotContain(cargo, Crates());
+
+		// A kill in sight of the player's ship of a kind whose blueprints the player lacks, with 9
+		// such kills counted, unlocks them: an allied frigate (of a higher challenge, summoned beside
+		// the player as /summon does) sunk as a broadside or IWIN sinks it
+		GameShip npc = null;
+		for (int i = 0; i < 30 && npc == null; ++i)
+		{
+			npc = GameShip.Find(GameShip.CreateRandom(MyPlayer.myShip.position + new Vector3(6f, 0f, 0f), 0f, 2, 0, 12));
+			if (npc.prefabName != "Frigate") { npc.DestroySelf(); npc = null; }
+		}
+		TestGame.Input("wait 1");
+		Assert.False(MyPlayer.IsUnlocked("Frigate Blueprints"));
+		npc.AdjustHP(-1f, 0f, null);
+		Assert.Contains(Localization.Format("Unlock Blueprints", Localization.Get("Frigate")), NGUIText.StripSymbols(TestGame.Input("wait 0.1", "screen")));
+		Assert.True(MyPlayer.IsUnlocked("Frigate Blueprints"));
+		Assert.Equal(10, TNManager.playerDataNode.GetChild("Counters").GetChild<int>("Frigate"));
 	}
 }

@@ -9,7 +9,9 @@ namespace UnityEngine
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
 	/// <summary>
-	/// Animation data. Placeholder clips last one second.
+	/// Animation data. Placeholder clips last one second; "Ship Death" (the sinking, after which the
+	/// game destroys the ship, and whose art outlasts the cargo and loot the sinking ship drops up to
+	/// 10.6 seconds after its death) lasts 12 seconds.
 	/// </summary>
 
 	public sealed class AnimationClip : Object
@@ -18,7 +20,7 @@ namespace UnityEngine
 
 		public AnimationClip () { }
 
-		public float length { get { return mLength; } }
+		public float length { get { return (mName == "Ship Death") ? 12f : mLength; } }
 		public WrapMode wrapMode = WrapMode.Default;
 		public bool legacy = true;
 	}
