@@ -2017,7 +2017,7 @@ public class GameTown : GameUnit
 				for (int i = 0; i < owner.production.size; ++i)
 				{
 					var prod = owner.production[i];
-					if (prod.name == target) return (prod.count > 1);
+					if (prod.count > 1) return true;
 				}
 				return false;
 			}

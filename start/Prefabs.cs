@@ -174,6 +174,7 @@ static public class Prefabs
 		GameObject pieces = Ui.Child(go, "Pieces");
 		dock.pieceRoot = pieces.transform;
 		for (int i = 0; i < 4; ++i) Ui.Child(pieces, "Pier " + i).AddComponent<MeshRenderer>();
+		RegionQuests.Berth(go, dock.berthDistance);
 		return go;
 	}
 

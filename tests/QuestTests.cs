@@ -1,0 +1,137 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs 25 to 27: quests taken from a town's board, tracked in the quest log and completed or
+/// failed. Each test hosts as Bob, enters zone 0 0 of seed 4242 and docks at the home town through
+/// its overlay, as the start does; another town's berth is reached by placing the ship there.
+/// </summary>
+
+public class QuestTests : System.IDisposable
+{
+	const string Town = "UI Root/Town/";
+	const string Dock = "click UI Root/HUD Root/Clickable UI Target(Clone)";
+	const string Board = Town + "Quests/Page/List/";
+
+	/// <summary>
+	/// Leaves no world map behind for the tests that follow (a GameWorld clears it as it wakes).
+	/// </summary>
+
+	public void Dispose ()
+	{
+		Engine.Reset();
+		new GameObject("World").AddComponent<GameWorld>();
+		Engine.Reset();
+	}
+
+	/// <summary>
+	/// Boots, hosts, enters the region and docks at the town the ship starts at.
+	/// </summary>
+
+	static void EnterDocked ()
+	{
+		RegionTests.Enter("4242", "0 0");
+		TestGame.Input(Dock, "wait 0.1");
+		Assert.NotNull(MyPlayer.dockedTown);
+	}
+
+	/// <summary>
+	/// Places the ship at the town's berth, then runs the lines.
+	/// </summary>
+
+	static string SailTo (GameTown town, params string[] lines)
+	{
+		MyPlayer.myShip.transform.position = town.dock.respawnPos;
+		MyPlayer.myShip.transform.rotation = Quaternion.Euler(0f, town.dock.respawnAngle, 0f);
+		return TestGame.Input(lines);
+	}
+
+	/// <summary>
+	/// The first town offering a quest of the type.
+	/// </summary>
+
+	static GameTown Offering (string type)
+	{
+		foreach (GameTown t in GameTown.list)
+			foreach (GameTown.QuestEntry e in t.quests) if (e.data.name == type) return t;
+		return null;
+	}
+
+	[Fact]
+	public void ADeliveryIsAcceptedTrackedAndCompletedAtItsTargetsBerth ()
+	{
+		EnterDocked();
+		GameTown source = Offering("QuestDelivery");
+		string screen = SailTo(source, "wait 0.5", Dock, "wait 0.1", "click " + Town + "Quests", "wait 0.1",
+			"click " + Board + "QuestDelivery/Accept", "wait 0.5", "screen");
+
+		// The scroll in the hold, the quest on the ship, its objective in the log and tracked
+		QuestDelivery q = MyPlayer.myShip.GetComponent<QuestDelivery>();
+		Assert.NotNull(q);
+		Assert.Contains("Objective updated: " + q.objectiveText, screen);
+		Assert.Equal("Item - Scroll", MyPlayer.equipment.GetChild<PlayerItem>("Cargo0").icon);
+		Assert.Contains(Localization.Format("Reach X", q.target), UIQuestLog.instance.label.text);
+		GameTown target = GameTown.Find(q.target);
+		Assert.Equal(target, MyPlayer.target);
+
+		// At the target's berth: the rewards paid, the source's task count down, reputation +1
+		int gold = MyPlayer.GetResource("gold"), tasks = source.tasksNeeded;
+		int goldReward = q.rewards.GetChild<int>("gold");
+		int rep = MyPlayer.GetReputation(source.factionID);
+		screen = SailTo(target, "wait 0.2", "screen");
+		// (The status bar's "Quest complete" gives way in the same frame to the gold's line)
+		Assert.Contains("+" + goldReward + " (G)", screen);
+		Assert.Null(MyPlayer.myShip.GetComponent<QuestDelivery>());
+		Assert.Null(MyPlayer.equipment.GetChild<PlayerItem>("Cargo0"));
+		Assert.Equal(gold + goldReward, MyPlayer.GetResource("gold"));
+		Assert.Equal(tasks - 1, source.tasksNeeded);
+		Assert.Equal(rep + 1, MyPlayer.GetReputation(source.factionID));
+		Assert.Equal(Localization.Get("No quests"), UIQuestLog.instance.label.text);
+	}
+
+	/// <summary>
+	/// A quest entry of the type as the town's board holds it before it is offered.
+	/// </summary>
+
+	static GameTown.QuestEntry Template (string type)
+	{
+		GameTown.QuestEntry e = new GameTown.QuestEntry();
+		e.data = GameConfig.data.GetChild("Quests").GetChild(type).Clone();
+		return e;
+	}
+
+	[Fact]
+	public void TradeIsOfferedForAnExcessAndDiscoverForTownsTheShipHasNotSeen ()
+	{
+		EnterDocked();
+		GameTown home = MyPlayer.dockedTown;
+
+		// Trade: valid where the town produces a good in excess (more than one), whatever the target
+		GameTown.QuestEntry trade = Template("QuestTrade");
+		int excess = 0;
+
+		foreach (GameTown t in GameTown.list)
+		{
+			bool any = false;
+			foreach (TownResource res in t.production) any |= res.count > 1;
+			Assert.Equal(any, trade.Validate(t));
+			if (any) ++excess;
+		}
+		Assert.True(excess > 0);
+
+		// Discover: the fog keeps what the ship has revealed; the target is a town not yet seen
+		Assert.True(FOWSystem.IsExplored(home.dockPos));
+		GameTown.QuestEntry discover = Template("QuestDiscover");
+		Assert.True(discover.MakeAvailable(home));
+		GameTown hidden = GameTown.Find(discover.target);
+		Assert.NotEqual(home, hidden);
+		Assert.False(FOWSystem.IsExplored(hidden.respawnPos));
+
+		// Once the ship has been there it stays explored and is offered no more
+		SailTo(hidden, "wait 0.2");
+		SailTo(home, "wait 0.2");
+		Assert.True(FOWSystem.IsExplored(hidden.respawnPos));
+		for (int i = 0; i < 20; ++i)
+			if (discover.MakeAvailable(home)) Assert.NotEqual(hidden.name, discover.target);
+	}
+}
