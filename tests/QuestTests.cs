@@ -134,4 +134,55 @@ public class QuestTests : System.IDisposable
 		for (int i = 0; i < 20; ++i)
 			if (discover.MakeAvailable(home)) Assert.NotEqual(hidden.name, discover.target);
 	}
+
+	/// <summary>
+	/// Docks at the town offering the quest, accepts it and waits for the quest's target unit.
+	/// </summary>
+
+	static T Accept<T> () where T : Quest
+	{
+		SailTo(Offering(typeof(T).ToString()), "wait 0.5", Dock, "wait 0.1", "click " + Town + "Quests", "wait 0.1",
+			"click " + Board + typeof(T) + "/Accept");
+		T q = MyPlayer.myShip.GetComponent<T>();
+		for (int i = 0; i < 20 && q.targetUnit == null; ++i) TestGame.Input("wait 0.5");
+		Assert.NotNull(q.targetUnit);
+		return q;
+	}
+
+	/// <summary>
+	/// Sails up to the ship (a quest's unit is out of harm's way until a player is close) and sinks
+	/// it by the player's hand; the screen after.
+	/// </summary>
+
+	static string Sink (GameUnit unit)
+	{
+		MyPlayer.myShip.transform.position = unit.position + unit.transform.right * 10f;
+		TestGame.Input("wait 0.5");
+		for (int i = 0; i < 20 && unit.isActive; ++i) { unit.AdjustHP(-2f, 0f, MyPlayer.myShip); TestGame.Input("wait 0.5"); }
+		Assert.False(unit.isActive);
+		return TestGame.Input("screen");
+	}
+
+	[Fact]
+	public void SinkingThePirateCompletesItsHuntAndFailsTheOneToBeSubdued ()
+	{
+		EnterDocked();
+		GameShip me = MyPlayer.myShip;
+
+		// The hunted pirate sunk: complete, the XP paid
+		QuestPirate hunt = Accept<QuestPirate>();
+		int xp = MyPlayer.xp;
+		Sink(hunt.targetUnit);
+		Assert.Null(me.GetComponent<QuestPirate>());
+		Assert.True(MyPlayer.xp > xp);
+
+		// The pirate to be brought in alive sunk: "Quest failed", no rewards, the scroll gone
+		QuestSubdue subdue = Accept<QuestSubdue>();
+		int gold = MyPlayer.GetResource("gold");
+		string screen = Sink(subdue.targetUnit);
+		Assert.Contains("Quest failed: ", screen);
+		Assert.Null(me.GetComponent<QuestSubdue>());
+		Assert.Equal(gold, MyPlayer.GetResource("gold"));
+		Assert.Null(MyPlayer.equipment.GetChild<PlayerItem>("Cargo0"));
+	}
 }
