@@ -56,9 +56,7 @@ static public class RegionOptions
 		UIPanel menu = Ui.Panel(root, "Menu");
 		menu.gameObject.AddComponent<PauseWhenEnabled>();
 		Ui.Label(menu.gameObject, "Title", "Menu");
-		UIGameWindow gw = root.GetComponentInChildren<UIGameWindow>(true);
-		gw.menu = menu;
-		gw.inventory = Ui.Add<UIWidget>(root, "Inventory").gameObject;
+		root.GetComponentInChildren<UIGameWindow>(true).menu = menu;
 
 		// The tip (hidden until shown) and the links
 		UIProTip tip = Ui.Child(root, "Pro Tip", false).AddComponent<UIProTip>();

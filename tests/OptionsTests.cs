@@ -22,29 +22,39 @@ public class OptionsTests : System.IDisposable
 	const string P = "UI Root/World Map/";
 
 	/// <summary>
-	/// Leaves no world map and no raised graphics level behind for the tests that follow (a
-	/// GameWorld clears the map as it wakes).
+	/// Leaves no world map, no mods and no raised graphics level behind for the tests that follow
+	/// (a GameWorld clears the map as it wakes).
 	/// </summary>
 
 	public void Dispose ()
 	{
 		GraphicsQuality.level = 0f;
+		ClearMods();
 		Engine.Reset();
 		new GameObject("World").AddComponent<GameWorld>();
 		Engine.Reset();
 	}
 
 	/// <summary>
-	/// Starts the game again on the same documents folder, as a new process would: the game's
-	/// static mod lists and the mod list's "done once" flag start empty.
+	/// Empties the game's static mod lists and the mod list's "done once" flag, as a new process
+	/// has them.
+	/// </summary>
+
+	static void ClearMods ()
+	{
+		foreach (string name in new string[] { "availableMods", "enabledMods", "assemblyMods" })
+			((IList)typeof(GlobalManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		typeof(UIModList).GetField("mInitDone", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+	}
+
+	/// <summary>
+	/// Starts the game again on the same documents folder, as a new process would.
 	/// </summary>
 
 	static void Restart ()
 	{
 		Engine.Reset();
-		foreach (string name in new string[] { "availableMods", "enabledMods", "assemblyMods" })
-			((IList)typeof(GlobalManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		typeof(UIModList).GetField("mInitDone", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		ClearMods();
 		GameZone.id = -1;
 		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
 			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
@@ -213,6 +223,13 @@ public class OptionsTests : System.IDisposable
 		AudioSource track = System.Array.Find(GameObject.Find("Music").GetComponents<AudioSource>(), a => a.clip != null);
 		Assert.Equal(0.7f, track.volume, 3);
 
+		// The resolution is applied and kept by Apply, the kept one shown again by Revert
+		TestGame.Input("click " + O + "Resolution", "click " + O + "Resolution/Drop-down List/1920x1080", "click " + O + "Apply",
+			"click " + O + "Resolution", "click " + O + "Resolution/Drop-down List/1366x768", "click " + O + "Revert");
+		Assert.Equal("1920x1080", PlayerPrefs.GetString("Resolution"));
+		Assert.Equal(1920, Screen.width);
+		Assert.Equal("1920x1080", GameObject.Find(O + "Resolution").GetComponent<UIPopupList>().value);
+
 		// The chat's /fps adds the counter to the game manager; /noui hides the HUD and options
 		TestGame.Input("type UI Root/Chat/Input /fps", "submit UI Root/Chat/Input", "wait 1");
 		Assert.Matches("^FPS: [0-9]+$", GlobalManager.instance.GetComponentInChildren<UILabel>().text);
@@ -334,5 +351,20 @@ public class OptionsTests : System.IDisposable
 		TestGame.Input("hold D 2", "hold W 5", "wait 12");
 		Assert.NotEqual(saved, File.ReadAllBytes(TestGame.Documents("Players/Bob.player")));
 		Assert.Equal(first, File.ReadAllBytes(backup));
+	}
+
+	[Fact]
+	public void TheMenuPausesOnlyAGameThisProcessHosts ()
+	{
+		// A client of a server another process runs: the game menu leaves the time running
+		TestGame.Boot();
+		Restart();
+		TestGame.Input("server 5131", "type " + M + "Username Ann", "type " + M + "Address 127.0.0.1:5131",
+			"click " + M + "Connect", "wait 2", "click " + W + "Accept", "wait 1", "type " + P + "Seed 4242", "wait 0.5",
+			"click " + P + "Map/0 0", "wait 0.5", "click " + P + "Play", "wait 5");
+		Assert.Equal("3. Procedural", Application.loadedLevelName);
+		Assert.False(TNServerInstance.isActive);
+		Assert.Contains("Menu", TestGame.Input("hold D 2", "hold W 15", "hold Space 3", "key JoystickButton13", "wait 0.1", "screen"));
+		Assert.Equal(1f, Time.timeScale);
 	}
 }
