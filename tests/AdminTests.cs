@@ -37,19 +37,6 @@ public class AdminTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// What a fresh process has: no region yet, MyPlayer's throttles unset and no input seen yet (the engine reset winds
-	/// the clock back).
-	/// </summary>
-
-	static void Fresh ()
-	{
-		GameZone.id = -1;
-		foreach (string field in new string[] { "mNextChoice", "mNextRespawnCheck" })
-			typeof(MyPlayer).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
-		typeof(Drararix.InputManager).GetField("mLastActive", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
-	}
-
-	/// <summary>
 	/// Boots, hosts as the player (from a saved file with this much experience, if any) and enters zone "0 0" of seed
 	/// 4242.
 	/// </summary>
@@ -58,7 +45,7 @@ public class AdminTests : System.IDisposable
 	{
 		TestGame.Boot();
 		if (xp > 0) SavePlayer(name, xp);
-		Fresh();
+		TestGame.Fresh();
 		TestGame.Input("type UI Root/Main Menu/Username " + name, "click UI Root/Main Menu/Create", "wait 2",
 			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",
 			"click UI Root/World Map/Map/0 0", "wait 0.5", "click UI Root/World Map/Play", "wait 5");
@@ -212,7 +199,6 @@ public class AdminTests : System.IDisposable
 	public void OnAnotherProcesssServerOnlyItsAdminFileGivesAdminRights ()
 	{
 		TestGame.Boot();
-		Fresh();
 		EnterServer();
 		Assert.Equal("3. Procedural", Application.loadedLevelName);
 
@@ -231,7 +217,6 @@ public class AdminTests : System.IDisposable
 		// Started again with the key in its admin file: the key gives the rights, and /grow and /takeover (not for a
 		// hosted world) change the nearest town
 		TestGame.Boot();
-		Fresh();
 		Directory.CreateDirectory(TestGame.Documents("ServerConfig"));
 		File.WriteAllText(TestGame.Documents("ServerConfig/admin.txt"), Steam.steamID + "\n");
 		EnterServer();

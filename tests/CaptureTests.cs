@@ -42,11 +42,6 @@ public class CaptureTests : IDisposable
 			File.Copy(saved, TestGame.Documents("Players/" + name + ".player"));
 		}
 
-		// What a fresh process has: no region yet, and MyPlayer's throttles unset
-		GameZone.id = -1;
-		foreach (string f in new string[] { "mNextChoice", "mNextRespawnCheck" })
-			typeof(MyPlayer).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
-
 		TestGame.Input("type UI Root/Main Menu/Username " + name, "click UI Root/Main Menu/Create", "wait 2");
 		TestGame.Input(options);
 		TestGame.Input("click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",

@@ -29,12 +29,6 @@ public class ChatTests : System.IDisposable
 	{
 		TestGame.Boot();
 
-		// What a fresh process has: no region yet, MyPlayer's throttles unset, the graphics level
-		// not read yet from the (fresh) preferences
-		GameZone.id = -1;
-		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
-			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
-		typeof(GraphicsQuality).GetField("mLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 
 		TestGame.Input("type UI Root/Main Menu/Username Bob", "click UI Root/Main Menu/Create", "wait 2",
 			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",

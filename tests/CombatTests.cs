@@ -43,11 +43,6 @@ public class CombatTests : IDisposable
 			File.Copy(saved, TestGame.Documents("Players/" + name + ".player"));
 		}
 
-		// What a fresh process has: no region yet, MyPlayer's throttles unset, the mouse in use
-		GameZone.id = -1;
-		UICamera.currentScheme = UICamera.ControlScheme.Mouse;
-		foreach (string f in new string[] { "mNextChoice", "mNextRespawnCheck" })
-			typeof(MyPlayer).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
 
 		TestGame.Input("type UI Root/Main Menu/Username " + name, "click UI Root/Main Menu/Create", "wait 2",
 			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",

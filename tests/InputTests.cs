@@ -30,9 +30,6 @@ public class InputTests : System.IDisposable
 	static void Host ()
 	{
 		TestGame.Boot();
-		GameZone.id = -1;
-		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
-			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
 		TestGame.Input("type UI Root/Main Menu/Username Bob", "click UI Root/Main Menu/Create", "wait 2");
 	}
 

@@ -149,9 +149,6 @@ public class NpcTests : System.IDisposable
 		TestGame.Boot();
 		System.IO.Directory.CreateDirectory(TestGame.Documents("Players"));
 		System.IO.File.Copy(System.IO.Path.Combine(System.AppContext.BaseDirectory, "../../../Players/Hunter.player"), TestGame.Documents("Players/Hunter.player"));
-		GameZone.id = -1;
-		foreach (string f in new string[] { "mNextChoice", "mNextRespawnCheck" })
-			typeof(MyPlayer).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0f);
 		TestGame.Input("type UI Root/Main Menu/Username Hunter", "click UI Root/Main Menu/Create", "wait 2",
 			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",
 			"click UI Root/World Map/Map/0 0", "wait 0.5", "click UI Root/World Map/Play", "wait 5");

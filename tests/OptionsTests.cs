@@ -29,22 +29,10 @@ public class OptionsTests : System.IDisposable
 	public void Dispose ()
 	{
 		GraphicsQuality.level = 0f;
-		ClearMods();
+		TestGame.Fresh();
 		Engine.Reset();
 		new GameObject("World").AddComponent<GameWorld>();
 		Engine.Reset();
-	}
-
-	/// <summary>
-	/// Empties the game's static mod lists and the mod list's "done once" flag, as a new process
-	/// has them.
-	/// </summary>
-
-	static void ClearMods ()
-	{
-		foreach (string name in new string[] { "availableMods", "enabledMods", "assemblyMods" })
-			((IList)typeof(GlobalManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		typeof(UIModList).GetField("mInitDone", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 	}
 
 	/// <summary>
@@ -54,10 +42,7 @@ public class OptionsTests : System.IDisposable
 	static void Restart ()
 	{
 		Engine.Reset();
-		ClearMods();
-		GameZone.id = -1;
-		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
-			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+		TestGame.Fresh();
 		Scenes.Register();
 		Application.LoadLevel(0);
 		Engine.Run(1f);

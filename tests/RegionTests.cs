@@ -29,11 +29,6 @@ public class RegionTests : System.IDisposable
 	{
 		TestGame.Boot();
 
-		// What a fresh process has: no region yet, and MyPlayer's throttles of the ship choice and
-		// of the respawn check unset (they hold Time.time values, which the engine reset winds back)
-		GameZone.id = -1;
-		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
-			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
 
 		TestGame.Input("type UI Root/Main Menu/Username Bob", "click UI Root/Main Menu/Create", "wait 2",
 			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed " + seed, "wait 0.5");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -20,15 +21,46 @@ static public class TestGame
 	static public void Boot ()
 	{
 		Engine.Reset();
-		UICamera.lastWorldPosition = Vector3.zero;
-		GameConfig.ResetFactionData();
-		Localization.ClearReplacements();
+
+		// A new machine: no stats or achievements kept by Steam
+		foreach (string stats in new string[] { "mInts", "mFloats", "mAchievements" })
+		{
+			object kept = typeof(Steam).GetField(stats, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			kept.GetType().GetMethod("Clear").Invoke(kept, null);
+		}
+		Fresh();
 		string docs = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(docs);
 		Environment.SetEnvironmentVariable("GAME_DOCUMENTS", docs);
 		Scenes.Register();
 		Application.LoadLevel(0);
 		Engine.Run(1f);
+	}
+
+	/// <summary>
+	/// The game's static state as a new process has it (after the engine's reset, which winds the
+	/// clock back): the game's own generator seeded (from the clock in the game; fixed here so that
+	/// a run repeats, as the engine's reset does for Random), no faction edits or replaced texts, no
+	/// mods found or loaded, no region yet, MyPlayer's throttles and the last input unset, the
+	/// graphics level not read yet, the mouse in use and the pointer's last world position.
+	/// </summary>
+
+	static public void Fresh ()
+	{
+		BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+		typeof(GameConfig).GetField("mRand", flags).SetValue(null, new RandomGenerator(1u));
+		GameConfig.ResetFactionData();
+		Localization.ClearReplacements();
+		foreach (string list in new string[] { "availableMods", "enabledMods", "assemblyMods" })
+			((System.Collections.IList)typeof(GlobalManager).GetField(list, flags).GetValue(null)).Clear();
+		typeof(UIModList).GetField("mInitDone", flags).SetValue(null, false);
+		GameZone.id = -1;
+		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
+			typeof(MyPlayer).GetField(name, flags).SetValue(null, 0f);
+		typeof(Drararix.InputManager).GetField("mLastActive", flags).SetValue(null, 0f);
+		typeof(GraphicsQuality).GetField("mLoaded", flags).SetValue(null, false);
+		UICamera.currentScheme = UICamera.ControlScheme.Mouse;
+		UICamera.lastWorldPosition = Vector3.zero;
 	}
 
 	/// <summary>

@@ -34,9 +34,6 @@ public class TownTests : System.IDisposable
 	static GameTown EnterDocked (int gold = 0)
 	{
 		TestGame.Boot();
-		GameZone.id = -1;
-		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
-			typeof(MyPlayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
 
 		if (gold > 0)
 		{
