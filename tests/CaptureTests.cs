@@ -49,6 +49,9 @@ public class CaptureTests : IDisposable
 
 		TestGame.Input("type UI Root/Main Menu/Username " + name, "click UI Root/Main Menu/Create", "wait 2");
 		TestGame.Input(options);
+
+		// A world at peace, as the host's PvP toggle gives it (the flag is kept for the run)
+		if (GameConfig.alwaysAtWar) TestGame.Input("click UI Root/World Options/PvP");
 		TestGame.Input("click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",
 			"click UI Root/World Map/Map/" + zone, "wait 0.5", "click UI Root/World Map/Play", "wait 5");
 		return MyPlayer.myShip;
@@ -165,7 +168,7 @@ public class CaptureTests : IDisposable
 		SailTo(-16f, 70f, 15);
 		SailTo(30f, 85f, 20);
 		SailTo(44.5f, 98.5f, 15);
-		Assert.True(town.dock.HasShip(ship), ship.position + " " + ship.health);
+		Assert.True(ship != null && town.dock.HasShip(ship), "challenge " + GameZone.challengeLevel + " damage " + GameConfig.damageMultiplier + " war " + GameConfig.alwaysAtWar + " pirates " + GameConfig.piratePresence);
 		TestGame.Input("wait 10");
 		Assert.True(town.GetComponent<CapturableTown>().control < 1f);
 		for (int i = 0; i < 40 && town.factionID == 0; ++i) TestGame.Input("wait 1");
@@ -221,5 +224,52 @@ public class CaptureTests : IDisposable
 		Assert.True(GameZone.isContested);
 		Assert.Matches("Contested area: 4:5[0-9]", screen);
 		Assert.Equal(GameConfig.Reaction.Hostile, GameConfig.GetReaction(1, 2));
+	}
+
+	[Fact]
+	public void CaptureRulesTownSizeOwnFactionAndTheWarTimerAndLock ()
+	{
+		// The Crown's region with three pirate towns; The Republic holds none here nor next door
+		Enter("Bob", "5 0", Easy);
+
+		// Capture speed: 20 seconds plus 4 per town size, so bigger towns take longer
+		for (int i = 0; i < GameTown.list.size; ++i)
+		{
+			GameTown t = GameTown.list[i];
+			Assert.Equal(20 + 4 * t.townSize, t.GetComponent<CapturableTown>().secondsToCapture);
+		}
+
+		// Who may capture to their own faction: pirates always, the Crown here, not the Republic
+		Assert.True(GameZone.CanCaptureToOwn(0));
+		Assert.True(GameZone.CanCaptureToOwn(1));
+		Assert.False(GameZone.CanCaptureToOwn(2));
+		Assert.Equal(1, GameZone.GetCaptureFaction(1, 0, 1f));
+		Assert.Equal(-1, GameZone.GetCaptureFaction(2, 0, 1f));
+		Assert.Equal(0, GameZone.GetCaptureFaction(0, 1, 1f));
+
+		// The owner only restores lost control; a faction at peace leaves the town to its owner
+		Assert.Equal(1, GameZone.GetCaptureFaction(1, 1, 0.5f));
+		Assert.Equal(-1, GameZone.GetCaptureFaction(1, 1, 1f));
+		Assert.Equal(1, GameZone.GetCaptureFaction(2, 1, 1f));
+
+		// The war: 5 minutes, each capture adds its capture time, the factions are hostile
+		GameZone.BeginContest();
+		TestGame.Input("wait 0.1");
+		Assert.InRange(GameZone.contestedTime, 299f, 300f);
+		GameZone.IncreaseWarTimer(44);
+		Assert.InRange(GameZone.contestedTime, 343f, 344f);
+		Assert.Equal(GameConfig.Reaction.Hostile, GameConfig.GetReaction(1, 2));
+		Assert.True(GameZone.isInCombat);
+
+		// With only one faction besides the pirates holding towns, the war ends at once and the
+		// area is locked for 10 minutes: peace again, and the label names the dominant faction (the
+		// pirates, who hold three of the five towns)
+		GameZone.EndWarIfPossible();
+		TestGame.Input("wait 0.1");
+		Assert.False(GameZone.isContested);
+		Assert.InRange(GameZone.contestedTime, -600f, -599f);
+		Assert.Equal(GameConfig.Reaction.Neutral, GameConfig.GetReaction(1, 2));
+		string screen = TestGame.Input("mouse 640 700", "wait 1.5", "screen");
+		Assert.Contains("Pirates holds this area for 9:5", screen);
 	}
 }

@@ -29,6 +29,10 @@ public class OptionsTests : System.IDisposable
 	public void Dispose ()
 	{
 		GraphicsQuality.level = 0f;
+
+		// No mod stays loaded for the tests that follow
+		foreach (string name in new string[] { "availableMods", "enabledMods", "assemblyMods" })
+			((IList)typeof(GlobalManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		Engine.Reset();
 		new GameObject("World").AddComponent<GameWorld>();
 		Engine.Reset();
@@ -289,11 +293,13 @@ public class OptionsTests : System.IDisposable
 	public void Job43_TheTipLinksAndHelp ()
 	{
 		Enter();
-		// The region held by no faction: its tip replaces the welcome tip
-		Assert.Contains(Localization.Get("ProTip30"), TestGame.Input("screen"));
-		TestGame.Input("click UI Root/Pro Tip/Text/Close", "wait 0.5");
-		Assert.Equal(1, PlayerPrefs.GetInt("ProTip30"));
+		// The region is held by the player's faction (its town counts reach the channel): the
+		// welcome tip shows, not the tip of a region held by no faction
+		Assert.Contains(Localization.Get("ProTip0"), TestGame.Input("screen"));
 		Assert.DoesNotContain(Localization.Get("ProTip30"), TestGame.Input("screen"));
+		TestGame.Input("click UI Root/Pro Tip/Text/Close", "wait 0.5");
+		Assert.Equal(1, PlayerPrefs.GetInt("ProTip0"));
+		Assert.DoesNotContain(Localization.Get("ProTip0"), TestGame.Input("screen"));
 
 		Assert.Contains("_Wiki\n",
 			Console("click UI Root/Useful Links", "click UI Root/Useful Links/Drop-down List/Wiki"));
