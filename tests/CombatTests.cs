@@ -97,6 +97,18 @@ public class CombatTests : IDisposable
 		return me.position;
 	}
 
+	/// <summary>
+	/// The nearest wreck to the ship.
+	/// </summary>
+
+	static Shipwreck NearestWreck (GameShip me)
+	{
+		Shipwreck best = null;
+		foreach (Shipwreck w in Shipwreck.list)
+			if (best == null || Vector3.Distance(w.position, me.position) < Vector3.Distance(best.position, me.position)) best = w;
+		return best;
+	}
+
 	static T Skill<T> () where T : GameSkill { return MyPlayer.myShip.GetComponent<T>(); }
 
 	[Fact]
@@ -176,5 +188,139 @@ public class CombatTests : IDisposable
 		Assert.Contains("Deflect", screen);
 		Assert.True(me.HasBuff<BuffDeflect>());
 		Assert.True(me.GetStat(GameTools.statArmor) > armor);
+	}
+
+	[Fact]
+	public void Job16AirshipFliesTheDivingSuitSalvagesAndIwinSinksThePirates ()
+	{
+		// The Zeppelin, unlocked in the saved player, over the wreck nearest to its berth (the
+		// README sails there)
+		GameAirShip me = (GameAirShip)Enter("Ann");
+		Shipwreck wreck = NearestWreck(me);
+		Assert.NotNull(wreck);
+		me.transform.position = new Vector3(wreck.position.x + 3f, 0f, wreck.position.z);
+		TestGame.Input("wait 2");
+
+		// The diving suit (the starter item of an exploring nation): two stone, times 1.75
+		int loot = FloatingLoot.count;
+		string screen = TestGame.Input("click " + Bar + "SkillDivingSuit", "screen");
+		Assert.Contains("-4 (S)", screen);
+		TestGame.Input("wait 3");
+		Assert.True(FloatingLoot.count > loot);
+		Assert.False(wreck.canBeSalvaged);
+
+		// Take off: the takeoff effect follows the ship; the icon now offers the landing
+		Assert.Contains("Fly", TestGame.Input("screen"));
+		TestGame.Input("click " + Bar + "SkillAirShip", "wait 1");
+		Assert.True(me.isFlying);
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(FollowTarget)));
+		Assert.Contains("Land", TestGame.Input("wait 4", "screen"));
+		Assert.True(me.position.y > 1f);
+		TestGame.Input("click " + Bar + "SkillAirShip", "wait 5");
+		Assert.False(me.isFlying);
+		Assert.True(me.position.y < 0.5f);
+
+		// IWIN: the counter of seconds in combat stands at 599, as after ten minutes of fighting
+		// (not saved with the player, nor reached in a short run); a pirate comes in sight
+		typeof(GamePlayer).GetField("mCombatSeconds", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GamePlayer.me, 599);
+		GameShip pirate = Chase(me);
+		screen = null;
+		for (int i = 0; i == 0 || (i < 20 && Skill<SkillIWIN>() == null); ++i) screen = TestGame.Input("wait 0.5", "screen");
+		Assert.NotNull(Skill<SkillIWIN>());
+		Assert.Contains("A special skill is ready", screen);
+
+		int xp = MyPlayer.GetResource("xp");
+		// Usable once more than 600 seconds are counted
+		Assert.False(Skill<SkillIWIN>().isUsable);
+		TestGame.Input("wait 1.5");
+		screen = TestGame.Input("click " + Bar + "SkillIWIN", "screen");
+		Assert.Contains("-35 (W)", screen);
+		Assert.False(pirate.isActive);
+		TestGame.Input("wait 1");
+		Assert.Null(Skill<SkillIWIN>());
+		Assert.True(MyPlayer.GetResource("xp") > xp);
+	}
+
+	[Fact]
+	public void Job17SpawnProtectionAndASkillsBuffTakeEffectAndExpire ()
+	{
+		// The harbour's protection at spawn: damage is held off until it ends, ten seconds on
+		GameShip me = Enter("Bob", "0 0");
+		Assert.True(me.HasBuff<BuffInvulnerable>());
+		me.AdjustHP(-0.3f, 0f, null);
+		Assert.Equal(1f, me.health);
+		TestGame.Input("wait 6");
+		Assert.False(me.HasBuff<BuffInvulnerable>());
+		me.AdjustHP(-0.3f, 0f, null);
+		Assert.True(me.health < 1f);
+
+		// Deflect's buff, through the unit's synced list: shown as it comes, the armor raised for
+		// the talent's four seconds, then taken off the list and the armor back
+		int armor = me.GetStat(GameTools.statArmor);
+		Assert.Contains("Deflect", TestGame.Input("click " + Bar + "SkillDeflect", "screen"));
+		Assert.True(me.GetStat(GameTools.statArmor) > armor);
+		TestGame.Input("wait 4.5");
+		Assert.False(me.HasBuff<BuffDeflect>());
+		Assert.Equal(armor, me.GetStat(GameTools.statArmor));
+	}
+
+	[Fact]
+	public void SkillCostsCooldownsAndRefusals ()
+	{
+		GameShip me = Enter("Bob", "0 0");
+		SkillFog fog = Skill<SkillFog>();
+		SkillDeflect deflect = Skill<SkillDeflect>();
+
+		// Costs: the zone's multiplier (1 at challenge level 0), the world's option, the utility
+		// buff's 20% off, and never below 1
+		Assert.Equal(3, fog.requiredResources[0].value);
+		TestGame.Input("type UI Root/Chat/Input /set skillCostMultiplier=2", "submit UI Root/Chat/Input");
+		Assert.Equal(6, fog.requiredResources[0].value);
+		me.AddBuff("BuffUtility", 60f);
+		TestGame.Input("wait 0.5");
+		Assert.Equal(5, fog.requiredResources[0].value);
+		TestGame.Input("type UI Root/Chat/Input /set skillCostMultiplier=0.05", "submit UI Root/Chat/Input");
+		Assert.Equal(1, fog.requiredResources[0].value);
+		TestGame.Input("type UI Root/Chat/Input /set skillCostMultiplier=1", "submit UI Root/Chat/Input");
+		me.RemoveBuff("BuffUtility");
+		TestGame.Input("wait 0.5");
+
+		// Cooldown: Deflect's 18 seconds; the icon fills with the part left; a click meanwhile
+		// does nothing
+		TestGame.Input("click " + Bar + "SkillDeflect", "wait 6");
+		int wood = MyPlayer.GetResource("wood");
+		UISprite fill = GameObject.Find(Bar + "SkillDeflect").GetComponent<UISkillIcon>().cooldown;
+		Assert.True(deflect.isOnCooldown);
+		Assert.InRange(fill.fillAmount, 0.6f, 0.7f);
+		TestGame.Input("click " + Bar + "SkillDeflect");
+		Assert.Equal(wood, MyPlayer.GetResource("wood"));
+		TestGame.Input("wait 12.5");
+		Assert.False(deflect.isOnCooldown);
+		Assert.Equal(0f, fill.fillAmount);
+
+		// Not usable: a combat skill out of combat, a peace skill with nothing to mend
+		TestGame.Input("click " + Bar + "SkillAimedVolley");
+		Assert.Null(GameSkill.activeSkill);
+		Assert.False(Skill<SkillAimedVolley>().isOnCooldown);
+		Assert.False(Skill<SkillRepair>().isUsable);
+
+		// The fog barrel: too far, or onto land, says why and spends nothing
+		Vector3 far = Water(me, 20f);
+		string screen = TestGame.Input("click " + Bar + "SkillFog", Mouse(far), "wait 0.2", "key Mouse0", "screen");
+		Assert.Contains("Too far", screen);
+		Assert.Equal(7, MyPlayer.GetResource("powder"));
+		Assert.Equal(fog, GameSkill.activeSkill);
+
+		// Escape puts it away; used twice, it leaves too little powder to come out again
+		TestGame.Input("key Escape");
+		Assert.Null(GameSkill.activeSkill);
+		string use = Mouse(Water(me, 9f));
+		TestGame.Input("click " + Bar + "SkillFog", use, "wait 0.2", "key Mouse0", "wait 16");
+		TestGame.Input("click " + Bar + "SkillFog", use, "wait 0.2", "key Mouse0", "wait 16");
+		Assert.Equal(1, MyPlayer.GetResource("powder"));
+		Assert.False(fog.isUsable);
+		TestGame.Input("click " + Bar + "SkillFog");
+		Assert.Null(GameSkill.activeSkill);
+		Assert.Null(GameTarget.instance);
 	}
 }
