@@ -119,6 +119,7 @@ static public class RegionScene
 
 		RegionTown.Build(root);
 		RegionCapture.Build(root);
+		RegionTalents.Build(root);
 
 		// The widgets' colliders stay out of the ships' way
 		root.transform.position = new Vector3(0f, 1000f, 0f);

@@ -54,7 +54,7 @@ public class AdminTests : System.IDisposable
 	/// 4242.
 	/// </summary>
 
-	static void Enter (string name, int xp = 0)
+	static internal void Enter (string name, int xp = 0)
 	{
 		TestGame.Boot();
 		if (xp > 0) SavePlayer(name, xp);

@@ -1,0 +1,63 @@
+using TNet;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Job 33: the talent window, spending and respec, and the HUD's XP, resource and name labels; then the rules they
+/// rest on. The player starts from a saved file holding the XP (saved through the game's own save).
+/// </summary>
+
+public class TalentTests : System.IDisposable
+{
+	const string Dock = "click UI Root/HUD Root/Clickable UI Target(Clone)";
+
+	public void Dispose ()
+	{
+		Engine.Reset();
+		new GameObject("World").AddComponent<GameWorld>();
+		Engine.Reset();
+	}
+
+	static string Text (string path) { return GameObject.Find(path).GetComponent<UILabel>().text; }
+
+	/// <summary>
+	/// Job 33: the pad's button 9 opens the talent window with the point; spending it raises the hull and the player
+	/// file keeps it; respec is refused at sea and costs its gold while docked; the HUD's labels.
+	/// </summary>
+
+	[Fact]
+	public void SpendAndRespec ()
+	{
+		AdminTests.Enter("Tal", 60);
+		Assert.Equal("(XP) 60 / 120", Text("UI Root/HUD/XP"));
+		Assert.Equal("(G) 250", Text("UI Root/HUD/gold"));
+		Assert.Equal("(P) 15", Text("UI Root/HUD/powder"));
+		Assert.Equal("Tal", Text("UI Root/HUD/Name"));
+		int hull = MyPlayer.myShip.GetStat(GameTools.statHull);
+
+		TestGame.Input("key JoystickButton8", "wait 0.5");
+		Assert.Equal("(TP) 1/1", Text("UI Root/Talents/Points"));
+		Assert.False(GameObject.Find("UI Root/Talents").transform.Find("Respec").gameObject.activeSelf);
+		TestGame.Input("click UI Root/Talents/Hull", "click UI Root/Talents/Damage");
+		Assert.Equal("(TP) 0/1", Text("UI Root/Talents/Points"));
+		Assert.Equal("1/5", Text("UI Root/Talents/Hull/Number"));
+		Assert.Equal("0/5", Text("UI Root/Talents/Damage/Number"));
+
+		// Closing saves the point: the stat rises and the file keeps it
+		TestGame.Input("key JoystickButton8", "wait 0.5");
+		Assert.True(MyPlayer.myShip.GetStat(GameTools.statHull) > hull);
+		DataNode saved = DataNode.Read(TestGame.Documents("Players/Tal.player"));
+		Assert.Equal(1, saved.GetChild("Talents").GetChild<int>("Hull"));
+
+		// Respec at sea is refused; docked it costs 1 gold and frees the point
+		string screen = TestGame.Input("key JoystickButton8", "wait 0.5", "click UI Root/Talents/Respec", "screen");
+		Assert.Contains("You must be docked", screen);
+		Assert.Equal("1/5", Text("UI Root/Talents/Hull/Number"));
+		TestGame.Input("key JoystickButton8", Dock, "wait 0.1", "key JoystickButton8", "wait 0.2", "key JoystickButton8",
+			"wait 0.2", "click UI Root/Talents/Respec", "wait 0.2");
+		Assert.NotNull(MyPlayer.dockedTown);
+		Assert.Equal("(TP) 1/1", Text("UI Root/Talents/Points"));
+		Assert.Equal("0/5", Text("UI Root/Talents/Hull/Number"));
+		Assert.Equal("(G) 249", Text("UI Root/HUD/gold"));
+	}
+}
