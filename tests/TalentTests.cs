@@ -60,4 +60,31 @@ public class TalentTests : System.IDisposable
 		Assert.Equal("0/5", Text("UI Root/Talents/Hull/Number"));
 		Assert.Equal("(G) 249", Text("UI Root/HUD/gold"));
 	}
+
+	/// <summary>
+	/// The rules: points from XP (50 XP for the first, each next point 20 + 10 per point more), the cap of 750 TP
+	/// (the window shows the capped points of the uncapped level), and the respec cost by the saved points.
+	/// </summary>
+
+	[Fact]
+	public void PointsCapAndRespecCost ()
+	{
+		AdminTests.Enter("Rules", 856568001);
+		Assert.Equal(750, MyPlayer.talentPoints);
+		TestGame.Input("key JoystickButton8", "wait 0.5");
+		Assert.Equal("(TP) 750/800", Text("UI Root/Talents/Points"));
+
+		foreach (int[] c in new int[][] { new int[] { 9, 1 }, new int[] { 10, 1000 }, new int[] { 30, 7500 }, new int[] { 70, 35000 } })
+		{
+			MyPlayer.SetTalentPoints("Hull", c[0]);
+			TestGame.Input("key JoystickButton8", "key JoystickButton8", "wait 0.2");
+			Assert.Equal("Reset talents (" + c[1] + ")", Text("UI Root/Talents/Respec/Label"));
+		}
+
+		foreach (int[] c in new int[][] { new int[] { 50, 0 }, new int[] { 51, 1 }, new int[] { 120, 1 }, new int[] { 121, 2 } })
+		{
+			MyPlayer.xp = c[0];
+			Assert.Equal(c[1], MyPlayer.talentPoints);
+		}
+	}
 }
