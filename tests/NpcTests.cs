@@ -208,4 +208,54 @@ public class NpcTests : System.IDisposable
 		Assert.True(MyPlayer.IsUnlocked("Frigate Blueprints"));
 		Assert.Equal(10, TNManager.playerDataNode.GetChild("Counters").GetChild<int>("Frigate"));
 	}
+
+	[Fact]
+	public void RaidAdversarySpeechAndNpcRespawn ()
+	{
+		RegionTests.Enter("4242", "2 0");
+		GameShip me = MyPlayer.myShip;
+		bool raid = false, attacked = false, speech = false;
+		string screens = "";
+		GameShip adversary = null;
+
+		// Over a minute and a half the zone runs by itself
+		for (int t = 0; t < 120 && !(raid && attacked && adversary != null && speech); ++t)
+		{
+			TestGame.Input("wait 1");
+			raid |= TeamManager.pirateRaidInProgress || me.GetComponent<QuestRaid>() != null;
+			for (int i = 0; i < GameShip.list.size; ++i)
+			{
+				GameShip s = GameShip.list[i];
+				if (s.factionID == 0 && s.ai != null && s.ai.state == AIShip.State.Combat) attacked = true;
+				if (s.adversary != 0) adversary = s;
+			}
+			string screen = TestGame.Input("screen");
+			speech |= System.Text.RegularExpressions.Regex.IsMatch(screen, "\n'[^\n]+'\n");
+			screens += screen;
+		}
+
+		// A raid: pirates spawn and attack; the adversary notice in the chat and the adversary's
+		// ship; speech over the ships
+		Assert.True(raid);
+		Assert.True(attacked);
+		Assert.NotNull(adversary);
+		Assert.Equal(MyPlayer.id, adversary.adversary);
+		Assert.Contains(Localization.Get("Adversary notice"), screens);
+		Assert.True(speech);
+
+		// An allied NPC sunk (as a pirate's broadside sinks it): the team manager sends a new one
+		// out of a town of its faction
+		GameShip ally = null;
+		System.Collections.Generic.List<GameShip> before = new System.Collections.Generic.List<GameShip>();
+		for (int i = 0; i < GameShip.list.size; ++i) before.Add(GameShip.list[i]);
+		foreach (GameShip s in before) if (s.factionID == 2 && s.player == null && s.isActive) ally = s;
+		ally.AdjustHP(-1f, 0f, null);
+		GameShip fresh = null;
+		for (int t = 0; t < 60 && fresh == null; ++t)
+		{
+			TestGame.Input("wait 1");
+			for (int i = 0; i < GameShip.list.size; ++i) if (GameShip.list[i].factionID == 2 && GameShip.list[i].player == null && !before.Contains(GameShip.list[i])) fresh = GameShip.list[i];
+		}
+		Assert.NotNull(fresh);
+	}
 }
