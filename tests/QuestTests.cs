@@ -77,13 +77,18 @@ public class QuestTests : System.IDisposable
 		// At the target's berth: the rewards paid, the source's task count down, reputation +1
 		int gold = MyPlayer.GetResource("gold"), tasks = source.tasksNeeded;
 		int goldReward = q.rewards.GetChild<int>("gold");
+
+		// A reward outside 0 to 200000 (as a mod's Config could give) is granted as nothing
+		int wood = MyPlayer.GetResource("wood");
+		q.rewards.SetChild("wood", 300000);
 		int rep = MyPlayer.GetReputation(source.factionID);
-		screen = SailTo(target, "wait 0.2", "screen");
-		// (The status bar's "Quest complete" gives way in the same frame to the gold's line)
-		Assert.Contains("+" + goldReward + " (G)", screen);
+		// (The status bar's "Quest complete" gives way in the same frame to the gold's line, and that
+		// to "Discovered" where the town is new)
+		SailTo(target, "wait 0.2");
 		Assert.Null(MyPlayer.myShip.GetComponent<QuestDelivery>());
 		Assert.Null(MyPlayer.equipment.GetChild<PlayerItem>("Cargo0"));
 		Assert.Equal(gold + goldReward, MyPlayer.GetResource("gold"));
+		Assert.Equal(wood, MyPlayer.GetResource("wood"));
 		Assert.Equal(tasks - 1, source.tasksNeeded);
 		Assert.Equal(rep + 1, MyPlayer.GetReputation(source.factionID));
 		Assert.Equal(Localization.Get("No quests"), UIQuestLog.instance.label.text);
