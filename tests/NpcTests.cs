@@ -220,12 +220,19 @@ public class NpcTests : System.IDisposable
 		{
 			TestGame.Input("wait 1");
 			raid |= TeamManager.pirateRaidInProgress || me.GetComponent<QuestRaid>() != null;
+			GameShip pirate = null;
 			for (int i = 0; i < GameShip.list.size; ++i)
 			{
 				GameShip s = GameShip.list[i];
 				if (s.factionID == 0 && s.ai != null && s.ai.state == AIShip.State.Combat) attacked = true;
+				if (s.factionID == 0 && s.ai != null && s.isActive && pirate == null) pirate = s;
 				if (s.adversary != 0) adversary = s;
 			}
+
+			// Where the pirates spawn and sail varies per process (their names and courses come
+			// from name hashes): once they are out and none has met a foe yet, the player's ship
+			// is sailed (here: put) beside one, so that the pirate meets a hostile ship for certain
+			if (!attacked && pirate != null && me.isActive) me.transform.position = pirate.position + new Vector3(4f, 0f, 0f);
 			string screen = TestGame.Input("screen");
 			speech |= System.Text.RegularExpressions.Regex.IsMatch(screen, "\n'[^\n]+'\n");
 			screens += screen;
