@@ -67,6 +67,7 @@ public class NpcTests : System.IDisposable
 		Assert.Single(items);
 		Assert.StartsWith(Localization.Format("Hire for", ""), items[0]);
 		int price = int.Parse(items[0].Substring(items[0].LastIndexOf(' ') + 1));
+		int hire = price;
 		Assert.Contains(items[0], TestGame.Input("screen"));
 		string screen = TestGame.Input("click " + List + items[0], "wait 0.5", "screen");
 		Assert.Equal(gold - price, MyPlayer.gp);
@@ -95,6 +96,11 @@ public class NpcTests : System.IDisposable
 		GameShip other = Npc(0);
 		items = RightClick(other);
 		price = int.Parse(items[0].Substring(items[0].LastIndexOf(' ') + 1));
+
+		// The prices come from the ships' kinds, which vary per process (they are seeded from name
+		// hashes): the gold left is set to fall short of this bribe yet still pay the ally's hire
+		// below, as two bribes would leave it with the usual kinds of ship
+		if (MyPlayer.gp >= price || MyPlayer.gp < hire) MyPlayer.gp = Mathf.Max(hire, price - 1);
 		Assert.True(price > MyPlayer.gp);
 		Assert.Contains(NGUIText.StripSymbols(Localization.Format("Can't afford", GameTools.FormatGold(price, false, true), GameTools.FormatGold(MyPlayer.gp, false, true))),
 			NGUIText.StripSymbols(TestGame.Input("click " + List + items[0], "wait 0.5", "screen")));
