@@ -67,6 +67,7 @@ public class NpcTests : System.IDisposable
 		Assert.Single(items);
 		Assert.StartsWith(Localization.Format("Hire for", ""), items[0]);
 		int price = int.Parse(items[0].Substring(items[0].LastIndexOf(' ') + 1));
+		int hire = price;
 		Assert.Contains(items[0], TestGame.Input("screen"));
 		string screen = TestGame.Input("click " + List + items[0], "wait 0.5", "screen");
 		Assert.Equal(gold - price, MyPlayer.gp);
@@ -95,6 +96,11 @@ public class NpcTests : System.IDisposable
 		GameShip other = Npc(0);
 		items = RightClick(other);
 		price = int.Parse(items[0].Substring(items[0].LastIndexOf(' ') + 1));
+
+		// The prices come from the ships' kinds, which vary per process (they are seeded from name
+		// hashes): the gold left is set to fall short of this bribe yet still pay the ally's hire
+		// below, as two bribes would leave it with the usual kinds of ship
+		if (MyPlayer.gp >= price || MyPlayer.gp < hire) MyPlayer.gp = Mathf.Max(hire, price - 1);
 		Assert.True(price > MyPlayer.gp);
 		Assert.Contains(NGUIText.StripSymbols(Localization.Format("Can't afford", GameTools.FormatGold(price, false, true), GameTools.FormatGold(MyPlayer.gp, false, true))),
 			NGUIText.StripSymbols(TestGame.Input("click " + List + items[0], "wait 0.5", "screen")));
@@ -220,12 +226,19 @@ public class NpcTests : System.IDisposable
 		{
 			TestGame.Input("wait 1");
 			raid |= TeamManager.pirateRaidInProgress || me.GetComponent<QuestRaid>() != null;
+			GameShip pirate = null;
 			for (int i = 0; i < GameShip.list.size; ++i)
 			{
 				GameShip s = GameShip.list[i];
 				if (s.factionID == 0 && s.ai != null && s.ai.state == AIShip.State.Combat) attacked = true;
+				if (s.factionID == 0 && s.ai != null && s.isActive && pirate == null) pirate = s;
 				if (s.adversary != 0) adversary = s;
 			}
+
+			// Where the pirates spawn and sail varies per process (their names and courses come
+			// from name hashes): once they are out and none has met a foe yet, the player's ship
+			// is sailed (here: put) beside one, so that the pirate meets a hostile ship for certain
+			if (!attacked && pirate != null && me.isActive) me.transform.position = pirate.position + new Vector3(4f, 0f, 0f);
 			string screen = TestGame.Input("screen");
 			speech |= System.Text.RegularExpressions.Regex.IsMatch(screen, "\n'[^\n]+'\n");
 			screens += screen;
