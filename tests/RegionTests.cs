@@ -129,7 +129,11 @@ public class RegionTests : System.IDisposable
 	{
 		ZoneData zone = NearSouthEdge();
 		ZoneData south = GameWorld.GetZone(zone.x, zone.y - 1);
-		Assert.Contains(Localization.Get("Leaving area"), TestGame.Input("hold W 2", "screen"));
+		// Under sail, the line shows while the ship is past the edge (after about two seconds, by a
+		// fraction of a metre: waited for rather than timed)
+		TestGame.Input("hold W 2");
+		for (int i = 0; i < 30 && MyPlayer.myShip.position.z > -ZoneCreator.terrainSize * 0.5f - 0.6f; ++i) TestGame.Input("wait 0.1");
+		Assert.Contains(Localization.Get("Leaving area"), TestGame.Input("screen"));
 		TestGame.Input("hold W 4", "wait 1");
 		Assert.Equal(south.id, TNManager.channelID);
 		Assert.NotNull(MyPlayer.myShip);
