@@ -1785,7 +1785,9 @@ public class GamePlayer : TNBehaviour
 		}
 
 		if (level > 2) scripts.Add(typeof(SkillChainShot), true);
-		if (shouldHaveIWIN) scripts.Add(typeof(SkillIWIN), true);
+		// Kept from the very second RecordCombatTime grants it (the 600th of combat), though usable
+		// only past it: a sync in that second no longer takes the skill just granted away
+		if (mCombatSeconds >= 600) scripts.Add(typeof(SkillIWIN), true);
 		if (GameZone.regionType == GameZone.RegionType.Battle) scripts.Add(typeof(SkillBuildTown), true);
 
 		DataNode talents = data.GetChild("Talents");
