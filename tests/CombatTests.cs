@@ -115,7 +115,8 @@ public class CombatTests : IDisposable
 		GameShip pirate = Chase(me);
 		float hp = pirate.health;
 		string screen = null;
-		for (int i = 0; i < 30 && pirate.health == hp; ++i) screen = TestGame.Input("wait 1", "screen");
+		// Until it is lower (a pirate's friends mend it out of combat, so a change may be a rise)
+		for (int i = 0; i < 30 && pirate.health >= hp; ++i) screen = TestGame.Input("wait 1", "screen");
 		Assert.True(pirate.health < hp, "pirate " + pirate.health);
 		Assert.Matches(@"(?m)^-\d+\r?$", screen);
 
