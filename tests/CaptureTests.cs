@@ -95,6 +95,21 @@ public class CaptureTests : IDisposable
 	}
 
 	/// <summary>
+	/// Makes the sea certain: the team manager paused (no NPC ship respawns at towns, no pirate
+	/// raids) and every NPC ship taken out of the region, as their courses and fights vary from run
+	/// to run (ship names, stats and courses are seeded from per-process string hashes).
+	/// </summary>
+
+	static void ClearTheSea ()
+	{
+		TeamManager.instance.isPaused = true;
+		List<GameShip> npcs = new List<GameShip>();
+		for (int i = 0; i < GameShip.list.size; ++i) if (GameShip.list[i].player == null) npcs.Add(GameShip.list[i]);
+		foreach (GameShip npc in npcs) npc.DestroySelf();
+		TestGame.Input("wait 0.1");
+	}
+
+	/// <summary>
 	/// The chat lines that type and submit the text.
 	/// </summary>
 
@@ -151,6 +166,10 @@ public class CaptureTests : IDisposable
 		Assert.Equal(0, town.factionID);
 		int[] before = new int[4];
 		for (int i = 0; i < 4; ++i) before[i] = MyPlayer.GetResource(Resources[i]);
+
+		// No NPC ships on the way or at the berth: only the player's ship and the towns
+		ClearTheSea();
+		Assert.Equal(1, GameShip.list.size);
 
 		// The ship starts docked at another pirate town, whose guard tower is in range: no progress
 		GameTown guarded = TownAt(-16f, 41f);
