@@ -214,6 +214,10 @@ public class CaptureTests : IDisposable
 		Assert.Equal(1, ship.factionID);
 		GameObject button = GameObject.Find("UI Root/Zone Control").GetComponent<UIZoneControl>().contestButton.gameObject;
 
+		// No NPC ships (a pirate in range would put the ship in combat, which hides the button)
+		ClearTheSea();
+		Assert.Equal(1, GameShip.list.size);
+
 		// Every town is the Crown's: no button, even with the mouse at the top of the screen
 		TestGame.Input("mouse 640 700", "wait 1");
 		Assert.False(button.activeInHierarchy);
