@@ -51,21 +51,6 @@ public class ChatTests : System.IDisposable
 
 	static string Tab () { return NGUIText.StripSymbols(GameObject.Find("UI Root/Chat/Tab 1/Text").GetComponent<UILabel>().text); }
 
-	/// <summary>
-	/// Runs the input lines and returns what the game wrote to the console meanwhile (Debug.Log,
-	/// the Steam stand-in's opened pages).
-	/// </summary>
-
-	static string Console (params string[] lines)
-	{
-		TextWriter output = System.Console.Out;
-		StringWriter console = new StringWriter();
-		System.Console.SetOut(console);
-		try { TestGame.Input(lines); }
-		finally { System.Console.SetOut(output); }
-		return console.ToString();
-	}
-
 	[Fact]
 	public void ChannelsAndPrivateMessagesShowInTheTab ()
 	{
@@ -87,7 +72,7 @@ public class ChatTests : System.IDisposable
 		Assert.EndsWith("[Global][Bob]: read the patch notes", Say("/g read the patch notes"));
 		TestGame.Input("mouse 76 8", "click UI Root/Chat/Tab 1/Text");
 		Assert.Equal("/pm Bob: ", UIGameChat.instance.input.value);
-		Assert.Contains("https://patchnotes.example/changelog", Console("mouse 196 8", "click UI Root/Chat/Tab 1/Text"));
+		Assert.Contains("https://patchnotes.example/changelog", TestGame.Console("mouse 196 8", "click UI Root/Chat/Tab 1/Text"));
 
 		// The window as a player's drag left it, then reset
 		UIWidget window = UIGameChat.instance.window;
@@ -128,10 +113,10 @@ public class ChatTests : System.IDisposable
 		// The window's first showing wires the clicks on the links: the profile link of /info
 		// (the line above the last) opens its page only then
 		string profile = "http://steamcommunity.com/profiles/" + Steam.steamID;
-		Assert.DoesNotContain(profile, Console("mouse 100 24", "click UI Root/Chat/Tab 1/Text"));
+		Assert.DoesNotContain(profile, TestGame.Console("mouse 100 24", "click UI Root/Chat/Tab 1/Text"));
 		Assert.EndsWith("\n[Global][Bob]: Hi", Say("/g Hi"));
 		Assert.True(UIGameChat.instance.window.gameObject.activeSelf);
-		Assert.Contains(profile, Console("mouse 100 40", "click UI Root/Chat/Tab 1/Text"));
+		Assert.Contains(profile, TestGame.Console("mouse 100 40", "click UI Root/Chat/Tab 1/Text"));
 
 		// The tab's right-click menu turns a channel off: its lines no longer reach the tab, and the
 		// tab's filter bits keep it (Global is 2)

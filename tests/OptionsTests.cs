@@ -272,21 +272,6 @@ public class OptionsTests : System.IDisposable
 		Assert.Equal("/", chat.value);
 	}
 
-	/// <summary>
-	/// Runs the input lines and returns what they wrote to the console (Steam.OpenURL prints the
-	/// address it opens there).
-	/// </summary>
-
-	static string Console (params string[] lines)
-	{
-		TextWriter prev = System.Console.Out;
-		StringWriter sw = new StringWriter();
-		System.Console.SetOut(sw);
-		try { TestGame.Input(lines); }
-		finally { System.Console.SetOut(prev); }
-		return sw.ToString();
-	}
-
 	[Fact]
 	public void Job43_TheTipLinksAndHelp ()
 	{
@@ -300,10 +285,10 @@ public class OptionsTests : System.IDisposable
 		Assert.DoesNotContain(Localization.Get("ProTip0"), TestGame.Input("screen"));
 
 		Assert.Contains("_Wiki\n",
-			Console("click UI Root/Useful Links", "click UI Root/Useful Links/Drop-down List/Wiki"));
-		Assert.Contains("https://patchnotes.example/notes", Console("click UI Root/Patch Notes"));
+			TestGame.Console("click UI Root/Useful Links", "click UI Root/Useful Links/Drop-down List/Wiki"));
+		Assert.Contains("https://patchnotes.example/notes", TestGame.Console("click UI Root/Patch Notes"));
 		Assert.Contains("-help/edit?usp=sharing\n",
-			Console("type UI Root/Chat/Input /help", "submit UI Root/Chat/Input"));
+			TestGame.Console("type UI Root/Chat/Input /help", "submit UI Root/Chat/Input"));
 		Assert.Contains("Help is available here.", TestGame.Input("wait 0.5", "screen"));
 	}
 

@@ -75,6 +75,21 @@ static public class TestGame
 	}
 
 	/// <summary>
+	/// Runs the input lines and returns what the game wrote to the console meanwhile (Debug.Log,
+	/// the addresses the Steam stand-in opens).
+	/// </summary>
+
+	static public string Console (params string[] lines)
+	{
+		TextWriter output = System.Console.Out;
+		StringWriter console = new StringWriter();
+		System.Console.SetOut(console);
+		try { Input(lines); }
+		finally { System.Console.SetOut(output); }
+		return console.ToString();
+	}
+
+	/// <summary>
 	/// The file's full path in the game's documents folder.
 	/// </summary>
 
