@@ -1222,7 +1222,7 @@ public class UIGameChat : MonoBehaviour
 
 			string regionType = Localization.Get(type == GameZone.RegionType.Questing ? "Questing / Trading" : type.ToString());
 			string msg = Localization.Format("Invite Msg", TNManager.playerName, "(TP) " + level * 3 + " " + regionType);
-			msg += " [url=j:" + channelID + "," + level + "," + (int)GameZone.regionType + "][u]" + Localization.Format("Invite Msg2") + "[/u][/url]";
+			msg += " [url=j:" + channelID + "," + level + "," + (int)type + "][u]" + Localization.Format("Invite Msg2") + "[/u][/url]";
 			GameChat.SendPM(targetPlayerName, msg);
 		}
 		else

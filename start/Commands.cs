@@ -204,6 +204,30 @@ static public class Commands
 	}
 
 	/// <summary>
+	/// The object at the path; where a name holds "/" (a popup entry such as "Questing / Trading"),
+	/// the path's last segments match a child's whole name: "Drop-down List/Questing / Trading".
+	/// </summary>
+
+	static GameObject Resolve (string path)
+	{
+		GameObject go = GameObject.Find(path);
+		string[] parts = path.Split('/');
+
+		for (int i = parts.Length - 1; go == null && i > 0; --i)
+		{
+			GameObject parent = GameObject.Find(string.Join("/", parts, 0, i));
+			string name = string.Join("/", parts, i, parts.Length - i);
+
+			for (int c = 0; parent != null && go == null && c < parent.transform.childCount; ++c)
+			{
+				GameObject child = parent.transform.GetChild(c).gameObject;
+				if (child.name == name && child.activeInHierarchy) go = child;
+			}
+		}
+		return go;
+	}
+
+	/// <summary>
 	/// The longest leading part of the text that names an active object; the rest is returned.
 	/// </summary>
 
@@ -214,7 +238,7 @@ static public class Commands
 		for (int i = words.Length; i > 0; --i)
 		{
 			string path = string.Join(" ", words, 0, i);
-			GameObject go = GameObject.Find(path);
+			GameObject go = Resolve(path);
 
 			if (go != null)
 			{
