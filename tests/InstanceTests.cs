@@ -65,6 +65,39 @@ public class InstanceTests : System.IDisposable
 		TestGame.Input("click " + Dialog + "/Type", "click " + Dialog + "/Type/Drop-down List/" + entry);
 	}
 
+	/// <summary>
+	/// The number of the region's towns the faction holds.
+	/// </summary>
+
+	static int Towns (int faction)
+	{
+		int count = 0;
+		for (int i = 0; i < GameTown.list.size; ++i) if (GameTown.list[i].factionID == faction) ++count;
+		return count;
+	}
+
+	/// <summary>
+	/// Opens the instance of the dialog's type and waits until it is there.
+	/// </summary>
+
+	static void Open (string entry)
+	{
+		TestGame.Input("click UI Root/HUD/Instance");
+		Pick(entry);
+		TestGame.Input("click " + Dialog + "/Accept");
+		Arrive();
+	}
+
+	/// <summary>
+	/// Leaves the instance by the instance button's dialog and waits until the world region is there.
+	/// </summary>
+
+	static void Leave ()
+	{
+		TestGame.Input("click UI Root/HUD/Instance", "click UI Root/Dialog/Panel/Yes");
+		Arrive();
+	}
+
 	[Fact]
 	public void TheDialogOpensACombatInstanceWithItsTownsAndTheButtonLeavesIt ()
 	{
@@ -89,8 +122,11 @@ public class InstanceTests : System.IDisposable
 		int instance = TNManager.channelID;
 		Assert.InRange(instance, 10001, 100010000);
 		Assert.Equal(GameZone.RegionType.Combat, GameZone.regionType);
-		Assert.True(GameTown.list.size > 0);
 		Assert.Equal(world, MyPlayer.regionID);
+
+		// Its towns: one of the player's faction and seven of the pirates
+		Assert.Equal(new int[] { 1, 7 }, new int[] { Towns(MyPlayer.savedFaction), Towns(0) });
+		Assert.Equal(8, GameTown.list.size);
 
 		// A duel is refused inside an instance; an invitation sends the PM with its join link
 		Say("/duel Zed");
@@ -109,5 +145,76 @@ public class InstanceTests : System.IDisposable
 		Arrive();
 		Assert.Equal(world, TNManager.channelID);
 		Assert.Equal(GameZone.RegionType.World, GameZone.regionType);
+	}
+
+	[Fact]
+	public void QuestingAndBattleInstancesLayOutTheirOwnTowns ()
+	{
+		RegionTests.Enter("4242", "0 0");
+		int faction = MyPlayer.savedFaction;
+
+		// Questing: eight towns of the player's faction
+		Open("Questing / Trading");
+		Assert.Equal(GameZone.RegionType.Questing, GameZone.regionType);
+		Assert.Equal(8, Towns(faction));
+		Assert.Equal(8, GameTown.list.size);
+		Leave();
+
+		// Battle: two towns each of two factions other than the pirates, all of size 10
+		Open("Battle");
+		Assert.Equal(GameZone.RegionType.Battle, GameZone.regionType);
+		Assert.Equal(4, GameTown.list.size);
+		int first = GameTown.list[0].factionID;
+		int second = -1;
+		for (int i = 0; i < GameTown.list.size; ++i)
+		{
+			Assert.Equal(10, GameTown.list[i].startingSize);
+			if (GameTown.list[i].factionID != first) second = GameTown.list[i].factionID;
+		}
+		Assert.True(first > 0 && second > 0);
+		Assert.Equal(new int[] { 2, 2 }, new int[] { Towns(first), Towns(second) });
+	}
+
+	[Fact]
+	public void DuelsTravelAloneAndAnInvitationsLinkLeadsToItsInstance ()
+	{
+		RegionTests.Enter("4242", "0 0");
+		int world = TNManager.channelID;
+
+		// In the world region there is no instance to invite to
+		Assert.EndsWith("Unable to invite that player", Say("/invite Bob"));
+
+		// In combat (the harbour's protection over) neither an instance nor a duel is started
+		TestGame.Input("wait 11");
+		MyPlayer.myShip.isInCombat = true;
+		TestGame.Input("click UI Root/HUD/Instance", "click " + Dialog + "/Accept");
+		Assert.Contains("Not possible in combat", TestGame.Input("screen"));
+		TestGame.Input("click UI Root/HUD/Instance");
+		Say("/duel Zed");
+		Assert.Contains("Not while in combat", TestGame.Input("screen"));
+		Assert.Equal(world, TNManager.channelID);
+
+		// Out of combat a duel goes to the channel the name gives, whether anyone has that name or
+		// not: the player alone in a duel region of level 18 without towns
+		TestGame.Input("wait 3");
+		Say("/duel Zed");
+		Arrive();
+		Assert.Equal(10001 + Mathf.Abs("Zed".GetHashCode() % 10000000), TNManager.channelID);
+		Assert.Equal(GameZone.RegionType.Duel, GameZone.regionType);
+		Assert.Equal(18, GameZone.challengeLevel);
+		Assert.Equal(0, GameTown.list.size);
+		Leave();
+		Assert.Equal(world, TNManager.channelID);
+
+		// A duel invitation as another player's client sends it (MyPlayer.Duel's invite): its link
+		// carries the duel's channel, level and type, and clicking it travels to that duel
+		UIGameChat.Invite("Bob", 54321, 18, GameZone.RegionType.Duel);
+		TestGame.Input("wait 0.6");
+		Assert.EndsWith("[Private][Bob]: Bob invites you to join: (TP) 54 Duel. Click here to join", NGUIText.StripSymbols(Tab().text));
+		ClickOnLastLine("Click here");
+		Arrive();
+		Assert.Equal(54321, TNManager.channelID);
+		Assert.Equal(GameZone.RegionType.Duel, GameZone.regionType);
+		Assert.Equal(18, GameZone.challengeLevel);
 	}
 }
