@@ -1559,10 +1559,10 @@ public static class MyPlayer
 			// Private instance channels start at 10001, above the world region range, and go up to
 			// 100010000.
 			int num = 10001 + GameConfig.random.Range(100000000);
+			GameZone.UpdateChannelInfo(true);
 			MyPlayer.SetRegionProperties(num, type);
 			MyPlayer.carryOverKillPoints = 0;
 			MyPlayer.carryOverFollowers = 0;
-			GameZone.UpdateChannelInfo(true);
 			MyPlayer.target = null;
 			DataNode dataNode = MyPlayer.worldData;
 			dataNode.RemoveChild("pos");

@@ -103,6 +103,7 @@ public class InstanceTests : System.IDisposable
 	{
 		RegionTests.Enter("4242", "0 0");
 		int world = TNManager.channelID;
+		Assert.Equal(0, GameZone.challengeLevel);
 
 		// The dialog lists the types a player without 40 TP may open; the saved choice is Combat
 		TestGame.Input("click UI Root/HUD/Instance");
@@ -145,6 +146,9 @@ public class InstanceTests : System.IDisposable
 		Arrive();
 		Assert.Equal(world, TNManager.channelID);
 		Assert.Equal(GameZone.RegionType.World, GameZone.regionType);
+
+		// The world region keeps its own challenge level, not the instance's
+		Assert.Equal(0, GameZone.challengeLevel);
 	}
 
 	[Fact]
@@ -173,6 +177,24 @@ public class InstanceTests : System.IDisposable
 		}
 		Assert.True(first > 0 && second > 0);
 		Assert.Equal(new int[] { 2, 2 }, new int[] { Towns(first), Towns(second) });
+	}
+
+	[Fact]
+	public void FortyTalentPointsOfferAHeroicInstanceLaidOutAsACombatOne ()
+	{
+		// 116401 XP are 40 TP (level 13)
+		AdminTests.Enter("Hero", 116401);
+		Assert.Equal(40, MyPlayer.talentPoints);
+		TestGame.Input("click UI Root/HUD/Instance");
+		UIInstanceDialog dlg = GameObject.Find(Dialog).GetComponent<UIInstanceDialog>();
+		Assert.Equal(new string[] { "Questing / Trading", "Combat", "Heroic", "Battle" }, dlg.popup.items.ToArray());
+		Pick("Heroic");
+		Assert.Equal("Heroic regions are much harder and give better rewards.", dlg.text.text);
+
+		TestGame.Input("click " + Dialog + "/Accept");
+		Arrive();
+		Assert.Equal(GameZone.RegionType.Heroic, GameZone.regionType);
+		Assert.Equal(new int[] { 1, 7 }, new int[] { Towns(MyPlayer.savedFaction), Towns(0) });
 	}
 
 	[Fact]
