@@ -39,7 +39,7 @@ public class QuestTests : System.IDisposable
 	/// Places the ship at the town's berth, then runs the lines.
 	/// </summary>
 
-	static string SailTo (GameTown town, params string[] lines)
+	static internal string SailTo (GameTown town, params string[] lines)
 	{
 		MyPlayer.myShip.transform.position = town.dock.respawnPos;
 		MyPlayer.myShip.transform.rotation = Quaternion.Euler(0f, town.dock.respawnAngle, 0f);
@@ -50,7 +50,7 @@ public class QuestTests : System.IDisposable
 	/// The first town offering a quest of the type.
 	/// </summary>
 
-	static GameTown Offering (string type)
+	static internal GameTown Offering (string type)
 	{
 		foreach (GameTown t in GameTown.list)
 			foreach (GameTown.QuestEntry e in t.quests) if (e.data.name == type) return t;
