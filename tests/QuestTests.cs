@@ -50,7 +50,7 @@ public class QuestTests : System.IDisposable
 	/// The first town offering a quest of the type.
 	/// </summary>
 
-	static internal GameTown Offering (string type)
+	static GameTown Offering (string type)
 	{
 		foreach (GameTown t in GameTown.list)
 			foreach (GameTown.QuestEntry e in t.quests) if (e.data.name == type) return t;
