@@ -39,7 +39,7 @@ public class QuestTests : System.IDisposable
 	/// Places the ship at the town's berth, then runs the lines.
 	/// </summary>
 
-	static string SailTo (GameTown town, params string[] lines)
+	static internal string SailTo (GameTown town, params string[] lines)
 	{
 		MyPlayer.myShip.transform.position = town.dock.respawnPos;
 		MyPlayer.myShip.transform.rotation = Quaternion.Euler(0f, town.dock.respawnAngle, 0f);
