@@ -32,7 +32,7 @@ public class CombatTests : IDisposable
 	/// picks the zone "x y" of seed 4242 and presses Play.
 	/// </summary>
 
-	static GameShip Enter (string name, string zone = "5 6")
+	static internal GameShip Enter (string name, string zone = "5 6")
 	{
 		TestGame.Boot();
 		string saved = Path.Combine(AppContext.BaseDirectory, "../../../Players", name + ".player");

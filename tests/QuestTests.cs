@@ -39,7 +39,7 @@ public class QuestTests : System.IDisposable
 	/// Places the ship at the town's berth, then runs the lines.
 	/// </summary>
 
-	static string SailTo (GameTown town, params string[] lines)
+	static internal string SailTo (GameTown town, params string[] lines)
 	{
 		MyPlayer.myShip.transform.position = town.dock.respawnPos;
 		MyPlayer.myShip.transform.rotation = Quaternion.Euler(0f, town.dock.respawnAngle, 0f);
@@ -159,7 +159,7 @@ public class QuestTests : System.IDisposable
 	/// it by the player's hand; the screen after.
 	/// </summary>
 
-	static string Sink (GameUnit unit)
+	static internal string Sink (GameUnit unit)
 	{
 		MyPlayer.myShip.transform.position = unit.position + unit.transform.right * 10f;
 		TestGame.Input("wait 0.5");
