@@ -41,19 +41,20 @@ public class LetterTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// Right-clicks the item's icon and picks the entry of its menu; the screen after. The entries
-	/// the menu offered are kept in mOffered.
+	/// Right-clicks the item's icon and picks the entry of its menu: the screen after, or null when
+	/// the menu does not offer it.
 	/// </summary>
 
 	static string Choose (string icon, string entry)
 	{
 		TestGame.Input("rclick " + icon);
-		mOffered.Clear();
-		foreach (Transform t in GameObject.Find(Menu.TrimEnd('/')).transform) mOffered.Add(t.name);
-		return mOffered.Contains(entry) ? TestGame.Input("click " + Menu + entry, "wait 0.5", "screen") : null;
+		if (GameObject.Find(Menu + entry) == null) return null;
+		return TestGame.Input("click " + Menu + entry, "wait 0.5", "screen");
 	}
 
-	static List<string> mOffered = new List<string>();
+	/// <summary>
+	/// The icon of the inventory's slot.
+	/// </summary>
 
 	static string Inventory (int slot) { return "UI Root/Inventory/Items/" + slot + "/Item Icon(Clone)"; }
 
@@ -67,6 +68,10 @@ public class LetterTests : System.IDisposable
 		Assert.Equal(town, MyPlayer.dockedTown);
 		return Choose(Cargo0, "Advance");
 	}
+
+	/// <summary>
+	/// A town of the region other than this one.
+	/// </summary>
 
 	static GameTown Other (GameTown town)
 	{
@@ -119,6 +124,10 @@ public class LetterTests : System.IDisposable
 		town.SetProduction(need, 2);
 		TestGame.Input("click UI Root/Town/Cargo", "wait 0.1", "click UI Root/Town/Cargo/Page/List/" + need + "/Buy");
 		Assert.Equal(1, MyPlayer.equipment.GetChild<PlayerItem>("Cargo1").GetStat(need));
+
+		// With both holds full another letter is not opened
+		Assert.Contains(Localization.Get("No cargo space"), Choose(Inventory(1), "Examine"));
+		Assert.NotNull(MyPlayer.inventory.GetChild<PlayerItem>("1"));
 		Choose("UI Root/Inventory/Equipment/Cargo0/Item Icon(Clone)", "Advance");
 		Assert.Null(MyPlayer.myShip.GetComponent<QuestExchange>());
 		Assert.Null(MyPlayer.equipment.GetChild<PlayerItem>("Cargo0"));
