@@ -159,7 +159,7 @@ public class QuestTests : System.IDisposable
 	/// it by the player's hand; the screen after.
 	/// </summary>
 
-	static string Sink (GameUnit unit)
+	static internal string Sink (GameUnit unit)
 	{
 		MyPlayer.myShip.transform.position = unit.position + unit.transform.right * 10f;
 		TestGame.Input("wait 0.5");
