@@ -195,9 +195,8 @@ public class TeamManager : TNBehaviour
 		{
 			GameTown town = GameTown.list[i];
 
-			// Towns whose reaction toward the faction is Neutral are never offered as respawn
-			// points.
-			if (GameConfig.GetReaction(town.factionID, factionID) == GameConfig.Reaction.Neutral) continue;
+			// Towns hostile toward the faction are never offered as respawn points.
+			if (GameConfig.GetReaction(town.factionID, factionID) == GameConfig.Reaction.Hostile) continue;
 
 			if (town.canCreateShips)
 			{

@@ -171,9 +171,11 @@ public class CaptureTests : IDisposable
 		ClearTheSea();
 		Assert.Equal(1, GameShip.list.size);
 
-		// The ship starts docked at another pirate town, whose guard tower is in range: no progress
+		// The ship starts at a Crown town and sails to another pirate town's berth, whose guard
+		// tower is in range: no progress
 		GameTown guarded = TownAt(-16f, 41f);
-		TestGame.Input("wait 2");
+		SailTo(-16f, 41f, 25);
+		TestGame.Input("hold Space 2", "wait 2");
 		Assert.True(guarded.dock.HasShip(ship));
 		Assert.True(ship.enemiesNearby);
 		Assert.Equal(1f, guarded.GetComponent<CapturableTown>().control);

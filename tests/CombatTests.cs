@@ -112,6 +112,19 @@ public class CombatTests : IDisposable
 		GameShip me = Enter("Dan");
 		Assert.Contains("Volley", TestGame.Input("screen"));
 
+		// Sailed (here: put) to the berth of a pirate town where a pirate lies (the pirates set out
+		// from their towns), as the ship of a faction starts at a town of its own
+		Vector3 berth = me.position;
+		float best = float.MaxValue;
+		foreach (GameShip s in GameShip.list)
+			for (int i = 0; i < GameTown.list.size; ++i)
+				if (s.factionID == 0 && s.isActive && GameTown.list[i].factionID == 0 && Vector3.Distance(s.position, GameTown.list[i].respawnPos) < best)
+				{
+					best = Vector3.Distance(s.position, GameTown.list[i].respawnPos);
+					berth = GameTown.list[i].respawnPos;
+				}
+		me.transform.position = berth;
+		TestGame.Input("wait 0.5");
 		GameShip pirate = Chase(me);
 		float hp = pirate.health;
 		string screen = null;

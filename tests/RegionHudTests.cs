@@ -65,7 +65,11 @@ public class RegionHudTests : System.IDisposable
 		RegionTests.Enter("4242", "5 6");
 		Assert.Equal("Bob", MyPlayer.myShip.hud.nameLabel.text);
 
-		// The towns' capture part, which makes their overlays (the ship lies at a pirate town's berth)
+		// The towns' capture part, which makes their overlays (the ship sailed, here put, to a pirate
+		// town's berth)
+		for (int i = 0; i < GameTown.list.size; ++i)
+			if (GameTown.list[i].factionID == 0) MyPlayer.myShip.transform.position = GameTown.list[i].respawnPos;
+		TestGame.Input("wait 0.5");
 		GameTown berth = null;
 		for (int i = 0; i < GameTown.list.size; ++i)
 		{
