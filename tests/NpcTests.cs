@@ -210,6 +210,27 @@ public class NpcTests : System.IDisposable
 		Assert.Contains(Localization.Format("Unlock Blueprints", Localization.Get("Frigate")), NGUIText.StripSymbols(TestGame.Input("wait 0.1", "screen")));
 		Assert.True(MyPlayer.IsUnlocked("Frigate Blueprints"));
 		Assert.Equal(10, TNManager.playerDataNode.GetChild("Counters").GetChild<int>("Frigate"));
+
+		// The wrecks bring loot up by themselves (each first 30 to 240 seconds after the region
+		// begins, then every 2 to 4 minutes): a crate surfaces over a wreck (after the kill's own
+		// loot), and comes aboard there
+		TestGame.Input("wait 8");
+		System.Collections.Generic.List<FloatingLoot> before = Crates();
+		FloatingLoot found = null;
+		for (int t = 0; t < 50 && found == null; ++t)
+		{
+			TestGame.Input("wait 5");
+			foreach (FloatingLoot fl in Crates())
+				foreach (Shipwreck w in Shipwreck.list)
+					if (!before.Contains(fl) && GameTools.GetFlatDistance(fl.transform.position, w.position) < 0.1f) found = fl;
+		}
+		Assert.NotNull(found);
+		NamedInt[] brought = found.resources;
+		int had = (brought != null) ? MyPlayer.GetResource(brought[0].name) : 0;
+		MyPlayer.myShip.transform.position = found.transform.position;
+		TestGame.Input("wait 0.5");
+		Assert.DoesNotContain(found, Crates());
+		if (brought != null) Assert.Equal(had + brought[0].value, MyPlayer.GetResource(brought[0].name));
 	}
 
 	[Fact]
@@ -267,5 +288,207 @@ public class NpcTests : System.IDisposable
 			for (int i = 0; i < GameShip.list.size; ++i) if (GameShip.list[i].factionID == 2 && GameShip.list[i].player == null && !before.Contains(GameShip.list[i])) fresh = GameShip.list[i];
 		}
 		Assert.NotNull(fresh);
+	}
+
+	/// <summary>
+	/// The popup's line offering the hire for that much gold, as the screen shows it.
+	/// </summary>
+
+	static string Hire (int gold) { return NGUIText.StripSymbols(Localization.Format("Hire for", GameTools.FormatGold(gold, false, true))); }
+
+	/// <summary>
+	/// The player's standing with the faction set, as a saved player's world data holds it.
+	/// </summary>
+
+	static void Reputation (int faction, float rep)
+	{
+		MyPlayer.worldData.SetChild("rep" + faction, rep);
+		MyPlayer.CacheRep();
+	}
+
+	[Fact]
+	public void HirePriceFollowsTheReputationRankAndTheKills ()
+	{
+		// The faction 2 home without pirates: the allies lie calm
+		RegionTests.Enter("4242", "0 0");
+		GameShip ally = Npc(2);
+		float diplomacy = MyPlayer.GetDiplomacyEffect();
+
+		// Neutral standing pays the ship's XP, a good one (rank 5, from 2500) 5% less, an admiral
+		// (rank 6, from 10000) nothing; below -50 (rank -1) no ship is for hire
+		Assert.Equal(new string[] { Hire(Mathf.RoundToInt(diplomacy * ally.xp)) }, RightClick(ally));
+		Reputation(2, 2500f);
+		Assert.Equal(new string[] { Hire(Mathf.RoundToInt(0.95f * diplomacy * ally.xp)) }, RightClick(ally));
+		Reputation(2, 10000f);
+		Assert.Equal(new string[] { Hire(0) }, RightClick(ally));
+		Reputation(2, -51f);
+		Assert.Empty(RightClick(ally));
+
+		// More than five kills in the ship's life hire for nothing too (at neutral standing)
+		Reputation(2, 0f);
+		MyPlayer.myShip.killCount = 6;
+		Assert.Equal(new string[] { Hire(0) }, RightClick(ally));
+		MyPlayer.myShip.killCount = 5;
+		Assert.NotEqual(new string[] { Hire(0) }, RightClick(ally));
+	}
+
+	[Fact]
+	public void FollowersAndBribesAreLimited ()
+	{
+		RegionTests.Enter("4242", "2 0");
+		GameShip me = MyPlayer.myShip;
+		GameShip ally = Npc(2), pirate = Npc(0);
+
+		// A ship that follows another ship (as one hired by another player) is not for hire
+		ally.ai.followTarget = Npc(2, ally) ?? GameShip.Find(GameShip.CreateRandom(me.position + new Vector3(0f, 0f, 6f), 0f, 2, 0, 0));
+		Assert.Empty(RightClick(ally));
+		ally.ai.followTarget = null;
+
+		// One follower is below the limit of two: a second ship is still offered
+		TestGame.Input("click " + List + RightClick(ally)[0], "wait 0.5");
+		Assert.Same(me, ally.ai.followTarget);
+		GameShip second = Npc(2, ally) ?? GameShip.Find(GameShip.CreateRandom(me.position + new Vector3(6f, 0f, 0f), 0f, 2, 0, 0));
+		Assert.StartsWith(Localization.Format("Hire for", ""), RightClick(second)[0]);
+		ally.ai.followTarget = null;
+
+		// More than six ships of the factions about (at peace, any faction's, the player's own
+		// included): no pirate is bribed, and no gold is spent
+		int ships = 0;
+		for (int i = 0; i < GameShip.list.size; ++i) if (GameShip.list[i].factionID != 0 && GameShip.list[i].isActive) ++ships;
+		for (; ships < 7; ++ships) GameShip.CreateRandom(me.position + new Vector3(-6f * ships, 0f, 6f), 0f, 2, 0, 0);
+		string[] items = RightClick(pirate);
+		Assert.StartsWith(Localization.Format("Bribe for", ""), items[0]);
+		MyPlayer.gp = 100000;
+		Assert.Contains(Localization.Format("Max ships", 7), TestGame.Input("click " + List + items[0], "wait 0.5", "screen"));
+		Assert.Equal(100000, MyPlayer.gp);
+		Assert.Equal(0, pirate.factionID);
+	}
+
+	/// <summary>
+	/// Waits (bounded) for the player's next ship after the one given sank, keeping the ship given
+	/// (if any) at the berth, and returns the town at whose berth the new ship lies.
+	/// </summary>
+
+	static GameTown Respawned (GameShip sunk, GameShip keep = null, Vector3 berth = default(Vector3))
+	{
+		for (int i = 0; i < 120 && (MyPlayer.myShip == sunk || MyPlayer.myShip == null || !MyPlayer.myShip.isActive); ++i)
+		{
+			if (keep != null) keep.transform.position = berth;
+			TestGame.Input("wait 0.25");
+		}
+		Assert.True(MyPlayer.myShip != sunk && MyPlayer.myShip.isActive);
+		for (int i = 0; i < GameTown.list.size; ++i)
+			if (GameTools.GetFlatDistance(GameTown.list[i].respawnPos, MyPlayer.myShip.position) < 0.5f) return GameTown.list[i];
+		return null;
+	}
+
+	[Fact]
+	public void RespawnsAtTheClosestTownThatIsNotHostileAndFree ()
+	{
+		// The faction 2 home: eight towns of its own, the ship at one's berth
+		RegionTests.Enter("4242", "0 0");
+		GameShip me = MyPlayer.myShip;
+		GameTown home = Respawned(null);
+		GameTown ash = null, north = null;
+		for (int i = 0; i < GameTown.list.size; ++i)
+		{
+			GameTown t = GameTown.list[i];
+			if (t != home && (ash == null || Vector3.Distance(t.respawnPos, home.respawnPos) < Vector3.Distance(ash.respawnPos, home.respawnPos))) ash = t;
+		}
+		for (int i = 0; i < GameTown.list.size; ++i)
+		{
+			GameTown t = GameTown.list[i];
+			if (t != home && t != ash && (north == null || Vector3.Distance(t.respawnPos, ash.respawnPos) < Vector3.Distance(north.respawnPos, ash.respawnPos))) north = t;
+		}
+
+		// The home town passes to a faction at peace (as a liberation gives it): sunk at its
+		// berth, the ship comes back there, a neutral town being open to it (the harbour's
+		// protection over first)
+		home.ChangeFaction(1);
+		Assert.Equal(GameConfig.Reaction.Neutral, GameConfig.GetReaction(1, 2));
+		TestGame.Input("wait 6");
+		Say("/die");
+		Assert.False(me.isActive);
+		Assert.Same(home, Respawned(me));
+
+		// The pirates take it and the town beside it: sunk at its berth again, the ship comes back
+		// at the closest town of its own, and with that town's berth taken (another ship lies there)
+		// at the town closest to that one that is not hostile, never at a pirate berth
+		home.ChangeFaction(0);
+		north.ChangeFaction(0);
+		me = MyPlayer.myShip;
+		GameShip keep = Npc(2);
+		TestGame.Input("wait 11");
+		Say("/die");
+		Assert.False(me.isActive);
+		GameTown at = Respawned(me, keep, ash.respawnPos);
+		Assert.NotNull(at);
+		Assert.NotSame(ash, at);
+		Assert.Equal(2, at.factionID);
+	}
+
+	/// <summary>
+	/// Docks at the town whose berth the ship lies at and buys its cheapest good until the cargo
+	/// is full.
+	/// </summary>
+
+	static void FillTheCargo ()
+	{
+		TestGame.Input("click UI Root/HUD Root/Clickable UI Target(Clone)", "wait 0.1");
+		GameTown town = MyPlayer.dockedTown;
+
+		for (int i = 0; i < MyPlayer.cargoSlots; ++i)
+		{
+			string good = null;
+			foreach (TownResource res in town.production)
+				if (town.GetProduction(res.name) > 0 && (good == null || town.GetFinalProductionOffer(res.name, 1f) < town.GetFinalProductionOffer(good, 1f))) good = res.name;
+			TestGame.Input("click UI Root/Town/Cargo/Page/List/" + good + "/Buy");
+		}
+		Assert.NotNull(MyPlayer.GetEquippedItem("Cargo" + (MyPlayer.cargoSlots - 1)));
+	}
+
+	[Fact]
+	public void LootIsPickedUpWithinReachAndOnlyWithRoomForIt ()
+	{
+		// Two shipments bought (the sloop's hold is full), the ship sunk out at sea: both float
+		RegionTests.Enter("4242", "0 0");
+		GameShip me = MyPlayer.myShip;
+		FillTheCargo();
+		TestGame.Input("hold D 2", "hold W 8", "hold Space 2", "wait 4");
+		Say("/die");
+		Assert.False(me.isActive);
+		TestGame.Input("wait 9.5");
+		System.Collections.Generic.List<FloatingLoot> crates = Crates().FindAll(delegate (FloatingLoot fl) { return fl.item != null && fl.item.type == "Shipment"; });
+		Assert.Equal(2, crates.Count);
+
+		// The new ship, its hold filled again, lies on a crate: the crate stays, the hold as it was
+		Respawned(me);
+		MyPlayer.gp = 1000;
+		FillTheCargo();
+		PlayerItem[] hold = { MyPlayer.GetEquippedItem("Cargo0"), MyPlayer.GetEquippedItem("Cargo1") };
+		MyPlayer.myShip.transform.position = crates[0].transform.position;
+		TestGame.Input("wait 0.5");
+		Assert.Contains(crates[0], Crates());
+		Assert.Same(hold[1], MyPlayer.GetEquippedItem("Cargo1"));
+
+		// A slot emptied (the cargo's menu: Destroy): the crate waits its five seconds before it
+		// tries again, then comes aboard
+		TestGame.Input("rclick UI Root/Inventory/Equipment/Cargo0/Item Icon(Clone)", "click " + List + Localization.Get("Destroy Item"), "wait 1");
+		Assert.Contains(crates[0], Crates());
+		Assert.Null(MyPlayer.GetEquippedItem("Cargo0"));
+		TestGame.Input("wait 4");
+		Assert.DoesNotContain(crates[0], Crates());
+		Assert.NotNull(MyPlayer.GetEquippedItem("Cargo0"));
+
+		// With room, a crate three units off stays (past its own wait, as the other crate, which lay
+		// beside it, was refused too); two units off it comes aboard
+		TestGame.Input("rclick UI Root/Inventory/Equipment/Cargo1/Item Icon(Clone)", "click " + List + Localization.Get("Destroy Item"));
+		MyPlayer.myShip.transform.position = crates[1].transform.position + new Vector3(3f, 0f, 0f);
+		TestGame.Input("wait 5");
+		Assert.Contains(crates[1], Crates());
+		MyPlayer.myShip.transform.position = crates[1].transform.position + new Vector3(2f, 0f, 0f);
+		TestGame.Input("wait 0.5");
+		Assert.DoesNotContain(crates[1], Crates());
+		Assert.NotNull(MyPlayer.GetEquippedItem("Cargo1"));
 	}
 }
