@@ -3,8 +3,9 @@ using Xunit;
 
 /// <summary>
 /// Jobs 28 to 30: NPC ships hired, bribed, dismissed and controlled; the AI's raids, adversaries
-/// and speech; death, respawn, loot and blueprints. Each test enters zone "2 0" of seed 4242
-/// (the faction 2 home, with allied and pirate ships about) as the start does.
+/// and speech; death, respawn, loot and blueprints; then the rules they rest on. Each test enters
+/// zone "2 0" of seed 4242 (the faction 2 home, with allied and pirate ships about) or "0 0" (a
+/// faction 2 home without pirates) as the start does.
 /// </summary>
 
 public class NpcTests : System.IDisposable
