@@ -309,8 +309,8 @@ abstract public class Capturable : TNBehaviour
 	bool Advance (int factionID, float amount)
 	{
 		// Presence scales the step: with presence 1.25 and a 20-second capture, one tick adds
-		// 0.0625.
-		if (mPresence != null && factionID < mPresence.Length) amount *= mPresence[factionID];
+		// 0.0625. With nobody present (the owner's recovery) the step is kept as it is.
+		if (mPresence != null && factionID < mPresence.Length && mPresence[factionID] > 0f) amount *= mPresence[factionID];
 		bool changed = false;
 		float fromValue = mControl[factionID];
 		float toValue = Mathf.Clamp01(fromValue + amount);

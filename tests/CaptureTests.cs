@@ -23,14 +23,14 @@ public class CaptureTests : IDisposable
 		Engine.Reset();
 	}
 
-	const string Popup = "UI Root/Game Window/Popup/Drop-down List/";
+	internal const string Popup = "UI Root/Game Window/Popup/Drop-down List/";
 
 	/// <summary>
 	/// Boots with the saved player of that name (if tests/Players has one), hosts as that player,
 	/// picks the zone "x y" of seed 4242 and presses Play.
 	/// </summary>
 
-	static GameShip Enter (string name, string zone, params string[] options)
+	static internal GameShip Enter (string name, string zone, params string[] options)
 	{
 		TestGame.Boot();
 		UnityEngine.Random.seed = 1;
@@ -56,15 +56,15 @@ public class CaptureTests : IDisposable
 	/// The world options of an easy world: the lowest challenge and damage (the host's sliders).
 	/// </summary>
 
-	static readonly string[] Resources = { "gold", "wood", "stone", "powder" };
+	static internal readonly string[] Resources = { "gold", "wood", "stone", "powder" };
 
-	static readonly string[] Easy = { "slide UI Root/World Options/Challenge 0", "slide UI Root/World Options/Damage 0" };
+	static internal readonly string[] Easy = { "slide UI Root/World Options/Challenge 0", "slide UI Root/World Options/Damage 0" };
 
 	/// <summary>
 	/// The town whose berth is nearest the point.
 	/// </summary>
 
-	static GameTown TownAt (float x, float z)
+	static internal GameTown TownAt (float x, float z)
 	{
 		GameTown best = null;
 
@@ -100,7 +100,7 @@ public class CaptureTests : IDisposable
 	/// to run (ship names, stats and courses are seeded from per-process string hashes).
 	/// </summary>
 
-	static void ClearTheSea ()
+	static internal void ClearTheSea ()
 	{
 		TeamManager.instance.isPaused = true;
 		List<GameShip> npcs = new List<GameShip>();
@@ -113,7 +113,7 @@ public class CaptureTests : IDisposable
 	/// The chat lines that type and submit the text.
 	/// </summary>
 
-	static string[] Say (string text) { return new string[] { "type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input" }; }
+	static internal string[] Say (string text) { return new string[] { "type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input" }; }
 
 	/// <summary>
 	/// Whether the Steam stand-in keeps the achievement for the run.

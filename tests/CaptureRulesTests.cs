@@ -1,0 +1,195 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The rules jobs 21 and 22 rest on, each group in one region entered as the start does (see
+/// CaptureTests): how fast a town changes hands by its size and the ships docked there, how it
+/// comes back, the plunder and its shares, who may take a town for their own faction and what
+/// stops it, the war's timer and the lock after it.
+/// </summary>
+
+public class CaptureRulesTests : IDisposable
+{
+	/// <summary>
+	/// Leaves no world map behind for the tests that follow (a GameWorld clears it as it wakes).
+	/// </summary>
+
+	public void Dispose ()
+	{
+		Engine.Reset();
+		new GameObject("World").AddComponent<GameWorld>();
+		Engine.Reset();
+	}
+
+	/// <summary>
+	/// Enters the Crown's region "5 0" of seed 4242 (three pirate towns, two of the Crown's) as the
+	/// saved player of that name in an easy world, clears the sea of NPC ships, puts the ship on
+	/// open water away from the guarded pirate town it starts at and waits (at most 20 s) until
+	/// the harbour's protection is over and it is out of combat, so that it counts at a town.
+	/// Returns the town whose berth is nearest the point.
+	/// </summary>
+
+	static GameTown Begin (string name, float x, float z)
+	{
+		GameShip me = CaptureTests.Enter(name, "5 0", CaptureTests.Easy);
+		CaptureTests.ClearTheSea();
+		me.transform.position = new Vector3(30f, 0f, 85f);
+		for (int i = 0; i < 20 && (!me.canBeAttacked || me.isInCombat); ++i) TestGame.Input("wait 1");
+		Assert.True(me.canBeAttacked && !me.isInCombat);
+		return CaptureTests.TownAt(x, z);
+	}
+
+	/// <summary>
+	/// The change of the town owner's control over one second, read between two of the town's
+	/// once-a-second ticks: waits (at most 3 s) for a tick that changes it, then reads it half a
+	/// second later and again three seconds (three ticks) after that.
+	/// </summary>
+
+	static float StepPerSecond (Capturable cap)
+	{
+		float before = cap.control;
+		for (int i = 0; i < 30 && cap.control == before; ++i) TestGame.Input("wait 0.1");
+		TestGame.Input("wait 0.5");
+		float c0 = cap.control;
+		TestGame.Input("wait 3");
+		return (cap.control - c0) / 3f;
+	}
+
+	[Fact]
+	public void CaptureSpeedBySizeAndShipsRecoveryAndPlunderShares ()
+	{
+		// The pirates' West Point (size 6) has no guard tower near
+		GameTown town = Begin("Bob", 44.5f, 98.5f);
+		GameShip me = MyPlayer.myShip;
+		Capturable cap = town.GetComponent<CapturableTown>();
+		Assert.Equal(0, town.factionID);
+		Assert.Equal(6, town.townSize);
+
+		// Docked alone: the pirates' control falls by one part in 20 + 4 per town size a second
+		me.transform.position = town.respawnPos;
+		Assert.Equal(-1f / (20 + 4 * town.townSize), StepPerSecond(cap), 4);
+
+		// Off the berth, still in the town's sight: it comes back by one part in 100 + 20 per town
+		// size a second
+		me.transform.position = new Vector3(37f, 0f, 91f);
+		Assert.Equal(1f / (100 + 20 * town.townSize), StepPerSecond(cap), 4);
+
+		// Two more Crown ships docked beside: each further ship adds a quarter to the pace
+		GameShip.Create("Escort A", "Sloop", 1, town.respawnPos + new Vector3(3f, 0f, 0f), 0f, 1);
+		GameShip.Create("Escort B", "Sloop", 1, town.respawnPos + new Vector3(0f, 0f, -3f), 0f, 1);
+		TestGame.Input("wait 0.1");
+		GameShip[] escorts = { Find("Escort A"), Find("Escort B") };
+		me.transform.position = town.respawnPos;
+		Hold(town, escorts);
+		Assert.Equal(-1.5f / (20 + 4 * town.townSize), StepPerSecond(cap), 4);
+
+		// Held until the town falls to the Crown
+		int[] before = new int[4];
+		for (int i = 0; i < 4; ++i) before[i] = MyPlayer.GetResource(CaptureTests.Resources[i]);
+		float value = 0f;
+
+		for (int i = 0; i < 60 && town.factionID == 0; ++i)
+		{
+			value = 0f;
+			for (int b = 0; b < town.production.size; ++b)
+				value += 0.2f * GameConfig.GetResourcePrice(town.production[b].name) * town.production[b].count;
+			Hold(town, escorts);
+			TestGame.Input("wait 1");
+		}
+		Assert.Equal(1, town.factionID);
+		Assert.True(value > 100f);
+
+		// Plundered: the town's goods are gone, worth a fifth of their price; the first Crown ship
+		// in sight keeps the whole prize, each further one takes a fifth off (here 0.8 × 0.8), and
+		// the prize comes as gold, wood, stone and powder by 15 : 8 : 6 : 4, each within 15%
+		for (int b = 0; b < town.production.size; ++b) Assert.Equal(0, town.production[b].count);
+		int[] parts = { 15, 8, 6, 4 };
+
+		for (int i = 0; i < 4; ++i)
+		{
+			float share = value * 0.64f * parts[i] / 33f;
+			Assert.InRange(MyPlayer.GetResource(CaptureTests.Resources[i]) - before[i],
+				Mathf.FloorToInt(share * 0.85f) - 1, Mathf.CeilToInt(share * 1.15f) + 1);
+		}
+	}
+
+	[Fact]
+	public void AFactionWithoutTownsNearTakesAPirateTownOnlyInASafeRegion ()
+	{
+		// The Crown's region: The Republic holds no town here nor in the regions next to it
+		GameTown town = Begin("Flagger", 44.5f, 98.5f);
+		GameShip me = MyPlayer.myShip;
+		TestGame.Input("click UI Root/HUD/Flag", "click " + CaptureTests.Popup + "The Republic");
+		Assert.Equal(2, me.factionID);
+		Assert.Equal(0, GameWorld.region.factions[2]);
+
+		// Docked at the pirate West Point under the Republic's flag: the town does not change
+		Capturable cap = town.GetComponent<CapturableTown>();
+		me.transform.position = town.respawnPos;
+		Assert.Equal(0f, StepPerSecond(cap));
+		Assert.Equal(1f, cap.control);
+
+		// Made safe by the admin: any faction may take a pirate town there, at the usual pace
+		TestGame.Input(CaptureTests.Say("/safe"));
+		Assert.True(GameZone.isSafe);
+		Assert.Equal(-1f / (20 + 4 * town.townSize), StepPerSecond(cap), 4);
+	}
+
+	[Fact]
+	public void PiratesTakeAFactionTownForThemselvesButNotUnderTheWhiteFlagOrInASafeRegion ()
+	{
+		// Millshore Landing (size 6) is the Crown's
+		GameTown town = Begin("Bob", -68f, -1f);
+		GameShip me = MyPlayer.myShip;
+		Capturable cap = town.GetComponent<CapturableTown>();
+		Assert.Equal(1, town.factionID);
+
+		// Docked at the Crown's town, then under the black flag, still flying the starter White
+		// Flag: a ship under a truce takes no faction's town
+		me.transform.position = town.respawnPos;
+		TestGame.Input("wait 0.5", "click UI Root/HUD Root/Clickable UI Target(Clone)/Collider", "wait 0.5");
+		Assert.Equal(town, MyPlayer.dockedTown);
+		TestGame.Input("click UI Root/HUD/Flag", "click " + CaptureTests.Popup + "Pirates");
+		Assert.Equal(0, me.factionID);
+		Assert.True(me.HasBuff<BuffWhiteFlag>());
+		Assert.Equal(0f, StepPerSecond(cap));
+
+		// In a safe region, the White Flag taken off: still only pirate towns change hands there
+		TestGame.Input(CaptureTests.Say("/safe"));
+		TestGame.Input("rclick UI Root/Inventory/Equipment/Flag/Item Icon(Clone)", "click " + CaptureTests.Popup + "Unequip");
+		Assert.False(me.HasBuff<BuffWhiteFlag>());
+		Assert.Equal(0f, StepPerSecond(cap));
+
+		// Not safe: the pirates may always take a town for themselves
+		TestGame.Input(CaptureTests.Say("/safe"));
+		Assert.False(GameZone.isSafe);
+		Assert.Equal(-1f / (20 + 4 * town.townSize), StepPerSecond(cap), 4);
+		for (int i = 0; i < 60 && town.factionID == 1; ++i) TestGame.Input("wait 1");
+		Assert.Equal(0, town.factionID);
+		Assert.Equal(new byte[] { 4, 1, 0, 0, 0, 0, 0, 0 }, GameWorld.region.factions);
+	}
+
+	/// <summary>
+	/// The NPC ship of that name.
+	/// </summary>
+
+	static GameShip Find (string name)
+	{
+		for (int i = 0; i < GameShip.list.size; ++i) if (GameShip.list[i].name == name) return GameShip.list[i];
+		return null;
+	}
+
+	/// <summary>
+	/// Keeps the NPC ships docked at the town: their AI off, put back beside the berth.
+	/// </summary>
+
+	static void Hold (GameTown town, GameShip[] ships)
+	{
+		for (int i = 0; i < ships.Length; ++i)
+		{
+			ships[i].GetComponent<AIShip>().enabled = false;
+			ships[i].transform.position = town.respawnPos + (i == 0 ? new Vector3(3f, 0f, 0f) : new Vector3(0f, 0f, -3f));
+		}
+	}
+}
