@@ -170,6 +170,52 @@ public class CaptureRulesTests : IDisposable
 		Assert.Equal(new byte[] { 4, 1, 0, 0, 0, 0, 0, 0 }, GameWorld.region.factions);
 	}
 
+	[Fact]
+	public void AWarGrowsWithEachCaptureThenLocksTheAreaForTenMinutes ()
+	{
+		// The Crown's four towns in "6 0"; the player, docked at one, also has the Republic's flag
+		GameShip me = CaptureTests.Enter("Flagger", "6 0", CaptureTests.Easy);
+		CaptureTests.ClearTheSea();
+		UIZoneControl zone = GameObject.Find("UI Root/Zone Control").GetComponent<UIZoneControl>();
+		TestGame.Input("click UI Root/HUD Root/Clickable UI Target(Clone)/Collider", "wait 0.5");
+		Assert.NotNull(MyPlayer.dockedTown);
+
+		// The White Flag off (a truce takes no faction's town), the Republic's flag up, an embassy
+		// gives the Republic this town, then the area is contested: five minutes of war
+		TestGame.Input("rclick UI Root/Inventory/Equipment/Flag/Item Icon(Clone)", "click " + CaptureTests.Popup + "Unequip");
+		TestGame.Input("click UI Root/HUD/Flag", "click " + CaptureTests.Popup + "The Republic", "mouse 640 360", "wait 1");
+		TestGame.Input("click UI Root/Zone Control/Contest", "click UI Root/Dialog/Panel/Yes", "wait 4", "mouse 640 700", "wait 1");
+		TestGame.Input("click UI Root/Zone Control/Contest", "click UI Root/Dialog/Panel/Yes", "wait 0.5");
+		Assert.Equal(new byte[] { 0, 3, 1, 0, 0, 0, 0, 0 }, GameWorld.region.factions);
+		Assert.InRange(GameZone.contestedTime, 299f, 300f);
+
+		// At war, the Republic (holding a town here now) takes the Crown's Millshore Landing: the
+		// war goes on for that town's capture time longer, as two factions still hold towns
+		GameTown town = CaptureTests.TownAt(113f, 8f);
+		Assert.Equal(1, town.factionID);
+		me.transform.position = town.respawnPos;
+		float left = 0f;
+
+		for (int i = 0; i < 80 && town.factionID == 1; ++i)
+		{
+			left = GameZone.contestedTime;
+			TestGame.Input("wait 1");
+		}
+		Assert.Equal(2, town.factionID);
+		Assert.InRange(GameZone.contestedTime - left, town.GetComponent<CapturableTown>().secondsToCapture - 2f,
+			town.GetComponent<CapturableTown>().secondsToCapture);
+		Assert.True(GameZone.isContested);
+
+		// The time up: the area is locked for ten minutes from the war's end, the factions at peace
+		// again, and no contest is offered while it lasts
+		for (int i = 0; i < 400 && GameZone.isContested; ++i) TestGame.Input("wait 1");
+		Assert.InRange(GameZone.contestedTime, -600f, -598f);
+		Assert.Equal(GameConfig.Reaction.Neutral, GameConfig.GetReaction(1, 2));
+		TestGame.Input("mouse 640 700", "wait 1");
+		Assert.False(zone.contestButton.gameObject.activeInHierarchy);
+
+	}
+
 	/// <summary>
 	/// The NPC ship of that name.
 	/// </summary>
