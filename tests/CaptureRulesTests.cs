@@ -24,20 +24,25 @@ public class CaptureRulesTests : IDisposable
 
 	/// <summary>
 	/// Enters the Crown's region "5 0" of seed 4242 (three pirate towns, two of the Crown's) as the
-	/// saved player of that name in an easy world, clears the sea of NPC ships, puts the ship on
-	/// open water away from the guarded pirate town it starts at and waits (at most 20 s) until
-	/// the harbour's protection is over and it is out of combat, so that it counts at a town.
-	/// Returns the town whose berth is nearest the point.
+	/// saved player of that name in an easy world.
 	/// </summary>
 
-	static GameTown Begin (string name, float x, float z)
+	static GameShip Begin (string name) { return CaptureTests.Enter(name, "5 0", CaptureTests.Easy); }
+
+	/// <summary>
+	/// Clears the sea of NPC ships, puts the ship on open water at that point (away from the
+	/// guarded pirate town it starts at in "5 0") and waits (at most 20 s) until the harbour's
+	/// protection is over and it is out of combat, so that it counts at a town.
+	/// </summary>
+
+	static GameShip Settle (float x, float z)
 	{
-		GameShip me = CaptureTests.Enter(name, "5 0", CaptureTests.Easy);
+		GameShip me = MyPlayer.myShip;
 		CaptureTests.ClearTheSea();
-		me.transform.position = new Vector3(30f, 0f, 85f);
+		me.transform.position = new Vector3(x, 0f, z);
 		for (int i = 0; i < 20 && (!me.canBeAttacked || me.isInCombat); ++i) TestGame.Input("wait 1");
 		Assert.True(me.canBeAttacked && !me.isInCombat);
-		return CaptureTests.TownAt(x, z);
+		return me;
 	}
 
 	/// <summary>
@@ -60,8 +65,9 @@ public class CaptureRulesTests : IDisposable
 	public void CaptureSpeedBySizeAndShipsRecoveryAndPlunderShares ()
 	{
 		// The pirates' West Point (size 6) has no guard tower near
-		GameTown town = Begin("Bob", 44.5f, 98.5f);
-		GameShip me = MyPlayer.myShip;
+		Begin("Bob");
+		GameShip me = Settle(30f, 85f);
+		GameTown town = CaptureTests.TownAt(44.5f, 98.5f);
 		Capturable cap = town.GetComponent<CapturableTown>();
 		Assert.Equal(0, town.factionID);
 		Assert.Equal(6, town.townSize);
@@ -115,22 +121,32 @@ public class CaptureRulesTests : IDisposable
 	}
 
 	[Fact]
-	public void AFactionWithoutTownsNearTakesAPirateTownOnlyInASafeRegion ()
+	public void AFactionTakesATownWhereItOrANeighbourHoldsTownsOrInASafeRegion ()
 	{
-		// The Crown's region: The Republic holds no town here nor in the regions next to it
-		GameTown town = Begin("Flagger", 44.5f, 98.5f);
-		GameShip me = MyPlayer.myShip;
-		TestGame.Input("click UI Root/HUD/Flag", "click " + CaptureTests.Popup + "The Republic");
-		Assert.Equal(2, me.factionID);
-		Assert.Equal(0, GameWorld.region.factions[2]);
+		// From the Crown's "5 0" over its western edge into "4 0", the pirates' seven towns: the
+		// Crown holds none there, but two next door
+		Begin("Flagger");
+		GameShip me = Settle(-ZoneCreator.terrainSize * 0.5f + 2f, 0f);
+		me.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
+		TestGame.Input("hold W 6", "wait 5");
+		Assert.Equal(GameWorld.GetZone(4, 0).id, TNManager.channelID);
+		Assert.Equal(new byte[] { 7, 0, 0, 0, 0, 0, 0, 0 }, GameWorld.region.factions);
+		me = Settle(110f, -110f);
+		Assert.Equal(1, me.factionID);
 
-		// Docked at the pirate West Point under the Republic's flag: the town does not change
+		// Docked at the pirates' Westholm Point (size 6, no guard tower near): the Crown takes it
+		GameTown town = CaptureTests.TownAt(91f, -6f);
 		Capturable cap = town.GetComponent<CapturableTown>();
 		me.transform.position = town.respawnPos;
-		Assert.Equal(0f, StepPerSecond(cap));
-		Assert.Equal(1f, cap.control);
+		Assert.Equal(-1f / (20 + 4 * town.townSize), StepPerSecond(cap), 4);
 
-		// Made safe by the admin: any faction may take a pirate town there, at the usual pace
+		// Under the Republic's flag (no town here nor next door) the ship adds nothing: the
+		// pirates' control comes back
+		TestGame.Input("click UI Root/HUD/Flag", "click " + CaptureTests.Popup + "The Republic");
+		Assert.Equal(2, me.factionID);
+		Assert.Equal(1f / (100 + 20 * town.townSize), StepPerSecond(cap), 4);
+
+		// Made safe by the admin: any faction may take a pirate town there
 		TestGame.Input(CaptureTests.Say("/safe"));
 		Assert.True(GameZone.isSafe);
 		Assert.Equal(-1f / (20 + 4 * town.townSize), StepPerSecond(cap), 4);
@@ -140,8 +156,9 @@ public class CaptureRulesTests : IDisposable
 	public void PiratesTakeAFactionTownForThemselvesButNotUnderTheWhiteFlagOrInASafeRegion ()
 	{
 		// Millshore Landing (size 6) is the Crown's
-		GameTown town = Begin("Bob", -68f, -1f);
-		GameShip me = MyPlayer.myShip;
+		Begin("Bob");
+		GameShip me = Settle(30f, 85f);
+		GameTown town = CaptureTests.TownAt(-68f, -1f);
 		Capturable cap = town.GetComponent<CapturableTown>();
 		Assert.Equal(1, town.factionID);
 
