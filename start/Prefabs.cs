@@ -47,6 +47,7 @@ static public class Prefabs
 		RegionHud.RegisterPrefabs();
 		Engine.RegisterPrefab("Prefabs/Skill Icon", RegionOptions.SkillIcon);
 		RegionTown.RegisterPrefabs();
+		RegionEvents.RegisterPrefabs();
 	}
 
 	static void RegisterTower (string path)

@@ -174,7 +174,16 @@ public class TNManager : MonoBehaviour
 
 	static public DataNode playerDataNode { get { return mPlayer.dataNode; } }
 
-	static public Player GetPlayer (int id) { return (id == mPlayer.id) ? mPlayer : null; }
+	/// <summary>
+	/// This player, or the other player of the channel with this id (null if none).
+	/// </summary>
+
+	static public Player GetPlayer (int id)
+	{
+		if (id == mPlayer.id) return mPlayer;
+		for (int i = 0; i < mPlayers.size; ++i) if (mPlayers[i].id == id) return mPlayers[i];
+		return null;
+	}
 
 	#endregion
 	#region The manager object
