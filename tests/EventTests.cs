@@ -23,6 +23,8 @@ public class EventTests : System.IDisposable
 		Engine.Reset();
 	}
 
+	static string Text (string path) { return GameObject.Find(path).GetComponent<UILabel>().text; }
+
 	static string Chat (string text)
 	{
 		return TestGame.Input("type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input", "wait 0.2", "screen");
@@ -174,5 +176,76 @@ public class EventTests : System.IDisposable
 		Assert.Equal(26, MyPlayer.talentPoints);
 		Assert.Equal(2, GamePlayer.me.specialization);
 		Assert.True(MyPlayer.myShip.GetTalentStrength("Sup2", 2) > 0f);
+	}
+
+	/// <summary>
+	/// Job 32: a Battle instance from the instance dialog: its towns held by two factions, the player on the side with
+	/// fewer players and the area contested for 30 minutes; the player lowers the white flag (docked at a town of his
+	/// side) and takes the other side's towns: the war ends, the area is locked and the summary screen shows his row.
+	/// </summary>
+
+	[Fact]
+	public void Job32BattleInstanceUnderdogContestAndSummary ()
+	{
+		RegionTests.Enter("4242", "0 0");
+		const string D = "UI Root/Instance Dialog";
+		TestGame.Input("click UI Root/HUD/Instance", "click " + D + "/Type", "click " + D + "/Type/Drop-down List/Battle",
+			"click " + D + "/Accept", "wait 1");
+		for (int i = 0; i < 40 && (!GameZone.isReady || MyPlayer.myShip == null || UILoadingScreen.isVisible); ++i) TestGame.Input("wait 0.5");
+		Assert.Equal(GameZone.RegionType.Battle, GameZone.regionType);
+		Assert.True(TNManager.channelID > 10000);
+
+		// Two factions hold two towns each, no pirates; the player joins the one with fewer players (none yet: the
+		// first); the area is contested for 30 minutes
+		TNet.List<int> factions = GameTown.GetFactions();
+		Assert.Equal(2, factions.size);
+		Assert.Equal(4, GameTown.list.size);
+		Assert.DoesNotContain(0, factions);
+		GameShip me = MyPlayer.myShip;
+		int side = GamePlayer.me.factionID;
+		Assert.Equal(factions[0], side);
+		Assert.Equal(side, me.factionID);
+		Assert.True(GameZone.isContested);
+		Assert.InRange(GameZone.contestedTime, 1790f, 1800f);
+		Assert.False(GameObject.Find("UI Root/Summary Screen").transform.Find("Panel").gameObject.activeSelf);
+
+		// No NPC ships to meet (their courses vary from run to run)
+		TeamManager.instance.isPaused = true;
+		System.Collections.Generic.List<GameShip> npcs = new System.Collections.Generic.List<GameShip>();
+		for (int i = 0; i < GameShip.list.size; ++i) if (GameShip.list[i].player == null) npcs.Add(GameShip.list[i]);
+		foreach (GameShip npc in npcs) npc.DestroySelf();
+
+		// The white flag keeps the towns from being taken: docked at a town of his side, the player unequips it
+		TNet.List<GameTown> enemy = new TNet.List<GameTown>();
+		for (int i = 0; i < GameTown.list.size; ++i)
+		{
+			if (GameTown.list[i].factionID != side) enemy.Add(GameTown.list[i]);
+			else me.transform.position = GameTown.list[i].dock.respawnPos;
+		}
+		TestGame.Input("wait 1");
+		Assert.True(me.HasBuff<BuffWhiteFlag>());
+		TestGame.Input(Dock, "wait 0.2", "rclick UI Root/Inventory/Equipment/Flag/Item Icon(Clone)",
+			"click UI Root/Game Window/Popup/Drop-down List/Unequip", "wait 0.5");
+		Assert.False(me.HasBuff<BuffWhiteFlag>());
+
+		// Staying at an enemy berth takes the town (60 s here); in a battle a capture does not lengthen the war
+		me.transform.position = enemy[0].dock.respawnPos;
+		for (int i = 0; i < 90 && enemy[0].factionID != side; ++i) TestGame.Input("wait 1");
+		Assert.Equal(side, enemy[0].factionID);
+		Assert.InRange(GameZone.contestedTime, 1700f, 1740f);
+
+		// The last enemy town taken, the war ends: the area is locked and the summary shows the player's row
+		me.transform.position = enemy[1].dock.respawnPos;
+		for (int i = 0; i < 90 && enemy[1].factionID != side; ++i) TestGame.Input("wait 1");
+		TestGame.Input("wait 0.5");
+		Assert.True(GameZone.contestedTime < -590f);
+		Assert.True(GameObject.Find("UI Root/Summary Screen").transform.Find("Panel").gameObject.activeSelf);
+		const string R = "UI Root/Summary Screen/Panel/Container/Grid/Summary Row(Clone)/";
+		Assert.Equal("Bob", Text(R + "Name"));
+		Assert.Equal(1, GameObject.Find("UI Root/Summary Screen/Panel/Container/Grid").transform.childCount);
+		Assert.Equal("0", Text(R + "Damage"));
+		Assert.Equal("0", Text(R + "Kills"));
+		Assert.Equal(GamePlayer.me.summaryCapture.ToString(), Text(R + "Capture"));
+		Assert.True(GamePlayer.me.summaryCapture > 0);
 	}
 }

@@ -40,15 +40,17 @@ static public class TestGame
 	/// <summary>
 	/// The game's static state as a new process has it (after the engine's reset, which winds the
 	/// clock back): the game's own generator seeded (from the clock in the game; fixed here so that
-	/// a run repeats, as the engine's reset does for Random), no faction edits or replaced texts, no
-	/// mods found or loaded, no region yet, MyPlayer's throttles and the last input unset, the
-	/// graphics level not read yet, the mouse in use and the pointer's last world position.
+	/// a run repeats, as the engine's reset does for Random), the world not at war, no faction edits
+	/// or replaced texts, no mods found or loaded, no region yet, MyPlayer's throttles and the last
+	/// input unset, the graphics level not read yet, the mouse in use and the pointer's last world
+	/// position.
 	/// </summary>
 
 	static public void Fresh ()
 	{
 		BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
 		typeof(GameConfig).GetField("mRand", flags).SetValue(null, new RandomGenerator(1u));
+		typeof(GameConfig).GetField("mWar", flags).SetValue(null, false);
 		GameConfig.ResetFactionData();
 		Localization.ClearReplacements();
 		foreach (string list in new string[] { "availableMods", "enabledMods", "assemblyMods" })
