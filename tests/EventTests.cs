@@ -180,8 +180,9 @@ public class EventTests : System.IDisposable
 
 	/// <summary>
 	/// Job 32: a Battle instance from the instance dialog: its towns held by two factions, the player on the side with
-	/// fewer players and the area contested for 30 minutes; the player lowers the white flag (docked at a town of his
-	/// side) and takes the other side's towns: the war ends, the area is locked and the summary screen shows his row.
+	/// fewer players (with another player on it, the other side) and the area contested for 30 minutes; the player
+	/// lowers the white flag (docked at a town of his side) and takes the other side's towns: the war ends, the area is
+	/// locked and the summary screen shows his row.
 	/// </summary>
 
 	[Fact]
@@ -208,6 +209,13 @@ public class EventTests : System.IDisposable
 		Assert.True(GameZone.isContested);
 		Assert.InRange(GameZone.contestedTime, 1790f, 1800f);
 		Assert.False(GameObject.Find("UI Root/Summary Screen").transform.Find("Panel").gameObject.activeSelf);
+
+		// With another player on that side, the faction with fewer players is the other one
+		GamePlayer ann = Join(2, "Ann");
+		ann.startingFaction = side;
+		Assert.Equal(factions[1], GamePlayer.GetUnderdogFaction());
+		Object.Destroy(ann.gameObject);
+		TNManager.players.Clear();
 
 		// No NPC ships to meet (their courses vary from run to run)
 		TeamManager.instance.isPaused = true;
