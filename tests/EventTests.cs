@@ -196,12 +196,10 @@ public class EventTests : System.IDisposable
 		Assert.Equal(GameZone.RegionType.Battle, GameZone.regionType);
 		Assert.True(TNManager.channelID > 10000);
 
-		// Two factions hold two towns each, no pirates; the player joins the one with fewer players (none yet: the
-		// first); the area is contested for 30 minutes
+		// Two factions hold the towns (InstanceTests checks the layout); the player joins the one with fewer players
+		// (none yet: the first); the area is contested for 30 minutes
 		TNet.List<int> factions = GameTown.GetFactions();
 		Assert.Equal(2, factions.size);
-		Assert.Equal(4, GameTown.list.size);
-		Assert.DoesNotContain(0, factions);
 		GameShip me = MyPlayer.myShip;
 		int side = GamePlayer.me.factionID;
 		Assert.Equal(factions[0], side);
