@@ -92,12 +92,12 @@ public class CTF : MonoBehaviour
 				// itself once both flags exist, so later creations are not caught.
 				TNManager.onObjectCreated = delegate(GameObject go)
 				{
-					if (go.name == "Red HL(Clone)")
+					if (go.name == "Red HL")
 					{
 						mAtt0 = NGUITools.AddMissingComponent<AttachableTarget>(go);
 						mAtt0.onTrigger = OnTrigger0;
 					}
-					else if (go.name == "Green HL(Clone)")
+					else if (go.name == "Green HL")
 					{
 						mAtt1 = NGUITools.AddMissingComponent<AttachableTarget>(go);
 						mAtt1.onTrigger = OnTrigger1;

@@ -73,7 +73,7 @@ public class EventTests : System.IDisposable
 		Assert.True(CTF.isActive);
 		Assert.True(Juggernaut.isActive);
 		Assert.False(TeamManager.instance.isPaused);
-		Assert.Null(GameObject.Find("Red HL(Clone)"));
+		Assert.Null(GameObject.Find("Red HL"));
 		Assert.DoesNotContain("Capture the flag has begun!", Tab());
 		Assert.DoesNotContain("Juggernaut!", Tab());
 
@@ -87,7 +87,7 @@ public class EventTests : System.IDisposable
 		Join(3, "Cid");
 		TestGame.Input("wait 1");
 		Assert.Equal(3, GamePlayer.list.size);
-		Assert.Null(GameObject.Find("Red HL(Clone)"));
+		Assert.Null(GameObject.Find("Red HL"));
 		Join(4, "Dan");
 		TestGame.Input("wait 1");
 
@@ -95,8 +95,8 @@ public class EventTests : System.IDisposable
 		string tab = Tab();
 		Assert.Contains("Capture the flag has begun!", tab);
 		Assert.Contains("Bob is the Juggernaut!", tab);
-		GameObject red = GameObject.Find("Red HL(Clone)");
-		GameObject green = GameObject.Find("Green HL(Clone)");
+		GameObject red = GameObject.Find("Red HL");
+		GameObject green = GameObject.Find("Green HL");
 		Assert.NotNull(red.GetComponent<AttachableTarget>());
 		Assert.NotNull(green.GetComponent<AttachableTarget>());
 		for (int i = 0; i < GameShip.list.size; ++i) Assert.True(GameShip.list[i].player != null || !GameShip.list[i].isActive);
@@ -128,7 +128,7 @@ public class EventTests : System.IDisposable
 		Chat("/ctf");
 		TestGame.Input("wait 0.5");
 		Assert.Contains("Pirates wins the capture!", Tab());
-		Assert.Null(GameObject.Find("Red HL(Clone)"));
+		Assert.Null(GameObject.Find("Red HL"));
 
 		// The juggernaut's end sinks the ship holding the role
 		Chat("/juggernaut");

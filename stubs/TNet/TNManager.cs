@@ -603,7 +603,9 @@ public class TNManager : MonoBehaviour
 		{
 			if (rccID == builtInCreate)
 			{
+				// The created object carries its prefab's name (CTF knows its flags by it)
 				go = (GameObject)Instantiate(prefab);
+				go.name = prefab.name;
 			}
 			else if (rccID == builtInCreatePhysics)
 			{
