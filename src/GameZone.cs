@@ -320,7 +320,8 @@ public class GameZone : TNBehaviour
 	}
 
 	/// <summary>
-	/// Once the last pirate town falls, everyone in the region is rewarded. Host only.
+	/// Once the last pirate town falls, everyone in the region is rewarded and a Combat instance's
+	/// quest completes. Host only.
 	/// </summary>
 
 	static public void AwardPirateXP ()
@@ -336,6 +337,7 @@ public class GameZone : TNBehaviour
 		if (MyPlayer.myShip == null) return;
 		UIStatusBar.ShowLocalized("Pirates defeated");
 		MyPlayer.AwardXP(GameConfig.xpFromCombat * 5f * rewardMultiplier, "Combat");
+		MyPlayer.CompleteQuest<QuestCombatInstance>();
 	}
 
 	/// <summary>

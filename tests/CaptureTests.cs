@@ -30,7 +30,7 @@ public class CaptureTests : IDisposable
 	/// picks the zone "x y" of seed 4242 and presses Play.
 	/// </summary>
 
-	static GameShip Enter (string name, string zone, params string[] options)
+	static internal GameShip Enter (string name, string zone, params string[] options)
 	{
 		TestGame.Boot();
 		UnityEngine.Random.seed = 1;
@@ -100,7 +100,7 @@ public class CaptureTests : IDisposable
 	/// to run (ship names, stats and courses are seeded from per-process string hashes).
 	/// </summary>
 
-	static void ClearTheSea ()
+	static internal void ClearTheSea ()
 	{
 		TeamManager.instance.isPaused = true;
 		List<GameShip> npcs = new List<GameShip>();
