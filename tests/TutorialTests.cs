@@ -117,9 +117,9 @@ public class TutorialTests : System.IDisposable
 		Assert.True(WaitFor(() => ship.GetComponent<QuestTutorial1>() != null, 0.5f, 4));
 		Assert.DoesNotContain(Localization.Get("QuestTutorial1 Help"), TestGame.Input("screen"));
 
-		// A Combat instance: its quest shows its dialog and moves the tutorial on
-		MyPlayer.CreatePrivateInstance(GameZone.RegionType.Combat);
-		TestGame.Input("wait 6");
+		// A Combat instance (the instance dialog's choice at first): its quest shows its dialog and
+		// moves the tutorial on
+		TestGame.Input("click UI Root/HUD/Instance", "click UI Root/Instance Dialog/Accept", "wait 6");
 		Assert.Equal(GameZone.RegionType.Combat, GameZone.regionType);
 		ship = MyPlayer.myShip;
 		QuestCombatInstance q = ship.GetComponent<QuestCombatInstance>();
