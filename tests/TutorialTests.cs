@@ -4,8 +4,8 @@ using Xunit;
 
 /// <summary>
 /// Job 27: the tutorial quests of zone 0 0 and the quest of a Combat instance, then the quests'
-/// reward rules. Each test hosts as Bob (a new player) and enters zone 0 0 of seed 4242 as the
-/// start does.
+/// reward rules. Each test hosts (as Bob, a new player, or from a saved player) and enters zone
+/// 0 0 of seed 4242 as the start does.
 /// </summary>
 
 public class TutorialTests : System.IDisposable
@@ -50,7 +50,7 @@ public class TutorialTests : System.IDisposable
 		string screen = TestGame.Input("wait 0.5", "screen");
 		Assert.Contains(q.objectiveText, screen);
 		Assert.Contains(Localization.Get("QuestTutorial0 Info"), screen);
-		Assert.Contains("(G) 250", screen);
+		Assert.Equal("(G) 250", GameObject.Find(Dialog + "Rewards").GetComponent<UILabel>().text);
 		TestGame.Input("click " + Dialog + "No");
 
 		// Staying at its berth captures it: the quest completes, the flag is saved
