@@ -23,7 +23,7 @@ public class CaptureTests : IDisposable
 		Engine.Reset();
 	}
 
-	const string Popup = "UI Root/Game Window/Popup/Drop-down List/";
+	internal const string Popup = "UI Root/Game Window/Popup/Drop-down List/";
 
 	/// <summary>
 	/// Boots with the saved player of that name (if tests/Players has one), hosts as that player,
@@ -56,15 +56,15 @@ public class CaptureTests : IDisposable
 	/// The world options of an easy world: the lowest challenge and damage (the host's sliders).
 	/// </summary>
 
-	static readonly string[] Resources = { "gold", "wood", "stone", "powder" };
+	static internal readonly string[] Resources = { "gold", "wood", "stone", "powder" };
 
-	static readonly string[] Easy = { "slide UI Root/World Options/Challenge 0", "slide UI Root/World Options/Damage 0" };
+	static internal readonly string[] Easy = { "slide UI Root/World Options/Challenge 0", "slide UI Root/World Options/Damage 0" };
 
 	/// <summary>
 	/// The town whose berth is nearest the point.
 	/// </summary>
 
-	static GameTown TownAt (float x, float z)
+	static internal GameTown TownAt (float x, float z)
 	{
 		GameTown best = null;
 
@@ -113,7 +113,7 @@ public class CaptureTests : IDisposable
 	/// The chat lines that type and submit the text.
 	/// </summary>
 
-	static string[] Say (string text) { return new string[] { "type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input" }; }
+	static internal string[] Say (string text) { return new string[] { "type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input" }; }
 
 	/// <summary>
 	/// Whether the Steam stand-in keeps the achievement for the run.
@@ -171,9 +171,11 @@ public class CaptureTests : IDisposable
 		ClearTheSea();
 		Assert.Equal(1, GameShip.list.size);
 
-		// The ship starts docked at another pirate town, whose guard tower is in range: no progress
+		// The ship starts at a Crown town and sails to another pirate town's berth, whose guard
+		// tower is in range: no progress
 		GameTown guarded = TownAt(-16f, 41f);
-		TestGame.Input("wait 2");
+		SailTo(-16f, 41f, 25);
+		TestGame.Input("hold Space 2", "wait 2");
 		Assert.True(guarded.dock.HasShip(ship));
 		Assert.True(ship.enemiesNearby);
 		Assert.Equal(1f, guarded.GetComponent<CapturableTown>().control);
