@@ -11,7 +11,7 @@ using Drararix;
 public class FloatingLoot : MonoBehaviour
 {
 	/// <summary>
-	/// How close the ship has to come to pick the loot up.
+	/// How close the ship has to come to pick the loot up (PickupItems.range with a grappling hook).
 	/// </summary>
 
 	public float pickupRange = 2.5f;
@@ -116,7 +116,7 @@ public class FloatingLoot : MonoBehaviour
 
 		GameShip ship = MyPlayer.myShip;
 		if (ship == null || !ship.isActive || mNextTry > Time.time) return;
-		if (GameTools.GetFlatDistance(pos, ship.position) > pickupRange) return;
+		if (GameTools.GetFlatDistance(pos, ship.position) > (ship.HasBuff<PickupItems>() ? PickupItems.range : pickupRange)) return;
 
 		if (item != null)
 		{
