@@ -22,6 +22,7 @@ public class UISkillBar : MonoBehaviour
 
 	List<UISkillIcon> mIcons = new List<UISkillIcon>();
 	bool mStarted = false;
+	int mRebuildFrame = -1;
 
 	/// <summary>
 	/// Icon selected while editing, if any.
@@ -65,16 +66,32 @@ public class UISkillBar : MonoBehaviour
 	void Start ()
 	{
 		mStarted = true;
-		Rebuild();
+		Refresh();
 	}
 
 	void OnDisable () { MyPlayer.onSkillsChanged -= Rebuild; }
 
 	/// <summary>
+	/// The skills changed: the icons are made again in the next frame, once the skills removed in
+	/// this one (an item's, as it is used up or taken off) are gone from the ship.
+	/// </summary>
+
+	void Rebuild () { mRebuildFrame = Time.frameCount; }
+
+	void Update ()
+	{
+		if (mRebuildFrame != -1 && Time.frameCount > mRebuildFrame)
+		{
+			mRebuildFrame = -1;
+			Refresh();
+		}
+	}
+
+	/// <summary>
 	/// Recreate the icons from the skills the player's ship has now.
 	/// </summary>
 
-	void Rebuild ()
+	void Refresh ()
 	{
 		NGUITools.DestroyChildren(grid.transform);
 		mIcons.Clear();

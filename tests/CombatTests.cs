@@ -303,12 +303,13 @@ public class CombatTests : IDisposable
 		Assert.Equal(7, MyPlayer.GetResource("powder"));
 		Assert.Equal(fog, GameSkill.activeSkill);
 
-		// Escape puts it away; used twice, it leaves too little powder to come out again
+		// Escape puts it away; used twice, it leaves too little powder to come out again (its
+		// cooldown is its group's, 15 s drawn between 90% and 110%)
 		TestGame.Input("key Escape");
 		Assert.Null(GameSkill.activeSkill);
 		string use = Mouse(Water(me, 9f));
-		TestGame.Input("click " + Bar + "SkillFog", use, "wait 0.2", "key Mouse0", "wait 16");
-		TestGame.Input("click " + Bar + "SkillFog", use, "wait 0.2", "key Mouse0", "wait 16");
+		TestGame.Input("click " + Bar + "SkillFog", use, "wait 0.2", "key Mouse0", "wait 17");
+		TestGame.Input("click " + Bar + "SkillFog", use, "wait 0.2", "key Mouse0", "wait 17");
 		Assert.Equal(1, MyPlayer.GetResource("powder"));
 		Assert.False(fog.isUsable);
 		TestGame.Input("click " + Bar + "SkillFog");

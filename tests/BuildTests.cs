@@ -1,0 +1,181 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Job 24: building a guard tower (and the lighthouse's rules) from the items that grant the build
+/// skills, aimed with the mouse at the shore beside the ship, and the Tower and Lighthouse quest
+/// families that such a building completes. Each test hosts as Builder (tests/Players: a Guard
+/// Tower item, a Lighthouse item and Construction Supplies in the hold, 200 wood, 200 stone, 100
+/// powder) and enters zone "0 0" of seed 4242 (challenge level 0, no pirates).
+/// </summary>
+
+public class BuildTests : IDisposable
+{
+	const string Bar = "UI Root/Skill Bar/Grid/";
+	const string Dock = "click UI Root/HUD Root/Clickable UI Target(Clone)";
+
+	/// <summary>
+	/// Leaves no world map behind for the tests that follow (a GameWorld clears it as it wakes).
+	/// </summary>
+
+	public void Dispose ()
+	{
+		Engine.Reset();
+		new GameObject("World").AddComponent<GameWorld>();
+		Engine.Reset();
+	}
+
+	/// <summary>
+	/// Boots with the saved Builder, hosts, enters zone "0 0" of seed 4242 and turns the camera's
+	/// panning off (the pointer would move the camera under it).
+	/// </summary>
+
+	static GameShip Enter ()
+	{
+		TestGame.Boot();
+		Directory.CreateDirectory(TestGame.Documents("Players"));
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "../../../Players/Builder.player"), TestGame.Documents("Players/Builder.player"));
+		TestGame.Input("type UI Root/Main Menu/Username Builder", "click UI Root/Main Menu/Create", "wait 2",
+			"click UI Root/World Options/Accept", "wait 1", "type UI Root/World Map/Seed 4242", "wait 0.5",
+			"click UI Root/World Map/Map/0 0", "wait 0.5", "click UI Root/World Map/Play", "wait 5",
+			"click UI Root/Options/Pan Camera");
+		return MyPlayer.myShip;
+	}
+
+	/// <summary>
+	/// The input line that points the mouse at the world point.
+	/// </summary>
+
+	static string Mouse (Vector3 p) { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1} {2}", p.x, p.y, p.z); }
+
+	/// <summary>
+	/// A point of the ground at x, z.
+	/// </summary>
+
+	static Vector3 Ground (float x, float z) { return new Vector3(x, Mathf.Max(0f, GameTools.SampleHeight(new Vector3(x, 0f, z))), z); }
+
+	/// <summary>
+	/// Why the active skill's marker can't be used where it stands, or null.
+	/// </summary>
+
+	static string Refusal (TargetableSkill skill)
+	{
+		return (string)typeof(TargetableSkill).GetField("mError", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(skill);
+	}
+
+	/// <summary>
+	/// Moves the mouse over the ground around the ship, as a player looks for a green marker, until
+	/// the active skill accepts the spot under it (within the reach of 'near', if given). Returns
+	/// the spot, or null.
+	/// </summary>
+
+	static Vector3? FindSpot (TargetableSkill skill, Vector3 near, float reach)
+	{
+		Vector3 ship = MyPlayer.myShip.position;
+
+		for (float r = 3f; r <= 6.5f; r += 0.5f)
+		{
+			for (int a = 0; a < 360; a += 15)
+			{
+				Vector3 p = ship + Quaternion.Euler(0f, a, 0f) * Vector3.forward * r;
+				p = Ground(p.x, p.z);
+				if (p.y <= 0f || Vector3.Distance(p, near) > reach) continue;
+				TestGame.Input(Mouse(p));
+				if (Refusal(skill) == null) return GameTarget.instance.position;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// A point of open water at least that far from the point.
+	/// </summary>
+
+	static Vector3 FarWater (Vector3 from, float dist)
+	{
+		for (float x = -100f; x <= 100f; x += 10f)
+			for (float z = -100f; z <= 100f; z += 10f)
+			{
+				Vector3 p = new Vector3(x, 0f, z);
+				if (Vector3.Distance(p, from) > dist && GameTools.SampleHeight(p) < -2f) return p;
+			}
+		return from;
+	}
+
+	/// <summary>
+	/// The guard towers standing at the spot.
+	/// </summary>
+
+	static GuardTower TowerAt (Vector3 pos)
+	{
+		foreach (GameBuilding b in GameBuilding.list)
+			if (b is GuardTower && GameTools.GetFlatSqrDistance(b.position, pos) < 0.01f) return (GuardTower)b;
+		return null;
+	}
+
+	[Fact]
+	public void Job24AGuardTowerItemBuildsATowerOnTheShoreThatFiresAtPirates ()
+	{
+		GameShip me = Enter();
+		SkillBuildOneTower skill = me.GetComponent<SkillBuildOneTower>();
+		Assert.NotNull(skill);
+		Assert.Equal(0, GameBuilding.list.size);
+
+		// Challenge level 0: the first strength, for 40 wood, 10 stone and 10 powder
+		Assert.Equal("Prefabs/Guard Tower S1", skill.prefabPath);
+		TestGame.Input("click " + Bar + "SkillBuildOneTower");
+		Assert.Equal(skill, GameSkill.activeSkill);
+
+		// The shore's slope beside the berth: refused, nothing spent or built
+		string screen = TestGame.Input(Mouse(Ground(-31f, 23f)), "key Mouse0", "screen");
+		Assert.Equal("Too steep", Refusal(skill));
+		Assert.Contains("Too steep", screen);
+		Assert.Equal(200, MyPlayer.GetResource("wood"));
+		Assert.Equal(0, GameBuilding.list.size);
+
+		// The flat shore west of the berth: the resources spent, the item used up, the tower of the
+		// player's faction placed where the marker stood, its construction at 0
+		Vector3 spot = Ground(-32f, 23f);
+		screen = TestGame.Input(Mouse(spot), "key Mouse0", "screen");
+		Assert.Contains("-40 (W)  -10 (S)  -10 (P)", screen);
+		Assert.Equal(160, MyPlayer.GetResource("wood"));
+		Assert.Equal(190, MyPlayer.GetResource("stone"));
+		Assert.Equal(90, MyPlayer.GetResource("powder"));
+		GuardTower tower = TowerAt(spot);
+		Assert.NotNull(tower);
+		Assert.Equal(me.factionID, tower.factionID);
+		Assert.Equal(0f, tower.secondaryHealth);
+		Assert.Null(MyPlayer.equipment.GetChild<PlayerItem>("Cargo0"));
+		TestGame.Input("wait 1");
+		Assert.Null(me.GetComponent<SkillBuildOneTower>());
+		Assert.Null(GameObject.Find(Bar + "SkillBuildOneTower"));
+
+		// It builds itself, 2% every half second, and is then active
+		TestGame.Input("wait 10");
+		Assert.InRange(tower.secondaryHealth, 0.3f, 0.95f);
+		for (int i = 0; i < 20 && !tower.isActive; ++i) TestGame.Input("wait 1");
+		Assert.True(tower.isActive);
+
+		// A pirate comes within its reach: its guns fire and the pirate's hull goes down (the
+		// player's ship sails off out of the pirate's sight, so the tower alone fires)
+		me.transform.position = FarWater(me.position, 60f);
+		Vector3 sea = new Vector3(-30f, 0f, 31f);
+		GameShip.CreateRandom(sea, 90f, 0, 0, 0);
+		GameShip pirate = null;
+		foreach (GameShip s in GameShip.list) if (s.factionID == 0) pirate = s;
+		Assert.NotNull(pirate);
+		TestGame.Input("wait 1");
+		float hp = pirate.health;
+		for (int i = 0; i < 20 && pirate.health >= hp; ++i)
+		{
+			pirate.transform.position = sea;
+			TestGame.Input("wait 0.5");
+		}
+		Assert.True(pirate.health < hp, "pirate " + pirate.health);
+		Assert.True(Vector3.Distance(me.position, pirate.position) > 40f);
+		Assert.True(tower.isInCombat);
+	}
+}
