@@ -84,7 +84,19 @@ public class BuildTests : IDisposable
 				p = Ground(p.x, p.z);
 				if (p.y <= 0f || Vector3.Distance(p, near) > reach) continue;
 				TestGame.Input(Mouse(p));
-				if (Refusal(skill) == null) return GameTarget.instance.position;
+				// The pointer on the ground itself, not on a house over it (a click there docks)
+				bool ground = UICamera.hoveredObject != null && UICamera.hoveredObject.layer == LayerMask.NameToLayer("Terrain");
+				if (!ground || Refusal(skill) != null) continue;
+
+				// Taken around it too (the camera shifts a little as the button goes down)
+				bool firm = true;
+				for (int n = 0; n < 4 && firm; ++n)
+				{
+					TestGame.Input(Mouse(Ground(p.x + (n == 0 ? 0.5f : n == 1 ? -0.5f : 0f), p.z + (n == 2 ? 0.5f : n == 3 ? -0.5f : 0f))));
+					firm = (Refusal(skill) == null);
+				}
+				TestGame.Input(Mouse(p));
+				if (firm && Refusal(skill) == null && skill.CanUse(GameTarget.instance.position)) return GameTarget.instance.position;
 			}
 		}
 		return null;
@@ -177,5 +189,71 @@ public class BuildTests : IDisposable
 		Assert.True(pirate.health < hp, "pirate " + pirate.health);
 		Assert.True(Vector3.Distance(me.position, pirate.position) > 40f);
 		Assert.True(tower.isInCombat);
+	}
+
+	[Fact]
+	public void ATowerBuiltNearTheQuestsTownCompletesTheTowerQuest ()
+	{
+		GameShip me = Enter();
+		// The Construction Supplies' skill (the Guard Tower item's is a kind of it)
+		SkillBuildTower build = null;
+		foreach (SkillBuildTower b in me.GetComponents<SkillBuildTower>()) if (b.GetType() == typeof(SkillBuildTower)) build = b;
+
+		// A town offering the quest (the offers are drawn afresh each run) with ground near it that
+		// takes a tower, from the water about the town (the test puts the ship there)
+		Vector3? spot = null;
+		Vector3 shipAt = Vector3.zero;
+		Quaternion heading = Quaternion.identity;
+		GameTown source = null;
+
+		foreach (GameTown t in GameTown.list)
+		{
+			bool offers = false;
+			foreach (GameTown.QuestEntry e in t.quests) if (e.data.name == "QuestTower") offers = true;
+			if (!offers) continue;
+
+			for (float r = 8f; r < 24f && spot == null; r += 4f)
+			{
+				for (int a = 0; a < 360 && spot == null; a += 30)
+				{
+					shipAt = t.position + Quaternion.Euler(0f, a, 0f) * Vector3.forward * r;
+					if (GameTools.SampleHeight(shipAt) > -1.2f) continue;
+					shipAt.y = 0f;
+					me.transform.position = shipAt;
+					TestGame.Input("wait 5", "click " + Bar + "SkillBuildTower");
+					if (GameSkill.activeSkill == build) spot = FindSpot(build, t.position, QuestTower.maxDistance);
+					TestGame.Input("key Escape");
+				}
+			}
+			if (spot != null) { source = t; heading = me.transform.rotation; break; }
+		}
+		Assert.NotNull(spot);
+
+		// Its board at its berth: the quest's scroll in the hold
+		me.transform.position = source.dock.respawnPos;
+		me.transform.rotation = Quaternion.Euler(0f, source.dock.respawnAngle, 0f);
+		TestGame.Input("wait 3", Dock, "wait 0.1", "click UI Root/Town/Quests", "wait 0.1",
+			"click UI Root/Town/Quests/Page/List/QuestTower/Accept", "wait 0.5");
+		QuestTower quest = me.GetComponent<QuestTower>();
+		Assert.NotNull(quest);
+
+		// Back to that water, the tower aimed at that ground
+		me.transform.position = shipAt;
+		me.transform.rotation = heading;
+		TestGame.Input("wait 5", "click " + Bar + "SkillBuildTower");
+		spot = FindSpot(build, source.position, QuestTower.maxDistance);
+		Assert.NotNull(spot);
+		Assert.True(quest.IsClose(spot.Value));
+
+		int gold = MyPlayer.GetResource("gold");
+		int goldReward = quest.rewards.GetChild<int>("gold");
+		string screen = TestGame.Input("key Mouse0", "screen");
+		Assert.NotNull(TowerAt(spot.Value));
+		TestGame.Input("wait 1");
+		Assert.Null(me.GetComponent<QuestTower>());
+		Assert.Equal(gold + goldReward, MyPlayer.GetResource("gold"));
+		// The achievement comes only with a tower that completes its quest
+		object kept = typeof(Steam).GetField("mAchievements", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Assert.True(((System.Collections.Generic.HashSet<string>)kept).Contains("Guard Tower"));
 	}
 }
