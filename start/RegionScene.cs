@@ -122,6 +122,7 @@ static public class RegionScene
 		RegionQuests.Build(root);
 		RegionTalents.Build(root);
 		RegionInstances.Build(root);
+		RegionBuild.Build(root);
 
 		// The widgets' colliders stay out of the ships' way
 		root.transform.position = new Vector3(0f, 1000f, 0f);

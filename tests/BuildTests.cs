@@ -256,4 +256,52 @@ public class BuildTests : IDisposable
 		object kept = typeof(Steam).GetField("mAchievements", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 		Assert.True(((System.Collections.Generic.HashSet<string>)kept).Contains("Guard Tower"));
 	}
+
+	/// <summary>
+	/// The object's path, as the start's input lines name it.
+	/// </summary>
+
+	static string PathOf (Transform t) { return (t.parent == null) ? t.name : PathOf(t.parent) + "/" + t.name; }
+
+	[Fact]
+	public void FoundingATownFromABattleInstance ()
+	{
+		GameShip me = Enter();
+
+		// A Battle instance from the instance button's dialog: its two factions' towns, the skill
+		TestGame.Input("click UI Root/HUD/Instance", "click UI Root/Instance Dialog/Type",
+			"click UI Root/Instance Dialog/Type/Drop-down List/Battle", "click UI Root/Instance Dialog/Accept", "wait 1");
+		for (int i = 0; i < 40 && (!GameZone.isReady || MyPlayer.myShip == null || UILoadingScreen.isVisible); ++i) TestGame.Input("wait 0.5");
+		Assert.Equal(GameZone.RegionType.Battle, GameZone.regionType);
+		me = MyPlayer.myShip;
+		SkillBuildTown skill = me.GetComponent<SkillBuildTown>();
+		Assert.NotNull(skill);
+		int towns = GameTown.list.size;
+
+		// A free town spot: the ship in the water beside it (the test puts it there), the skill's
+		// markers out; the marker of that spot clicked
+		TestGame.Input("click " + Bar + "SkillBuildTown");
+		ProceduralTowns.TownSpot free = null;
+		foreach (ProceduralTowns.TownSpot sp in ProceduralTowns.instance.spots)
+			if (!GameTown.IsCloseToTown(sp.pos) && sp.seaNode != null) { free = sp; break; }
+		Assert.NotNull(free);
+		TestGame.Input("key Escape");
+		me.transform.position = new Vector3(free.seaNode.pos.x, 0f, free.seaNode.pos.z);
+		TestGame.Input("wait 3", "click " + Bar + "SkillBuildTown", "wait 0.5");
+		ClickableTarget marker = null;
+		foreach (ClickableTarget ct in UnityEngine.Object.FindObjectsOfType(typeof(ClickableTarget)))
+			if (GameTools.GetFlatSqrDistance(ct.transform.position, free.pos) < 0.01f) marker = ct;
+		Assert.NotNull(marker);
+		Assert.True(marker.isClose);
+
+		// The town creation window: its name typed, Create: a town of the player's faction there
+		TestGame.Input("click " + PathOf(marker.transform), "wait 0.2");
+		Assert.True(GameObject.Find("UI Root/Create Town") != null);
+		TestGame.Input("type UI Root/Create Town/Name New Haven", "click UI Root/Create Town/Create", "wait 1");
+		Assert.Equal(towns + 1, GameTown.list.size);
+		GameTown town = GameTown.Find("New Haven");
+		Assert.NotNull(town);
+		Assert.Equal(me.factionID, town.factionID);
+		Assert.True(skill.isOnCooldown);
+	}
 }
