@@ -304,4 +304,37 @@ public class BuildTests : IDisposable
 		Assert.Equal(me.factionID, town.factionID);
 		Assert.True(skill.isOnCooldown);
 	}
+
+	[Fact]
+	public void TowersKeepApartBuildingsBlockAndUnfinishedOnesTakeNoDamage ()
+	{
+		GameShip me = Enter();
+		SkillBuildTower build = null;
+		foreach (SkillBuildTower b in me.GetComponents<SkillBuildTower>()) if (b.GetType() == typeof(SkillBuildTower)) build = b;
+		SkillBuildLighthouse light = me.GetComponent<SkillBuildLighthouse>();
+
+		// A tower from the Construction Supplies (not used up), then a second within 20 units of
+		// it once the skill's cooldown (20 s of its group, drawn from 90% to 110%) is over: "Too
+		// close 2", nothing spent
+		TestGame.Input("click " + Bar + "SkillBuildTower", Mouse(Ground(-32f, 23f)), "key Mouse0");
+		GuardTower tower = TowerAt(Ground(-32f, 23f));
+		Assert.NotNull(tower);
+		Assert.Equal("Construction Supplies", MyPlayer.equipment.GetChild<PlayerItem>("Cargo1").name);
+		TestGame.Input("wait 23", "click " + Bar + "SkillBuildTower", Mouse(Ground(-32f, 26f)));
+		Assert.Equal(build, GameSkill.activeSkill);
+		Assert.Equal("Too close 2", Refusal(build));
+		Assert.Contains("Too close to another building", TestGame.Input("key Mouse0", "screen"));
+		Assert.Equal(160, MyPlayer.GetResource("wood"));
+
+		// Under construction a building takes no damage
+		Assert.True(tower.secondaryHealth < 1f);
+		tower.AdjustHP(-0.5f, 0f, null);
+		Assert.Equal(1f, tower.health);
+
+		// A lighthouse (its marker twice as wide) beside the tower: the tower is in its way
+		TestGame.Input("key Escape", "click " + Bar + "SkillBuildLighthouse", Mouse(Ground(-32f, 26f)));
+		Assert.Equal("Target blocked", Refusal(light));
+		TestGame.Input("key Mouse0", "key Escape");
+		Assert.Equal(160, MyPlayer.GetResource("wood"));
+	}
 }
