@@ -203,6 +203,9 @@ static public class Prefabs
 		T b = go.AddComponent<T>();
 		b.mainRenderer = go.GetComponent<Renderer>();
 		go.AddComponent<CapturableBuilding>();
+		// Floating texts over the building ("Objective captured!" once it is taken)
+		UIGameUnitHud hud = Ui.Add<UIGameUnitHud>(go, "HUD");
+		hud.hudText = Ui.Add<HUDText>(hud.gameObject, "HUD Text");
 		return go;
 	}
 

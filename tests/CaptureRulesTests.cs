@@ -233,6 +233,51 @@ public class CaptureRulesTests : IDisposable
 
 	}
 
+	[Fact]
+	public void Job21ALighthouseIsTakenByStayingBesideItUnlessItsFriendsAreNearAndATowerFirstFalls ()
+	{
+		// The pirates' lighthouse beside West Point (a pirate town, hostile to the Crown) and the
+		// pirates' guard tower beside Stonedale Harbor
+		Begin("Bob");
+		GameShip me = Settle(30f, 85f);
+		GameBuilding light = null, tower = null;
+
+		for (int i = 0; i < GameBuilding.list.size; ++i)
+		{
+			GameBuilding b = GameBuilding.list[i];
+			if (GameTools.GetFlatSqrDistance(b.position, new Vector3(50f, 0f, 92f)) < 1f) light = b;
+			if (GameTools.GetFlatSqrDistance(b.position, new Vector3(-24f, 0f, 26f)) < 1f) tower = b;
+		}
+		Assert.IsType<Lighthouse>(light);
+		Assert.IsType<GuardTower>(tower);
+		Assert.Equal(0, light.factionID);
+		Capturable cap = light.GetComponent<CapturableBuilding>();
+
+		// A guard tower can be attacked: only once it has fallen (its construction below full) may it
+		// be taken; a lighthouse can't be attacked, so it may be taken as it stands
+		Assert.False(tower.GetComponent<CapturableBuilding>().canBeCaptured);
+		Assert.True(cap.canBeCaptured);
+
+		// Within 8 units of the lighthouse, with a pirate ship beside it: no progress
+		GameShip.Create("Guard", "Sloop", 0, new Vector3(53f, 0f, 95f), 0f, 1);
+		TestGame.Input("wait 0.1");
+		GameShip guard = Find("Guard");
+		guard.GetComponent<AIShip>().enabled = false;
+		me.transform.position = new Vector3(47f, 0f, 88f);
+		TestGame.Input("wait 3");
+		Assert.True(light.friendsNearby);
+		Assert.Equal(1f, cap.control);
+
+		// The pirate gone: the pirates' control falls by a twentieth a second until the Crown holds it
+		guard.DestroySelf();
+		Settle(47f, 88f);
+		Assert.Equal(-1f / cap.secondsToCapture, StepPerSecond(cap), 4);
+		string screen = "";
+		for (int i = 0; i < 30 && light.factionID == 0; ++i) screen = TestGame.Input("wait 1", "screen");
+		Assert.Equal(1, light.factionID);
+		Assert.Contains("Objective captured!", screen);
+	}
+
 	/// <summary>
 	/// The NPC ship of that name.
 	/// </summary>
