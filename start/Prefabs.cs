@@ -200,6 +200,8 @@ static public class Prefabs
 	{
 		GameObject go = Solid(name, 2f);
 		go.AddComponent<TNObject>();
+		// A body that does not move: a cannonball's hit finds the unit through it (Projectile)
+		go.AddComponent<Rigidbody>().isKinematic = true;
 		T b = go.AddComponent<T>();
 		b.mainRenderer = go.GetComponent<Renderer>();
 		go.AddComponent<CapturableBuilding>();

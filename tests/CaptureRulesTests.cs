@@ -276,6 +276,15 @@ public class CaptureRulesTests : IDisposable
 		for (int i = 0; i < 30 && light.factionID == 0; ++i) screen = TestGame.Input("wait 1", "screen");
 		Assert.Equal(1, light.factionID);
 		Assert.Contains("Objective captured!", screen);
+
+		// Broadside on to the guard tower, 7 units off: the guns of both wear each other down, the
+		// tower still whole enough that it is not taken
+		me.transform.position = new Vector3(-24f, 0f, 33f);
+		me.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+		for (int i = 0; i < 15 && tower.health == 1f; ++i) TestGame.Input("wait 1");
+		Assert.True(tower.health < 1f && me.health < 1f);
+		Assert.False(tower.GetComponent<CapturableBuilding>().canBeCaptured);
+		Assert.Equal(1f, tower.GetComponent<CapturableBuilding>().control);
 	}
 
 	/// <summary>
