@@ -51,11 +51,6 @@ public class AdminTests : System.IDisposable
 			"click UI Root/World Map/Map/0 0", "wait 0.5", "click UI Root/World Map/Play", "wait 5");
 	}
 
-	static string Chat (string text)
-	{
-		return TestGame.Input("type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input", "wait 0.2", "screen");
-	}
-
 	/// <summary>
 	/// The ship of the list that was not there before.
 	/// </summary>
@@ -67,33 +62,27 @@ public class AdminTests : System.IDisposable
 		return null;
 	}
 
-	/// <summary>
-	/// The lines of the chat's "Tab 1".
-	/// </summary>
-
-	static string Tab () { return NGUIText.StripSymbols(GameObject.Find("UI Root/Chat/Tab 1/Text").GetComponent<UILabel>().text); }
-
 	[Fact]
 	public void Job34ReputationSummonAndAward ()
 	{
 		Enter("Bob", 88610001);
 		Assert.Equal(375, MyPlayer.talentPoints);
-		string screen = Chat("/rep");
+		string screen = TestGame.Chat("/rep");
 		Assert.Contains("Pirates: 0", screen);
 		Assert.Contains("The Clans: 0", screen);
 
 		GameShip[] before = GameShip.list.ToArray();
-		Chat("/summon1 2");
+		TestGame.Chat("/summon1 2");
 		GameShip summoned = NewShip(before);
 		Assert.NotNull(summoned);
 		Assert.Null(summoned.player);
 		Assert.Equal(2, summoned.factionID);
-		Assert.Matches("Please wait (59[0-9]|600) seconds", Chat("/summon1 2"));
+		Assert.Matches("Please wait (59[0-9]|600) seconds", TestGame.Chat("/summon1 2"));
 		Assert.Equal(before.Length + 1, GameShip.list.size);
-		Assert.Contains("Player Ann not found", Chat("/award3 Ann"));
+		Assert.Contains("Player Ann not found", TestGame.Chat("/award3 Ann"));
 
 		// The observer's list holds the summoned ship
-		Chat("/obs");
+		TestGame.Chat("/obs");
 		TestGame.Input("wait 1.1", "click UI Root/Observer/Root/Ships");
 		Assert.NotNull(GameObject.Find("UI Root/Observer/Root/Ships/Drop-down List/" + summoned.name));
 	}
@@ -102,18 +91,18 @@ public class AdminTests : System.IDisposable
 	public void Job37WhoAnonymousStatsInfoAfkAndObserver ()
 	{
 		Enter("Bob");
-		Chat("/who");
+		TestGame.Chat("/who");
 		UILabel list = GameObject.Find("UI Root/Who/List").GetComponent<UILabel>();
 		Assert.StartsWith("Bob ", NGUIText.StripSymbols(list.text));
 		Assert.Contains("World " + TNManager.channelID, list.text);
 		Assert.Contains("Bob (" + Steam.username + "): " + Steam.steamID + " in World region " +
-			TNManager.channelID, Chat("/who Bob"));
+			TNManager.channelID, TestGame.Chat("/who Bob"));
 
-		Assert.Contains("Anonymous: ON", Chat("/anon"));
+		Assert.Contains("Anonymous: ON", TestGame.Chat("/anon"));
 		Assert.True(MyPlayer.isAnonymous);
-		Assert.Contains("Anonymous: OFF", Chat("/anon"));
-		Assert.Contains("Hull: ", Chat("/stats Bob"));
-		Assert.Matches("Contribution: [0-9,]+, kills: [0-9,]+, deaths: [0-9,]+, quests: [0-9,]+, trades: [0-9,]+", Chat("/info"));
+		Assert.Contains("Anonymous: OFF", TestGame.Chat("/anon"));
+		Assert.Contains("Hull: ", TestGame.Chat("/stats Bob"));
+		Assert.Matches("Contribution: [0-9,]+, kills: [0-9,]+, deaths: [0-9,]+, quests: [0-9,]+, trades: [0-9,]+", TestGame.Chat("/info"));
 
 		// Idle for five minutes: away; a key brings the player back
 		Assert.Contains(Localization.Format("AFK On", "Bob"), TestGame.Input("wait 301", "screen"));
@@ -122,14 +111,14 @@ public class AdminTests : System.IDisposable
 		Assert.False(GamePlayer.me.isAFK);
 
 		// Observing: the ship goes, the list offers the others; choosing one makes the observer follow it
-		Assert.Contains(Localization.Get("Observer on"), Chat("/obs"));
+		Assert.Contains(Localization.Get("Observer on"), TestGame.Chat("/obs"));
 		Assert.Null(MyPlayer.myShip);
 		TestGame.Input("wait 1.1", "click UI Root/Observer/Root/Ships");
 		GameShip ship = GameShip.list[0];
 		TestGame.Input("click UI Root/Observer/Root/Ships/Drop-down List/" + ship.name, "wait 0.1");
 		Assert.Equal(ship, GameObserver.ship);
 		Assert.Equal(ship.name, GameObject.Find("UI Root/Observer/Root/Label").GetComponent<UILabel>().text);
-		Assert.Contains(Localization.Get("Observer off"), Chat("/obs"));
+		Assert.Contains(Localization.Get("Observer off"), TestGame.Chat("/obs"));
 		Assert.False(GameObject.Find("UI Root/Observer").transform.FindChild("Root").gameObject.activeSelf);
 	}
 
@@ -141,42 +130,42 @@ public class AdminTests : System.IDisposable
 		Assert.True(TNManager.isAdmin);
 
 		// Server options: set, read, remove; the admin sees each change
-		string screen = Chat("/set pirateSpeak=true");
+		string screen = TestGame.Chat("/set pirateSpeak=true");
 		Assert.Contains("Updated pirateSpeak", screen);
 		Assert.True(TNManager.GetServerOption<bool>("pirateSpeak"));
-		Assert.Contains("pirateSpeak = true", Chat("/get pirateSpeak"));
-		Chat("/remove pirateSpeak");
+		Assert.Contains("pirateSpeak = true", TestGame.Chat("/get pirateSpeak"));
+		TestGame.Chat("/remove pirateSpeak");
 		Assert.Null(TNManager.GetServerOption("pirateSpeak"));
-		Assert.Contains("Welcome aboard", Chat("/motd Welcome aboard"));
+		Assert.Contains("Welcome aboard", TestGame.Chat("/motd Welcome aboard"));
 		Assert.Equal("Welcome aboard", GlobalManager.messageOfTheDay);
 
 		// Reports and bugs go to the admins and the logs
-		Assert.Contains("Report by [Bob]: [Region " + region + "]: Ann cheats", Chat("/report Ann cheats"));
-		Chat("/bug Sails vanish");
+		Assert.Contains("Report by [Bob]: [Region " + region + "]: Ann cheats", TestGame.Chat("/report Ann cheats"));
+		TestGame.Chat("/bug Sails vanish");
 		string log = File.ReadAllText(TestGame.Documents("Log.txt"));
 		Assert.Contains("REPORT: [Region " + region + "]: Ann cheats", log);
 		Assert.Contains("BUG: [Region " + region + "]: Sails vanish", log);
 		Assert.Contains("BUG by [Bob]: [Region " + region + "]: Sails vanish", File.ReadAllText(TestGame.Documents("log.txt")));
 
 		// A new admin's key; a ban kept and lifted
-		Chat("/admin 76561190000000002");
+		TestGame.Chat("/admin 76561190000000002");
 		Assert.Contains("76561190000000002", File.ReadAllLines(TestGame.Documents("ServerConfig/admin.txt")));
-		Assert.Contains("Banning 76561190000000003", Chat("/ban 76561190000000003"));
+		Assert.Contains("Banning 76561190000000003", TestGame.Chat("/ban 76561190000000003"));
 		Assert.Contains("76561190000000003", File.ReadAllLines(TestGame.Documents("ServerConfig/ban.txt")));
-		Chat("/unban 76561190000000003");
+		TestGame.Chat("/unban 76561190000000003");
 		Assert.DoesNotContain("76561190000000003", File.ReadAllLines(TestGame.Documents("ServerConfig/ban.txt")));
 
 		// Going to another region, deleting the one left
 		int other = GameWorld.GetZone(1, 0).id;
 		TestGame.Input("type UI Root/Chat/Input /goto " + other, "submit UI Root/Chat/Input", "wait 5");
 		Assert.Equal(other, TNManager.channelID);
-		Assert.Contains("Deleting region [ " + region + " ]", Chat("/deleteRegion " + region));
+		Assert.Contains("Deleting region [ " + region + " ]", TestGame.Chat("/deleteRegion " + region));
 		log = File.ReadAllText(TestGame.Documents("Log.txt"));
 		Assert.Contains("[DEV] Goto " + other, log);
 		Assert.Contains("[DEV] Delete " + region, log);
 
 		// Kicking oneself: disconnected, back at the menu
-		Chat("/kick Bob");
+		TestGame.Chat("/kick Bob");
 		Assert.False(TNManager.isConnected);
 		TestGame.Input("wait 1");
 		Assert.Equal("Menu", Application.loadedLevelName);
@@ -203,10 +192,10 @@ public class AdminTests : System.IDisposable
 		Assert.Equal("3. Procedural", Application.loadedLevelName);
 
 		// The game claims admin with its own key (written for hosting), but the server's admin file did not hold it
-		Chat("/admin");
+		TestGame.Chat("/admin");
 		Assert.False(TNManager.isAdmin);
-		Assert.Contains("Invalid command", Chat("/grow"));
-		Assert.Contains(Localization.Format("Requires TP Action", 150), Chat("/summon0 1"));
+		Assert.Contains("Invalid command", TestGame.Chat("/grow"));
+		Assert.Contains(Localization.Format("Requires TP Action", 150), TestGame.Chat("/summon0 1"));
 
 		// A non-admin who chats twice within half a second is thrown out
 		TestGame.Input("type UI Root/Chat/Input hi", "submit UI Root/Chat/Input", "type UI Root/Chat/Input hi",
@@ -220,13 +209,13 @@ public class AdminTests : System.IDisposable
 		Directory.CreateDirectory(TestGame.Documents("ServerConfig"));
 		File.WriteAllText(TestGame.Documents("ServerConfig/admin.txt"), Steam.steamID + "\n");
 		EnterServer();
-		Chat("/admin");
+		TestGame.Chat("/admin");
 		Assert.True(TNManager.isAdmin);
 		GameTown town = GameTown.FindClosest(MyPlayer.myShip.position);
 		int size = town.townSize;
-		Chat("/grow");
+		TestGame.Chat("/grow");
 		Assert.Equal(size + 1, town.townSize);
-		Chat("/takeover");
+		TestGame.Chat("/takeover");
 		Assert.Equal(MyPlayer.myShip.factionID, town.factionID);
 	}
 
@@ -237,28 +226,28 @@ public class AdminTests : System.IDisposable
 		Assert.Equal(225, MyPlayer.talentPoints);
 
 		// 225 TP: the size-1 summon and the quality-13 award, not the next ones
-		Assert.Contains(Localization.Format("Requires TP Action", 300), Chat("/summon2 2"));
-		Assert.Contains(Localization.Format("Requires TP Action", 300), Chat("/award4 Ann"));
+		Assert.Contains(Localization.Format("Requires TP Action", 300), TestGame.Chat("/summon2 2"));
+		Assert.Contains(Localization.Format("Requires TP Action", 300), TestGame.Chat("/award4 Ann"));
 
 		// A faction that does not exist summons nothing and starts no cooldown
 		GameShip[] before = GameShip.list.ToArray();
-		Chat("/summon1 9");
+		TestGame.Chat("/summon1 9");
 		Assert.Null(NewShip(before));
-		Chat("/summon1 2");
+		TestGame.Chat("/summon1 2");
 		Assert.NotNull(NewShip(before));
 
 		// Each size waits 300 s per size step, apart from the others
-		Assert.Matches("Please wait (59[0-9]|600) seconds", Chat("/summon1 2"));
+		Assert.Matches("Please wait (59[0-9]|600) seconds", TestGame.Chat("/summon1 2"));
 		before = GameShip.list.ToArray();
-		Chat("/summon0 2");
+		TestGame.Chat("/summon0 2");
 		Assert.NotNull(NewShip(before));
-		Assert.Matches("Please wait (29[0-9]|300) seconds", Chat("/summon0 2"));
+		Assert.Matches("Please wait (29[0-9]|300) seconds", TestGame.Chat("/summon0 2"));
 
 		// An award that reaches no one, named or all, starts no cooldown
-		Chat("/award3 Ann");
-		Chat("/award3");
-		Chat("/award3 Ann");
-		Assert.EndsWith("Player Ann not found", Tab());
+		TestGame.Chat("/award3 Ann");
+		TestGame.Chat("/award3");
+		TestGame.Chat("/award3 Ann");
+		Assert.EndsWith("Player Ann not found", TestGame.Tab());
 		Assert.Equal(0L, MyPlayer.Get<long>("award13", 0L));
 	}
 
@@ -268,25 +257,25 @@ public class AdminTests : System.IDisposable
 		Enter("Bob");
 
 		// Muted by the server: others are hidden, oneself never
-		Chat("/set Mute/Ann=true");
-		Chat("/set Mute/Bob=true");
+		TestGame.Chat("/set Mute/Ann=true");
+		TestGame.Chat("/set Mute/Bob=true");
 		Assert.True(UIGameChat.IsIgnoring("Ann"));
 		Assert.False(UIGameChat.IsIgnoring("Bob"));
-		Assert.Contains("[Global][Bob]: Still heard", Chat("/g Still heard"));
+		Assert.Contains("[Global][Bob]: Still heard", TestGame.Chat("/g Still heard"));
 
 		// A file merges into the options: its values replace, its new keys join, the rest stays
 		File.WriteAllText(TestGame.Documents("Extra.txt"), "Options\n\tMute\n\t\tCid = true\n\tchallenge = 0.75\n");
 		float damage = TNManager.GetServerOption<float>("damage");
-		Assert.Contains("Merged Extra.txt", Chat("/set Extra.txt"));
+		Assert.Contains("Merged Extra.txt", TestGame.Chat("/set Extra.txt"));
 		DataNode mute = TNManager.GetServerOption("Mute");
 		Assert.True(mute.GetChild<bool>("Ann") && mute.GetChild<bool>("Bob") && mute.GetChild<bool>("Cid"));
 		Assert.Equal(0.75f, TNManager.GetServerOption<float>("challenge"));
 		Assert.Equal(damage, TNManager.GetServerOption<float>("damage"));
-		Assert.Contains("Unable to load Missing.txt", Chat("/set Missing.txt"));
-		Assert.Contains("No such option", Chat("/get Nope"));
+		Assert.Contains("Unable to load Missing.txt", TestGame.Chat("/set Missing.txt"));
+		Assert.Contains("No such option", TestGame.Chat("/get Nope"));
 
 		// Banning oneself: disconnected, and the server refuses the next connect, under another name too
-		Chat("/ban Bob");
+		TestGame.Chat("/ban Bob");
 		Assert.False(TNManager.isConnected);
 		Assert.Equal(new string[] { Steam.steamID }, File.ReadAllLines(TestGame.Documents("ServerConfig/ban.txt")));
 		TestGame.Input("wait 1", "click UI Root/Main Menu/Create", "wait 1");

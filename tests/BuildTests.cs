@@ -46,12 +46,6 @@ public class BuildTests : IDisposable
 	}
 
 	/// <summary>
-	/// The input line that points the mouse at the world point.
-	/// </summary>
-
-	static string Mouse (Vector3 p) { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1} {2}", p.x, p.y, p.z); }
-
-	/// <summary>
 	/// A point of the ground at x, z.
 	/// </summary>
 
@@ -83,7 +77,7 @@ public class BuildTests : IDisposable
 				Vector3 p = ship + Quaternion.Euler(0f, a, 0f) * Vector3.forward * r;
 				p = Ground(p.x, p.z);
 				if (p.y <= 0f || Vector3.Distance(p, near) > reach) continue;
-				TestGame.Input(Mouse(p));
+				TestGame.Input(TestGame.Mouse(p));
 				// The pointer on the ground itself, not on a house over it (a click there docks)
 				bool ground = UICamera.hoveredObject != null && UICamera.hoveredObject.layer == LayerMask.NameToLayer("Terrain");
 				if (!ground || Refusal(skill) != null) continue;
@@ -92,10 +86,10 @@ public class BuildTests : IDisposable
 				bool firm = true;
 				for (int n = 0; n < 4 && firm; ++n)
 				{
-					TestGame.Input(Mouse(Ground(p.x + (n == 0 ? 0.5f : n == 1 ? -0.5f : 0f), p.z + (n == 2 ? 0.5f : n == 3 ? -0.5f : 0f))));
+					TestGame.Input(TestGame.Mouse(Ground(p.x + (n == 0 ? 0.5f : n == 1 ? -0.5f : 0f), p.z + (n == 2 ? 0.5f : n == 3 ? -0.5f : 0f))));
 					firm = (Refusal(skill) == null);
 				}
-				TestGame.Input(Mouse(p));
+				TestGame.Input(TestGame.Mouse(p));
 				if (firm && Refusal(skill) == null && skill.CanUse(GameTarget.instance.position)) return GameTarget.instance.position;
 			}
 		}
@@ -142,7 +136,7 @@ public class BuildTests : IDisposable
 		Assert.Equal(skill, GameSkill.activeSkill);
 
 		// The shore's slope beside the berth: refused, nothing spent or built
-		string screen = TestGame.Input(Mouse(Ground(-31f, 23f)), "key Mouse0", "screen");
+		string screen = TestGame.Input(TestGame.Mouse(Ground(-31f, 23f)), "key Mouse0", "screen");
 		Assert.Equal("Too steep", Refusal(skill));
 		Assert.Contains("Too steep", screen);
 		Assert.Equal(200, MyPlayer.GetResource("wood"));
@@ -151,7 +145,7 @@ public class BuildTests : IDisposable
 		// The flat shore west of the berth: the resources spent, the item used up, the tower of the
 		// player's faction placed where the marker stood, its construction at 0
 		Vector3 spot = Ground(-32f, 23f);
-		screen = TestGame.Input(Mouse(spot), "key Mouse0", "screen");
+		screen = TestGame.Input(TestGame.Mouse(spot), "key Mouse0", "screen");
 		Assert.Contains("-40 (W)  -10 (S)  -10 (P)", screen);
 		Assert.Equal(160, MyPlayer.GetResource("wood"));
 		Assert.Equal(190, MyPlayer.GetResource("stone"));
@@ -316,11 +310,11 @@ public class BuildTests : IDisposable
 		// A tower from the Construction Supplies (not used up), then a second within 20 units of
 		// it once the skill's cooldown (20 s of its group, drawn from 90% to 110%) is over: "Too
 		// close 2", nothing spent
-		TestGame.Input("click " + Bar + "SkillBuildTower", Mouse(Ground(-32f, 23f)), "key Mouse0");
+		TestGame.Input("click " + Bar + "SkillBuildTower", TestGame.Mouse(Ground(-32f, 23f)), "key Mouse0");
 		GuardTower tower = TowerAt(Ground(-32f, 23f));
 		Assert.NotNull(tower);
 		Assert.Equal("Construction Supplies", MyPlayer.equipment.GetChild<PlayerItem>("Cargo1").name);
-		TestGame.Input("wait 23", "click " + Bar + "SkillBuildTower", Mouse(Ground(-32f, 26f)));
+		TestGame.Input("wait 23", "click " + Bar + "SkillBuildTower", TestGame.Mouse(Ground(-32f, 26f)));
 		Assert.Equal(build, GameSkill.activeSkill);
 		Assert.Equal("Too close 2", Refusal(build));
 		Assert.Contains("Too close to another building", TestGame.Input("key Mouse0", "screen"));
@@ -332,7 +326,7 @@ public class BuildTests : IDisposable
 		Assert.Equal(1f, tower.health);
 
 		// A lighthouse (its marker twice as wide) beside the tower: the tower is in its way
-		TestGame.Input("key Escape", "click " + Bar + "SkillBuildLighthouse", Mouse(Ground(-32f, 26f)));
+		TestGame.Input("key Escape", "click " + Bar + "SkillBuildLighthouse", TestGame.Mouse(Ground(-32f, 26f)));
 		Assert.Equal("Target blocked", Refusal(light));
 		TestGame.Input("key Mouse0", "key Escape");
 		Assert.Equal(160, MyPlayer.GetResource("wood"));

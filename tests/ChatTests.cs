@@ -35,41 +35,25 @@ public class ChatTests : System.IDisposable
 			"click UI Root/World Map/Map/0 0", "wait 0.5", "click UI Root/World Map/Play", "wait 5");
 	}
 
-	/// <summary>
-	/// Types and submits a chat line, then returns the tab's lines.
-	/// </summary>
-
-	static string Say (string text)
-	{
-		TestGame.Input("type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input", "wait 0.6");
-		return Tab();
-	}
-
-	/// <summary>
-	/// The lines of "Tab 1" as the screen shows them.
-	/// </summary>
-
-	static string Tab () { return NGUIText.StripSymbols(GameObject.Find("UI Root/Chat/Tab 1/Text").GetComponent<UILabel>().text); }
-
 	[Fact]
 	public void ChannelsAndPrivateMessagesShowInTheTab ()
 	{
 		Enter();
-		Assert.EndsWith("No one here", Say("Ahoy"));
-		Assert.EndsWith("[Global][Bob]: Hi all", Say("/g Hi all"));
-		Assert.EndsWith("[Faction][Bob]: Hi team", Say("/gt Hi team"));
-		Assert.EndsWith("No one here", Say("/t Hi crew"));
-		Assert.EndsWith("To Bob:  hi me\n[Private][Bob]:  hi me", Say("/pm Bob: hi me"));
-		Assert.EndsWith("To Bob: again\n[Private][Bob]: again", Say("/r again"));
-		Assert.EndsWith("To Zed:  who\nPlayer Zed not found\nPlayer Zed not found", Say("/pm Zed: who"));
+		Assert.EndsWith("No one here", TestGame.Say("Ahoy"));
+		Assert.EndsWith("[Global][Bob]: Hi all", TestGame.Say("/g Hi all"));
+		Assert.EndsWith("[Faction][Bob]: Hi team", TestGame.Say("/gt Hi team"));
+		Assert.EndsWith("No one here", TestGame.Say("/t Hi crew"));
+		Assert.EndsWith("To Bob:  hi me\n[Private][Bob]:  hi me", TestGame.Say("/pm Bob: hi me"));
+		Assert.EndsWith("To Bob: again\n[Private][Bob]: again", TestGame.Say("/r again"));
+		Assert.EndsWith("To Zed:  who\nPlayer Zed not found\nPlayer Zed not found", TestGame.Say("/pm Zed: who"));
 		Assert.Contains("[Private][Bob]: again", TestGame.Input("screen"));
 
-		Assert.EndsWith("Ignoring Zed", Say("/ignore Zed"));
+		Assert.EndsWith("Ignoring Zed", TestGame.Say("/ignore Zed"));
 		Assert.Equal(new string[] { "Zed" }, File.ReadAllLines(TestGame.Documents("ClientConfig/ignore.txt")));
 
 		// Each link of a line: the name opens a private message to it, the patch notes their page
 		// (the last line is the lowest on the screen, a character 8 pixels wide)
-		Assert.EndsWith("[Global][Bob]: read the patch notes", Say("/g read the patch notes"));
+		Assert.EndsWith("[Global][Bob]: read the patch notes", TestGame.Say("/g read the patch notes"));
 		TestGame.Input("mouse 76 8", "click UI Root/Chat/Tab 1/Text");
 		Assert.Equal("/pm Bob: ", UIGameChat.instance.input.value);
 		Assert.Contains("https://patchnotes.example/changelog", TestGame.Console("mouse 196 8", "click UI Root/Chat/Tab 1/Text"));
@@ -80,7 +64,7 @@ public class ChatTests : System.IDisposable
 		window.UpdateAnchors();
 		PlayerPrefs.SetInt("ChatWidth", 800);
 		Assert.Equal(800, window.width);
-		Say("/resetChat");
+		TestGame.Say("/resetChat");
 		Assert.Equal(500, window.width);
 		Assert.Equal(212, window.height);
 		Assert.Equal(500, PlayerPrefs.GetInt("ChatWidth"));
@@ -90,13 +74,13 @@ public class ChatTests : System.IDisposable
 	public void PirateSpeakTranslatesGlobalLines ()
 	{
 		Enter();
-		Assert.EndsWith("pirateSpeak: True", Say("/pirateSpeak"));
-		Assert.EndsWith("[Global][Bob]: Ahoy sailin' mateys", Say("/g Hello sailing friends"));
+		Assert.EndsWith("pirateSpeak: True", TestGame.Say("/pirateSpeak"));
+		Assert.EndsWith("[Global][Bob]: Ahoy sailin' mateys", TestGame.Say("/g Hello sailing friends"));
 
 		// Private messages too; "king" keeps its g, a short apostrophe word joins the next one
-		Assert.EndsWith("[Private][Bob]:  Th'king be singin'", Say("/pm Bob: The king is singing"));
-		Assert.EndsWith("pirateSpeak: False", Say("/pirateSpeak"));
-		Assert.EndsWith("[Global][Bob]: Hello sailing friends", Say("/g Hello sailing friends"));
+		Assert.EndsWith("[Private][Bob]:  Th'king be singin'", TestGame.Say("/pm Bob: The king is singing"));
+		Assert.EndsWith("pirateSpeak: False", TestGame.Say("/pirateSpeak"));
+		Assert.EndsWith("[Global][Bob]: Hello sailing friends", TestGame.Say("/g Hello sailing friends"));
 	}
 
 	[Fact]
@@ -105,16 +89,16 @@ public class ChatTests : System.IDisposable
 		Enter();
 
 		// Alone on the host nothing shows the window; the tab keeps its lines all the same
-		Assert.Matches("([^\n]+: -?[0-9,]+\n){4}[^\n]+: -?[0-9,]+$", Say("/rep"));
+		Assert.Matches("([^\n]+: -?[0-9,]+\n){4}[^\n]+: -?[0-9,]+$", TestGame.Say("/rep"));
 		Assert.False(UIGameChat.instance.window.gameObject.activeSelf);
-		Assert.Contains(Tab(), TestGame.Input("screen"));
-		Assert.Contains("\nContribution: ", Say("/info"));
+		Assert.Contains(TestGame.Tab(), TestGame.Input("screen"));
+		Assert.Contains("\nContribution: ", TestGame.Say("/info"));
 
 		// The window's first showing wires the clicks on the links: the profile link of /info
 		// (the line above the last) opens its page only then
 		string profile = "http://steamcommunity.com/profiles/" + Steam.steamID;
 		Assert.DoesNotContain(profile, TestGame.Console("mouse 100 24", "click UI Root/Chat/Tab 1/Text"));
-		Assert.EndsWith("\n[Global][Bob]: Hi", Say("/g Hi"));
+		Assert.EndsWith("\n[Global][Bob]: Hi", TestGame.Say("/g Hi"));
 		Assert.True(UIGameChat.instance.window.gameObject.activeSelf);
 		Assert.Contains(profile, TestGame.Console("mouse 100 40", "click UI Root/Chat/Tab 1/Text"));
 
@@ -124,20 +108,20 @@ public class ChatTests : System.IDisposable
 		TestGame.Input("click UI Root/Game Window/Popup/Drop-down List/(+) Global");
 		Assert.Equal(2, PlayerPrefs.GetInt("Tab 1"));
 		Assert.True(GameObject.Find("UI Root/Chat/Tab 1").GetComponent<UIToggle>().value);
-		Assert.EndsWith("\n[Global][Bob]: Hi", Say("/g Unheard"));
+		Assert.EndsWith("\n[Global][Bob]: Hi", TestGame.Say("/g Unheard"));
 
 		// Ignoring a name hides what it sends, what this player sends included
-		Assert.EndsWith("Ignoring Bob", Say("/ignore Bob"));
-		Assert.EndsWith("Ignoring Bob\nTo Bob:  psst", Say("/pm Bob: psst"));
-		Assert.EndsWith("No longer ignoring Bob", Say("/ignore Bob"));
+		Assert.EndsWith("Ignoring Bob", TestGame.Say("/ignore Bob"));
+		Assert.EndsWith("Ignoring Bob\nTo Bob:  psst", TestGame.Say("/pm Bob: psst"));
+		Assert.EndsWith("No longer ignoring Bob", TestGame.Say("/ignore Bob"));
 		Assert.Empty(File.ReadAllLines(TestGame.Documents("ClientConfig/ignore.txt")));
 
 		// Five idle minutes make the player away, a key brings it back: the lines go to the tab.
 		// (A fresh process has touched no control yet; the engine reset winds the clock back.)
 		typeof(Drararix.InputManager).GetField("mLastActive", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Time.realtimeSinceStartup);
 		TestGame.Input("wait 301");
-		Assert.EndsWith("Bob is away", Tab());
+		Assert.EndsWith("Bob is away", TestGame.Tab());
 		TestGame.Input("key W");
-		Assert.EndsWith("Bob is back", Tab());
+		Assert.EndsWith("Bob is back", TestGame.Tab());
 	}
 }

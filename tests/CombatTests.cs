@@ -51,12 +51,6 @@ public class CombatTests : IDisposable
 	}
 
 	/// <summary>
-	/// The input line that points the mouse at the world point.
-	/// </summary>
-
-	static string Mouse (Vector3 p) { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1} {2}", p.x, p.y, p.z); }
-
-	/// <summary>
 	/// Sails after the nearest pirate ship a few seconds, the mouse over it and its button held
 	/// (the mouse steers the ship), then puts the ship beside it, its guns bearing on it (the
 	/// README's script sails there; the pirates' courses vary from run to run).
@@ -70,7 +64,7 @@ public class CombatTests : IDisposable
 			if (s.factionID == 0 && s.isActive && (pirate == null || Vector3.Distance(s.position, me.position) < Vector3.Distance(pirate.position, me.position)))
 				pirate = s;
 
-		TestGame.Input(Mouse(pirate.position), "hold Mouse0 3");
+		TestGame.Input(TestGame.Mouse(pirate.position), "hold Mouse0 3");
 		me.transform.position = pirate.position + pirate.transform.right * 7f;
 		me.transform.rotation = pirate.transform.rotation;
 		TestGame.Input("wait 0.5");
@@ -153,7 +147,7 @@ public class CombatTests : IDisposable
 		Assert.Equal(fog, GameSkill.activeSkill);
 		Assert.NotNull(GameTarget.instance);
 
-		string screen = TestGame.Input(Mouse(spot), "wait 0.2", "key Mouse0", "screen");
+		string screen = TestGame.Input(TestGame.Mouse(spot), "wait 0.2", "key Mouse0", "screen");
 		Assert.Contains("-5 (P)", screen);
 		Assert.Equal(2, MyPlayer.GetResource("powder"));
 		Assert.Null(GameSkill.activeSkill);
@@ -182,7 +176,7 @@ public class CombatTests : IDisposable
 
 		// The repair is aimed at the ship itself and runs while it lies still
 		int wood = MyPlayer.GetResource("wood");
-		string screen = TestGame.Input("click " + Bar + "SkillRepair", Mouse(me.position), "wait 0.2", "key Mouse0", "screen");
+		string screen = TestGame.Input("click " + Bar + "SkillRepair", TestGame.Mouse(me.position), "wait 0.2", "key Mouse0", "screen");
 		Assert.Contains("Repairing...", screen);
 		TestGame.Input("wait 4");
 		Assert.True(me.health > hp, "hull " + me.health);
@@ -311,7 +305,7 @@ public class CombatTests : IDisposable
 
 		// The fog barrel: too far, or onto land, says why and spends nothing
 		Vector3 far = Water(me, 20f);
-		string screen = TestGame.Input("click " + Bar + "SkillFog", Mouse(far), "wait 0.2", "key Mouse0", "screen");
+		string screen = TestGame.Input("click " + Bar + "SkillFog", TestGame.Mouse(far), "wait 0.2", "key Mouse0", "screen");
 		Assert.Contains("Too far", screen);
 		Assert.Equal(7, MyPlayer.GetResource("powder"));
 		Assert.Equal(fog, GameSkill.activeSkill);
@@ -320,7 +314,7 @@ public class CombatTests : IDisposable
 		// cooldown is its group's, 15 s drawn between 90% and 110%)
 		TestGame.Input("key Escape");
 		Assert.Null(GameSkill.activeSkill);
-		string use = Mouse(Water(me, 9f));
+		string use = TestGame.Mouse(Water(me, 9f));
 		TestGame.Input("click " + Bar + "SkillFog", use, "wait 0.2", "key Mouse0", "wait 17");
 		TestGame.Input("click " + Bar + "SkillFog", use, "wait 0.2", "key Mouse0", "wait 17");
 		Assert.Equal(1, MyPlayer.GetResource("powder"));

@@ -23,19 +23,6 @@ public class EventTests : System.IDisposable
 		Engine.Reset();
 	}
 
-	static string Text (string path) { return GameObject.Find(path).GetComponent<UILabel>().text; }
-
-	static string Chat (string text)
-	{
-		return TestGame.Input("type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input", "wait 0.2", "screen");
-	}
-
-	/// <summary>
-	/// The lines of the chat's "Tab 1".
-	/// </summary>
-
-	static string Tab () { return NGUIText.StripSymbols(GameObject.Find("UI Root/Chat/Tab 1/Text").GetComponent<UILabel>().text); }
-
 	/// <summary>
 	/// Another client's player joins the channel: the player's object arrives owned by that player.
 	/// </summary>
@@ -67,22 +54,22 @@ public class EventTests : System.IDisposable
 	public void EventsWaitForFourPlayers ()
 	{
 		AdminTests.Enter("Bob");
-		Chat("/ctf");
-		Chat("/juggernaut");
+		TestGame.Chat("/ctf");
+		TestGame.Chat("/juggernaut");
 		TestGame.Input("wait 1");
 		Assert.True(CTF.isActive);
 		Assert.True(Juggernaut.isActive);
 		Assert.False(TeamManager.instance.isPaused);
 		Assert.Null(GameObject.Find("Red HL"));
-		Assert.DoesNotContain("Capture the flag has begun!", Tab());
-		Assert.DoesNotContain("Juggernaut!", Tab());
+		Assert.DoesNotContain("Capture the flag has begun!", TestGame.Tab());
+		Assert.DoesNotContain("Juggernaut!", TestGame.Tab());
 
 		int npcs = 0;
 		for (int i = 0; i < GameShip.list.size; ++i) if (GameShip.list[i].player == null) ++npcs;
 		Assert.True(npcs > 0);
 
 		// The server's requirement (10 by default) lowered to 3: still never fewer than 4
-		Chat("/set eventPlayerRequirement=3");
+		TestGame.Chat("/set eventPlayerRequirement=3");
 		Join(2, "Ann");
 		Join(3, "Cid");
 		TestGame.Input("wait 1");
@@ -92,7 +79,7 @@ public class EventTests : System.IDisposable
 		TestGame.Input("wait 1");
 
 		Assert.True(TeamManager.instance.isPaused);
-		string tab = Tab();
+		string tab = TestGame.Tab();
 		Assert.Contains("Capture the flag has begun!", tab);
 		Assert.Contains("Bob is the Juggernaut!", tab);
 		GameObject red = GameObject.Find("Red HL");
@@ -117,21 +104,21 @@ public class EventTests : System.IDisposable
 		me.transform.position = flag1.position;
 		TestGame.Input("wait 0.5");
 		Assert.Equal(me, flag1.target);
-		Assert.Contains("picked up the flag", Tab());
+		Assert.Contains("picked up the flag", TestGame.Tab());
 		int items = MyPlayer.inventory.children.size;
 		me.transform.position = flag0.position;
 		TestGame.Input("wait 0.5");
-		Assert.Contains("scores against", Tab());
+		Assert.Contains("scores against", TestGame.Tab());
 		Assert.Null(flag1.target);
 		Assert.Equal(items + 1, MyPlayer.inventory.children.size);
 
-		Chat("/ctf");
+		TestGame.Chat("/ctf");
 		TestGame.Input("wait 0.5");
-		Assert.Contains("Pirates wins the capture!", Tab());
+		Assert.Contains("Pirates wins the capture!", TestGame.Tab());
 		Assert.Null(GameObject.Find("Red HL"));
 
 		// The juggernaut's end sinks the ship holding the role
-		Chat("/juggernaut");
+		TestGame.Chat("/juggernaut");
 		TestGame.Input("wait 0.5");
 		Assert.False(me.isActive);
 	}
@@ -247,11 +234,11 @@ public class EventTests : System.IDisposable
 		Assert.True(GameZone.contestedTime < -590f);
 		Assert.True(GameObject.Find("UI Root/Summary Screen").transform.Find("Panel").gameObject.activeSelf);
 		const string R = "UI Root/Summary Screen/Panel/Container/Grid/Summary Row(Clone)/";
-		Assert.Equal("Bob", Text(R + "Name"));
+		Assert.Equal("Bob", TestGame.Text(R + "Name"));
 		Assert.Equal(1, GameObject.Find("UI Root/Summary Screen/Panel/Container/Grid").transform.childCount);
-		Assert.Equal("0", Text(R + "Damage"));
-		Assert.Equal("0", Text(R + "Kills"));
-		Assert.Equal(GamePlayer.me.summaryCapture.ToString(), Text(R + "Capture"));
+		Assert.Equal("0", TestGame.Text(R + "Damage"));
+		Assert.Equal("0", TestGame.Text(R + "Kills"));
+		Assert.Equal(GamePlayer.me.summaryCapture.ToString(), TestGame.Text(R + "Capture"));
 		Assert.True(GamePlayer.me.summaryCapture > 0);
 	}
 }

@@ -33,16 +33,6 @@ public class InstanceTests : System.IDisposable
 		Assert.True(GameZone.isReady && MyPlayer.myShip != null);
 	}
 
-	/// <summary>
-	/// Types and submits a chat line, then returns the tab's lines.
-	/// </summary>
-
-	static string Say (string text)
-	{
-		TestGame.Input("type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input", "wait 0.6");
-		return NGUIText.StripSymbols(Tab().text);
-	}
-
 	static UILabel Tab () { return GameObject.Find("UI Root/Chat/Tab 1/Text").GetComponent<UILabel>(); }
 
 	/// <summary>
@@ -130,9 +120,9 @@ public class InstanceTests : System.IDisposable
 		Assert.Equal(8, GameTown.list.size);
 
 		// A duel is refused inside an instance; an invitation sends the PM with its join link
-		Say("/duel Zed");
+		TestGame.Say("/duel Zed");
 		Assert.Contains("Not possible here", TestGame.Input("screen"));
-		Assert.EndsWith("Invited Bob\n[Private][Bob]: Bob invites you to join: (TP) 3 Combat. Click here to join", Say("/invite Bob"));
+		Assert.EndsWith("Invited Bob\n[Private][Bob]: Bob invites you to join: (TP) 3 Combat. Click here to join", TestGame.Say("/invite Bob"));
 		Assert.Contains("[url=j:" + instance + ",1," + (int)GameZone.RegionType.Combat + "]", Tab().text);
 
 		// The link leads to the instance the player is in already: he stays
@@ -204,7 +194,7 @@ public class InstanceTests : System.IDisposable
 		int world = TNManager.channelID;
 
 		// In the world region there is no instance to invite to
-		Assert.EndsWith("Unable to invite that player", Say("/invite Bob"));
+		Assert.EndsWith("Unable to invite that player", TestGame.Say("/invite Bob"));
 
 		// In combat (the harbour's protection over) neither an instance nor a duel is started
 		TestGame.Input("wait 11");
@@ -212,14 +202,14 @@ public class InstanceTests : System.IDisposable
 		TestGame.Input("click UI Root/HUD/Instance", "click " + Dialog + "/Accept");
 		Assert.Contains("Not possible in combat", TestGame.Input("screen"));
 		TestGame.Input("click UI Root/HUD/Instance");
-		Say("/duel Zed");
+		TestGame.Say("/duel Zed");
 		Assert.Contains("Not while in combat", TestGame.Input("screen"));
 		Assert.Equal(world, TNManager.channelID);
 
 		// Out of combat a duel goes to the channel the name gives, whether anyone has that name or
 		// not: the player alone in a duel region of level 18 without towns
 		TestGame.Input("wait 3");
-		Say("/duel Zed");
+		TestGame.Say("/duel Zed");
 		Arrive();
 		Assert.Equal(10001 + Mathf.Abs("Zed".GetHashCode() % 10000000), TNManager.channelID);
 		Assert.Equal(GameZone.RegionType.Duel, GameZone.regionType);

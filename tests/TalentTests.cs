@@ -18,8 +18,6 @@ public class TalentTests : System.IDisposable
 		Engine.Reset();
 	}
 
-	static string Text (string path) { return GameObject.Find(path).GetComponent<UILabel>().text; }
-
 	/// <summary>
 	/// Job 33: the pad's button 9 opens the talent window with the point; spending it raises the hull and the player
 	/// file keeps it; respec is refused at sea and costs its gold while docked; the HUD's labels.
@@ -29,19 +27,19 @@ public class TalentTests : System.IDisposable
 	public void SpendAndRespec ()
 	{
 		AdminTests.Enter("Tal", 60);
-		Assert.Equal("(XP) 60 / 120", Text("UI Root/HUD/XP"));
-		Assert.Equal("(G) 250", Text("UI Root/HUD/gold"));
-		Assert.Equal("(P) 15", Text("UI Root/HUD/powder"));
-		Assert.Equal("Tal", Text("UI Root/HUD/Name"));
+		Assert.Equal("(XP) 60 / 120", TestGame.Text("UI Root/HUD/XP"));
+		Assert.Equal("(G) 250", TestGame.Text("UI Root/HUD/gold"));
+		Assert.Equal("(P) 15", TestGame.Text("UI Root/HUD/powder"));
+		Assert.Equal("Tal", TestGame.Text("UI Root/HUD/Name"));
 		int hull = MyPlayer.myShip.GetStat(GameTools.statHull);
 
 		TestGame.Input("key JoystickButton8", "wait 0.5");
-		Assert.Equal("(TP) 1/1", Text("UI Root/Talents/Points"));
+		Assert.Equal("(TP) 1/1", TestGame.Text("UI Root/Talents/Points"));
 		Assert.False(GameObject.Find("UI Root/Talents").transform.Find("Respec").gameObject.activeSelf);
 		TestGame.Input("click UI Root/Talents/Hull", "click UI Root/Talents/Damage");
-		Assert.Equal("(TP) 0/1", Text("UI Root/Talents/Points"));
-		Assert.Equal("1/5", Text("UI Root/Talents/Hull/Number"));
-		Assert.Equal("0/5", Text("UI Root/Talents/Damage/Number"));
+		Assert.Equal("(TP) 0/1", TestGame.Text("UI Root/Talents/Points"));
+		Assert.Equal("1/5", TestGame.Text("UI Root/Talents/Hull/Number"));
+		Assert.Equal("0/5", TestGame.Text("UI Root/Talents/Damage/Number"));
 
 		// Closing saves the point: the stat rises and the file keeps it
 		TestGame.Input("key JoystickButton8", "wait 0.5");
@@ -52,13 +50,13 @@ public class TalentTests : System.IDisposable
 		// Respec at sea is refused; docked it costs 1 gold and frees the point
 		string screen = TestGame.Input("key JoystickButton8", "wait 0.5", "click UI Root/Talents/Respec", "screen");
 		Assert.Contains("You must be docked", screen);
-		Assert.Equal("1/5", Text("UI Root/Talents/Hull/Number"));
+		Assert.Equal("1/5", TestGame.Text("UI Root/Talents/Hull/Number"));
 		TestGame.Input("key JoystickButton8", Dock, "wait 0.1", "key JoystickButton8", "wait 0.2", "key JoystickButton8",
 			"wait 0.2", "click UI Root/Talents/Respec", "wait 0.2");
 		Assert.NotNull(MyPlayer.dockedTown);
-		Assert.Equal("(TP) 1/1", Text("UI Root/Talents/Points"));
-		Assert.Equal("0/5", Text("UI Root/Talents/Hull/Number"));
-		Assert.Equal("(G) 249", Text("UI Root/HUD/gold"));
+		Assert.Equal("(TP) 1/1", TestGame.Text("UI Root/Talents/Points"));
+		Assert.Equal("0/5", TestGame.Text("UI Root/Talents/Hull/Number"));
+		Assert.Equal("(G) 249", TestGame.Text("UI Root/HUD/gold"));
 	}
 
 	/// <summary>
@@ -72,13 +70,13 @@ public class TalentTests : System.IDisposable
 		AdminTests.Enter("Rules", 856568001);
 		Assert.Equal(750, MyPlayer.talentPoints);
 		TestGame.Input("key JoystickButton8", "wait 0.5");
-		Assert.Equal("(TP) 750/800", Text("UI Root/Talents/Points"));
+		Assert.Equal("(TP) 750/800", TestGame.Text("UI Root/Talents/Points"));
 
 		foreach (int[] c in new int[][] { new int[] { 9, 1 }, new int[] { 10, 1000 }, new int[] { 30, 7500 }, new int[] { 70, 35000 } })
 		{
 			MyPlayer.SetTalentPoints("Hull", c[0]);
 			TestGame.Input("key JoystickButton8", "key JoystickButton8", "wait 0.2");
-			Assert.Equal("Reset talents (" + c[1] + ")", Text("UI Root/Talents/Respec/Label"));
+			Assert.Equal("Reset talents (" + c[1] + ")", TestGame.Text("UI Root/Talents/Respec/Label"));
 		}
 
 		foreach (int[] c in new int[][] { new int[] { 50, 0 }, new int[] { 51, 1 }, new int[] { 120, 1 }, new int[] { 121, 2 } })

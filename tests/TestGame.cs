@@ -96,4 +96,41 @@ static public class TestGame
 	/// </summary>
 
 	static public string Documents (string path) { return TNet.Tools.GetDocumentsPath(path); }
+
+	/// <summary>
+	/// The chat tab's text, without its colours and links.
+	/// </summary>
+
+	static public string Tab () { return NGUIText.StripSymbols(GameObject.Find("UI Root/Chat/Tab 1/Text").GetComponent<UILabel>().text); }
+
+	/// <summary>
+	/// The text of the label at the path.
+	/// </summary>
+
+	static public string Text (string path) { return GameObject.Find(path).GetComponent<UILabel>().text; }
+
+	/// <summary>
+	/// Says the text in the chat and returns the chat tab's text once it has been answered.
+	/// </summary>
+
+	static public string Say (string text)
+	{
+		Input("type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input", "wait 0.6");
+		return Tab();
+	}
+
+	/// <summary>
+	/// Says the text in the chat and returns the screen a moment later.
+	/// </summary>
+
+	static public string Chat (string text)
+	{
+		return Input("type UI Root/Chat/Input " + text, "submit UI Root/Chat/Input", "wait 0.2", "screen");
+	}
+
+	/// <summary>
+	/// The input line that puts the pointer over the world point.
+	/// </summary>
+
+	static public string Mouse (Vector3 p) { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1} {2}", p.x, p.y, p.z); }
 }
