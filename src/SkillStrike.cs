@@ -24,7 +24,7 @@ public class SkillStrike : TargetableSkill
 
 	public override float cooldown { get { if (mUnit.player != null && mUnit.player.Get<int>("spec") == 1) return Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2")); return base.cooldown; } }
 	public override string skillIcon { get { return "Skill - Strike"; } }
-	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Combat : SkillType.Peace; } }
+	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Offense : SkillType.Peace; } }
 	public override float baseCooldown { get { return 8f; } }
 	public override bool isAffectedByFog { get { return false; } }
 	public override float targetRadius { get { return 3f; } }
