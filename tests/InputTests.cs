@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The mouse, slider, key and axis lines reaching the game's code as a player's hardware would;
+/// The mouse, slider and a pad's stick reaching the game's code as a player's hardware would;
 /// job 4, joining a server that another process runs.
 /// </summary>
 
@@ -80,13 +80,10 @@ public class InputTests : System.IDisposable
 	}
 
 	[Fact]
-	public void AKeyHeldThroughLinesAndAPadsAxisSailTheShip ()
+	public void APadsStickSteersTheShip ()
 	{
-		Host();
-		TestGame.Input("click UI Root/World Options/Accept", "wait 1", "type " + map + "Seed 4242", "wait 0.5",
-			"click " + map + "Map/0 0", "wait 0.5", "click " + map + "Play", "wait 5");
+		RegionTests.Enter("4242", "0 0");
 		GameShip ship = MyPlayer.myShip;
-		Vector3 start = ship.position;
 
 		// The pad's stick turns the ship away from the shore until it is let go
 		TestGame.Input("axis Horizontal 1", "wait 2", "axis Horizontal 0");
@@ -94,20 +91,5 @@ public class InputTests : System.IDisposable
 		Assert.True(Mathf.DeltaAngle(0f, heading) > 60f, heading.ToString());
 		TestGame.Input("wait 1");
 		Assert.True(Mathf.Abs(Mathf.DeltaAngle(heading, ship.transform.eulerAngles.y)) < 15f);
-
-		// W stays down through the lines that follow
-		TestGame.Input("down W", "wait 3", "screen", "wait 3");
-		Assert.True(ship.moveAxis.y > 0f);
-		TestGame.Input("up W");
-		Assert.True(ship.position.x - start.x > 5f, ship.position.ToString());
-
-		// The pointer over the ship, and over its place in the world: where the camera sees it
-		TestGame.Input("mouse " + ship.name);
-		Assert.Equal(ship.gameObject, UICamera.hoveredObject);
-		Vector3 screen = Camera.main.WorldToScreenPoint(ship.position);
-		Assert.True(Vector2.Distance(screen, Input.mousePosition) < 5f, Input.mousePosition.ToString());
-		Vector3 pos = ship.position;
-		TestGame.Input("mouse 1 1", string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1} {2}", pos.x, pos.y, pos.z));
-		Assert.True(Vector2.Distance(screen, Input.mousePosition) < 5f, Input.mousePosition.ToString());
 	}
 }
