@@ -77,8 +77,9 @@ public class ChatTests : System.IDisposable
 		Assert.EndsWith("pirateSpeak: True", TestGame.Say("/pirateSpeak"));
 		Assert.EndsWith("[Global][Bob]: Ahoy sailin' mateys", TestGame.Say("/g Hello sailing friends"));
 
-		// Private messages too; "king" keeps its g, a short apostrophe word joins the next one
-		Assert.EndsWith("[Private][Bob]:  Th'king be singin'", TestGame.Say("/pm Bob: The king is singing"));
+		// Private messages too; "king" keeps its g, short apostrophe words join the next one, the
+		// punctuation stays
+		Assert.EndsWith("[Private][Bob]:  Th'king o'th'sea, be ye singin'?", TestGame.Say("/pm Bob: The king of the sea, are you singing?"));
 		Assert.EndsWith("pirateSpeak: False", TestGame.Say("/pirateSpeak"));
 		Assert.EndsWith("[Global][Bob]: Hello sailing friends", TestGame.Say("/g Hello sailing friends"));
 	}

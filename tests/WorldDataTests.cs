@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// World and data: pirate speak, the configuration file, the player's save and the world map,
+/// World and data: the configuration file, the player's save and the world map,
 /// through the game's own classes.
 /// </summary>
 
@@ -21,15 +21,6 @@ public class WorldDataTests
 		string docs = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(docs);
 		Environment.SetEnvironmentVariable("GAME_DOCUMENTS", docs);
-	}
-
-	[Fact]
-	public void PirateSpeakTranslatesWithTheLoadedPhrases ()
-	{
-		Reset();
-		Assert.Equal("Ahoy me matey, be ye sailin'?", PirateTranslator.Translate("Hello my friend, are you sailing?"));
-		// Short replacements ending in an apostrophe join the next word; "king" keeps its g
-		Assert.Equal("Th'king o'th'sea", PirateTranslator.Translate("The king of the sea"));
 	}
 
 	[Fact]
