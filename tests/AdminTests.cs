@@ -171,6 +171,19 @@ public class AdminTests : System.IDisposable
 		Assert.Equal("Menu", Application.loadedLevelName);
 	}
 
+	[Fact]
+	public void TheMessageOfTheDaySavedWithTheWorldGreetsAPlayerWhoJoinsLater ()
+	{
+		Enter("Bob");
+		TestGame.Chat("/motd Welcome aboard");
+		TestGame.Input("type UI Root/Chat/Input /goto 1", "submit UI Root/Chat/Input", "wait 5");
+		byte[] world = File.ReadAllBytes(TestGame.Documents("Worlds/World.dat"));
+		TestGame.Boot();
+		Tools.WriteFile(TestGame.Documents("Worlds/Open.dat"), world);
+		EnterServer();
+		Assert.Contains("Welcome aboard", TestGame.Tab());
+	}
+
 	/// <summary>
 	/// Boots, brings up a server as another process would and enters zone "0 0" of its world as Ann.
 	/// </summary>

@@ -330,6 +330,9 @@ public class TNManager : MonoBehaviour
 			TNServerInstance.AddPlayer(mPlayer);
 			mHostID = mPlayer.id;
 			UnityTools.Broadcast("OnNetworkConnect", true, null);
+
+			// The server hands a connecting player the options it holds
+			for (int i = 0; i < TNServerInstance.options.children.size; ++i) RaiseOption(TNServerInstance.options.children[i]);
 		}, false);
 	}
 
