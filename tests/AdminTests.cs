@@ -203,6 +203,8 @@ public class AdminTests : System.IDisposable
 		TestGame.Boot();
 		EnterServer();
 		Assert.Equal("3. Procedural", Application.loadedLevelName);
+		// Play saved the player, not the server: it is the other process's to save
+		Assert.False(File.Exists(TestGame.Documents("Worlds/World.dat")));
 
 		// The game claims admin with its own key (written for hosting), but the server's admin file did not hold it
 		TestGame.Chat("/admin");

@@ -178,12 +178,12 @@ public class TNServerInstance : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Save the server's state (options, players' data, persistent channels) to the file.
+	/// Save the server's state (options, players' data, persistent channels) to the file, if this process hosts it.
 	/// </summary>
 
 	static public void SaveTo (string fileName)
 	{
-		if (!mActive || string.IsNullOrEmpty(fileName)) return;
+		if (!isActive || string.IsNullOrEmpty(fileName)) return;
 		DataNode root = new DataNode("Server", 1);
 		root.AddChild("time", time);
 		root.AddChild("nextUID", (long)mNextUID);
