@@ -44,7 +44,7 @@ public class GameZone : TNBehaviour
 	static System.Collections.Generic.Dictionary<int, List<int>> mBanVotes = new System.Collections.Generic.Dictionary<int, List<int>>();
 
 	/// <summary>
-	/// Channel ID of the current region (set when the region starts generating).
+	/// Channel ID of the current region (set when the region starts generating, -1 once it is left).
 	/// </summary>
 
 	static public int id = -1;
@@ -189,7 +189,7 @@ public class GameZone : TNBehaviour
 		mBanVotes.Clear();
 	}
 
-	void OnDestroy () { if (mInst == this) mInst = null; }
+	void OnDestroy () { if (mInst == this) { mInst = null; id = -1; } }
 
 	/// <summary>
 	/// The summary of the fight shows once the region's records end (its pirate towns taken and

@@ -164,11 +164,15 @@ public class AdminTests : System.IDisposable
 		Assert.Contains("[DEV] Goto " + other, log);
 		Assert.Contains("[DEV] Delete " + region, log);
 
-		// Kicking oneself: disconnected, back at the menu
+		// Kicking oneself: disconnected, back at the menu; hosting again, Play enters the region left
 		TestGame.Chat("/kick Bob");
 		Assert.False(TNManager.isConnected);
 		TestGame.Input("wait 1");
 		Assert.Equal("Menu", Application.loadedLevelName);
+		TestGame.Input("click UI Root/Main Menu/Create", "wait 2", "click UI Root/World Options/Accept", "wait 1",
+			"click UI Root/World Map/Map/1 0", "wait 0.5", "click UI Root/World Map/Play", "wait 5");
+		Assert.Equal(other, TNManager.channelID);
+		Assert.Equal("3. Procedural", Application.loadedLevelName);
 	}
 
 	[Fact]
