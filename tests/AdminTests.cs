@@ -164,11 +164,28 @@ public class AdminTests : System.IDisposable
 		Assert.Contains("[DEV] Goto " + other, log);
 		Assert.Contains("[DEV] Delete " + region, log);
 
-		// Kicking oneself: disconnected, back at the menu
+		// Kicking oneself: disconnected, back at the menu; hosting again, Play enters the region left
 		TestGame.Chat("/kick Bob");
 		Assert.False(TNManager.isConnected);
 		TestGame.Input("wait 1");
 		Assert.Equal("Menu", Application.loadedLevelName);
+		TestGame.Input("click UI Root/Main Menu/Create", "wait 2", "click UI Root/World Options/Accept", "wait 1",
+			"click UI Root/World Map/Map/1 0", "wait 0.5", "click UI Root/World Map/Play", "wait 5");
+		Assert.Equal(other, TNManager.channelID);
+		Assert.Equal("3. Procedural", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void TheMessageOfTheDaySavedWithTheWorldGreetsAPlayerWhoJoinsLater ()
+	{
+		Enter("Bob");
+		TestGame.Chat("/motd Welcome aboard");
+		TestGame.Input("type UI Root/Chat/Input /goto 1", "submit UI Root/Chat/Input", "wait 5");
+		byte[] world = File.ReadAllBytes(TestGame.Documents("Worlds/World.dat"));
+		TestGame.Boot();
+		Tools.WriteFile(TestGame.Documents("Worlds/Open.dat"), world);
+		EnterServer();
+		Assert.Contains("Welcome aboard", TestGame.Tab());
 	}
 
 	/// <summary>
@@ -190,6 +207,8 @@ public class AdminTests : System.IDisposable
 		TestGame.Boot();
 		EnterServer();
 		Assert.Equal("3. Procedural", Application.loadedLevelName);
+		// Play saved the player, not the server: it is the other process's to save
+		Assert.False(File.Exists(TestGame.Documents("Worlds/World.dat")));
 
 		// The game claims admin with its own key (written for hosting), but the server's admin file did not hold it
 		TestGame.Chat("/admin");
