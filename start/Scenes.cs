@@ -17,6 +17,9 @@ static public class Scenes
 	{
 		if (mRegistered) return;
 		mRegistered = true;
+
+		// The project's layer collision matrix: cannonballs and barrels pass through each other
+		Physics.IgnoreLayerCollision(10, 10);
 		Engine.RegisterScene("Menu", MenuScene.Build);
 		Engine.RegisterScene("2. WorldGen", WorldGenScene.Build);
 		Engine.RegisterScene("3. Procedural", RegionScene.Build);

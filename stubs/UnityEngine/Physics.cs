@@ -142,6 +142,7 @@ namespace UnityEngine
 		static internal int mSteps = 0;
 
 		static HashSet<Pair> mIgnored = new HashSet<Pair>();
+		static HashSet<int> mIgnoredLayers = new HashSet<int>();
 		static HashSet<Pair> mTriggers = new HashSet<Pair>();
 		static Dictionary<Pair, Touch> mCollisions = new Dictionary<Pair, Touch>();
 
@@ -257,6 +258,17 @@ namespace UnityEngine
 			else mIgnored.Remove(p);
 		}
 
+		/// <summary>
+		/// Make the colliders of two layers pass through each other (the project's layer collision matrix).
+		/// </summary>
+
+		static public void IgnoreLayerCollision (int layer1, int layer2, bool ignore = true)
+		{
+			int key = Mathf.Min(layer1, layer2) * 32 + Mathf.Max(layer1, layer2);
+			if (ignore) mIgnoredLayers.Add(key);
+			else mIgnoredLayers.Remove(key);
+		}
+
 		// ---------------------------------------------------------------- Simulation
 
 		/// <summary>
@@ -352,6 +364,8 @@ namespace UnityEngine
 					Collider ci = cols[i], cj = cols[j];
 					Pair pair = new Pair(ci, cj);
 					if (mIgnored.Contains(pair)) continue;
+					int la = ci.gameObject.layer, lb = cj.gameObject.layer;
+					if (mIgnoredLayers.Contains(Mathf.Min(la, lb) * 32 + Mathf.Max(la, lb))) continue;
 
 					bool trigger = ci.isTrigger || cj.isTrigger;
 					bool dynamic = (ri != null && !ri.isKinematic) || (rj != null && !rj.isKinematic);
