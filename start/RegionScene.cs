@@ -62,10 +62,14 @@ static public class RegionScene
 		ShipCamera sc = rig.AddComponent<ShipCamera>();
 		sc.slideTransform = Ui.Child(rig, "Slide").transform;
 		sc.offsetTransform = Ui.Child(sc.slideTransform.gameObject, "Offset").transform;
-		sc.offsetTransform.localPosition = new Vector3(0f, 0f, -10f);
 		sc.tiltTransform = Ui.Child(sc.offsetTransform.gameObject, "Tilt").transform;
-		sc.tiltTransform.localRotation = Quaternion.Euler(50f, 0f, 0f);
 		GameObject cam = Ui.Child(sc.tiltTransform.gameObject, "Main Camera");
+
+		// Posed once the chain stands (a new child keeps its world pose): high above the ship,
+		// 10 units behind it, looking down on it
+		rig.transform.localPosition = new Vector3(0f, 12f, 0f);
+		sc.offsetTransform.localPosition = new Vector3(0f, 0f, -10f);
+		sc.tiltTransform.localRotation = Quaternion.Euler(50f, 0f, 0f);
 		cam.tag = "MainCamera";
 		cam.AddComponent<Camera>();
 		GameCamera gc = follow.AddComponent<GameCamera>();

@@ -52,8 +52,8 @@ public class CombatTests : IDisposable
 
 	/// <summary>
 	/// Sails after the nearest pirate ship a few seconds, the mouse over it and its button held
-	/// (the mouse steers the ship), then puts the ship beside it, its guns bearing on it (the
-	/// README's script sails there; the pirates' courses vary from run to run).
+	/// (the mouse steers the ship), brakes, then puts the ship beside it, its guns bearing on it
+	/// (the README's script sails there; the pirates' courses vary from run to run).
 	/// </summary>
 
 	static GameShip Chase (GameShip me)
@@ -64,7 +64,7 @@ public class CombatTests : IDisposable
 			if (s.factionID == 0 && s.isActive && (pirate == null || Vector3.Distance(s.position, me.position) < Vector3.Distance(pirate.position, me.position)))
 				pirate = s;
 
-		TestGame.Input(TestGame.Mouse(pirate.position), "hold Mouse0 3");
+		TestGame.Input(TestGame.Mouse(pirate.position), "hold Mouse0 3", "hold Space 1");
 		me.transform.position = pirate.position + pirate.transform.right * 7f;
 		me.transform.rotation = pirate.transform.rotation;
 		TestGame.Input("wait 0.5");

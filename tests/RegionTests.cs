@@ -155,24 +155,65 @@ public class RegionTests : System.IDisposable
 		Assert.Contains(Localization.Get("Leaving area"), screen);
 	}
 
+	/// <summary>
+	/// Whether the point is on the screen, in front of the main camera.
+	/// </summary>
+
+	static bool OnScreen (Vector3 p)
+	{
+		Vector3 s = Camera.main.WorldToScreenPoint(p);
+		return s.z > 0f && s.x > 0f && s.x < Screen.width && s.y > 0f && s.y < Screen.height;
+	}
+
 	[Fact]
-	public void TheCameraFollowsTheShipAndItsSettingsChangeIt ()
+	public void TheCameraLooksDownOnTheShipAndItsSettingsChangeIt ()
 	{
 		Enter("4242", "0 0");
-		Transform follow = GameObject.Find("Follow Player Ship").transform;
-		ShipCamera cam = follow.GetComponentInChildren<ShipCamera>();
-		Assert.True(Vector3.Distance(follow.position, MyPlayer.myShip.position) < 2f);
-		TestGame.Input("hold D 2", "hold W 5");
-		Assert.True(Vector3.Distance(follow.position, MyPlayer.myShip.position) < 2f);
+		GameShip ship = MyPlayer.myShip;
+		Transform cam = Camera.main.transform;
 
-		TestGame.Input("click UI Root/Options/Pan Camera");
+		// From above and behind, the ship in view while it sails and turns
+		foreach (string line in new string[] { "wait 0.1", "hold D 2", "hold W 5", "hold A 3" })
+		{
+			TestGame.Input(line);
+			Assert.True(cam.forward.y < -0.3f, cam.forward.ToString());
+			Assert.True(cam.position.y - ship.position.y > 8f, cam.position.ToString());
+			Assert.True(OnScreen(ship.position), Camera.main.WorldToScreenPoint(ship.position).ToString());
+		}
+
+		// Pan Camera: the pointer at the screen's corner pans the view; turned off, the view comes back
+		TestGame.Input("mouse 1270 710", "wait 2");
+		Vector3 panned = cam.position;
+		TestGame.Input("click UI Root/Options/Pan Camera", "wait 3");
 		Assert.Equal(0, PlayerPrefs.GetInt("Pan Camera", 1));
+		Assert.True(Vector3.Distance(panned, cam.position) > 1f, panned + " " + cam.position);
 
-		TestGame.Input("type UI Root/Chat/Input /3rdPerson", "submit UI Root/Chat/Input");
+		// Third person: low behind the ship, the ship still in view; again: the rig as it was
+		TestGame.Input("type UI Root/Chat/Input /3rdPerson", "submit UI Root/Chat/Input", "wait 1");
 		Assert.False(GameCamera.isDefault);
-		Assert.Equal(0f, cam.offsetAmount);
-		TestGame.Input("type UI Root/Chat/Input /3rdPerson", "submit UI Root/Chat/Input");
+		Assert.True(cam.position.y - ship.position.y < 6f, cam.position.ToString());
+		Assert.True(OnScreen(ship.position));
+		TestGame.Input("type UI Root/Chat/Input /3rdPerson", "submit UI Root/Chat/Input", "wait 1");
 		Assert.True(GameCamera.isDefault);
-		Assert.Equal(10f, cam.offsetAmount);
+		Assert.True(cam.position.y - ship.position.y > 8f, cam.position.ToString());
+		Assert.True(OnScreen(ship.position));
+	}
+
+	[Fact]
+	public void TheMouseSteersTheShipToAPointBehindOrBesideIt ()
+	{
+		Enter("4242", "0 0");
+		GameShip ship = MyPlayer.myShip;
+
+		// Behind (south of) the ship at its berth, then to its east side
+		foreach (Vector3 offset in new Vector3[] { new Vector3(0f, 0f, -8f), new Vector3(10f, 0f, 0f) })
+		{
+			Vector3 start = ship.position;
+			Vector3 point = start + offset;
+			TestGame.Input(TestGame.Mouse(point), "hold Mouse0 3");
+			Vector3 dir = ship.transform.rotation * Vector3.forward;
+			Assert.True(Vector3.Angle(new Vector3(dir.x, 0f, dir.z), offset) < 45f, ship.transform.eulerAngles.ToString());
+			Assert.True(Vector3.Distance(ship.position, point) < offset.magnitude - 0.5f, ship.position.ToString());
+		}
 	}
 }
