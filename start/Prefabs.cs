@@ -27,6 +27,7 @@ static public class Prefabs
 		}
 		Engine.RegisterPrefab("Prefabs/Dock", Dock);
 		Engine.RegisterPrefab("Prefabs/House", delegate() { return Solid("House", 1f); });
+		Engine.RegisterPrefab("Prefabs/Tree", delegate() { return new GameObject("Tree"); });
 		Engine.RegisterPrefab("Prefabs/Lighthouse", delegate() { return RegionCombat.Lit(Building<Lighthouse>("Lighthouse")); });
 		for (int i = 1; i < 5; ++i) RegisterTower("Prefabs/Guard Tower S" + i);
 

@@ -25,6 +25,8 @@ static public class RegionScene
 		terrain.layer = 0;
 		creator.createTerrain = terrain.AddComponent<CreateMaskedTerrain>();
 		creator.createTerrain.paintTerrain = terrain.AddComponent<PaintTerrain>();
+		creator.createTerrain.placeTrees = terrain.AddComponent<PlaceTrees>();
+		creator.createTerrain.placeTrees.trees = new GameObject[] { Resources.Load<GameObject>("Prefabs/Tree") };
 		terrain.AddComponent<ProceduralTowns>();
 
 		new GameObject("Pathfinding").AddComponent<Pathfinding>();

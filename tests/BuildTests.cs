@@ -9,7 +9,8 @@ using Xunit;
 /// skills, aimed with the mouse at the shore beside the ship, and the Tower and Lighthouse quest
 /// families that such a building completes. Each test hosts as Builder (tests/Players: a Guard
 /// Tower item, a Lighthouse item and Construction Supplies in the hold, 200 wood, 200 stone, 100
-/// powder) and enters zone "0 0" of seed 4242 (challenge level 0, no pirates).
+/// powder) and enters zone "0 0" of seed 4242 (challenge level 0, no pirates). The supplies also
+/// clear sand (job 14): the barrel's burst removes the trees around it.
 /// </summary>
 
 public class BuildTests : IDisposable
@@ -123,6 +124,35 @@ public class BuildTests : IDisposable
 	}
 
 	[Fact]
+	public void Job14AClearSandBarrelBurstingBesideTreesRemovesThoseWithinItsRadius ()
+	{
+		GameShip me = Enter();
+		System.Collections.Generic.List<Transform> trees = new System.Collections.Generic.List<Transform>();
+		foreach (Transform t in PlaceTrees.instance.GetComponentsInChildren<Transform>())
+			if (t.name.StartsWith("Tree")) trees.Add(t);
+		Vector3[] pos = trees.ConvertAll(t => t.position).ToArray();
+
+		// Aimed at a tree on the shore within the barrel's reach, 5 units clear of the hull and houses
+		int mask = 1 << LayerMask.NameToLayer("Default") | 1 << LayerMask.NameToLayer("Hull");
+		Vector3 spot = Array.Find(pos, p => Vector3.Distance(p, me.position) < 11f && !Physics.CheckSphere(p, 5.5f, mask));
+		Assert.NotEqual(Vector3.zero, spot);
+		TestGame.Input("click " + Bar + "SkillClearSand", TestGame.Mouse(spot), "wait 0.2", "key Mouse0", "wait 5");
+
+		// Where it burst, trees keep away: those within its radius are gone, the others stand
+		TreeInvalidator burst = UnityEngine.Object.FindObjectOfType<TreeInvalidator>();
+		Assert.NotNull(burst);
+		int gone = 0;
+
+		for (int i = 0; i < trees.Count; ++i)
+		{
+			bool within = GameTools.GetFlatDistance(pos[i], burst.transform.position) < burst.radius;
+			Assert.Equal(within, trees[i] == null);
+			if (within) ++gone;
+		}
+		Assert.True(gone > 0);
+	}
+
+	[Fact]
 	public void Job24AGuardTowerItemBuildsATowerOnTheShoreThatFiresAtPirates ()
 	{
 		GameShip me = Enter();
@@ -173,8 +203,8 @@ public class BuildTests : IDisposable
 		GameShip pirate = null;
 		foreach (GameShip s in GameShip.list) if (s.factionID == 0) pirate = s;
 		Assert.NotNull(pirate);
-		TestGame.Input("wait 1");
 		float hp = pirate.health;
+		TestGame.Input("wait 1");
 		for (int i = 0; i < 20 && pirate.health >= hp; ++i)
 		{
 			pirate.transform.position = sea;

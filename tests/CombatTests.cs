@@ -65,10 +65,19 @@ public class CombatTests : IDisposable
 				pirate = s;
 
 		TestGame.Input(TestGame.Mouse(pirate.position), "hold Mouse0 3", "hold Space 1");
-		me.transform.position = pirate.position + pirate.transform.right * 7f;
-		me.transform.rotation = pirate.transform.rotation;
+		Beside(me, pirate);
 		TestGame.Input("wait 0.5");
 		return pirate;
+	}
+
+	/// <summary>
+	/// Puts the ship 7 units off the pirate's side, heading as it heads: its broadside bears on it.
+	/// </summary>
+
+	static void Beside (GameShip me, GameShip pirate)
+	{
+		me.transform.position = pirate.position + pirate.transform.right * 7f;
+		me.transform.rotation = pirate.transform.rotation;
 	}
 
 	/// <summary>
@@ -122,8 +131,13 @@ public class CombatTests : IDisposable
 		GameShip pirate = Chase(me);
 		float hp = pirate.health;
 		string screen = null;
-		// Until it is lower (a pirate's friends mend it out of combat, so a change may be a rise)
-		for (int i = 0; i < 30 && pirate.health >= hp; ++i) screen = TestGame.Input("wait 1", "screen");
+		// Until it is lower (a pirate's friends mend it out of combat, so a change may be a rise),
+		// the broadside kept on it as the pirate turns about the ship (sailed alongside in the game)
+		for (int i = 0; i < 30 && pirate.health >= hp; ++i)
+		{
+			Beside(me, pirate);
+			screen = TestGame.Input("wait 1", "screen");
+		}
 		Assert.True(pirate.health < hp, "pirate " + pirate.health);
 		Assert.Matches(@"(?m)^-\d+\r?$", screen);
 

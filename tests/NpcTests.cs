@@ -213,8 +213,8 @@ public class NpcTests : System.IDisposable
 		Assert.Equal(10, TNManager.playerDataNode.GetChild("Counters").GetChild<int>("Frigate"));
 
 		// The wrecks bring loot up by themselves (each first 30 to 240 seconds after the region
-		// begins, then every 2 to 4 minutes): a crate surfaces over a wreck (after the kill's own
-		// loot), and comes aboard there
+		// begins, then every 2 to 4 minutes): a crate of resources surfaces over a wreck (after the
+		// kill's own loot), and comes aboard there
 		TestGame.Input("wait 8");
 		System.Collections.Generic.List<FloatingLoot> before = Crates();
 		FloatingLoot found = null;
@@ -223,15 +223,16 @@ public class NpcTests : System.IDisposable
 			TestGame.Input("wait 5");
 			foreach (FloatingLoot fl in Crates())
 				foreach (Shipwreck w in Shipwreck.list)
-					if (!before.Contains(fl) && GameTools.GetFlatDistance(fl.transform.position, w.position) < 0.1f) found = fl;
+					if (!before.Contains(fl) && fl.resources != null && GameTools.GetFlatDistance(fl.transform.position, w.position) < 0.1f) found = fl;
 		}
 		Assert.NotNull(found);
 		NamedInt[] brought = found.resources;
-		int had = (brought != null) ? MyPlayer.GetResource(brought[0].name) : 0;
+		int had = MyPlayer.GetResource(brought[0].name);
+		// Its resources are the player's (the crate's object goes back to the pool, where the next
+		// loot may take it up at once)
 		MyPlayer.myShip.transform.position = found.transform.position;
 		TestGame.Input("wait 0.5");
-		Assert.DoesNotContain(found, Crates());
-		if (brought != null) Assert.Equal(had + brought[0].value, MyPlayer.GetResource(brought[0].name));
+		Assert.Equal(had + brought[0].value, MyPlayer.GetResource(brought[0].name));
 	}
 
 	[Fact]

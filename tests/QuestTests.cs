@@ -156,13 +156,13 @@ public class QuestTests : System.IDisposable
 
 	/// <summary>
 	/// Sails up to the ship from the region's middle (a quest's pirate comes in at the edge; a ship
-	/// put past it would leave the region) and sinks it by the player's hand (a quest's unit is out
-	/// of harm's way until a player is close); the screen after.
+	/// put past it would leave the region), within the reach of its guns, and sinks it by the
+	/// player's hand (a quest's unit is out of harm's way until a player is close); the screen after.
 	/// </summary>
 
 	static internal string Sink (GameUnit unit)
 	{
-		MyPlayer.myShip.transform.position = unit.position - unit.position.normalized * 10f;
+		MyPlayer.myShip.transform.position = unit.position - unit.position.normalized * 6f;
 		TestGame.Input("wait 0.5");
 		for (int i = 0; i < 20 && unit.isActive; ++i) { unit.AdjustHP(-2f, 0f, MyPlayer.myShip); TestGame.Input("wait 0.5"); }
 		Assert.False(unit.isActive);

@@ -47,7 +47,13 @@ public class RegionTests : System.IDisposable
 	[Fact]
 	public void PlayEntersTheRegionAndCreatesTheShip ()
 	{
-		Enter("4242", "0 0");
+		// The loading bar goes through the trees' painting (0.9) and merging (0.95)
+		OpenMap("4242");
+		TestGame.Input("click UI Root/World Map/Map/0 0", "wait 0.5", "click UI Root/World Map/Play");
+		UIProgressBar bar = GameObject.Find("UI Root/Loading Screen/Background/Progress").GetComponent<UIProgressBar>();
+		string steps = "";
+		for (int i = 0; i < 250; ++i) { TestGame.Input("wait 0.02"); if (!steps.EndsWith(bar.value + " ")) steps += bar.value + " "; }
+		Assert.Contains("0.9 0.95 ", steps);
 		Assert.Equal("3. Procedural", Application.loadedLevelName);
 		Assert.Equal(GameWorld.GetZone(0, 0).id, TNManager.channelID);
 		Assert.True(GameZone.isReady);
@@ -55,6 +61,19 @@ public class RegionTests : System.IDisposable
 		Assert.True(GameTown.list.size > 0);
 		Assert.True(GameTown.list[0].transform.FindChild("Buildings").childCount > 0);
 		Assert.False(UILoadingScreen.isVisible);
+
+		// Trees on the land, none on the sea or on the towns' flattened spots
+		int trees = 0;
+		foreach (Transform t in PlaceTrees.instance.GetComponentsInChildren<Transform>())
+		{
+			if (!t.name.StartsWith("Tree")) continue;
+			++trees;
+			Assert.True(GameTools.SampleHeight(t.position) >= 1f, t.position.ToString());
+			for (int i = 0; i < GameTown.list.size; ++i)
+				foreach (Transform b in GameTown.list[i].transform.FindChild("Buildings"))
+					Assert.True(GameTools.GetFlatDistance(t.position, b.position) > 1f, t.position.ToString());
+		}
+		Assert.True(trees > 100, trees.ToString());
 
 		// The starting ship of the zone's faction (the map gives 0 0 to faction 2), at its town's berth
 		GameShip ship = MyPlayer.myShip;
