@@ -41,9 +41,9 @@ static public class TestGame
 	/// The game's static state as a new process has it (after the engine's reset, which winds the
 	/// clock back): the game's own generator seeded (from the clock in the game; fixed here so that
 	/// a run repeats, as the engine's reset does for Random), the world not at war, no faction edits
-	/// or replaced texts, no mods found or loaded, no region yet, MyPlayer's throttles and the last
-	/// input unset, the graphics level not read yet, the mouse in use and the pointer's last world
-	/// position.
+	/// or replaced texts, no mods found or loaded, no region yet, MyPlayer's throttles, the last
+	/// input and the frame of the last skill click unset (a ship's click in that frame is ignored),
+	/// the graphics level not read yet, the mouse in use and the pointer's last world position.
 	/// </summary>
 
 	static public void Fresh ()
@@ -60,6 +60,7 @@ static public class TestGame
 		foreach (string name in new string[] { "mNextChoice", "mNextRespawnCheck" })
 			typeof(MyPlayer).GetField(name, flags).SetValue(null, 0f);
 		typeof(Drararix.InputManager).GetField("mLastActive", flags).SetValue(null, 0f);
+		typeof(GameSkill).GetField("clickFrame", flags).SetValue(null, 0);
 		typeof(GraphicsQuality).GetField("mLoaded", flags).SetValue(null, false);
 		UICamera.currentScheme = UICamera.ControlScheme.Mouse;
 		UICamera.lastWorldPosition = Vector3.zero;
