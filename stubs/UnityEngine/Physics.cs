@@ -264,10 +264,11 @@ namespace UnityEngine
 
 		static public void IgnoreLayerCollision (int layer1, int layer2, bool ignore = true)
 		{
-			int key = Mathf.Min(layer1, layer2) * 32 + Mathf.Max(layer1, layer2);
-			if (ignore) mIgnoredLayers.Add(key);
-			else mIgnoredLayers.Remove(key);
+			if (ignore) mIgnoredLayers.Add(LayerPair(layer1, layer2));
+			else mIgnoredLayers.Remove(LayerPair(layer1, layer2));
 		}
+
+		static int LayerPair (int a, int b) { return Mathf.Min(a, b) * 32 + Mathf.Max(a, b); }
 
 		// ---------------------------------------------------------------- Simulation
 
@@ -364,8 +365,7 @@ namespace UnityEngine
 					Collider ci = cols[i], cj = cols[j];
 					Pair pair = new Pair(ci, cj);
 					if (mIgnored.Contains(pair)) continue;
-					int la = ci.gameObject.layer, lb = cj.gameObject.layer;
-					if (mIgnoredLayers.Contains(Mathf.Min(la, lb) * 32 + Mathf.Max(la, lb))) continue;
+					if (mIgnoredLayers.Contains(LayerPair(ci.gameObject.layer, cj.gameObject.layer))) continue;
 
 					bool trigger = ci.isTrigger || cj.isTrigger;
 					bool dynamic = (ri != null && !ri.isKinematic) || (rj != null && !rj.isKinematic);
