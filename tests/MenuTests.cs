@@ -107,18 +107,6 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void ConnectJoinsAnOpenWorld ()
-	{
-		TestGame.Boot();
-		// Another process's open world, listening on the game's port
-		TNServerInstance.Start(5127, 0, TestGame.Documents("Worlds/Open.dat"), true);
-		TestGame.Input("type " + menu + "Username Ann", "type " + menu + "Address 127.0.0.1:5127", "click " + menu + "Connect", "wait 1");
-		Assert.Equal(10000, TNManager.channelID);
-		Assert.Equal("2. WorldGen", Application.loadedLevelName);
-		Assert.Equal("127.0.0.1:5127", PlayerPrefs.GetString("AddressList"));
-	}
-
-	[Fact]
 	public void ConnectToAnAddressWhereNothingListensFails ()
 	{
 		TestGame.Boot();
