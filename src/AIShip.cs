@@ -1461,7 +1461,7 @@ public class AIShip : TNBehaviour
 							}
 						}
 					}
-					else if (reaction == GameConfig.Reaction.Friendly && building.control < 1f && !target.unit.friendsNearby)
+					else if (reaction == GameConfig.Reaction.Friendly && building.control < 1f)
 					{
 						// Only recover the town if units of our faction are around it
 						bool friendsFound = false;
