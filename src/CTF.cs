@@ -241,6 +241,10 @@ public class CTF : MonoBehaviour
 			if (mScore0 == mScore1) GameChat.SendNotification(Localization.Get("CTF Tie"), false);
 			else if (mScore0 > mScore1) GameChat.SendNotification(Localization.Format("CTF End", mName0), false);
 			else GameChat.SendNotification(Localization.Format("CTF End", mName1), false);
+			mScore0 = mScore1 = 0;
+			mPlayers0.Clear();
+			mPlayers1.Clear();
+			mUnknown.Clear();
 
 			if (mAtt0 != null)
 			{
