@@ -42,7 +42,7 @@ public class FollowCameraLookAt : MonoBehaviour
 	void Update()
 	{
 		// Re-evaluated each frame so quality changes at run time show or hide the root.
-		bool active = root != null && GraphicsQuality.level >= graphicsLevel;
+		bool active = GraphicsQuality.level >= graphicsLevel;
 
 		if (mActive != active)
 		{
