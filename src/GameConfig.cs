@@ -140,7 +140,7 @@ public class GameConfig : TNBehaviour
 		{
 			if (canUseMods != value)
 			{
-				Steam.SetInt("DM", value ? 1 : 0, true);
+				Steam.SetInt("DM", value ? 0 : 1, true);
 				if (!value) Application.Quit();
 			}
 		}
