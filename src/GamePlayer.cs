@@ -708,7 +708,7 @@ public class GamePlayer : TNBehaviour
 			GamePlayer p = GamePlayer.list[i];
 			int factionID = p.factionID;
 
-			if (ignorePirates && factionID == 0) continue;
+			if (factionID < 0 || (ignorePirates && factionID == 0)) continue;
 
 			while (list.size <= factionID) list.Add(0);
 			++list[factionID];
@@ -1583,6 +1583,7 @@ public class GamePlayer : TNBehaviour
 			MemoryStream ms = new MemoryStream();
 			StreamWriter writer = new StreamWriter(ms);
 			root.Write(writer, 0);
+			writer.Flush();
 			player = ms.ToArray();
 			writer.Close();
 
@@ -1591,6 +1592,7 @@ public class GamePlayer : TNBehaviour
 				ms = new MemoryStream();
 				writer = new StreamWriter(ms);
 				MyPlayer.vault.Write(writer, 0);
+				writer.Flush();
 				vault = ms.ToArray();
 				writer.Close();
 			}
