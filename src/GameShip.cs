@@ -2099,10 +2099,9 @@ public class GameShip : Ship
 				}
 				else
 				{
-					mIsTraveling = true;
-
 					ZoneData nz = GameWorld.GetZone(cz.x + 1, cz.y);
 					if (nz == null || (nz.isBlocked && nz.townCount == 0)) return;
+					mIsTraveling = true;
 
 					// Position used for source and destination
 					pos.x = -(ZoneCreator.terrainSize * 0.5f - 1f);
@@ -2119,10 +2118,9 @@ public class GameShip : Ship
 				}
 				else
 				{
-					mIsTraveling = true;
-
 					ZoneData nz = GameWorld.GetZone(cz.x, cz.y + 1);
 					if (nz == null || (nz.isBlocked && nz.townCount == 0)) return;
+					mIsTraveling = true;
 
 					// Position used for source and destination
 					pos.z = -(ZoneCreator.terrainSize * 0.5f - 1f);
@@ -2140,10 +2138,9 @@ public class GameShip : Ship
 				}
 				else
 				{
-					mIsTraveling = true;
-
 					ZoneData nz = GameWorld.GetZone(cz.x - 1, cz.y);
 					if (nz == null || (nz.isBlocked && nz.townCount == 0)) return;
+					mIsTraveling = true;
 
 					// Position used for source and destination
 					pos.x = ZoneCreator.terrainSize * 0.5f - 1f;
@@ -2160,10 +2157,9 @@ public class GameShip : Ship
 				}
 				else
 				{
-					mIsTraveling = true;
-
 					ZoneData nz = GameWorld.GetZone(cz.x, cz.y - 1);
 					if (nz == null || (nz.isBlocked && nz.townCount == 0)) return;
+					mIsTraveling = true;
 
 					// Position used for source and destination
 					pos.z = ZoneCreator.terrainSize * 0.5f - 1f;
@@ -3580,7 +3576,8 @@ public class GameShip : Ship
 		if (shipData == null)
 		{
 			Debug.LogError("Unable to load ship " + shipName);
-			shipName = "Sloop";
+			shipData = GameConfig.GetShipData("Sloop");
+			if (shipData == null) return;
 		}
 		else if (shipData != null && shipData.GetChild<bool>("land"))
 		{
@@ -4673,7 +4670,7 @@ public class GameShip : Ship
 			if (type != Projectile.Type.IgnoreDefense)
 			{
 				defResistance = GameTools.GetDamageReduction(GetStat(GameTools.statSails, true));
-				mult = (source != null) ? armResistance : secondary;
+				mult = (source != null) ? armResistance : defResistance;
 
 				secondary *= (defResistance / mult);
 			}

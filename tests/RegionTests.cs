@@ -165,6 +165,7 @@ public class RegionTests : System.IDisposable
 		ZoneData zone = NearSouthEdge();
 		// The host blocked the neighbour on the world map while the ship was at sea
 		ZoneData south = GameWorld.GetZone(zone.x, zone.y - 1);
+		byte[] towns = (byte[])south.factions.Clone();
 		south.isBlocked = true;
 		for (int i = 0; i < south.factions.Length; ++i) south.factions[i] = 0;
 		string screen = TestGame.Input("hold W 6", "screen");
@@ -172,6 +173,12 @@ public class RegionTests : System.IDisposable
 		Assert.NotNull(MyPlayer.myShip);
 		Assert.True(MyPlayer.myShip.position.z < -ZoneCreator.terrainSize * 0.5f - 7f);
 		Assert.Contains(Localization.Get("Leaving area"), screen);
+
+		// The neighbour opened again: the ship still past the edge goes on into it
+		south.isBlocked = false;
+		south.factions = towns;
+		TestGame.Input("wait 1");
+		Assert.Equal(south.id, TNManager.channelID);
 	}
 
 	/// <summary>
