@@ -1999,7 +1999,7 @@ public abstract class GameUnit : TNBehaviour
 					be.strength = Mathf.Max(be.strength, strength);
 					SyncBuffs();
 				}
-				else if (time > be.expiration)
+				else if (be.expiration >= 0 && time > be.expiration)
 				{
 					be.expiration = time;
 					be.strength = Mathf.Max(be.strength, strength);
