@@ -27,7 +27,7 @@ public class GlobalManager : MonoBehaviour
 	/// </summary>
 	static internal TNet.List<GlobalManager.Mod> enabledMods = new TNet.List<GlobalManager.Mod>();
 	/// <summary>
-	/// Holds one entry per loaded assembly, so a mod with two DLLs appears twice.
+	/// Holds one entry per mod with at least one loaded assembly.
 	/// </summary>
 	static internal TNet.List<GlobalManager.Mod> assemblyMods = new TNet.List<GlobalManager.Mod>();
 
@@ -424,7 +424,7 @@ public class GlobalManager : MonoBehaviour
 					Assembly asm = Assembly.LoadFrom(mod.assemblyPaths[b]);
 					if (asm == null) continue;
 					mod.assemblies.Add(asm);
-					assemblyMods.Add(mod);
+					if (mod.assemblies.size == 1) assemblyMods.Add(mod);
 				}
 				catch (Exception ex)
 				{
