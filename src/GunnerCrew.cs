@@ -97,6 +97,7 @@ public class GunnerCrew : TNBehaviour
 		// Rebuilds only when projectile speed has changed, since each cannon's range depends on
 		// that speed.
 		if (v == mLastVelocity) return;
+		mLastVelocity = v;
 		cannons.Clear();
 		mCalculatedRange = 0f;
 		if (cannonRoot == null) cannonRoot = mUnit.transform.FindChild("Cannons");
