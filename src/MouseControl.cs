@@ -27,9 +27,9 @@ public class MouseControl : MonoBehaviour
 
 	void SetMouseControl () { allowed = UIToggle.current.value; PlayerPrefs.SetInt("MouseControl", allowed ? 1 : 0); }
 	/// <summary>
-	/// Clears the whole static press event, which also removes handlers other scripts added.
+	/// Removes this script's handler from the static press event.
 	/// </summary>
-	void OnDestroy () { UICamera.onPress = null; }
+	void OnDestroy () { UICamera.onPress -= OnMyPress; }
 
 	/// <summary>
 	/// Toggle the pressed state.
