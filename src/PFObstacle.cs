@@ -80,7 +80,7 @@ public class PFObstacle : MonoBehaviour
 	}
 
 	// Release all affected nodes
-	void OnDestroy () { lock (mNodes) Clear(); }
+	void OnDestroy () { lock (mNodes) { if (mLocked) mNodes.Clear(); else Clear(); } }
 
 	// Deactivate and clear the node buffer
 	void Clear ()
