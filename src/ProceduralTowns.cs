@@ -277,9 +277,8 @@ public class ProceduralTowns : MonoBehaviour
 
 		if (Physics.CheckSphere(node.pos, 1.0f, sphereCheckLayers)) return -1;
 		
-		// Grid indices are compared against world building positions here, with no grid origin or
-		// spacing applied.
-		Vector3 trans = new Vector3(x, 0f, y);
+		// The node's flattened world position is compared against world building positions here.
+		Vector3 trans = new Vector3(node.pos.x, 0f, node.pos.z);
 
 		for (int i = 0; i < GameBuilding.list.size; ++i)
 		{
