@@ -591,9 +591,9 @@ public abstract class Quest : Attachable
 									if (gp && !gp.isAFK && GameConfig.GetReaction(qf, gp.factionID) != 0) ++count;
 								}
 
-								// With no eligible players this returns from Complete, skipping
-								// resources, reward cleanup and OnComplete.
-								if (count == 0) return;
+								// With no eligible players the XP reward is skipped and the
+								// remaining rewards are still processed.
+								if (count == 0) continue;
 								// Split evenly, e.g. 300 XP among 3 eligible players gives 100
 								// each.
 								xp /= count;

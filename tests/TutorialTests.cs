@@ -157,20 +157,24 @@ public class TutorialTests : System.IDisposable
 		Assert.Equal(3, MyPlayer.Get<int>("tutorial1"));
 		Assert.Equal(Localization.Get("No quests"), UIQuestLog.instance.label.text);
 
-		// XP of an instance's quest goes to the players not away: none, nothing paid, the quest
-		// stays; the player back, the whole XP
+		// XP of an instance's quest goes to the players not away: none, the XP alone unpaid and the
+		// quest complete; the player back, the whole XP
 		QuestRaid raid = Raid("xp", 100f, "gold", 10);
 		int xp = MyPlayer.xp, gold = MyPlayer.GetResource("gold");
 		Idle(true);
 		MyPlayer.CompleteQuest<QuestRaid>();
-		Assert.True(raid.isValid);
+		Assert.False(raid.isValid);
 		Assert.Equal(xp, MyPlayer.xp);
-		Assert.Equal(gold, MyPlayer.GetResource("gold"));
+		Assert.Equal(gold + 10, MyPlayer.GetResource("gold"));
 		Idle(false);
+		Object.Destroy(raid);
+		TestGame.Input("wait 0.1");
+		ship.gameObject.AddComponent<QuestRaid>();
+		raid = Raid("xp", 100f, "gold", 10);
 		MyPlayer.CompleteQuest<QuestRaid>();
 		Assert.False(raid.isValid);
 		Assert.Equal(xp + Mathf.RoundToInt(100f * GameConfig.GetFactionXpMultiplier(MyPlayer.factionID)), MyPlayer.xp);
-		Assert.Equal(gold + 10, MyPlayer.GetResource("gold"));
+		Assert.Equal(gold + 20, MyPlayer.GetResource("gold"));
 	}
 
 	[Fact]
