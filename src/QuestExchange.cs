@@ -45,7 +45,7 @@ public class QuestExchange : Quest
 				if (resources[i] != 'x') inList.Add("Res" + i);
 
 			// What we need is random
-			string need = (inList.size > 1) ? inList[GameConfig.random.Range(inList.size)] : "Res0";
+			string need = (outList.size > 0) ? outList[GameConfig.random.Range(outList.size)] : "Res0";
 			Set("need", need);
 
 			RandomGenerator gen = GameConfig.random;
