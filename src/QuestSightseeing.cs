@@ -41,7 +41,7 @@ public class QuestSightseeing : Quest
 						// none left completes early.
 						if (n != source)
 						{
-							if (vis == null || !vis.Contains(n)) list.Add(n);
+							if ((vis == null || !vis.Contains(n)) && n != town.name) list.Add(n);
 						}
 					}
 
