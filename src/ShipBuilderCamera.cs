@@ -20,6 +20,13 @@ public class ShipBuilderCamera : MonoBehaviour
 		UICamera.onScroll = OnScroll;
 	}
 
+	void OnDestroy ()
+	{
+		if (UICamera.onDragStart == OnDragStart) UICamera.onDragStart = null;
+		if (UICamera.onDrag == OnDrag) UICamera.onDrag = null;
+		if (UICamera.onScroll == OnScroll) UICamera.onScroll = null;
+	}
+
 	/// <summary>
 	/// Drags that start over the UI do not move the camera, even if the pointer later leaves it.
 	/// </summary>
