@@ -184,8 +184,8 @@ public class SkillChainShot : TargetableSkill
 		{
 			float dist = GameTools.GetFlatDistance(target.position, mUnit.position);
 			// Leads a moving ship by its velocity times the flight time, which is distance over
-			// the crew's base velocity. The actual shots fly at 75% of that speed.
-			pos += ship.movementVelocity * (dist / mGuns.baseVelocity);
+			// the volley's velocity, 75% of the crew's base velocity.
+			pos += ship.movementVelocity * (dist / velocity);
 		}
 		return pos;
 	}
