@@ -71,6 +71,7 @@ public class SkillIWIN : GameSkill
 					for (int j = 0; j < list2.size; ++j)
 					{
 						GameUnit gu2 = list2[j];
+						if (!gu2 || !gu2.isActive || !gu2.canBeAttacked) continue;
 						if (GameConfig.GetReaction(gu2, gu) != GameConfig.Reaction.Hostile) continue;
 						// The big boss is credited as the source of the hit, not this ship.
 						if (gu2.GetStat("Boss") > 1) continue;
