@@ -16,7 +16,7 @@ public class SkillRecklessVolley : SkillVolley
 	/// Damage scales with cooldown over base cooldown, so cooldown reductions also lower damage per
 	/// shot.
 	/// </summary>
-	protected override float damage		{ get { return base.damage * (cooldown / base.cooldown); } }
+	protected override float damage		{ get { return base.damage * (cooldown / baseCooldown); } }
 	/// <summary>
 	/// Adds a flat 0.5 to the base critical chance.
 	/// </summary>
