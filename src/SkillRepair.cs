@@ -235,7 +235,8 @@ public class SkillRepair : GameSkill
         if (mSkillTarget != null)
         {
             NGUITools.PlaySound(GameAudio.instance.error);
-            mSkillTarget.hudText.AddLocalized("Interrupted", Color.yellow, 0.0f);
+            if (mSkillTarget.hudText != null)
+                mSkillTarget.hudText.AddLocalized("Interrupted", Color.yellow, 0.0f);
             CancelRepairs();
         }
         else if (!string.IsNullOrEmpty(mError))
