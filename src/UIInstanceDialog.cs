@@ -60,13 +60,22 @@ public class UIInstanceDialog : MonoBehaviour
         popup.AddItem(b, "Battle");
 
         string choice = savedValue;
+        bool found = false;
 
-        // If the saved choice isn't among the listed items, the popup value and the info text are
-        // left as they were.
+        // A saved Heroic choice that isn't listed (the player lacks the talent points) gives way to
+        // Combat, selected and saved; another choice that isn't listed leaves the popup and the
+        // info text as they were.
         for (int i = 0; i < popup.itemData.Count; ++i)
         {
             string val = (string)popup.itemData[i];
-            if (val == choice) { popup.value = popup.items[i]; UpdateInfo(val); break; }
+            if (val == choice) { popup.value = popup.items[i]; UpdateInfo(val); found = true; break; }
+        }
+
+        if (!found && choice == "Heroic")
+        {
+            PlayerPrefs.SetString("Desired Instance", "Combat");
+            popup.value = c;
+            UpdateInfo("Combat");
         }
 
         // The handler is added after the initial selection, so restoring the saved value doesn't

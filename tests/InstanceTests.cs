@@ -95,11 +95,14 @@ public class InstanceTests : System.IDisposable
 		int world = TNManager.channelID;
 		Assert.Equal(0, GameZone.challengeLevel);
 
-		// The dialog lists the types a player without 40 TP may open; the saved choice is Combat
+		// The dialog lists the types a player without 40 TP may open; a Heroic choice saved by
+		// another character gives way to Combat
+		PlayerPrefs.SetString("Desired Instance", "Heroic");
 		TestGame.Input("click UI Root/HUD/Instance");
 		UIInstanceDialog dlg = GameObject.Find(Dialog).GetComponent<UIInstanceDialog>();
 		Assert.Equal(new string[] { "Questing / Trading", "Combat", "Battle" }, dlg.popup.items.ToArray());
 		Assert.StartsWith("Combat", dlg.text.text);
+		Assert.Equal("Combat", PlayerPrefs.GetString("Desired Instance"));
 
 		// An entry whose name holds "/" is reached, and the choice is saved
 		Pick("Questing / Trading");
