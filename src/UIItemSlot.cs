@@ -478,7 +478,7 @@ public class UIItemSlot : UIDragDropContainer
 		else if (other.category == Category.TownInventory)
 		{
 			// 'Other' is being bought from the depot inventory
-			if (myItem == null && otherItem != null)
+			if (myItem == null && otherItem != null && CanEquip(otherItem))
 			{
 				// Buying only works into an empty slot; if this slot holds an item, nothing is
 				// bought.
