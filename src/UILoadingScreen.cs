@@ -117,6 +117,8 @@ public class UILoadingScreen : MonoBehaviour
 		mIsVisible = true;
 		if (mInst.mCam != null) mInst.mCam.enabled = true;
 		background.gameObject.SetActive(true);
+		TweenAlpha fade = mInst.GetComponent<TweenAlpha>();
+		if (fade != null) fade.enabled = false;
 		mInst.GetComponent<UIRect>().alpha = 1f;
 		OnShown();
 
