@@ -10,7 +10,13 @@ public class UIPlatformRestriction : MonoBehaviour
 
 	void Awake ()
 	{
-		// Only the mobile flag is checked here; the other flags have no effect in this method.
-		if (!mobile) gameObject.SetActive(false);
+		// Each platform uses its own flag; any other platform falls back to the mobile flag.
+		RuntimePlatform p = Application.platform;
+		bool allowed = mobile;
+		if (p == RuntimePlatform.WindowsEditor || p == RuntimePlatform.OSXEditor) allowed = editor;
+		else if (p == RuntimePlatform.WindowsPlayer) allowed = windows;
+		else if (p == RuntimePlatform.OSXPlayer) allowed = osx;
+		else if (p == RuntimePlatform.LinuxPlayer) allowed = linux;
+		if (!allowed) gameObject.SetActive(false);
 	}
 }
