@@ -36,8 +36,6 @@ public class UIPlayButton : MonoBehaviour
 	{
 		if (canPlay)
 		{
-			MyPlayer.regionID = UIZoneInfo.chosenZoneID;
-			MyPlayer.Sync();
 			FastTravel();
 		}
 	}
@@ -51,7 +49,7 @@ public class UIPlayButton : MonoBehaviour
 		bool isPoma = Application.loadedLevelName == "3. Procedural";
 
 		// Faction 0 may not travel on the procedural level to a zone that exists in the world.
-		if (MyPlayer.activeFaction == 0 && isPoma && GameWorld.GetZone(MyPlayer.regionID) != null)
+		if (MyPlayer.activeFaction == 0 && isPoma && GameWorld.GetZone(UIZoneInfo.chosenZoneID) != null)
 		{
 			UIStatusBar.ShowLocalized("FT pirate");
 			UIWindow.Close();
