@@ -82,7 +82,7 @@ public class UITalent : MonoBehaviour
 	/// Points in a talent are valid only if talents with a lower unlock threshold hold at least
 	/// mMin points in total.
 	/// </summary>
-	bool isValid { get { return (mPoints == 0 || mMin == 0 || MeetsPrereqs(mMin)); } }
+	bool isValid { get { return (mPoints == 0 || ((mMin == 0 || MeetsPrereqs(mMin)) && (mRequires == null || mRequires.isMaxedOut))); } }
 
 	static bool MeetsPrereqs (int min)
 	{

@@ -61,7 +61,8 @@ public class TalentTests : System.IDisposable
 
 	/// <summary>
 	/// The rules: points from XP (50 XP for the first, each next point 20 + 10 per point more), the cap of 750 TP
-	/// (the window shows the capped points of the uncapped level), and the respec cost by the saved points.
+	/// (the window shows the capped points of the uncapped level), the respec cost by the saved points, and a
+	/// maxed talent that another rests on keeps its points.
 	/// </summary>
 
 	[Fact]
@@ -78,6 +79,12 @@ public class TalentTests : System.IDisposable
 			TestGame.Input("key JoystickButton8", "key JoystickButton8", "wait 0.2");
 			Assert.Equal("Reset talents (" + c[1] + ")", TestGame.Text("UI Root/Talents/Respec/Label"));
 		}
+
+		// Off1 needs Off0 maxed: with a point in Off1, Off0 gives none back
+		const string talents = "click UI Root/Talents/";
+		TestGame.Input(talents + "Off0", talents + "Off0", talents + "Off0", talents + "Off1", "rclick UI Root/Talents/Off0");
+		Assert.Equal("3/3", TestGame.Text("UI Root/Talents/Off0/Number"));
+		Assert.Equal("1/3", TestGame.Text("UI Root/Talents/Off1/Number"));
 
 		foreach (int[] c in new int[][] { new int[] { 50, 0 }, new int[] { 51, 1 }, new int[] { 120, 1 }, new int[] { 121, 2 } })
 		{
