@@ -24,6 +24,7 @@ public class UIWorldOptions : MonoBehaviour
 	public UILabel pirateLabel;
 
 	[System.NonSerialized] bool mStarted = false;
+	[System.NonSerialized] bool mLoading = false;
 
 	/// <summary>
 	/// Accepting needs the join to have finished, and then either hosting or a locked world.
@@ -86,8 +87,8 @@ public class UIWorldOptions : MonoBehaviour
 
 	void Update ()
 	{
-		if (acceptButton != null) acceptButton.isEnabled = canAccept;
-		if (factionsButton != null) factionsButton.isEnabled = canAccept && !GameWorld.isLocked && TNManager.isAdmin;
+		if (acceptButton != null) acceptButton.isEnabled = canAccept && !mLoading;
+		if (factionsButton != null) factionsButton.isEnabled = canAccept && !mLoading && !GameWorld.isLocked && TNManager.isAdmin;
 	}
 
 	/// <summary>
@@ -167,6 +168,7 @@ public class UIWorldOptions : MonoBehaviour
 			{
 				// Both buttons are disabled while player data loads, which blocks repeat clicks.
 				// The next window opens from the load callback.
+				mLoading = true;
 				acceptButton.isEnabled = false;
 				factionsButton.isEnabled = false;
 				GamePlayer.Load(OnLoadPlayerData);
@@ -181,6 +183,7 @@ public class UIWorldOptions : MonoBehaviour
 
 	void OnLoadPlayerData (DataNode node)
 	{
+		mLoading = false;
 		UIWindow.Show(nextWindow);
 	}
 }
