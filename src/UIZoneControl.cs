@@ -153,7 +153,7 @@ public class UIZoneControl : MonoBehaviour
 				// partly visible.
 				InvokeRepeating("UpdateLabel", 0.001f, 1f);
 			}
-			else if (alpha == 0f && label.alpha < 0.01f)
+			else if (alpha == 0f)
 			{
 				alpha = 0f;
 				CancelInvoke("UpdateLabel");
