@@ -166,7 +166,7 @@ public class ZoneCreator : TNBehaviour
 			}
 		}
 		// Wraps the overflow bit 8 back onto bit 0, so edge 7 blocks corners 6 and 0.
-		mask |= (mask >> 8);
+		mask = (mask | (mask >> 8)) & 255;
 		return mask;
 	}
 
@@ -658,6 +658,8 @@ public class ZoneCreator : TNBehaviour
 		// Pre-made terrain
 		else
 		{
+			if (TNManager.isConnected) TNManager.isActive = true;
+
 			// Update pathfinder
 			if (Pathfinding.instance != null)
 			{
