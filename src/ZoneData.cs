@@ -79,7 +79,7 @@ public class ZoneData : IBinarySerializable
         }
     }
 
-	public int pirateLevel { get { return distance[0] - 2; } }
+	public int pirateLevel { get { return challengeLevel - 2; } }
 
 	/// <summary>
 	/// Needs a loaded world map; row 0 gives 0 and the last row gives 1.
