@@ -343,13 +343,13 @@ public class ZoneData : IBinarySerializable
 			else
 			{
 				long now = TNManager.serverTime;
-				long warStart = now;
+				long warEnd = now;
 
-				long.TryParse(values[2], out warStart);
+				long.TryParse(values[2], out warEnd);
 
-				// Milliseconds are turned into seconds, and a start time in the past clamps to 0.
-				float timeAgo = Mathf.Max(0f, (warStart - now) * 0.001f);
-				contestedTime = (warState == 1) ? timeAgo : -timeAgo;
+				// Milliseconds are turned into seconds, and an end time in the past clamps to 0.
+				float timeLeft = Mathf.Max(0f, (warEnd - now) * 0.001f);
+				contestedTime = (warState == 1) ? timeLeft : -timeLeft;
 			}
 		}
 	}
