@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The region's shared pieces (issue 14): the summary screen and the records it shows, the ships'
+/// The region's shared pieces: the summary screen and the records it shows, the ships'
 /// HUD with its floating texts, and the clickable overlays under the HUD root. Zone "5 6" of seed
 /// 4242 holds pirate towns beside the towns of faction 3, the player's.
 /// </summary>
