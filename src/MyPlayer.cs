@@ -112,33 +112,33 @@ public static class MyPlayer
 	{
 		get
 		{
-			DataNode dataNode = MyPlayer.data;
-			DataNode dataNode2 = dataNode.GetChild("Worlds");
-			if (dataNode2 != null)
+			DataNode root = MyPlayer.data;
+			DataNode worlds = root.GetChild("Worlds");
+			if (worlds != null)
 			{
-				return dataNode2.GetChild(GameWorld.seed.ToString(), true);
+				return worlds.GetChild(GameWorld.seed.ToString(), true);
 			}
-			dataNode2 = dataNode.AddChild("Worlds");
+			worlds = root.AddChild("Worlds");
 			int i = 0;
 			// i only advances when nothing was removed, because RemoveAt shifts the next child
 			// into slot i.
-			while (i < dataNode.children.size)
+			while (i < root.children.size)
 			{
-				DataNode dataNode3 = dataNode.children[i];
-				if (dataNode3.name.StartsWith("World "))
+				DataNode child = root.children[i];
+				if (child.name.StartsWith("World "))
 				{
-					dataNode.children.RemoveAt(i);
-					dataNode2.children.Add(dataNode3);
+					root.children.RemoveAt(i);
+					worlds.children.Add(child);
 					// Strips the 6-character "World " prefix so the key matches
 					// GameWorld.seed.ToString(), e.g. "World 42" becomes "42".
-					dataNode3.name = dataNode3.name.Substring(6);
+					child.name = child.name.Substring(6);
 				}
 				else
 				{
 					i++;
 				}
 			}
-			return dataNode2.GetChild(GameWorld.seed.ToString(), true);
+			return worlds.GetChild(GameWorld.seed.ToString(), true);
 		}
 	}
 
@@ -166,28 +166,28 @@ public static class MyPlayer
 	{
 		get
 		{
-			int num = 0;
-			int num2 = 0;
-			DataNode dataNode = MyPlayer.equipment;
-			if (dataNode != null)
+			int total = 0;
+			int count = 0;
+			DataNode eq = MyPlayer.equipment;
+			if (eq != null)
 			{
-				for (int i = 0; i < dataNode.children.size; i++)
+				for (int i = 0; i < eq.children.size; i++)
 				{
-					PlayerItem playerItem = dataNode.children[i].Get<PlayerItem>();
+					PlayerItem playerItem = eq.children[i].Get<PlayerItem>();
 					if (playerItem != null)
 					{
-						int num3 = playerItem.level;
-						if (num3 != -1)
+						int itemLevel = playerItem.level;
+						if (itemLevel != -1)
 						{
-							num += num3;
-							num2++;
+							total += itemLevel;
+							count++;
 						}
 					}
 				}
 			}
 			// Items with level -1 are left out of the average. Integer division rounds down, and
 			// an empty set gives 0.
-			return (num2 != 0) ? (num / num2) : 0;
+			return (count != 0) ? (total / count) : 0;
 		}
 	}
 
@@ -195,11 +195,11 @@ public static class MyPlayer
 	{
 		get
 		{
-			int num = MyPlayer.level;
+			int challenge = MyPlayer.level;
 			// The target is min(average item level + 1, player level, maximum). E.g. items
 			// averaging 7 at level 12 give 8.
-			num = Mathf.Min(MyPlayer.averageItemLevel + 1, MyPlayer.level);
-			return Mathf.Min(num, GameConfig.maximumChallengeLevel);
+			challenge = Mathf.Min(MyPlayer.averageItemLevel + 1, MyPlayer.level);
+			return Mathf.Min(challenge, GameConfig.maximumChallengeLevel);
 		}
 	}
 
@@ -226,15 +226,15 @@ public static class MyPlayer
 		{
 			if (MyPlayer.savedFaction != value)
 			{
-				DataNode dataNode = MyPlayer.worldData;
+				DataNode world = MyPlayer.worldData;
 				// -1 means no faction and removes the entry instead of storing it.
 				if (value == -1)
 				{
-					dataNode.RemoveChild("faction");
+					world.RemoveChild("faction");
 				}
 				else
 				{
-					dataNode.SetChild("faction", value);
+					world.SetChild("faction", value);
 					MyPlayer.saveNeeded = true;
 				}
 			}
@@ -326,32 +326,32 @@ public static class MyPlayer
 
 	public static bool HasItem(string itemName)
 	{
-		DataNode dataNode = MyPlayer.equipment;
-		for (int i = 0; i < dataNode.children.size; i++)
+		DataNode node = MyPlayer.equipment;
+		for (int i = 0; i < node.children.size; i++)
 		{
-			PlayerItem playerItem = dataNode.children[i].Get<PlayerItem>();
+			PlayerItem playerItem = node.children[i].Get<PlayerItem>();
 			if (playerItem != null && playerItem.name == itemName)
 			{
 				return true;
 			}
 		}
-		dataNode = MyPlayer.inventory;
-		for (int j = 0; j < dataNode.children.size; j++)
+		node = MyPlayer.inventory;
+		for (int j = 0; j < node.children.size; j++)
 		{
-			PlayerItem playerItem2 = dataNode.children[j].Get<PlayerItem>();
-			if (playerItem2 != null && playerItem2.name == itemName)
+			PlayerItem playerItem = node.children[j].Get<PlayerItem>();
+			if (playerItem != null && playerItem.name == itemName)
 			{
 				return true;
 			}
 		}
-		dataNode = MyPlayer.vault;
-		for (int k = 0; k < dataNode.children.size; k++)
+		node = MyPlayer.vault;
+		for (int k = 0; k < node.children.size; k++)
 		{
-			DataNode dataNode2 = dataNode.children[k];
-			if (!(dataNode2.name == "time"))
+			DataNode child = node.children[k];
+			if (!(child.name == "time"))
 			{
-				PlayerItem playerItem3 = dataNode2.Get<PlayerItem>();
-				if (playerItem3 != null && playerItem3.name == itemName)
+				PlayerItem playerItem = child.Get<PlayerItem>();
+				if (playerItem != null && playerItem.name == itemName)
 				{
 					return true;
 				}
@@ -362,32 +362,32 @@ public static class MyPlayer
 
 	public static bool HasItemInfo(string itemInfo)
 	{
-		DataNode dataNode = MyPlayer.equipment;
-		for (int i = 0; i < dataNode.children.size; i++)
+		DataNode node = MyPlayer.equipment;
+		for (int i = 0; i < node.children.size; i++)
 		{
-			PlayerItem playerItem = dataNode.children[i].Get<PlayerItem>();
+			PlayerItem playerItem = node.children[i].Get<PlayerItem>();
 			if (playerItem != null && playerItem.info == itemInfo)
 			{
 				return true;
 			}
 		}
-		dataNode = MyPlayer.inventory;
-		for (int j = 0; j < dataNode.children.size; j++)
+		node = MyPlayer.inventory;
+		for (int j = 0; j < node.children.size; j++)
 		{
-			PlayerItem playerItem2 = dataNode.children[j].Get<PlayerItem>();
-			if (playerItem2 != null && playerItem2.info == itemInfo)
+			PlayerItem playerItem = node.children[j].Get<PlayerItem>();
+			if (playerItem != null && playerItem.info == itemInfo)
 			{
 				return true;
 			}
 		}
-		dataNode = MyPlayer.vault;
-		for (int k = 0; k < dataNode.children.size; k++)
+		node = MyPlayer.vault;
+		for (int k = 0; k < node.children.size; k++)
 		{
-			DataNode dataNode2 = dataNode.children[k];
-			if (!(dataNode2.name == "time"))
+			DataNode child = node.children[k];
+			if (!(child.name == "time"))
 			{
-				PlayerItem playerItem3 = dataNode2.Get<PlayerItem>();
-				if (playerItem3 != null && playerItem3.info == itemInfo)
+				PlayerItem playerItem = child.Get<PlayerItem>();
+				if (playerItem != null && playerItem.info == itemInfo)
 				{
 					return true;
 				}
@@ -408,14 +408,14 @@ public static class MyPlayer
 			// ignored. -1 clears the entry.
 			if (MyPlayer.regionID != value && value >= -1 && value < 10000)
 			{
-				DataNode dataNode = MyPlayer.worldData;
+				DataNode world = MyPlayer.worldData;
 				if (value == -1)
 				{
-					dataNode.RemoveChild("zone");
+					world.RemoveChild("zone");
 				}
 				else
 				{
-					dataNode.SetChild("zone", value);
+					world.SetChild("zone", value);
 				}
 				MyPlayer.saveNeeded = true;
 			}
