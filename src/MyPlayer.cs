@@ -426,8 +426,7 @@ public static class MyPlayer
 	{
 		if (MyPlayer.myShip != null)
 		{
-			int stat = MyPlayer.myShip.GetStat(GameTools.statDiplomacy, true);
-			return GameTools.GetPriceReduction(stat);
+			return GameTools.GetPriceReduction(MyPlayer.myShip.GetStat(GameTools.statDiplomacy, true));
 		}
 		return 1f;
 	}
@@ -437,8 +436,7 @@ public static class MyPlayer
 		if (MyPlayer.myShip != null)
 		{
 			float repPriceAdjustment = MyPlayer.GetRepPriceAdjustment(faction);
-			float diplomacyEffect = MyPlayer.GetDiplomacyEffect();
-			return repPriceAdjustment * diplomacyEffect;
+			return repPriceAdjustment * MyPlayer.GetDiplomacyEffect();
 		}
 		return 1f;
 	}
@@ -454,9 +452,9 @@ public static class MyPlayer
 
 	public static int GetReputation(int factionID)
 	{
-		float num = 0f;
-		MyPlayer.mRep.TryGetValue(factionID, out num);
-		return Mathf.RoundToInt(num);
+		float rep = 0f;
+		MyPlayer.mRep.TryGetValue(factionID, out rep);
+		return Mathf.RoundToInt(rep);
 	}
 
 	public static int GetReputationRank(int factionID)
@@ -510,31 +508,31 @@ public static class MyPlayer
 		{
 			// Progress is the fraction of the current band covered. E.g. 1750 lies in the
 			// 1000-2500 band: (1750-1000)/1500 = 0.5.
-			return (float)(reputation - 2500) / 7500f;
+			return (reputation - 2500) / 7500f;
 		}
 		if (reputation >= 1000)
 		{
-			return (float)(reputation - 1000) / 1500f;
+			return (reputation - 1000) / 1500f;
 		}
 		if (reputation >= 250)
 		{
-			return (float)(reputation - 250) / 750f;
+			return (reputation - 250) / 750f;
 		}
 		if (reputation >= 100)
 		{
-			return (float)(reputation - 100) / 150f;
+			return (reputation - 100) / 150f;
 		}
 		if (reputation >= 25)
 		{
-			return (float)(reputation - 25) / 75f;
+			return (reputation - 25) / 75f;
 		}
 		if (reputation >= -50)
 		{
-			return (float)(reputation + 50) / 75f;
+			return (reputation + 50) / 75f;
 		}
 		if (reputation >= -250)
 		{
-			return (float)(reputation + 250) / 200f;
+			return (reputation + 250) / 200f;
 		}
 		return 0f;
 	}
@@ -573,35 +571,34 @@ public static class MyPlayer
 		// challenge, then divided by the diplomacy price factor.
 		amount *= GameConfig.GetRewardMultiplier(Mathf.Min(MyPlayer.level, GameZone.challengeLevel), true);
 		amount /= MyPlayer.GetDiplomacyEffect();
-		DataNode dataNode = MyPlayer.worldData.GetChild("rep" + factionID, true);
-		if (dataNode == null)
+		DataNode rep = MyPlayer.worldData.GetChild("rep" + factionID, true);
+		if (rep == null)
 		{
 			return 0;
 		}
-		float num = dataNode.Get<float>(0f);
-		float f = amount + num;
+		float before = rep.Get<float>(0f);
+		float after = amount + before;
 		// Change is measured between rounded values, so fractional gains build up silently until
 		// they cross a whole number. E.g. 10.4 + 0.3 = 10.7 rounds to 11 against 10, so +1 is
 		// shown.
-		int num2 = Mathf.RoundToInt(f);
-		int num3 = num2 - Mathf.RoundToInt(num);
-		dataNode.value = f;
-		if (num3 > 0)
+		int change = Mathf.RoundToInt(after) - Mathf.RoundToInt(before);
+		rep.value = after;
+		if (change > 0)
 		{
 			UIProTip.Show(28, null, 0);
 		}
-		if (num3 != 0)
+		if (change != 0)
 		{
 			MyPlayer.saveNeeded = true;
 			if (MyPlayer.myShip && MyPlayer.myShip.isActive)
 			{
-				if (num3 > 0)
+				if (change > 0)
 				{
-					MyPlayer.myShip.hudText.Add("[sup]+" + num3 + " " + Localization.Get("Fac" + factionID), GameConfig.GetFactionTextColor(factionID), 0f);
+					MyPlayer.myShip.hudText.Add("[sup]+" + change + " " + Localization.Get("Fac" + factionID), GameConfig.GetFactionTextColor(factionID), 0f);
 				}
-				else if (num3 < 0)
+				else if (change < 0)
 				{
-					MyPlayer.myShip.hudText.Add("[sup]" + num3 + " " + Localization.Get("Fac" + factionID), GameConfig.GetFactionTextColor(factionID), 0f);
+					MyPlayer.myShip.hudText.Add("[sup]" + change + " " + Localization.Get("Fac" + factionID), GameConfig.GetFactionTextColor(factionID), 0f);
 				}
 			}
 		}
@@ -610,23 +607,23 @@ public static class MyPlayer
 		if (factionID != 0 && amount > 0f && MyPlayer.activeFaction != factionID)
 		{
 			DataNode faction = GameConfig.GetFaction(factionID);
-			if (faction != null && f >= faction.GetChild<float>("rep", 50f) && MyPlayer.talentPoints >= faction.GetChild<int>("tp", 0))
+			if (faction != null && after >= faction.GetChild<float>("rep", 50f) && MyPlayer.talentPoints >= faction.GetChild<int>("tp", 0))
 			{
 				MyPlayer.UnlockFaction(factionID, true);
 			}
 		}
 		// Refreshes the cached table, so the rank check below sees the new value.
 		MyPlayer.CacheRep();
-		int num4 = Mathf.RoundToInt(f);
+		int result = Mathf.RoundToInt(after);
 		if (MyPlayer.GetReputationRank(factionID) == 6)
 		{
 			Steam.UnlockAchievement("Admiral", true);
-			DataNode dataNode2 = MyPlayer.data.GetChild("Custom", true).GetChild("pennant", true);
+			DataNode pennant = MyPlayer.data.GetChild("Custom", true).GetChild("pennant", true);
 			// The pennant is only upgraded when it is unset or still "Triangle", so a custom
 			// pennant is left alone.
-			if (dataNode2.value == null || dataNode2.Get<string>("Triangle") == "Triangle")
+			if (pennant.value == null || pennant.Get<string>("Triangle") == "Triangle")
 			{
-				dataNode2.value = "Double";
+				pennant.value = "Double";
 				if (MyPlayer.myShip != null)
 				{
 					MyPlayer.myShip.pennantTex = "Double";
@@ -635,7 +632,7 @@ public static class MyPlayer
 				MyPlayer.Sync();
 			}
 		}
-		return num4;
+		return result;
 	}
 
 	public static bool MeetsLevelRequirement()
@@ -660,47 +657,46 @@ public static class MyPlayer
 
 	public static bool MeetsLevelRequirement(int reqLevel, int playerLevelBonus)
 	{
-		int num = GameTools.LevelToTalentPoints(reqLevel - playerLevelBonus);
-		return MyPlayer.MeetsTalentRequirement(num);
+		return MyPlayer.MeetsTalentRequirement(GameTools.LevelToTalentPoints(reqLevel - playerLevelBonus));
 	}
 
 	public static int[] unlockedFactions
 	{
 		get
 		{
-			DataNode dataNode = MyPlayer.worldData.GetChild("Factions", true);
-			int[] array = dataNode.Get<int[]>();
-			if (array == null)
+			DataNode node = MyPlayer.worldData.GetChild("Factions", true);
+			int[] unlocked = node.Get<int[]>();
+			if (unlocked == null)
 			{
-				array = new int[] { MyPlayer.factionID };
-				dataNode.value = array;
+				unlocked = new int[] { MyPlayer.factionID };
+				node.value = unlocked;
 			}
-			return array;
+			return unlocked;
 		}
 	}
 
 	public static void UnlockFaction(int factionID, bool notify = true)
 	{
-		DataNode dataNode = MyPlayer.worldData.GetChild("Factions", true);
-		int[] array = dataNode.Get<int[]>();
-		if (array == null)
+		DataNode node = MyPlayer.worldData.GetChild("Factions", true);
+		int[] unlocked = node.Get<int[]>();
+		if (unlocked == null)
 		{
-			array = new int[] { factionID };
-			dataNode.value = array;
+			unlocked = new int[] { factionID };
+			node.value = unlocked;
 		}
 		else
 		{
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < unlocked.Length; i++)
 			{
-				if (array[i] == factionID)
+				if (unlocked[i] == factionID)
 				{
 					return;
 				}
 			}
-			Array.Resize<int>(ref array, array.Length + 1);
-			array[array.Length - 1] = factionID;
-			Array.Sort<int>(array);
-			dataNode.value = array;
+			Array.Resize<int>(ref unlocked, unlocked.Length + 1);
+			unlocked[unlocked.Length - 1] = factionID;
+			Array.Sort<int>(unlocked);
+			node.value = unlocked;
 		}
 		if (notify)
 		{
