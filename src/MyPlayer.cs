@@ -749,34 +749,34 @@ public static class MyPlayer
 					MyPlayer.mCanRespawn = true;
 					return false;
 				}
-				int num = MyPlayer.activeFaction;
+				int faction = MyPlayer.activeFaction;
 				// Faction 0 always qualifies. Otherwise the current region or one of its four
 				// orthogonal neighbours must have this faction present.
-				if (num == 0 || region.factions[num] != 0)
+				if (faction == 0 || region.factions[faction] != 0)
 				{
 					MyPlayer.mCanRespawn = true;
 					return true;
 				}
 				ZoneData zone = GameWorld.GetZone(region.x - 1, region.y);
-				if (zone != null && zone.factions[num] != 0)
+				if (zone != null && zone.factions[faction] != 0)
 				{
 					MyPlayer.mCanRespawn = true;
 					return true;
 				}
 				zone = GameWorld.GetZone(region.x + 1, region.y);
-				if (zone != null && zone.factions[num] != 0)
+				if (zone != null && zone.factions[faction] != 0)
 				{
 					MyPlayer.mCanRespawn = true;
 					return true;
 				}
 				zone = GameWorld.GetZone(region.x, region.y - 1);
-				if (zone != null && zone.factions[num] != 0)
+				if (zone != null && zone.factions[faction] != 0)
 				{
 					MyPlayer.mCanRespawn = true;
 					return true;
 				}
 				zone = GameWorld.GetZone(region.x, region.y + 1);
-				if (zone != null && zone.factions[num] != 0)
+				if (zone != null && zone.factions[faction] != 0)
 				{
 					MyPlayer.mCanRespawn = true;
 					return true;
@@ -797,28 +797,28 @@ public static class MyPlayer
 		{
 			return TNManager.channelID;
 		}
-		int num = MyPlayer.activeFaction;
-		if (num == 0 || region.factions[num] != 0)
+		int faction = MyPlayer.activeFaction;
+		if (faction == 0 || region.factions[faction] != 0)
 		{
 			return region.id;
 		}
-		int num2 = int.MaxValue;
+		int best = int.MaxValue;
 		int result = -1;
 		ZoneData[] zones = GameWorld.zones;
 		int i = 0;
-		int num3 = zones.Length;
-		while (i < num3)
+		int count = zones.Length;
+		while (i < count)
 		{
 			ZoneData zoneData = zones[i];
-			if (zoneData != region && zoneData.factions[num] != 0)
+			if (zoneData != region && zoneData.factions[faction] != 0)
 			{
-				int num4 = zoneData.x - region.x;
-				int num5 = zoneData.y - region.y;
+				int dx = zoneData.x - region.x;
+				int dy = zoneData.y - region.y;
 				// Squared distance is enough for comparing, so no square root is needed.
-				int num6 = num4 * num4 + num5 * num5;
-				if (num6 < num2)
+				int distance = dx * dx + dy * dy;
+				if (distance < best)
 				{
-					num2 = num6;
+					best = distance;
 					result = i;
 				}
 			}
@@ -839,27 +839,27 @@ public static class MyPlayer
 	{
 		get
 		{
-			string child = MyPlayer.worldData.GetChild<string>("town", null);
-			if (string.IsNullOrEmpty(child))
+			string name = MyPlayer.worldData.GetChild<string>("town", null);
+			if (string.IsNullOrEmpty(name))
 			{
 				return null;
 			}
-			return GameTown.Find(child);
+			return GameTown.Find(name);
 		}
 		set
 		{
 			if (MyPlayer.respawnTown != value)
 			{
-				DataNode dataNode = MyPlayer.worldData;
-				dataNode.RemoveChild("pos");
-				dataNode.RemoveChild("angle");
+				DataNode world = MyPlayer.worldData;
+				world.RemoveChild("pos");
+				world.RemoveChild("angle");
 				if (value != null)
 				{
-					dataNode.SetChild("town", value.name);
+					world.SetChild("town", value.name);
 				}
 				else
 				{
-					dataNode.RemoveChild("town");
+					world.RemoveChild("town");
 				}
 				MyPlayer.Sync();
 			}
@@ -868,11 +868,11 @@ public static class MyPlayer
 
 	public static void ClearRespawnInfo()
 	{
-		DataNode dataNode = MyPlayer.worldData;
-		dataNode.RemoveChild("pos");
-		dataNode.RemoveChild("angle");
-		dataNode.RemoveChild("town");
-		dataNode.RemoveChild("side");
+		DataNode world = MyPlayer.worldData;
+		world.RemoveChild("pos");
+		world.RemoveChild("angle");
+		world.RemoveChild("town");
+		world.RemoveChild("side");
 		MyPlayer.syncNeeded = true;
 		MyPlayer.saveNeeded = true;
 	}
@@ -881,14 +881,14 @@ public static class MyPlayer
 	{
 		get
 		{
-			long child = MyPlayer.worldData.GetChild<long>("flagCD", 0L);
-			if (child == 0L)
+			long deadline = MyPlayer.worldData.GetChild<long>("flagCD", 0L);
+			if (deadline == 0L)
 			{
 				return 0;
 			}
 			// Seconds left on the stored deadline, never negative. E.g. deadline 1000 with server
 			// time 940 000 ms gives 60.
-			return Mathf.Max(0, (int)(child - TNManager.serverTime / 1000L));
+			return Mathf.Max(0, (int)(deadline - TNManager.serverTime / 1000L));
 		}
 	}
 
@@ -896,20 +896,20 @@ public static class MyPlayer
 	{
 		// The deadline is in server seconds: 300 s normally, 3600 s when always at war, plus any
 		// bonus.
-		long num = TNManager.serverTime / 1000L + (long)((!GameConfig.alwaysAtWar) ? 300 : 3600) + (long)bonus;
-		MyPlayer.worldData.SetChild("flagCD", num);
+		long deadline = TNManager.serverTime / 1000L + ((!GameConfig.alwaysAtWar) ? 300 : 3600) + bonus;
+		MyPlayer.worldData.SetChild("flagCD", deadline);
 	}
 
 	public static int talentPoints
 	{
 		get
 		{
-			int num;
-			int num2;
-			int num3;
-			GameConfig.GetPointsFromXP(MyPlayer.xp, out num, out num2, out num3);
+			int points;
+			int baseXP;
+			int neededXP;
+			GameConfig.GetPointsFromXP(MyPlayer.xp, out points, out baseXP, out neededXP);
 			// Talent points are capped at 750; uncappedTalentPoints exposes the raw value.
-			return Mathf.Min(750, num);
+			return Mathf.Min(750, points);
 		}
 	}
 
@@ -917,11 +917,11 @@ public static class MyPlayer
 	{
 		get
 		{
-			int num;
-			int num2;
-			int num3;
-			GameConfig.GetPointsFromXP(MyPlayer.xp, out num, out num2, out num3);
-			return num;
+			int points;
+			int baseXP;
+			int neededXP;
+			GameConfig.GetPointsFromXP(MyPlayer.xp, out points, out baseXP, out neededXP);
+			return points;
 		}
 	}
 
@@ -959,23 +959,22 @@ public static class MyPlayer
 	public static bool SpendTalentPoints(int count = 1)
 	{
 		int xp = MyPlayer.xp;
-		int num;
-		int num2;
-		int num3;
-		GameConfig.GetPointsFromXP(xp, out num, out num2, out num3);
-		if (count > 0 && num > 100 + count)
+		int points;
+		int baseXP;
+		int neededXP;
+		GameConfig.GetPointsFromXP(xp, out points, out baseXP, out neededXP);
+		if (count > 0 && points > 100 + count)
 		{
 			// Each pass feeds the second output minus one back in, stepping down one point per
 			// pass.
 			for (int i = 0; i < count; i++)
 			{
-				GameConfig.GetPointsFromXP(num2 - 1, out num, out num2, out num3);
+				GameConfig.GetPointsFromXP(baseXP - 1, out points, out baseXP, out neededXP);
 			}
 			// XP is set one above the final second output, and the amount shown is how much XP was
 			// removed.
-			MyPlayer.xp = num2 + 1;
-			string msg = NGUIText.EncodeColor("-" + (xp - num2) + " (XP)", new Color(0.2f, 0.67f, 1f));
-			UIStatusBar.Show(msg);
+			MyPlayer.xp = baseXP + 1;
+			UIStatusBar.Show(NGUIText.EncodeColor("-" + (xp - baseXP) + " (XP)", new Color(0.2f, 0.67f, 1f)));
 			return true;
 		}
 		return false;
@@ -1007,50 +1006,49 @@ public static class MyPlayer
 		{
 			return;
 		}
-		int num = Mathf.RoundToInt(val * GameConfig.GetFactionXpMultiplier(MyPlayer.factionID));
+		int gain = Mathf.RoundToInt(val * GameConfig.GetFactionXpMultiplier(MyPlayer.factionID));
 		if (MyPlayer.myShip != null && MyPlayer.myShip.hudText != null)
 		{
-			MyPlayer.myShip.hudText.Add("+" + num + " (XP)", new Color(0.2f, 0.67f, 1f), 0f);
+			MyPlayer.myShip.hudText.Add("+" + gain + " (XP)", new Color(0.2f, 0.67f, 1f), 0f);
 		}
-		int num2 = MyPlayer.talentPoints;
+		int before = MyPlayer.talentPoints;
 		// Once 750 talent points are reached, no more XP is stored, though the HUD gain above is
 		// still shown.
-		if (num2 > 749)
+		if (before > 749)
 		{
 			return;
 		}
-		int num3 = MyPlayer.xp;
-		MyPlayer.xp = num3 + num;
+		MyPlayer.xp = MyPlayer.xp + gain;
 		MyPlayer.saveNeeded = true;
-		int num4 = MyPlayer.talentPoints;
-		if (num2 < num4)
+		int after = MyPlayer.talentPoints;
+		if (before < after)
 		{
 			MyPlayer.syncNeeded = true;
 			NGUITools.PlaySound(GameAudio.instance.talentClick);
 			if (MyPlayer.myShip != null && MyPlayer.myShip.hudText != null)
 			{
-				MyPlayer.myShip.hudText.Add("+" + (num4 - num2) + " (TP)", new Color(0f, 0.75f, 0f), 0f);
+				MyPlayer.myShip.hudText.Add("+" + (after - before) + " (TP)", new Color(0f, 0.75f, 0f), 0f);
 			}
 			UIProTip.Show(12, null, 0);
 			UIProTip.Show(27, null, 0);
-			if (num4 > 500)
+			if (after > 500)
 			{
 				UIProTip.Show(19, null, 0);
 			}
 			MyPlayer.LevelUpItems();
-			DataNode faction = GameConfig.factions;
+			DataNode factions = GameConfig.factions;
 			int i = 1;
-			int num5 = faction.children.size;
+			int count = factions.children.size;
 			// Index 0 is skipped. Any faction whose rep and tp requirements are both met is
 			// unlocked.
-			while (i < num5)
+			while (i < count)
 			{
-				DataNode dataNode = faction.children[i];
-				if (dataNode.GetChild<int>("rep") > MyPlayer.GetReputation(i))
+				DataNode faction = factions.children[i];
+				if (faction.GetChild<int>("rep") > MyPlayer.GetReputation(i))
 				{
 					i++;
 				}
-				else if (dataNode.GetChild<int>("tp") > MyPlayer.talentPoints)
+				else if (faction.GetChild<int>("tp") > MyPlayer.talentPoints)
 				{
 					i++;
 				}
