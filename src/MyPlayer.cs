@@ -1076,46 +1076,46 @@ public static class MyPlayer
 	/// </summary>
 	public static bool LevelUpItems()
 	{
-		List<MyPlayer.ItemEntry> list = new List<MyPlayer.ItemEntry>();
-		PlayerItem child = MyPlayer.equipment.GetChild<PlayerItem>("Captain");
-		int num = MyPlayer.level;
-		if (child != null && child.level != -1 && child.level < num)
+		List<MyPlayer.ItemEntry> entries = new List<MyPlayer.ItemEntry>();
+		PlayerItem item = MyPlayer.equipment.GetChild<PlayerItem>("Captain");
+		int playerLevel = MyPlayer.level;
+		if (item != null && item.level != -1 && item.level < playerLevel)
 		{
-			MyPlayer.ItemEntry itemEntry = new MyPlayer.ItemEntry();
-			itemEntry.item = child;
-			itemEntry.level = child.level;
-			list.Add(itemEntry);
+			MyPlayer.ItemEntry entry = new MyPlayer.ItemEntry();
+			entry.item = item;
+			entry.level = item.level;
+			entries.Add(entry);
 		}
-		child = MyPlayer.equipment.GetChild<PlayerItem>("Crew");
-		if (child != null && child.level != -1 && child.level < num)
+		item = MyPlayer.equipment.GetChild<PlayerItem>("Crew");
+		if (item != null && item.level != -1 && item.level < playerLevel)
 		{
-			MyPlayer.ItemEntry itemEntry2 = new MyPlayer.ItemEntry();
-			itemEntry2.item = child;
-			itemEntry2.level = child.level;
-			list.Add(itemEntry2);
+			MyPlayer.ItemEntry entry = new MyPlayer.ItemEntry();
+			entry.item = item;
+			entry.level = item.level;
+			entries.Add(entry);
 		}
-		child = MyPlayer.equipment.GetChild<PlayerItem>("Specialist");
-		if (child != null && child.level != -1 && child.level < num)
+		item = MyPlayer.equipment.GetChild<PlayerItem>("Specialist");
+		if (item != null && item.level != -1 && item.level < playerLevel)
 		{
-			MyPlayer.ItemEntry itemEntry3 = new MyPlayer.ItemEntry();
-			itemEntry3.item = child;
-			itemEntry3.level = child.level;
-			list.Add(itemEntry3);
+			MyPlayer.ItemEntry entry = new MyPlayer.ItemEntry();
+			entry.item = item;
+			entry.level = item.level;
+			entries.Add(entry);
 		}
-		if (list.size == 0)
+		if (entries.size == 0)
 		{
 			return false;
 		}
-		// Sorts by ascending level so list[0] is the item that is furthest behind.
-		list.Sort(new List<MyPlayer.ItemEntry>.CompareFunc(MyPlayer.CompareItemEntries));
-		child = list[0].item;
-		int num2 = child.level;
+		// Sorts by ascending level so entries[0] is the item that is furthest behind.
+		entries.Sort(new List<MyPlayer.ItemEntry>.CompareFunc(MyPlayer.CompareItemEntries));
+		item = entries[0].item;
+		int current = item.level;
 		// The step is capped at +2 and at the lower of the player level and the zone challenge
 		// level. E.g. item 3, player 10, zone 6 gives min(5, 6) = 5.
-		int num3 = Mathf.Min(num2 + 2, Mathf.Min(num, GameZone.challengeLevel));
-		if (num2 < num3)
+		int raised = Mathf.Min(current + 2, Mathf.Min(playerLevel, GameZone.challengeLevel));
+		if (current < raised)
 		{
-			child.MakeLevel(num3);
+			item.MakeLevel(raised);
 			MyPlayer.syncNeeded = true;
 			MyPlayer.Sync();
 			return true;
@@ -1125,13 +1125,13 @@ public static class MyPlayer
 
 	public static float GetLuckMultiplier()
 	{
-		return (!(MyPlayer.myShip != null)) ? 1f : ((float)(1 + 0.01f * (float)MyPlayer.myShip.GetTalentStrength("Luck")));
+		return (!(MyPlayer.myShip != null)) ? 1f : (1 + 0.01f * MyPlayer.myShip.GetTalentStrength("Luck"));
 	}
 
 	public static int GetTalentPoints(string name)
 	{
-		DataNode dataNode = TNManager.playerDataNode.GetChild("Talents");
-		return (dataNode == null) ? 0 : dataNode.GetChild<int>(name, 0);
+		DataNode talents = TNManager.playerDataNode.GetChild("Talents");
+		return (talents == null) ? 0 : talents.GetChild<int>(name, 0);
 	}
 
 	public static void SetTalentPoints(string name, int val)
@@ -1141,14 +1141,14 @@ public static class MyPlayer
 
 	public static DataNode FindEmptyCargoSlot()
 	{
-		DataNode dataNode = MyPlayer.equipment;
-		int num = MyPlayer.cargoSlots;
-		for (int i = 0; i < num; i++)
+		DataNode eq = MyPlayer.equipment;
+		int slots = MyPlayer.cargoSlots;
+		for (int i = 0; i < slots; i++)
 		{
-			DataNode dataNode2 = dataNode.GetChild("Cargo" + i, true);
-			if (dataNode2.value == null)
+			DataNode slot = eq.GetChild("Cargo" + i, true);
+			if (slot.value == null)
 			{
-				return dataNode2;
+				return slot;
 			}
 		}
 		return null;
@@ -1156,21 +1156,21 @@ public static class MyPlayer
 
 	public static DataNode FindShipmentByResource(string resName)
 	{
-		DataNode dataNode = MyPlayer.equipment;
-		int num = MyPlayer.cargoSlots;
-		for (int i = 0; i < num; i++)
+		DataNode eq = MyPlayer.equipment;
+		int slots = MyPlayer.cargoSlots;
+		for (int i = 0; i < slots; i++)
 		{
-			DataNode dataNode2 = dataNode.GetChild("Cargo" + i);
-			if (dataNode2 != null)
+			DataNode slot = eq.GetChild("Cargo" + i);
+			if (slot != null)
 			{
-				PlayerItem playerItem = dataNode2.Get<PlayerItem>();
+				PlayerItem playerItem = slot.Get<PlayerItem>();
 				if (playerItem != null)
 				{
 					if (playerItem.type == "Shipment")
 					{
 						if (playerItem.GetStat(resName, 0) > 0)
 						{
-							return dataNode2;
+							return slot;
 						}
 					}
 				}
@@ -1181,8 +1181,8 @@ public static class MyPlayer
 
 	public static PlayerItem FindShipmentItem(string resName)
 	{
-		DataNode dataNode = MyPlayer.FindShipmentByResource(resName);
-		return (dataNode == null) ? null : dataNode.Get<PlayerItem>();
+		DataNode slot = MyPlayer.FindShipmentByResource(resName);
+		return (slot == null) ? null : slot.Get<PlayerItem>();
 	}
 
 	public static bool RemoveItem(PlayerItem item)
@@ -1191,14 +1191,14 @@ public static class MyPlayer
 		{
 			return false;
 		}
-		DataNode dataNode = MyPlayer.equipment;
-		for (int i = 0; i < dataNode.children.size; i++)
+		DataNode eq = MyPlayer.equipment;
+		for (int i = 0; i < eq.children.size; i++)
 		{
-			DataNode dataNode2 = dataNode.children[i];
-			if (dataNode2.value == item)
+			DataNode slot = eq.children[i];
+			if (slot.value == item)
 			{
-				dataNode.children.RemoveAt(i);
-				UIItemSlot.UpdateSlot(dataNode2.name);
+				eq.children.RemoveAt(i);
+				UIItemSlot.UpdateSlot(slot.name);
 				MyPlayer.syncNeeded = true;
 				MyPlayer.saveNeeded = true;
 				return true;
@@ -1209,16 +1209,16 @@ public static class MyPlayer
 
 	public static bool HasBoundKey(KeyCode key)
 	{
-		DataNode dataNode = TNManager.playerDataNode.GetChild("Keybindings", false);
-		if (dataNode == null || dataNode.children.size == 0)
+		DataNode keys = TNManager.playerDataNode.GetChild("Keybindings", false);
+		if (keys == null || keys.children.size == 0)
 		{
 			return false;
 		}
 		string value = key.ToString();
-		for (int i = 0; i < dataNode.children.size; i++)
+		for (int i = 0; i < keys.children.size; i++)
 		{
-			DataNode dataNode2 = dataNode.children[i];
-			if (dataNode2.Get<string>() == value)
+			DataNode binding = keys.children[i];
+			if (binding.Get<string>() == value)
 			{
 				return true;
 			}
@@ -1228,83 +1228,81 @@ public static class MyPlayer
 
 	public static bool GetOption(string name, bool defaultValue = false)
 	{
-		DataNode dataNode = TNManager.playerDataNode.GetChild("Options");
-		return dataNode != null && dataNode.GetChild<bool>(name, defaultValue);
+		DataNode options = TNManager.playerDataNode.GetChild("Options");
+		return options != null && options.GetChild<bool>(name, defaultValue);
 	}
 
 	public static void SetOption(string name, bool val)
 	{
-		DataNode dataNode = TNManager.playerDataNode.GetChild("Options", true);
-		dataNode.SetChild(name, val);
+		TNManager.playerDataNode.GetChild("Options", true).SetChild(name, val);
 		UIGameChat.AddCurrent(name + ": " + val, Color.yellow);
 		MyPlayer.syncNeeded = true;
 	}
 
 	public static int GetResource(string name)
 	{
-		DataNode dataNode = TNManager.playerDataNode;
-		DataNode first;
+		DataNode node = TNManager.playerDataNode;
+		DataNode resources;
 		// When assembly mods are loaded, resources come from "Modded Resources" if present,
 		// falling back to the regular set.
 		if (GlobalManager.assemblyMods.size == 0)
 		{
-			first = dataNode.GetChild("Resources");
+			resources = node.GetChild("Resources");
 		}
 		else
 		{
-			first = (dataNode.GetChild("Modded Resources") ?? dataNode.GetChild("Resources"));
+			resources = (node.GetChild("Modded Resources") ?? node.GetChild("Resources"));
 		}
-		DataNode dataNode2 = first;
-		if (dataNode2 == null)
+		if (resources == null)
 		{
 			return 0;
 		}
-		DataNode child = dataNode2.GetChild(name);
+		DataNode entry = resources.GetChild(name);
 		// XP once stored at the top level is moved into the resource node as an ObsInt on first
 		// read.
-		if (child == null)
+		if (entry == null)
 		{
 			if (name == "xp")
 			{
-				DataNode dataNode3 = dataNode.GetChild("xp");
-				if (dataNode3 == null)
+				DataNode old = node.GetChild("xp");
+				if (old == null)
 				{
 					return 0;
 				}
-				int num = dataNode3.Get<int>();
-				dataNode2.SetChild("xp", new ObsInt(num));
-				dataNode.RemoveChild("xp");
-				return num;
+				int amount = old.Get<int>();
+				resources.SetChild("xp", new ObsInt(amount));
+				node.RemoveChild("xp");
+				return amount;
 			}
 			return 0;
 		}
 		else
 		{
-			return child.Get<int>();
+			return entry.Get<int>();
 		}
 	}
 
 	public static void SetResource(string name, int val)
 	{
 		DataNode node = TNManager.playerDataNode;
-		DataNode dataNode;
+		DataNode resources;
 		if (GlobalManager.assemblyMods.size == 0)
 		{
-			dataNode = node.GetChild("Resources", true);
+			resources = node.GetChild("Resources", true);
 		}
 		else
 		{
-			dataNode = node.GetChild("Modded Resources");
-			if (dataNode == null)
+			resources = node.GetChild("Modded Resources");
+			if (resources == null)
 			{
 				// On the first write while modded, the regular resources are cloned, so modded
 				// play starts from the current values and leaves "Resources" unchanged.
-				dataNode = node.GetChild("Resources", true).Clone();
-				dataNode.name = "Modded Resources";
-				node.children.Add(dataNode);
+				resources = node.GetChild("Resources", true).Clone();
+				resources.name = "Modded Resources";
+				node.children.Add(resources);
 			}
 		}
-		dataNode.SetChild(name, new ObsInt(val));
+		resources.SetChild(name, new ObsInt(val));
 		MyPlayer.syncNeeded = true;
 		MyPlayer.saveNeeded = true;
 	}
@@ -1312,14 +1310,14 @@ public static class MyPlayer
 	public static int ModifyResource(string name, int value, bool notify = true)
 	{
 		int resource = MyPlayer.GetResource(name);
-		int num = value + resource;
+		int total = value + resource;
 		// A negative result is returned without being stored, so callers such as Buy can detect it
 		// and refuse.
-		if (num < 0)
+		if (total < 0)
 		{
-			return num;
+			return total;
 		}
-		MyPlayer.SetResource(name, num);
+		MyPlayer.SetResource(name, total);
 		if (notify)
 		{
 			MyPlayer.ShowMessage((value >= 0) ? ("[66ff00]+" + value + " " + GameTools.GetResourceSymbol(name)) : ("[ff3300]" + value + " " + GameTools.GetResourceSymbol(name)), Color.white, 0f);
@@ -1330,9 +1328,9 @@ public static class MyPlayer
 		}
 		if (MyPlayer.onResourceChanged != null)
 		{
-			MyPlayer.onResourceChanged(name, num);
+			MyPlayer.onResourceChanged(name, total);
 		}
-		return num;
+		return total;
 	}
 
 	public static void AddResources(NamedInt[] resources)
