@@ -1339,11 +1339,11 @@ public static class MyPlayer
 		{
 			return;
 		}
-		string text = string.Empty;
-		bool flag = false;
+		string message = string.Empty;
+		bool added = false;
 		int i = 0;
-		int num = resources.Length;
-		while (i < num)
+		int count = resources.Length;
+		while (i < count)
 		{
 			NamedInt namedInt = resources[i];
 			if (namedInt != null)
@@ -1354,37 +1354,37 @@ public static class MyPlayer
 				{
 					if (namedInt.name == "xp")
 					{
-						MyPlayer.AwardXP((float)namedInt.value);
+						MyPlayer.AwardXP(namedInt.value);
 					}
 					else if (namedInt.name == "hp")
 					{
 						if (MyPlayer.myShip != null)
 						{
-							MyPlayer.myShip.AdjustHP((float)namedInt.value / MyPlayer.myShip.maxHealth, 0f, null, 1f);
+							MyPlayer.myShip.AdjustHP(namedInt.value / MyPlayer.myShip.maxHealth, 0f, null, 1f);
 						}
 					}
 					else
 					{
-						int num2 = MyPlayer.GetResource(namedInt.name) + namedInt.value;
-						MyPlayer.SetResource(namedInt.name, num2);
-						if (flag)
+						int total = MyPlayer.GetResource(namedInt.name) + namedInt.value;
+						MyPlayer.SetResource(namedInt.name, total);
+						if (added)
 						{
-							text += "  ";
+							message += "  ";
 						}
-						flag = true;
-						text = text + ((namedInt.value >= 0) ? ("[66ff00]+" + namedInt.value) : ("[ff3300]" + namedInt.value)) + " " + GameTools.GetResourceSymbol(namedInt.name);
+						added = true;
+						message = message + ((namedInt.value >= 0) ? ("[66ff00]+" + namedInt.value) : ("[ff3300]" + namedInt.value)) + " " + GameTools.GetResourceSymbol(namedInt.name);
 						if (MyPlayer.onResourceChanged != null)
 						{
-							MyPlayer.onResourceChanged(namedInt.name, num2);
+							MyPlayer.onResourceChanged(namedInt.name, total);
 						}
 					}
 				}
 			}
 			i++;
 		}
-		if (text.Length > 0)
+		if (message.Length > 0)
 		{
-			MyPlayer.ShowMessage(text, Color.white, 0f);
+			MyPlayer.ShowMessage(message, Color.white, 0f);
 		}
 		// The sound plays even when only xp or hp was granted.
 		NGUITools.PlaySound(GameAudio.instance.gainResources, 0.5f);
@@ -1396,11 +1396,11 @@ public static class MyPlayer
 		{
 			return;
 		}
-		string text = string.Empty;
-		bool flag = false;
+		string message = string.Empty;
+		bool added = false;
 		int i = 0;
-		int num = resources.Length;
-		while (i < num)
+		int count = resources.Length;
+		while (i < count)
 		{
 			Resource resource = resources[i];
 			int value = resource.value.revealed;
@@ -1408,36 +1408,36 @@ public static class MyPlayer
 			{
 				if (resource.name == "xp")
 				{
-					MyPlayer.AwardXP((float)value);
+					MyPlayer.AwardXP(value);
 				}
 				else if (resource.name == "hp")
 				{
 					if (MyPlayer.myShip != null)
 					{
-						MyPlayer.myShip.AdjustHP((float)value / MyPlayer.myShip.maxHealth, 0f, null, 1f);
+						MyPlayer.myShip.AdjustHP(value / MyPlayer.myShip.maxHealth, 0f, null, 1f);
 					}
 				}
 				else
 				{
-					int num2 = MyPlayer.GetResource(resource.name) + value;
-					MyPlayer.SetResource(resource.name, num2);
-					if (flag)
+					int total = MyPlayer.GetResource(resource.name) + value;
+					MyPlayer.SetResource(resource.name, total);
+					if (added)
 					{
-						text += "  ";
+						message += "  ";
 					}
-					flag = true;
-					text = text + ((value >= 0) ? ("[66ff00]+" + value) : ("[ff3300]" + value)) + " " + GameTools.GetResourceSymbol(resource.name);
+					added = true;
+					message = message + ((value >= 0) ? ("[66ff00]+" + value) : ("[ff3300]" + value)) + " " + GameTools.GetResourceSymbol(resource.name);
 					if (MyPlayer.onResourceChanged != null)
 					{
-						MyPlayer.onResourceChanged(resource.name, num2);
+						MyPlayer.onResourceChanged(resource.name, total);
 					}
 				}
 			}
 			i++;
 		}
-		if (text.Length > 0)
+		if (message.Length > 0)
 		{
-			MyPlayer.ShowMessage(text, Color.white, 0f);
+			MyPlayer.ShowMessage(message, Color.white, 0f);
 		}
 		NGUITools.PlaySound(GameAudio.instance.gainResources, 0.5f);
 	}
@@ -1451,34 +1451,34 @@ public static class MyPlayer
 			{
 				return false;
 			}
-			string text = string.Empty;
-			bool flag = false;
+			string message = string.Empty;
+			bool added = false;
 			int i = 0;
-			int num = resources.Length;
-			while (i < num)
+			int count = resources.Length;
+			while (i < count)
 			{
 				NamedInt namedInt = resources[i];
 				if (namedInt.value >= 1)
 				{
-					int num2 = MyPlayer.GetResource(namedInt.name) - namedInt.value;
-					MyPlayer.SetResource(namedInt.name, num2);
-					if (flag)
+					int total = MyPlayer.GetResource(namedInt.name) - namedInt.value;
+					MyPlayer.SetResource(namedInt.name, total);
+					if (added)
 					{
-						text += "  ";
+						message += "  ";
 					}
-					flag = true;
+					added = true;
 					// Since value is at least 1 here, the red "-" branch is the one shown.
-					text = text + ((namedInt.value <= 0) ? ("[66ff00]+" + -namedInt.value) : ("[ff3300]" + -namedInt.value)) + " " + GameTools.GetResourceSymbol(namedInt.name);
+					message = message + ((namedInt.value <= 0) ? ("[66ff00]+" + -namedInt.value) : ("[ff3300]" + -namedInt.value)) + " " + GameTools.GetResourceSymbol(namedInt.name);
 					if (MyPlayer.onResourceChanged != null)
 					{
-						MyPlayer.onResourceChanged(namedInt.name, num2);
+						MyPlayer.onResourceChanged(namedInt.name, total);
 					}
 				}
 				i++;
 			}
-			if (text.Length > 0)
+			if (message.Length > 0)
 			{
-				MyPlayer.ShowMessage(text, Color.white, 0f);
+				MyPlayer.ShowMessage(message, Color.white, 0f);
 			}
 		}
 		return true;
@@ -1496,8 +1496,8 @@ public static class MyPlayer
 			return true;
 		}
 		int i = 0;
-		int num = resources.Length;
-		while (i < num)
+		int count = resources.Length;
+		while (i < count)
 		{
 			NamedInt namedInt = resources[i];
 			if (MyPlayer.GetResource(namedInt.name) < namedInt.value)
@@ -1550,21 +1550,21 @@ public static class MyPlayer
 		{
 			// Private instance channels start at 10001, above the world region range, and go up to
 			// 100010000.
-			int num = 10001 + GameConfig.random.Range(100000000);
+			int channel = 10001 + GameConfig.random.Range(100000000);
 			GameZone.UpdateChannelInfo(true);
-			MyPlayer.SetRegionProperties(num, type);
+			MyPlayer.SetRegionProperties(channel, type);
 			MyPlayer.carryOverKillPoints = 0;
 			MyPlayer.carryOverFollowers = 0;
 			MyPlayer.target = null;
-			DataNode dataNode = MyPlayer.worldData;
-			dataNode.RemoveChild("pos");
-			dataNode.RemoveChild("angle");
-			dataNode.RemoveChild("town");
-			dataNode.RemoveChild("side");
+			DataNode world = MyPlayer.worldData;
+			world.RemoveChild("pos");
+			world.RemoveChild("angle");
+			world.RemoveChild("town");
+			world.RemoveChild("side");
 			MyPlayer.Sync();
 			MyPlayer.Save(true);
 			TNManager.SetTimeout(30);
-			TNManager.JoinChannel(num, "3. Procedural", false, 128, null);
+			TNManager.JoinChannel(channel, "3. Procedural", false, 128, null);
 			UILoadingScreen.ShowLocalized("Loading", 0f);
 		}
 		else
@@ -1584,12 +1584,12 @@ public static class MyPlayer
 		{
 			// Without an invite, the channel comes from the target's name, so the same name gives
 			// the same channel in this process. Abs keeps the remainder positive.
-			int num = ((!invite) ? (10001 + Mathf.Abs(targetPlayerName.GetHashCode() % 10000000)) : UnityEngine.Random.Range(10001, 100000000));
+			int channel = ((!invite) ? (10001 + Mathf.Abs(targetPlayerName.GetHashCode() % 10000000)) : UnityEngine.Random.Range(10001, 100000000));
 			if (invite)
 			{
-				UIGameChat.Invite(targetPlayerName, num, 18, GameZone.RegionType.Duel);
+				UIGameChat.Invite(targetPlayerName, channel, 18, GameZone.RegionType.Duel);
 			}
-			MyPlayer.TravelTo(num, GameZone.RegionType.Duel);
+			MyPlayer.TravelTo(channel, GameZone.RegionType.Duel);
 		}
 		else
 		{
@@ -1697,8 +1697,8 @@ public static class MyPlayer
 		}
 		// Only world regions 0-9999 are joined as persistent. Normal is turned into Combat outside
 		// that range.
-		bool flag = regionID >= 0 && regionID < 10000;
-		if (type == GameZone.RegionType.World && !flag)
+		bool persistent = regionID >= 0 && regionID < 10000;
+		if (type == GameZone.RegionType.World && !persistent)
 		{
 			type = GameZone.RegionType.Combat;
 		}
@@ -1712,10 +1712,10 @@ public static class MyPlayer
 		{
 			MyPlayer.regionID = regionID;
 		}
-		DataNode dataNode = MyPlayer.worldData;
-		dataNode.RemoveChild("pos");
-		dataNode.RemoveChild("angle");
-		dataNode.RemoveChild("side");
+		DataNode world = MyPlayer.worldData;
+		world.RemoveChild("pos");
+		world.RemoveChild("angle");
+		world.RemoveChild("side");
 		// Sync and save are skipped while in channel 10000.
 		if (TNManager.channelID != 10000)
 		{
@@ -1723,7 +1723,7 @@ public static class MyPlayer
 			MyPlayer.Save(true);
 		}
 		TNManager.SetTimeout(30);
-		TNManager.JoinChannel(regionID, "3. Procedural", flag, 128, null);
+		TNManager.JoinChannel(regionID, "3. Procedural", persistent, 128, null);
 		UILoadingScreen.ShowLocalized("Loading", 0f);
 	}
 
@@ -1735,20 +1735,20 @@ public static class MyPlayer
 			// One follower per 3 kills, or the count of same-faction AI ships chasing the player
 			// if that is higher, capped at 2. E.g. 7 kills gives 2.
 			MyPlayer.carryOverFollowers = MyPlayer.carryOverKillPoints / 3 + 0;
-			int num = 0;
+			int chasers = 0;
 			for (int i = 0; i < GameShip.list.size; i++)
 			{
 				GameShip gameShip = GameShip.list[i];
 				if (!(gameShip.player != null) && gameShip.factionID == MyPlayer.myShip.factionID)
 				{
-					AIShip component = gameShip.GetComponent<AIShip>();
-					if (component != null && component.currentTarget == MyPlayer.myShip)
+					AIShip ai = gameShip.GetComponent<AIShip>();
+					if (ai != null && ai.currentTarget == MyPlayer.myShip)
 					{
-						num++;
+						chasers++;
 					}
 				}
 			}
-			MyPlayer.carryOverFollowers = Mathf.Max(num, MyPlayer.carryOverFollowers);
+			MyPlayer.carryOverFollowers = Mathf.Max(chasers, MyPlayer.carryOverFollowers);
 			if (MyPlayer.carryOverFollowers > 2)
 			{
 				MyPlayer.carryOverFollowers = 2;
@@ -1763,13 +1763,13 @@ public static class MyPlayer
 		GameZone.UpdateChannelInfo(true);
 		MyPlayer.target = null;
 		MyPlayer.regionID = regionID;
-		DataNode dataNode = MyPlayer.worldData;
-		dataNode.RemoveChild("town");
+		DataNode world = MyPlayer.worldData;
+		world.RemoveChild("town");
 		// The arrival position, angle and side replace the town so the ship spawns where it
 		// crossed over.
-		dataNode.SetChild("pos", arrivingPosition);
-		dataNode.SetChild("angle", arrivingAngle);
-		dataNode.SetChild("side", arrivingSide);
+		world.SetChild("pos", arrivingPosition);
+		world.SetChild("angle", arrivingAngle);
+		world.SetChild("side", arrivingSide);
 		MyPlayer.Sync();
 		MyPlayer.Save(true);
 		TNManager.SetTimeout(30);
@@ -1779,11 +1779,11 @@ public static class MyPlayer
 
 	public static void ClearRespawnPosition()
 	{
-		DataNode dataNode = MyPlayer.worldData;
-		dataNode.RemoveChild("pos");
-		dataNode.RemoveChild("angle");
-		dataNode.RemoveChild("town");
-		dataNode.RemoveChild("side");
+		DataNode world = MyPlayer.worldData;
+		world.RemoveChild("pos");
+		world.RemoveChild("angle");
+		world.RemoveChild("town");
+		world.RemoveChild("side");
 		MyPlayer.Sync();
 	}
 
@@ -1797,16 +1797,15 @@ public static class MyPlayer
 			}
 			// "Salvage" holds the server second when diving is next allowed. Clearing it with
 			// false sets a random 600-900 s wait.
-			long num = MyPlayer.Get<long>("Salvage");
-			long num2 = TNManager.serverTime / 1000L;
-			return num < num2;
+			long next = MyPlayer.Get<long>("Salvage");
+			long now = TNManager.serverTime / 1000L;
+			return next < now;
 		}
 		set
 		{
 			if (!value)
 			{
-				long num = TNManager.serverTime / 1000L;
-				MyPlayer.Set("Salvage", num + (long)UnityEngine.Random.Range(600, 900));
+				MyPlayer.Set("Salvage", TNManager.serverTime / 1000L + UnityEngine.Random.Range(600, 900));
 			}
 			else
 			{
