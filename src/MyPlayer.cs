@@ -1870,8 +1870,7 @@ public static class MyPlayer
 	{
 		// Quality is clamped to 12-15, needing 150, 225, 300 or 375 talent points.
 		quality = Mathf.Clamp(quality, 12, 15);
-		int num = quality - 12;
-		if (!MyPlayer.MeetsTalentRequirement(150 + num * 75))
+		if (!MyPlayer.MeetsTalentRequirement(150 + (quality - 12) * 75))
 		{
 			return false;
 		}
@@ -1879,9 +1878,9 @@ public static class MyPlayer
 		{
 			return false;
 		}
-		long num2 = MyPlayer.Get<long>("award" + quality, 0L);
-		long num3 = TNManager.serverTime / 1000L;
-		if (num2 < num3)
+		long next = MyPlayer.Get<long>("award" + quality, 0L);
+		long now = TNManager.serverTime / 1000L;
+		if (next < now)
 		{
 			GamePlayer gamePlayer = GamePlayer.Find(targetPlayer);
 			if (gamePlayer != null && gamePlayer.isAFK)
@@ -1896,20 +1895,20 @@ public static class MyPlayer
 			{
 				// The cooldown for a single target is 900/1800/3600/7200 s for quality
 				// 12/13/14/15, stored as a server-second deadline.
-				int num4 = 900;
+				int cooldown = 900;
 				if (quality == 15)
 				{
-					num4 = 7200;
+					cooldown = 7200;
 				}
 				else if (quality == 14)
 				{
-					num4 = 3600;
+					cooldown = 3600;
 				}
 				else if (quality == 13)
 				{
-					num4 = 1800;
+					cooldown = 1800;
 				}
-				MyPlayer.Set("award" + quality, num3 + num4);
+				MyPlayer.Set("award" + quality, now + cooldown);
 				PlayerItem playerItem = GameConfig.GenerateRandomItem(gamePlayer.level, false, quality, null);
 				gamePlayer.tno.Send("OnGive", gamePlayer.netPlayer, new object[]
 				{
@@ -1922,7 +1921,7 @@ public static class MyPlayer
 		}
 		else
 		{
-			UIGameChat.AddCurrent(Localization.Format("Please wait", new object[] { num2 - num3 }), Color.yellow);
+			UIGameChat.AddCurrent(Localization.Format("Please wait", new object[] { next - now }), Color.yellow);
 		}
 		return false;
 	}
@@ -1930,16 +1929,15 @@ public static class MyPlayer
 	public static bool GiveAward(int quality)
 	{
 		quality = Mathf.Clamp(quality, 12, 15);
-		int num = quality - 12;
-		if (!MyPlayer.MeetsTalentRequirement(150 + num * 75))
+		if (!MyPlayer.MeetsTalentRequirement(150 + (quality - 12) * 75))
 		{
 			return false;
 		}
-		long num2 = MyPlayer.Get<long>("award" + quality, 0L);
-		long num3 = TNManager.serverTime / 1000L;
-		if (num2 < num3)
+		long next = MyPlayer.Get<long>("award" + quality, 0L);
+		long now = TNManager.serverTime / 1000L;
+		if (next < now)
 		{
-			bool flag = false;
+			bool given = false;
 			for (int i = 0; i < GamePlayer.list.size; i++)
 			{
 				GamePlayer gamePlayer = GamePlayer.list[i];
@@ -1949,7 +1947,7 @@ public static class MyPlayer
 				{
 					if (!gamePlayer.isObserver || GameShip.Find(gamePlayer) != null)
 					{
-						flag = true;
+						given = true;
 						PlayerItem playerItem = GameConfig.GenerateRandomItem(gamePlayer.level, false, quality, null);
 						gamePlayer.tno.Send("OnGive", gamePlayer.netPlayer, new object[]
 						{
@@ -1959,29 +1957,29 @@ public static class MyPlayer
 					}
 				}
 			}
-			if (flag)
+			if (given)
 			{
 				// Awarding everyone costs a longer cooldown: 1800/3600/7200/18000 s. It is only
 				// set if someone received an item, and the method always returns false.
-				int num4 = 1800;
+				int cooldown = 1800;
 				if (quality == 15)
 				{
-					num4 = 18000;
+					cooldown = 18000;
 				}
 				else if (quality == 14)
 				{
-					num4 = 7200;
+					cooldown = 7200;
 				}
 				else if (quality == 13)
 				{
-					num4 = 3600;
+					cooldown = 3600;
 				}
-				MyPlayer.Set("award" + quality, num3 + num4);
+				MyPlayer.Set("award" + quality, now + cooldown);
 			}
 		}
 		else
 		{
-			UIGameChat.AddCurrent(Localization.Format("Please wait", new object[] { num2 - num3 }), Color.yellow);
+			UIGameChat.AddCurrent(Localization.Format("Please wait", new object[] { next - now }), Color.yellow);
 		}
 		return false;
 	}
@@ -2013,24 +2011,23 @@ public static class MyPlayer
 		{
 			return false;
 		}
-		long num = MyPlayer.Get<long>("summon" + size, 0L);
-		long num2 = TNManager.serverTime / 1000L;
-		if (num < num2)
+		long next = MyPlayer.Get<long>("summon" + size, 0L);
+		long now = TNManager.serverTime / 1000L;
+		if (next < now)
 		{
 			Vector3 position;
 			float angle;
 			if (GameShip.GetRandomSpawnPosition(out position, out angle, true, false))
 			{
 				// The cooldown grows with size: 300 × (size + 1), e.g. size 4 waits 1500 s.
-				MyPlayer.Set("summon" + size, num2 + (long)(300 * (size + 1)));
+				MyPlayer.Set("summon" + size, now + 300 * (size + 1));
 				// The summoned ship is at half the zone challenge level, capped at 5.
-				int num3 = Mathf.Min(GameZone.challengeLevel / 2, 5);
-				GameShip.CreateRandom(position, angle, faction, size, num3);
+				GameShip.CreateRandom(position, angle, faction, size, Mathf.Min(GameZone.challengeLevel / 2, 5));
 			}
 		}
 		else
 		{
-			UIGameChat.AddCurrent(Localization.Format("Please wait", new object[] { num - num2 }), Color.yellow);
+			UIGameChat.AddCurrent(Localization.Format("Please wait", new object[] { next - now }), Color.yellow);
 		}
 		return false;
 	}
@@ -2049,19 +2046,19 @@ public static class MyPlayer
 		{
 			// The inventory has 25 slots, and each non-empty child uses one. The result is never
 			// below 0.
-			int num = 25;
-			DataNode dataNode = MyPlayer.inventory;
-			if (dataNode != null)
+			int free = 25;
+			DataNode inv = MyPlayer.inventory;
+			if (inv != null)
 			{
-				for (int i = 0; i < dataNode.children.size; i++)
+				for (int i = 0; i < inv.children.size; i++)
 				{
-					if (dataNode.children[i].value != null)
+					if (inv.children[i].value != null)
 					{
-						num--;
+						free--;
 					}
 				}
 			}
-			return (num >= 0) ? num : 0;
+			return (free >= 0) ? free : 0;
 		}
 	}
 
@@ -2073,12 +2070,11 @@ public static class MyPlayer
 		}
 		if (item.type == "Shipment")
 		{
-			DataNode dataNode = MyPlayer.equipment;
-			int num = MyPlayer.cargoSlots;
-			for (int i = 0; i < num; i++)
+			DataNode eq = MyPlayer.equipment;
+			int slots = MyPlayer.cargoSlots;
+			for (int i = 0; i < slots; i++)
 			{
-				string name = "Cargo" + i;
-				item = dataNode.GetChild<PlayerItem>(name);
+				item = eq.GetChild<PlayerItem>("Cargo" + i);
 				if (item == null)
 				{
 					return true;
@@ -2099,17 +2095,17 @@ public static class MyPlayer
 			return false;
 		}
 		// The vault holds up to 120 numbered slots.
-		int num = 120;
-		DataNode dataNode = MyPlayer.vault;
-		if (dataNode != null)
+		int capacity = 120;
+		DataNode node = MyPlayer.vault;
+		if (node != null)
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < capacity; i++)
 			{
 				string name = i.ToString();
-				DataNode dataNode2 = dataNode.GetChild(name, true);
-				if (dataNode2.Get<PlayerItem>() == null)
+				DataNode slot = node.GetChild(name, true);
+				if (slot.Get<PlayerItem>() == null)
 				{
-					dataNode2.value = item;
+					slot.value = item;
 					UIItemSlot.UpdateSlot(name);
 					if (UITown.isVisible)
 					{
@@ -2131,17 +2127,17 @@ public static class MyPlayer
 		{
 			return false;
 		}
-		DataNode dataNode = MyPlayer.equipment;
+		DataNode eq = MyPlayer.equipment;
 		if (item.type == "Shipment")
 		{
-			int num = MyPlayer.cargoSlots;
-			for (int i = 0; i < num; i++)
+			int slots = MyPlayer.cargoSlots;
+			for (int i = 0; i < slots; i++)
 			{
 				string name = "Cargo" + i;
-				DataNode dataNode2 = dataNode.GetChild(name, true);
-				if (!(dataNode2.Get<PlayerItem>() != null))
+				DataNode slot = eq.GetChild(name, true);
+				if (!(slot.Get<PlayerItem>() != null))
 				{
-					dataNode2.value = item;
+					slot.value = item;
 					UIItemSlot.UpdateSlot(name);
 					MyPlayer.saveNeeded = true;
 					if (notify)
@@ -2162,9 +2158,9 @@ public static class MyPlayer
 			}
 			return false;
 		}
-		int num2 = 25;
-		DataNode dataNode3 = MyPlayer.inventory;
-		if (dataNode3 != null)
+		int capacity = 25;
+		DataNode inv = MyPlayer.inventory;
+		if (inv != null)
 		{
 			// With ignoreDuplicates, an item worth 0 gold that is already owned anywhere counts as
 			// added without taking a slot.
@@ -2172,14 +2168,14 @@ public static class MyPlayer
 			{
 				return true;
 			}
-			for (int j = 0; j < num2; j++)
+			for (int j = 0; j < capacity; j++)
 			{
-				string name2 = j.ToString();
-				DataNode dataNode4 = dataNode3.GetChild(name2, true);
-				if (!(dataNode4.Get<PlayerItem>() != null))
+				string name = j.ToString();
+				DataNode slot = inv.GetChild(name, true);
+				if (!(slot.Get<PlayerItem>() != null))
 				{
-					dataNode4.value = item;
-					UIItemSlot.UpdateSlot(name2);
+					slot.value = item;
+					UIItemSlot.UpdateSlot(name);
 					MyPlayer.saveNeeded = true;
 					if (notify)
 					{
@@ -2206,15 +2202,13 @@ public static class MyPlayer
 	{
 		if (!string.IsNullOrEmpty(type))
 		{
-			DataNode dataNode = MyPlayer.equipment;
+			DataNode eq = MyPlayer.equipment;
 			if (type == "Cargo" || type == "Shipment")
 			{
-				int num = MyPlayer.cargoSlots;
-				for (int i = 0; i < num; i++)
+				int slots = MyPlayer.cargoSlots;
+				for (int i = 0; i < slots; i++)
 				{
-					string name = "Cargo" + i;
-					DataNode dataNode2 = dataNode.GetChild(name, true);
-					PlayerItem playerItem = dataNode2.Get<PlayerItem>();
+					PlayerItem playerItem = eq.GetChild("Cargo" + i, true).Get<PlayerItem>();
 					if (playerItem != null)
 					{
 						return playerItem;
@@ -2222,8 +2216,7 @@ public static class MyPlayer
 				}
 				return null;
 			}
-			DataNode dataNode3 = dataNode.GetChild(type, true);
-			return dataNode3.Get<PlayerItem>();
+			return eq.GetChild(type, true).Get<PlayerItem>();
 		}
 		return null;
 	}
