@@ -2257,35 +2257,35 @@ public static class MyPlayer
 
 	public static PlayerItem CreateBundle()
 	{
-		DataNode dataNode = MyPlayer.equipment;
-		List<PlayerItem> list = new List<PlayerItem>();
-		System.Collections.Generic.List<NamedInt> list2 = new System.Collections.Generic.List<NamedInt>();
-		for (int i = 0; i < dataNode.children.size; i++)
+		DataNode eq = MyPlayer.equipment;
+		List<PlayerItem> items = new List<PlayerItem>();
+		System.Collections.Generic.List<NamedInt> stats = new System.Collections.Generic.List<NamedInt>();
+		for (int i = 0; i < eq.children.size; i++)
 		{
-			DataNode dataNode2 = dataNode.children[i];
-			PlayerItem playerItem = dataNode2.Get<PlayerItem>();
+			DataNode slot = eq.children[i];
+			PlayerItem playerItem = slot.Get<PlayerItem>();
 			if (playerItem != null)
 			{
 				if (!playerItem.canBeBundled)
 				{
 					continue;
 				}
-				playerItem.AddStats(list2, playerItem.level, -1);
-				list.Add(playerItem);
-				dataNode2.value = null;
+				playerItem.AddStats(stats, playerItem.level, -1);
+				items.Add(playerItem);
+				slot.value = null;
 			}
 		}
-		if (list.size > 0 && list2.Count > 0)
+		if (items.size > 0 && stats.Count > 0)
 		{
-			string highestStat = MyPlayer.GetHighestStat(list2);
-			PlayerItem playerItem2 = new PlayerItem();
-			playerItem2.name = Localization.Format("X Bundle", new object[]
+			string highestStat = MyPlayer.GetHighestStat(stats);
+			PlayerItem bundle = new PlayerItem();
+			bundle.name = Localization.Format("X Bundle", new object[]
 			{
 				Localization.Get(highestStat)
 			});
-			playerItem2.quest = new DataNode("Quest", list);
+			bundle.quest = new DataNode("Quest", items);
 			StringBuilder stringBuilder = new StringBuilder();
-			for (int j = 0; j < list.size; j++)
+			for (int j = 0; j < items.size; j++)
 			{
 				if (j != 0)
 				{
@@ -2295,9 +2295,9 @@ public static class MyPlayer
 				{
 					stringBuilder.Append("- ");
 				}
-				stringBuilder.Append(list[j].name);
+				stringBuilder.Append(items[j].name);
 			}
-			playerItem2.info = stringBuilder.ToString();
+			bundle.info = stringBuilder.ToString();
 			MyPlayer.syncNeeded = true;
 			MyPlayer.saveNeeded = true;
 			if (MyPlayer.onSync != null)
@@ -2308,7 +2308,7 @@ public static class MyPlayer
 			{
 				MyPlayer.onStatsChanged();
 			}
-			return playerItem2;
+			return bundle;
 		}
 		return null;
 	}
@@ -2317,7 +2317,7 @@ public static class MyPlayer
 	{
 		if (stats != null)
 		{
-			int num = int.MinValue;
+			int best = int.MinValue;
 			string result = null;
 			int i = 0;
 			int count = stats.Count;
@@ -2326,9 +2326,9 @@ public static class MyPlayer
 				NamedInt namedInt = stats[i];
 				if (namedInt.name != "Level")
 				{
-					if (namedInt.value > num)
+					if (namedInt.value > best)
 					{
-						num = namedInt.value;
+						best = namedInt.value;
 						result = namedInt.name;
 					}
 				}
@@ -2361,17 +2361,17 @@ public static class MyPlayer
 			}
 			if (item.type == "Cargo" || item.type == "Shipment")
 			{
-				int num = MyPlayer.cargoSlots;
-				for (int i = 0; i < num; i++)
+				int slots = MyPlayer.cargoSlots;
+				for (int i = 0; i < slots; i++)
 				{
 					string name = "Cargo" + i;
-					DataNode dataNode = eq.GetChild(name, true);
-					PlayerItem playerItem = dataNode.Get<PlayerItem>();
-					if (playerItem == null)
+					DataNode slot = eq.GetChild(name, true);
+					PlayerItem current = slot.Get<PlayerItem>();
+					if (current == null)
 					{
 						if (!testRun)
 						{
-							dataNode.value = item;
+							slot.value = item;
 							UIItemSlot.UpdateSlot(name);
 							MyPlayer.saveNeeded = true;
 							MyPlayer.syncNeeded = true;
@@ -2380,7 +2380,7 @@ public static class MyPlayer
 								Effect.CreatePlayerEffects();
 							}
 						}
-						return playerItem;
+						return current;
 					}
 				}
 				return item;
@@ -2390,19 +2390,19 @@ public static class MyPlayer
 				Steam.UnlockAchievement("Customize", true);
 				for (int j = 0; j < 2; j++)
 				{
-					string name2 = "Paint" + j;
-					DataNode dataNode2 = eq.GetChild(name2, true);
-					PlayerItem playerItem2 = dataNode2.Get<PlayerItem>();
-					if (playerItem2 == null)
+					string name = "Paint" + j;
+					DataNode slot = eq.GetChild(name, true);
+					PlayerItem current = slot.Get<PlayerItem>();
+					if (current == null)
 					{
 						if (!testRun)
 						{
-							dataNode2.value = item;
-							UIItemSlot.UpdateSlot(name2);
+							slot.value = item;
+							UIItemSlot.UpdateSlot(name);
 							MyPlayer.saveNeeded = true;
 							MyPlayer.syncNeeded = true;
 						}
-						return playerItem2;
+						return current;
 					}
 				}
 			}
@@ -2411,19 +2411,19 @@ public static class MyPlayer
 				Steam.UnlockAchievement("Customize", true);
 				for (int k = 0; k < 2; k++)
 				{
-					string name3 = "Dye" + k;
-					DataNode dataNode3 = eq.GetChild(name3, true);
-					PlayerItem playerItem3 = dataNode3.Get<PlayerItem>();
-					if (playerItem3 == null)
+					string name = "Dye" + k;
+					DataNode slot = eq.GetChild(name, true);
+					PlayerItem current = slot.Get<PlayerItem>();
+					if (current == null)
 					{
 						if (!testRun)
 						{
-							dataNode3.value = item;
-							UIItemSlot.UpdateSlot(name3);
+							slot.value = item;
+							UIItemSlot.UpdateSlot(name);
 							MyPlayer.saveNeeded = true;
 							MyPlayer.syncNeeded = true;
 						}
-						return playerItem3;
+						return current;
 					}
 				}
 			}
@@ -2433,16 +2433,16 @@ public static class MyPlayer
 				{
 					Steam.UnlockAchievement("Customize", true);
 				}
-				DataNode dataNode4 = eq.GetChild(item.type, true);
-				PlayerItem playerItem4 = dataNode4.Get<PlayerItem>();
+				DataNode slot = eq.GetChild(item.type, true);
+				PlayerItem current = slot.Get<PlayerItem>();
 				// Equipping an item that is already in its slot changes nothing.
-				if (playerItem4 == item)
+				if (current == item)
 				{
 					return item;
 				}
 				if (!testRun)
 				{
-					dataNode4.value = item;
+					slot.value = item;
 					UIItemSlot.UpdateSlot(item.type);
 					MyPlayer.saveNeeded = true;
 					MyPlayer.syncNeeded = true;
@@ -2452,7 +2452,7 @@ public static class MyPlayer
 					}
 					MyPlayer.UnlockEquipmentAchievements(item);
 				}
-				return playerItem4;
+				return current;
 			}
 		}
 		return item;
@@ -2460,29 +2460,29 @@ public static class MyPlayer
 
 	public static int GetCounter(string name)
 	{
-		DataNode dataNode = TNManager.playerDataNode;
+		DataNode node = TNManager.playerDataNode;
 		// "Counters" is kept as the first child so later lookups only check index 0.
-		if (dataNode.children.size == 0)
+		if (node.children.size == 0)
 		{
 			return 0;
 		}
-		DataNode dataNode2 = dataNode.children[0];
-		if (dataNode2.name != "Counters")
+		DataNode counters = node.children[0];
+		if (counters.name != "Counters")
 		{
-			dataNode2 = dataNode.GetChild("Counters", true);
-			dataNode.children.Remove(dataNode2);
-			dataNode.children.Insert(0, dataNode2);
+			counters = node.GetChild("Counters", true);
+			node.children.Remove(counters);
+			node.children.Insert(0, counters);
 		}
-		return dataNode2.GetChild<int>(name);
+		return counters.GetChild<int>(name);
 	}
 
 	public static int IncrementCounter(string name)
 	{
-		DataNode dataNode = TNManager.playerDataNode.GetChild("Counters", true).GetChild(name, true);
-		int num = dataNode.Get<int>() + 1;
-		dataNode.value = num;
+		DataNode counter = TNManager.playerDataNode.GetChild("Counters", true).GetChild(name, true);
+		int count = counter.Get<int>() + 1;
+		counter.value = count;
 		MyPlayer.saveNeeded = true;
-		return num;
+		return count;
 	}
 
 	public static void UnlockEquipmentAchievements(PlayerItem item)
@@ -2507,15 +2507,14 @@ public static class MyPlayer
 
 	public static bool IsUnlocked(string key)
 	{
-		DataNode dataNode = TNManager.playerDataNode.GetChild("Unlocks", true);
-		return dataNode.GetChild<bool>(key, false);
+		return TNManager.playerDataNode.GetChild("Unlocks", true).GetChild<bool>(key, false);
 	}
 
 	public static void Unlock(string key)
 	{
-		DataNode dataNode = TNManager.playerDataNode.GetChild("Unlocks", true);
-		DataNode dataNode2 = dataNode.GetChild(key, true);
-		if (dataNode2.Get<bool>(false))
+		DataNode unlocks = TNManager.playerDataNode.GetChild("Unlocks", true);
+		DataNode entry = unlocks.GetChild(key, true);
+		if (entry.Get<bool>(false))
 		{
 			return;
 		}
@@ -2523,38 +2522,38 @@ public static class MyPlayer
 		{
 			UIProTip.Hide(26, true);
 		}
-		dataNode2.value = true;
+		entry.value = true;
 		MyPlayer.saveNeeded = true;
-		int num = 0;
-		int num2 = 0;
+		int unlocked = 0;
+		int locked = 0;
 		List<DataNode> children = GameConfig.ships.children;
 		int i = 0;
 		int size = children.size;
 		while (i < size)
 		{
-			DataNode dataNode3 = dataNode.GetChild(children[i].name);
-			if (dataNode3 != null && dataNode3.Get<bool>(false))
+			DataNode shipEntry = unlocks.GetChild(children[i].name);
+			if (shipEntry != null && shipEntry.Get<bool>(false))
 			{
-				num++;
+				unlocked++;
 			}
 			else
 			{
-				num2++;
+				locked++;
 			}
 			i++;
 		}
 		// Ship achievements need more than one unlocked ship and ignore the "Sloop" unlock. All
 		// Ships counts progress toward 11.
-		if (num > 1 && key != "Sloop")
+		if (unlocked > 1 && key != "Sloop")
 		{
 			Steam.UnlockAchievement("Ship Upgrade", false);
-			if (num2 == 0 || num > 10)
+			if (locked == 0 || unlocked > 10)
 			{
 				Steam.UnlockAchievement("All Ships", false);
 			}
 			else
 			{
-				Steam.ShowAchievementProgress("All Ships", num, 11, false);
+				Steam.ShowAchievementProgress("All Ships", unlocked, 11, false);
 			}
 		}
 		if (key == "Zeppelin")
@@ -2593,21 +2592,21 @@ public static class MyPlayer
 			return false;
 		}
 		MyPlayer.mNextChoice = Time.time + 5f;
-		DataNode dataNode = GameConfig.ships;
-		if (dataNode == null || dataNode.children.size == 0)
+		DataNode ships = GameConfig.ships;
+		if (ships == null || ships.children.size == 0)
 		{
 			Debug.LogError("Unable to load the ships!");
 			return false;
 		}
-		DataNode dataNode2 = (!string.IsNullOrEmpty(shipType)) ? dataNode.GetChild(shipType) : dataNode.children[0];
-		if (dataNode2 == null)
+		DataNode choice = (!string.IsNullOrEmpty(shipType)) ? ships.GetChild(shipType) : ships.children[0];
+		if (choice == null)
 		{
 			Debug.LogError("Unable to choose a ship '" + shipType + "'");
 			return false;
 		}
 		if (string.IsNullOrEmpty(shipType))
 		{
-			shipType = dataNode.children[0].name;
+			shipType = ships.children[0].name;
 		}
 		if (shipType == "Zeppelin")
 		{
@@ -2623,9 +2622,9 @@ public static class MyPlayer
 	{
 		if (MyPlayer.ModifyResource("gold", -price, true) < 0)
 		{
-			string price2 = GameTools.FormatGold(price, false, true);
-			string text = GameTools.FormatGold(MyPlayer.gp, false, true);
-			UIStatusBar.Show(Localization.Format("Can't afford", new object[] { price2, text }), 3f);
+			string cost = GameTools.FormatGold(price, false, true);
+			string gold = GameTools.FormatGold(MyPlayer.gp, false, true);
+			UIStatusBar.Show(Localization.Format("Can't afford", new object[] { cost, gold }), 3f);
 			NGUITools.PlaySound(GameAudio.instance.error);
 			return false;
 		}
@@ -2662,8 +2661,8 @@ public static class MyPlayer
 		bool result = false;
 		Quest[] components = myShip.GetComponents<T>();
 		int i = 0;
-		int num = components.Length;
-		while (i < num)
+		int count = components.Length;
+		while (i < count)
 		{
 			Quest quest = components[i];
 			if (quest.target == target)
@@ -2696,8 +2695,8 @@ public static class MyPlayer
 			MyPlayer.mQuestFrame = frameCount;
 		}
 		int i = 0;
-		int num = MyPlayer.mCachedQuests.Length;
-		while (i < num)
+		int count = MyPlayer.mCachedQuests.Length;
+		while (i < count)
 		{
 			Quest quest = MyPlayer.mCachedQuests[i];
 			if (!(quest == ignore) && quest.CompleteBonus(bonus, success))
@@ -2724,8 +2723,8 @@ public static class MyPlayer
 			MyPlayer.mQuestFrame = frameCount;
 		}
 		int i = 0;
-		int num = MyPlayer.mCachedQuests.Length;
-		while (i < num)
+		int count = MyPlayer.mCachedQuests.Length;
+		while (i < count)
 		{
 			Quest quest = MyPlayer.mCachedQuests[i];
 			if (!(quest == ignore) && quest.target == target && quest.CompleteBonus(bonus, success))
@@ -2742,10 +2741,10 @@ public static class MyPlayer
 		GameUnit myShip = MyPlayer.myShip;
 		if (myShip == null)
 		{
-			return (T)((object)null);
+			return null;
 		}
-		T component = myShip.GetComponent<T>();
-		return (!(component != null) || !component.isValid) ? ((T)((object)null)) : component;
+		T quest = myShip.GetComponent<T>();
+		return (!(quest != null) || !quest.isValid) ? null : quest;
 	}
 
 	public static T GetQuest<T>(string target) where T : Quest
@@ -2753,12 +2752,12 @@ public static class MyPlayer
 		GameUnit myShip = MyPlayer.myShip;
 		if (myShip == null)
 		{
-			return (T)((object)null);
+			return null;
 		}
 		T[] components = myShip.GetComponents<T>();
 		int i = 0;
-		int num = components.Length;
-		while (i < num)
+		int count = components.Length;
+		while (i < count)
 		{
 			T result = components[i];
 			if (result != null)
@@ -2773,7 +2772,7 @@ public static class MyPlayer
 			}
 			i++;
 		}
-		return (T)((object)null);
+		return null;
 	}
 
 	public static Quest GetQuest(PlayerItem item)
@@ -2785,8 +2784,8 @@ public static class MyPlayer
 		}
 		Quest[] components = myShip.GetComponents<Quest>();
 		int i = 0;
-		int num = components.Length;
-		while (i < num)
+		int count = components.Length;
+		while (i < count)
 		{
 			Quest quest = components[i];
 			if (quest != null)
@@ -2818,8 +2817,8 @@ public static class MyPlayer
 		{
 			return false;
 		}
-		int num = MyPlayer.savedFaction;
-		if (num == -1)
+		int factionID = MyPlayer.savedFaction;
+		if (factionID == -1)
 		{
 			return false;
 		}
@@ -2827,12 +2826,12 @@ public static class MyPlayer
 		{
 			return false;
 		}
-		DataNode faction = GameConfig.GetFaction(num);
+		DataNode faction = GameConfig.GetFaction(factionID);
 		if (faction == null)
 		{
 			return false;
 		}
-		if (zone.factions[num] > 0)
+		if (zone.factions[factionID] > 0)
 		{
 			return true;
 		}
@@ -2840,10 +2839,9 @@ public static class MyPlayer
 		{
 			return false;
 		}
-		int dominantPlayerFaction = zone.dominantPlayerFaction;
 		// With no dominant player faction, the player may only travel when the saved region is not
 		// a known zone.
-		if (dominantPlayerFaction == 0)
+		if (zone.dominantPlayerFaction == 0)
 		{
 			return GameWorld.GetZone(MyPlayer.regionID, false) == null;
 		}
@@ -2854,27 +2852,27 @@ public static class MyPlayer
 	{
 		// Bound items that still carry the previous stamp, or none, are moved to the new server
 		// time.
-		long num = MyPlayer.Get<long>("stamp");
-		long num2 = TNManager.serverTime;
-		MyPlayer.UpdateBoundItem(MyPlayer.vault, num, num2);
-		MyPlayer.UpdateBoundItem(MyPlayer.inventory, num, num2);
-		MyPlayer.UpdateBoundItem(MyPlayer.equipment, num, num2);
-		MyPlayer.Set("stamp", num2);
+		long oldStamp = MyPlayer.Get<long>("stamp");
+		long newStamp = TNManager.serverTime;
+		MyPlayer.UpdateBoundItem(MyPlayer.vault, oldStamp, newStamp);
+		MyPlayer.UpdateBoundItem(MyPlayer.inventory, oldStamp, newStamp);
+		MyPlayer.UpdateBoundItem(MyPlayer.equipment, oldStamp, newStamp);
+		MyPlayer.Set("stamp", newStamp);
 	}
 
 	private static void UpdateBoundItem(DataNode node, long oldStamp, long newStamp)
 	{
-		int num = node.children.size;
+		int i = node.children.size;
 		// The loop walks backwards over the children.
-		while (num > 0)
+		while (i > 0)
 		{
-			num--;
-			DataNode dataNode = node.children[num];
-			if (dataNode.value != null)
+			i--;
+			DataNode child = node.children[i];
+			if (child.value != null)
 			{
-				if (dataNode.value is PlayerItem)
+				if (child.value is PlayerItem)
 				{
-					PlayerItem playerItem = dataNode.Get<PlayerItem>();
+					PlayerItem playerItem = child.Get<PlayerItem>();
 					if (playerItem != null)
 					{
 						if (playerItem.Get<bool>("bound"))
