@@ -435,8 +435,7 @@ public static class MyPlayer
 	{
 		if (MyPlayer.myShip != null)
 		{
-			float repPriceAdjustment = MyPlayer.GetRepPriceAdjustment(faction);
-			return repPriceAdjustment * MyPlayer.GetDiplomacyEffect();
+			return MyPlayer.GetRepPriceAdjustment(faction) * MyPlayer.GetDiplomacyEffect();
 		}
 		return 1f;
 	}
@@ -1309,8 +1308,7 @@ public static class MyPlayer
 
 	public static int ModifyResource(string name, int value, bool notify = true)
 	{
-		int resource = MyPlayer.GetResource(name);
-		int total = value + resource;
+		int total = value + MyPlayer.GetResource(name);
 		// A negative result is returned without being stored, so callers such as Buy can detect it
 		// and refuse.
 		if (total < 0)
@@ -1797,9 +1795,7 @@ public static class MyPlayer
 			}
 			// "Salvage" holds the server second when diving is next allowed. Clearing it with
 			// false sets a random 600-900 s wait.
-			long next = MyPlayer.Get<long>("Salvage");
-			long now = TNManager.serverTime / 1000L;
-			return next < now;
+			return MyPlayer.Get<long>("Salvage") < TNManager.serverTime / 1000L;
 		}
 		set
 		{
