@@ -38,12 +38,6 @@ public class QuestExchange : Quest
 					outList.Add("Res" + i);
 			}
 
-			List<string> inList = new List<string>();
-
-			// Find a good that the provided goods are exchanged for
-			for (int i = 0, imax = resources.Length; i < imax; ++i)
-				if (resources[i] != 'x') inList.Add("Res" + i);
-
 			// What we need is random
 			string need = (outList.size > 0) ? outList[GameConfig.random.Range(outList.size)] : "Res0";
 			Set("need", need);
